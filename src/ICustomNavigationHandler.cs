@@ -1,0 +1,9 @@
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Extends IEventSystemHandler so Unity's ExecuteEvents can dispatch to it.
+/// </summary>
+public interface ICustomNavigationHandler : IEventSystemHandler
+{
+	void OnCustomNavigateBack();
+}

@@ -1,0 +1,5 @@
+public enum PreviewDuration {
+	None,
+	Dynamic,
+	Static,
+}

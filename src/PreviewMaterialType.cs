@@ -1,0 +1,9 @@
+public enum PreviewMaterialType {
+	None,
+	Valid,
+	Invalid,
+	Neutral,
+	Watered,
+	ValidOverlay,
+	InvalidOverlay,
+}

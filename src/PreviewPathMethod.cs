@@ -1,0 +1,6 @@
+public enum PreviewPathMethod {
+	None,
+	PreviewLinePlain,
+	PreviewLineDirectional,
+	Prefab,
+}

@@ -1,0 +1,6 @@
+public enum ProductionBlockReason {
+	None,
+	NoRecipe,
+	NoInventorySpaceForOutput,
+	NoValidOutputNode,
+}

@@ -1,0 +1,2 @@
+public class Rail : MultiPath {
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class RailPath : MonoBehaviour {
+    public AutoPathType railPathType;
+
+    private int facingDirection;
+    private int outletDir;
+}

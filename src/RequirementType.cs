@@ -1,0 +1,18 @@
+public enum RequirementType {
+	None,
+	ProductionCount,
+	PlayerInventory,
+	MinBaseLevel,
+	Research,
+	MinHappiness,
+	BuildingLevel,
+	MinBuildingCount,
+	MaxBuildingCount,
+	WorldEditorMode,
+	Group,
+	SellCount,
+	MinTechLevelsGained,
+	MinWorkerCount,
+	GenericFlag,
+	GenericCount,
+}

@@ -1,0 +1,6 @@
+public enum SearchFieldAction {
+	None,
+	Changed,
+	Submitted,
+	Escaped,
+}

@@ -1,0 +1,7 @@
+public enum SecondaryHighlightType {
+	None,
+	LinkPreview,
+	ExistingLinkIndicator,
+	PotentialTargetIndicator,
+	SelectionIndicator,
+}

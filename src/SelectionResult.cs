@@ -1,0 +1,5 @@
+public enum SelectionResult {
+	None,
+	Valid,
+	Invalid,
+}

@@ -1,0 +1,14 @@
+public enum SlotType {
+	None,
+	Storage,
+	Input,
+	Output,
+	Resource,
+	Utility,
+	WorkerTransport,
+	Construction,
+	WorkerTransportDedicated,
+	Inactive,
+	Fuel,
+	Booster,
+}

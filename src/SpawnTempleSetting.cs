@@ -1,0 +1,5 @@
+public enum SpawnTempleSetting {
+	None = 0,
+	Off = -1,
+	On = 1
+}

@@ -1,0 +1,5 @@
+public enum SpecialMessageType {
+	None,
+	ElixirSource,
+	OmnistoneSource,
+}

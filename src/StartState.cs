@@ -1,0 +1,11 @@
+public enum StartState { 
+	None,
+
+	Default,
+
+	Farming,
+	Machines,
+	Magic,
+
+	Custom,
+}

@@ -1,0 +1,5 @@
+public enum StartingMapType {
+	Random,
+	FromSpecifiedFile,
+	FromScenario,
+}

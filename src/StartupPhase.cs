@@ -1,0 +1,9 @@
+public enum StartupPhase {
+	None,
+	LoadManagers,
+	LoadPlatform,
+	LoadCamera,
+	LoadPreferencesAndLanguage,
+	LoadBiomes,
+	Complete
+}

@@ -1,0 +1,7 @@
+public enum StatusType {
+	None,
+	Stamina,
+	Hunger,
+	Thirst,
+	Health,
+}

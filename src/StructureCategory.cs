@@ -1,0 +1,5 @@
+public enum StructureCategory {
+	None,
+	Path,
+	Overlay,
+}

@@ -1,0 +1,6 @@
+public enum StructureCursorType {
+	None,
+	Default,
+	Block,
+	Pipe,
+}

@@ -1,0 +1,7 @@
+public enum StructureDragDirection {
+	None,
+	Origin,
+	X,
+	Z,
+	Y,
+}

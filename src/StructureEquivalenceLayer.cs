@@ -1,0 +1,8 @@
+public enum StructureEquivalenceLayer {
+	None,
+	WorkerPaths,
+	ConveyorBelts,
+	Overlays,
+	Scaffolds,
+	Rails,
+}

@@ -1,0 +1,8 @@
+public enum StructureLayerResult {
+	DefaultValid,
+	Block,
+	Ignore,
+	Replace,
+	Append,
+	Update,
+}

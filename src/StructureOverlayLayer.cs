@@ -1,0 +1,10 @@
+public enum StructureOverlayLayer {
+	None,
+	Mana,
+	Steam,
+	Terrain,
+	Omni,
+	Grid,
+	Mining,
+	Water,
+}

@@ -1,0 +1,13 @@
+public enum SupportStructureModel {
+	None,
+	ScaffoldBlock,
+	ScaffoldRamp,
+	ScaffoldArch,
+	Block,
+	Ramp,
+	Stairs,
+	Pillar,
+	Platform,
+	Fence,
+	Wall,
+}

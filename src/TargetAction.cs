@@ -1,0 +1,5 @@
+public enum TargetAction {
+	None,
+	PickUpOutputs,
+	DropOffHeldItems,
+}

@@ -1,0 +1,5 @@
+public enum TargetDragDirection {
+	None,
+	TargetingOrigin,
+	TargetingOther,
+}

@@ -1,0 +1,4 @@
+public enum TerraformingSetting {
+	Default,
+	Off,
+}

@@ -1,0 +1,4 @@
+public enum TerrainDetailType {
+	None,
+	Grass,
+}

@@ -1,0 +1,9 @@
+public enum TerrainDisplayType
+{
+	None,
+	Hidden,
+	PreviewBlank,
+	PreviewWithDummyResources,
+	Full,
+	BiomeEditor
+}

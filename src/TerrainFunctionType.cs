@@ -1,0 +1,10 @@
+public enum TerrainFunctionType
+{
+	None,
+	Stack,
+	Comparator,
+	Constant,
+	EaseSquare,
+	Noise,
+	Scale
+}

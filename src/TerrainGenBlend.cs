@@ -1,0 +1,8 @@
+public enum TerrainGenBlend
+{
+	None,
+	Add,
+	Multiply,
+	Min,
+	Max
+}

@@ -1,0 +1,5 @@
+using System;
+
+[System.Serializable]
+public class TerrainGenFunctionData : PropertyList {
+}

@@ -1,0 +1,11 @@
+public enum TerrainGenPattern
+{
+	None,
+	Grass,
+	Sand,
+	DarkGrass,
+	Rock,
+	Beach,
+	Mountains,
+	TropicalShore
+}

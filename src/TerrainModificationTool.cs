@@ -1,0 +1,609 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Raises, lowers, flattens, smooths or snaps terrain within a square radius, charges per height
+/// step, and moves conveyors standing on changed cells onto the new ground.
+/// </summary>
+public class TerrainModificationTool
+{
+	private HashSet<GridPos> tempGridPosSet;
+
+	private HashSet<GridPos> finalGridPosSet;
+
+	private HashSet<GridPos> tempClampRangeGridPosSet;
+
+	public Dictionary<GridPos, GridPos> remappingDictionary;
+
+	public Dictionary<ItemConveyor, GridPos> conveyorsToRemap;
+
+	public ItemList currentCost;
+
+	private int totalDiffChange;
+
+	private int clampDirection;
+
+	public int targetY;
+
+	public CursorTool cursorTool;
+
+	private const bool alwaysCalculateMetadata = true;
+
+	private BlockManager bm => BlockManager.Instance;
+
+	public TerrainModificationTool()
+	{
+		tempGridPosSet = new HashSet<GridPos>();
+		finalGridPosSet = new HashSet<GridPos>();
+		tempClampRangeGridPosSet = new HashSet<GridPos>();
+		currentCost = new ItemList();
+		// Remaps are keyed by position, so a dedicated comparer is used for GridPos equality.
+		remappingDictionary = new Dictionary<GridPos, GridPos>(100, new GridPosEqualityComparer());
+		conveyorsToRemap = new Dictionary<ItemConveyor, GridPos>();
+	}
+
+	/// <summary>
+	/// Collects editable cells and the total height change used for cost; it changes no terrain.
+	/// </summary>
+	public void LoadState(GridPos position, float worldHeight, int nextClampDirection, int radius, CursorTool tool)
+	{
+		cursorTool = tool;
+		tempGridPosSet.Clear();
+		// World height is in half-unit steps, so 1.5 becomes grid step 3.
+		targetY = Mathf.RoundToInt(worldHeight / 0.5f);
+		clampDirection = nextClampDirection;
+		totalDiffChange = 0;
+		for (int i = -radius; i <= radius; i++)
+		{
+			for (int j = -radius; j <= radius; j++)
+			{
+				Coord coord = new Coord(position.x + i, position.z + j);
+				// A cell is skipped if it or any of its eight neighbours has something in the
+				// height range, since neighbour corners are also moved.
+				if (IsClampRangeObstructed(coord) || IsNeighborClampRangeObstructed(coord.x, coord.z))
+				{
+					continue;
+				}
+				int num = TerrainManager.MinBlockYForGlobalCoord(coord.x, coord.z);
+				tempGridPosSet.Add(new GridPos(coord.x, num, coord.z));
+				int num2;
+				if (tool == CursorTool.QuantizeTerrain)
+				{
+					if (ShouldQuantize(coord))
+					{
+						int quantizedY = TerrainManager.QuantizedBlockY(coord.x, coord.z);
+						num2 = TerrainManager.AbsDiffFromGridHeight(coord.x, coord.z, quantizedY);
+					}
+					else
+					{
+						num2 = 0;
+					}
+				}
+				else if (tool == CursorTool.SmoothUp)
+				{
+					// Target drops one step per cell of the smaller axis offset from the centre.
+					int a = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
+					num2 = TerrainManager.AmountToFillToGridHeight(coord, targetY - a);
+				}
+				else if (tool == CursorTool.SmoothDown)
+				{
+					int b = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
+					num2 = TerrainManager.AmountToClampToGridHeight(coord, targetY + b);
+				}
+				else if (clampDirection == 8)
+				{
+					num2 = TerrainManager.AmountToFillToGridHeight(coord, targetY);
+				}
+				else if (clampDirection == 9)
+				{
+					num2 = TerrainManager.AmountToClampToGridHeight(coord, targetY);
+				}
+				else
+				{
+					num2 = TerrainManager.AbsDiffFromGridHeight(coord.x, coord.z, targetY);
+				}
+				// Cost grows linearly with total steps; a zero total means nothing to do.
+				totalDiffChange += num2;
+			}
+		}
+	}
+
+	public void CalcCurrentCost()
+	{
+		currentCost.Clear();
+		// Creative mode keeps the cost empty, so affordability checks always pass.
+		if (GameManager.Instance.creativeMode)
+		{
+			return;
+		}
+		ItemList itemList;
+		if (clampDirection == 8)
+		{
+			itemList = Crafting.GetCachedCursorToolCost(CursorTool.BlockUp);
+		}
+		else if (clampDirection == 9)
+		{
+			itemList = Crafting.GetCachedCursorToolCost(CursorTool.BlockDown);
+		}
+		else
+		{
+			itemList = Crafting.GetCachedCursorToolCost(CursorTool.FlattenUp);
+		}
+		foreach (var (type, num) in itemList.items)
+		{
+			// Each unit cost is multiplied by the step count, so 2 of an item over 5 steps costs
+			// 10.
+			currentCost.AddItem(type, num * totalDiffChange);
+		}
+	}
+
+	/// <summary>
+	/// Only cells on even x and even z are snapped, then their neighbours follow so the lattice
+	/// stays continuous.
+	/// </summary>
+	public void QuantizeTerrain()
+	{
+		foreach (GridPos tempGridPos in tempGridPosSet)
+		{
+			Coord coord = tempGridPos.AsCoord;
+			if (ShouldQuantize(coord))
+			{
+				int quantizedY = TerrainManager.QuantizedBlockY(tempGridPos.x, tempGridPos.z);
+				int originalY = TerrainManager.MinBlockYForGlobalCoord(tempGridPos.x, tempGridPos.z);
+				TerrainManager.TrySetCornersToGridHeight(tempGridPos.x, tempGridPos.z, quantizedY);
+				TerrainManager.QueueMetadataForHeightChange(tempGridPos.x, tempGridPos.z, quantizedY);
+				TerrainManager.CalcMetadataForGlobalCoord(coord);
+				AddAgentRemapping(tempGridPos.x, tempGridPos.z, originalY);
+				TerrainManager.ApplyHeightsToMeshPlusAdjacent(tempGridPos.x, tempGridPos.z);
+				SetNeighborHeight(tempGridPos, quantizedY);
+				finalGridPosSet.Add(tempGridPos);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Each corner index shrinks the distance on the side facing the origin, so corners shared with
+	/// the inner ring get the same height; each ring then differs by half a unit.
+	/// </summary>
+	private float TargetSmoothedHeight(GridPos origin, float centerHeight, GridPos position, int cornerIndex, int dir)
+	{
+		if (position.x == origin.x && position.z == origin.z)
+		{
+			return centerHeight;
+		}
+		int num = Mathf.Abs(position.x - origin.x);
+		int num2 = Mathf.Abs(position.z - origin.z);
+		switch (cornerIndex)
+		{
+		case 0:
+			if (position.x < origin.x)
+			{
+				num--;
+			}
+			if (position.z < origin.z)
+			{
+				num2--;
+			}
+			break;
+		case 1:
+			if (position.x < origin.x)
+			{
+				num--;
+			}
+			if (position.z > origin.z)
+			{
+				num2--;
+			}
+			break;
+		case 2:
+			if (position.x > origin.x)
+			{
+				num--;
+			}
+			if (position.z > origin.z)
+			{
+				num2--;
+			}
+			break;
+		case 3:
+			if (position.x > origin.x)
+			{
+				num--;
+			}
+			if (position.z < origin.z)
+			{
+				num2--;
+			}
+			break;
+		}
+		int num3 = Mathf.Max(num, num2);
+		float num4 = 0.5f;
+		float num5 = (float)num3 * num4;
+		if (dir == 8)
+		{
+			return centerHeight - num5;
+		}
+		return centerHeight + num5;
+	}
+
+	public void ClampOrFillTerrainToWorldHeight(GridPos position, float worldHeight, int clampDirection, int radius, CursorTool tool)
+	{
+		// Order matters: the cost is computed and paid before any terrain is changed, so a failed
+		// payment leaves the ground as it was.
+		LoadState(position, worldHeight, clampDirection, radius, tool);
+		CalcCurrentCost();
+		if (totalDiffChange == 0)
+		{
+			return;
+		}
+		if (!GameManager.CanPlayerAfford(currentCost))
+		{
+			Menu.ShowTimedMessage(InvalidReason.CanNotAfford);
+			return;
+		}
+		if (!GameManager.Instance.creativeMode)
+		{
+			GameManager.Instance.SubtractFromShared(currentCost);
+		}
+		bool flag = false;
+		float num = worldHeight;
+		int gridYPosition = Mathf.RoundToInt(worldHeight / 0.5f);
+		finalGridPosSet.Clear();
+		if (tool == CursorTool.QuantizeTerrain)
+		{
+			QuantizeTerrain();
+		}
+		else if (tool == CursorTool.SmoothDown || tool == CursorTool.SmoothUp)
+		{
+			Coord v = position.AsCoord;
+			// The blend reaches six cells past the edited radius plus twice the radius, so radius
+			// 2 reaches 10.
+			SmoothUp(v, gridYPosition, radius, 6 + radius * 2, applyToMetadata: true);
+		}
+		else
+		{
+			foreach (GridPos tempGridPos in tempGridPosSet)
+			{
+				Coord coord = tempGridPos.GetCoord();
+				int originalY = TerrainManager.MinBlockYForGlobalCoord(tempGridPos.x, tempGridPos.z);
+				bool flag2;
+				if (clampDirection == 8)
+				{
+					flag2 = TerrainManager.TryFillToGridHeight(coord, gridYPosition);
+				}
+				else if (clampDirection == 9)
+				{
+					flag2 = TerrainManager.TryClampToGlobalHeight(coord, gridYPosition);
+				}
+				else
+				{
+					flag2 = TerrainManager.TrySetCornersToGridHeight(tempGridPos.x, tempGridPos.z, gridYPosition);
+				}
+				TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, gridYPosition);
+				TerrainManager.CalcMetadataForGlobalCoord(coord);
+				// The old height is read before the change so occupants between the old and new
+				// levels get queued for remapping.
+				AddAgentRemapping(tempGridPos.x, tempGridPos.z, originalY);
+				TerrainManager.ApplyHeightsToMeshPlusAdjacent(tempGridPos.x, tempGridPos.z);
+			}
+			flag = true;
+		}
+		if (flag)
+		{
+			int adjacentHeight = Mathf.RoundToInt(num / 0.5f);
+			foreach (GridPos tempGridPos2 in tempGridPosSet)
+			{
+				finalGridPosSet.Add(tempGridPos2);
+				Coord coord2 = new Coord(position.x - tempGridPos2.x, position.z - tempGridPos2.z);
+				// Only the outer ring pulls its neighbours to the target height, so the edge of
+				// the edited square meets its surroundings.
+				if (Mathf.Abs(coord2.x) == radius || Mathf.Abs(coord2.z) == radius)
+				{
+					SetNeighborHeight(tempGridPos2, adjacentHeight);
+				}
+			}
+		}
+		TerrainManager.ApplyTerrainModification();
+		// Metadata is processed both before and after structures are repositioned, since
+		// repositioning queues more of it.
+		bm.ProcessMetadataQueue();
+		foreach (GridPos finalGridPos in finalGridPosSet)
+		{
+			bm.TestRepositionTerrainStructure(finalGridPos);
+		}
+		bm.ProcessMetadataQueue();
+		foreach (var (itemConveyor2, gridPos) in conveyorsToRemap)
+		{
+			NavData data = NavManager.Instance.GetData(gridPos);
+			if (data != null)
+			{
+				// A conveyor still on its node only refreshes its transform; one on an empty node
+				// is re-seated there.
+				if (data.occupyingAgent == itemConveyor2)
+				{
+					itemConveyor2.MoveToCurrentPositionAndRotation();
+				}
+				else if (data.occupyingAgent == null)
+				{
+					Debug.Log("REPOSITION " + itemConveyor2?.ToString() + " to " + data);
+					itemConveyor2.RepositionToNodeProgress(data, data, null, null, itemConveyor2.moveDir, 0f);
+				}
+				else
+				{
+					Debug.LogError("Couldn't reposition, target remap node is occupied by something else!");
+				}
+			}
+			else
+			{
+				Debug.LogError("Couldn't find next nav node after remapping! Agent will have null occupying node");
+			}
+		}
+		// Cleared per call so no remaps carry over to the next edit.
+		remappingDictionary.Clear();
+		conveyorsToRemap.Clear();
+	}
+
+	private void SetNeighborHeight(GridPos p, int gridHeight)
+	{
+		// Offsets 0 to 3 share a side with p and move that side's corners; 4 to 7 are diagonal and
+		// move only the one shared corner.
+		for (int i = 0; i < 8; i++)
+		{
+			GridPos gridPos = p.Offset(i);
+			Coord coord = gridPos.AsCoord;
+			int num = TerrainManager.MinBlockYForGlobalCoord(gridPos.x, gridPos.z);
+			GridPos item = new GridPos(gridPos.x, num, gridPos.z);
+			finalGridPosSet.Add(item);
+			bool _ = false;
+			if (i < 4)
+			{
+				if (clampDirection == 8)
+				{
+					_ = TerrainManager.TryRaiseHeightForCornersOnSide(coord, GridData.Inverse(i), gridHeight);
+				}
+				else if (clampDirection == 9)
+				{
+					_ = TerrainManager.TryLowerCornersOnSide(coord, GridData.Inverse(i), gridHeight);
+				}
+				else
+				{
+					_ = TerrainManager.TryChangeCornersOnSide(coord, GridData.Inverse(i), gridHeight);
+				}
+			}
+			else if (TerrainManager.TryGetContainerForGlobalCoord(coord, out var tc))
+			{
+				Coord coord2 = new Coord(coord.x - tc.minGridPosCoord.x, coord.z - tc.minGridPosCoord.z);
+				if (clampDirection == 8)
+				{
+					_ = tc.TryRaiseCorner(coord2, GridData.Inverse(i - 4), gridHeight);
+				}
+				else if (clampDirection == 9)
+				{
+					_ = tc.TryLowerCorner(coord2, GridData.Inverse(i - 4), gridHeight);
+				}
+				else
+				{
+					_ = tc.TryChangeCorner(coord2, GridData.Inverse(i - 4), gridHeight);
+				}
+			}
+			TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, gridHeight);
+			TerrainManager.CalcMetadataForGlobalCoord(coord);
+			AddAgentRemapping(coord.x, coord.z, num);
+			TerrainManager.ApplyHeightsToMeshPlusAdjacent(coord.x, coord.z);
+		}
+	}
+
+	/// <summary>
+	/// Every level passed by the height change maps to the new surface; an unchanged height still
+	/// remaps its own level.
+	/// </summary>
+	private void AddAgentRemapping(int x, int z, int originalY)
+	{
+		int num = TerrainManager.MinBlockYForGlobalCoord(x, z);
+		GridPos finalPos = new GridPos(x, num, z);
+		if (num > originalY)
+		{
+			for (int i = originalY; i < num; i++)
+			{
+				QueueOccupyingAgentsForRemap(new GridPos(x, i, z), finalPos);
+			}
+		}
+		else if (num < originalY)
+		{
+			for (int num2 = originalY; num2 > num; num2--)
+			{
+				QueueOccupyingAgentsForRemap(new GridPos(x, num2, z), finalPos);
+			}
+		}
+		else if (num == originalY)
+		{
+			QueueOccupyingAgentsForRemap(new GridPos(x, num, z), finalPos);
+		}
+	}
+
+	private void QueueOccupyingAgentsForRemap(GridPos originalPos, GridPos finalPos)
+	{
+		remappingDictionary[originalPos] = finalPos;
+		NavData data = NavManager.Instance.GetData(originalPos);
+		if (data != null && data.occupyingAgent != null)
+		{
+			ItemConveyor occupyingAgent = data.occupyingAgent;
+			conveyorsToRemap[occupyingAgent] = finalPos;
+			// The node is released before repositioning so the conveyor can claim the target node
+			// even if it is the same one.
+			NavManager.Instance.SetOccupied(occupyingAgent.occupiedNode, null);
+			occupyingAgent.occupiedNode = null;
+		}
+	}
+
+	/// <summary>
+	/// Unbought land is blocked; otherwise any building, structure, overlay or non-footpath path
+	/// between current and target height blocks the edit.
+	/// </summary>
+	private bool IsClampRangeObstructed(Coord global)
+	{
+		tempClampRangeGridPosSet.Clear();
+		if (!TerrainManager.HasPurchased(global.x, global.z))
+		{
+			return true;
+		}
+		int num = TerrainManager.MinBlockYForGlobalCoord(global.x, global.z);
+		if (targetY >= num)
+		{
+			for (int i = num; i <= targetY; i++)
+			{
+				tempClampRangeGridPosSet.Add(new GridPos(global.x, i, global.z));
+			}
+		}
+		else
+		{
+			for (int num2 = num; num2 >= targetY; num2--)
+			{
+				tempClampRangeGridPosSet.Add(new GridPos(global.x, num2, global.z));
+			}
+		}
+		foreach (GridPos tempClampRangeGridPos in tempClampRangeGridPosSet)
+		{
+			Block block = bm.GetBlock(tempClampRangeGridPos);
+			if (block == null)
+			{
+				continue;
+			}
+			if (block.obstructingBuilding != null || block.structure != null)
+			{
+				return true;
+			}
+			if (block.pathStructure != null && block.pathStructure.type != StructureType.FootPath)
+			{
+				return true;
+			}
+			if (block.overlayStructure != null)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	private bool IsNeighborClampRangeObstructed(int centerX, int centerZ)
+	{
+		Coord coord = new Coord(centerX, centerZ);
+		for (int i = 0; i < 8; i++)
+		{
+			Coord coord2 = coord.Offset(i);
+			if (IsClampRangeObstructed(coord2))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// True only for cells with both coordinates even; negative even values also give a remainder
+	/// of 0.
+	/// </summary>
+	private bool ShouldQuantize(Coord coord)
+	{
+		if (coord.x % 2 == 0)
+		{
+			return coord.z % 2 == 0;
+		}
+		return false;
+	}
+
+	public void SmoothUp(Coord center, int centerGridY, int innerRadius, int outerRadius, bool applyToMetadata)
+	{
+		// The local tool is always SmoothUp, so this pass only ever raises corners.
+		CursorTool cursorTool = CursorTool.SmoothUp;
+		int num = centerGridY;
+		for (int i = -outerRadius; i <= outerRadius; i++)
+		{
+			for (int j = -outerRadius; j <= outerRadius; j++)
+			{
+				Coord coord = new Coord(center.x + i, center.z + j);
+				for (int k = 0; k < 4; k++)
+				{
+					Coord coord2 = GridData.OffsetForCorner(k);
+					if ((coord2.x <= 0 || i < 0) && (coord2.x > 0 || i > 0))
+					{
+						continue;
+					}
+					if ((coord2.z <= 0 || j >= 0) && (coord2.z > 0 || j <= 0))
+					{
+						float num2 = (float)i + (float)coord2.x * 0.5f;
+						float num3 = (float)j + (float)coord2.z * 0.5f;
+						Vector2 a = new Vector2(num2, num3);
+						// Corner distance is rounded to a whole cell before the inner and outer
+						// radius tests.
+						float num4 = Mathf.RoundToInt(a.magnitude);
+						float num5 = (float)outerRadius + 0.5f;
+						float num6 = (float)innerRadius + 0.5f;
+						if (num4 > num5)
+						{
+							continue;
+						}
+						if (num4 <= num6)
+						{
+							int num7 = TerrainManager.GridHeightForCorner(coord, k);
+							if (cursorTool == CursorTool.SmoothUp && num7 < num)
+							{
+								TerrainManager.SetHeightmapForGlobalCorner(coord, k, num);
+								TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, num);
+								AddAgentRemapping(coord.x, coord.z, num7);
+							}
+							continue;
+						}
+						float num8 = Mathf.Atan2(j, i);
+						float a2 = (float)outerRadius * Mathf.Cos(num8);
+						float b = (float)outerRadius * Mathf.Sin(num8);
+						Coord coord3 = new Coord(Mathf.RoundToInt(a2) + center.x, Mathf.RoundToInt(b) + center.z);
+						float num9 = TerrainManager.GridHeightForCorner(coord3, k);
+						float t = Mathf.InverseLerp(num6, num5, num4);
+						// Between the radii the height eases from the centre toward the terrain on
+						// the outer ring in the same direction.
+						int num10 = Mathf.RoundToInt(Mathf.SmoothStep(num, num9, t));
+						int num11 = TerrainManager.GridHeightForCorner(coord, k);
+						if (cursorTool == CursorTool.SmoothUp && num11 < num10)
+						{
+							TerrainManager.SetHeightmapForGlobalCorner(coord, k, num10);
+							TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, num10);
+							AddAgentRemapping(coord.x, coord.z, num11);
+						}
+					}
+				}
+			}
+		}
+		if (!applyToMetadata)
+		{
+			return;
+		}
+		List<Coord> list = new List<Coord>();
+		for (int l = -outerRadius; l <= outerRadius; l++)
+		{
+			for (int m = -outerRadius; m <= outerRadius; m++)
+			{
+				Coord coord4 = new Coord(center.x + l, center.z + m);
+				if (TerrainManager.TryGetContainerForGlobalCoord(coord4, out var tc))
+				{
+					Coord coord5 = new Coord(coord4.x - tc.minGridPosCoord.x, coord4.z - tc.minGridPosCoord.z);
+					tc.CalcMetadataForCoord(coord5);
+					tc.ApplyHeightmapToTexture(coord5.x, coord5.z);
+					// Each container mesh is rebuilt once, after all its cells are updated.
+					if (!list.Contains(tc.coord))
+					{
+						list.Add(tc.coord);
+					}
+				}
+			}
+		}
+		foreach (Coord item in list)
+		{
+			if (TerrainManager.Instance.terrainDictionary.TryGetValue(item, out var terrainContainer))
+			{
+				terrainContainer.ApplyHeightmapToMesh();
+			}
+		}
+		TerrainManager.ApplyTerrainModification();
+	}
+}

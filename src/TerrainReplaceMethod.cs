@@ -1,0 +1,7 @@
+public enum TerrainReplaceMethod
+{
+	None,
+	FlattenToCornerAverage,
+	ClampToBlockMax,
+	Replace
+}

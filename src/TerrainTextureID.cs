@@ -1,0 +1,7 @@
+public enum TerrainTextureID
+{
+	Grass,
+	Sand,
+	DarkGrass,
+	Rock
+}

@@ -1,0 +1,9 @@
+public enum TerrainType
+{
+	Grass,
+	Sand,
+	DarkGrass,
+	Rock,
+	BeachSand,
+	Water
+}

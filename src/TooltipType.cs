@@ -1,0 +1,6 @@
+public enum TooltipType
+{
+	Default,
+	None,
+	SatisfactionCategory
+}

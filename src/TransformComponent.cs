@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This exposes a Transform for code that controls the entity.
+/// </summary>
+public class TransformComponent : EntityComponent {
+        public Transform controllableTransform;
+}

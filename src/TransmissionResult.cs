@@ -1,0 +1,9 @@
+public enum TransmissionResult
+{
+	Success,
+	NoPairedConnector,
+	ConnectorTypeMismatch,
+	ItemFilterRestricted,
+	CanNotTransmit,
+	CanNotReceive
+}

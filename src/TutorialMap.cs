@@ -1,0 +1,13 @@
+public enum TutorialMap
+{
+	None,
+	Chutes,
+	Rails,
+	Mana,
+	Logistics,
+	Pipes,
+	Markets,
+	Trains,
+	Enchanter,
+	ComputationalBlocks
+}

@@ -1,0 +1,20 @@
+public enum UserLanguage
+{
+	None,
+	DefaultEnglish,
+	French,
+	Italian,
+	German,
+	Spanish,
+	SimplifiedChinese,
+	Russian,
+	Polish,
+	PortugueseBrazilian,
+	PortugueseEuropean,
+	Swedish,
+	Dutch,
+	TraditionalChinese,
+	Japanese,
+	Czech,
+	Ukrainian
+}

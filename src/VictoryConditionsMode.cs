@@ -1,0 +1,6 @@
+public enum VictoryConditionsMode
+{
+	None,
+	VictoryConditions,
+	TechLevels
+}

@@ -1,0 +1,6 @@
+public enum VictoryConditionsPreset
+{
+	None,
+	Default,
+	Custom
+}

@@ -1,0 +1,22 @@
+public enum WalkabilityResultType
+{
+	None,
+	Walkable,
+	BuildingObstructed,
+	UnwalkablePathType,
+	OverheadBlocked,
+	GateBlocked,
+	NotCompatibleWithAgent,
+	WaterBlocked,
+	TooDifficultForAgent,
+	BlockedByRail,
+	BlockedByResource,
+	BlockedBySteepCliff,
+	ExceedsMaxBlockDistance,
+	ExceedsMaxBlockRadius,
+	ExceedsMaxSqrRadius,
+	RequiresLand,
+	RequiresOceanShoreOrSuface,
+	ExceedsMaxHeightDiff,
+	ExceedsMaxRadius
+}

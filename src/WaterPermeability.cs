@@ -1,0 +1,5 @@
+public enum WaterPermeability
+{
+	FullyPermeable,
+	Solid
+}

@@ -1,0 +1,10 @@
+public enum WorkerHairColor
+{
+	None,
+	Blonde,
+	LightBrown,
+	MedBrown,
+	Red,
+	DarkBrown,
+	Black
+}

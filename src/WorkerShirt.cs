@@ -1,0 +1,11 @@
+public enum WorkerShirt
+{
+	None,
+	Red,
+	Orange,
+	Yellow,
+	Green,
+	Blue,
+	Purple,
+	Pink
+}

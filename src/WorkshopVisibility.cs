@@ -1,0 +1,6 @@
+public enum WorkshopVisibility
+{
+	Public,
+	Private,
+	FriendsOnly
+}

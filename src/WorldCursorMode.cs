@@ -1,0 +1,6 @@
+public enum WorldCursorMode
+{
+	None,
+	FreeSelection,
+	BlockCursorSelect
+}

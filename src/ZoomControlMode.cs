@@ -1,0 +1,6 @@
+public enum ZoomControlMode
+{
+	Default,
+	CameraOverride,
+	Combined
+}
