@@ -1,11 +1,10 @@
-using Pathfinding;
 using UnityEngine;
 
 public struct ItemTargetPair {
-  public Item.ItemType itemType;
+  public ItemType itemType;
   public SlotType accessType;
 
-  public ItemTargetPair(Item.ItemType itemType, SlotType accessType) {
+  public ItemTargetPair(ItemType itemType, SlotType accessType) {
     this.itemType = itemType;
     this.accessType = accessType;
   }

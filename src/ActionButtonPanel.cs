@@ -400,7 +400,7 @@ public class ActionButtonPanel : MenuPanel
             if (isFirstApperanceForEntity)
             {
                 ActionTabType suggestedTabType = target.DefaultActionTabType();
-                if (suggestedTabType != ActionTabType.Invalid)
+                if (suggestedTabType != ActionTabType.None)
                 {
                     menuTabItem.SetSelectedTab(suggestedTabType);
                 }

@@ -57,7 +57,7 @@ public class AgentManager : MonoBehaviour
 
     PhysicalItemMover CreateAutoMover() {
         PhysicalItemMover c = new PhysicalItemMover();
-        c.AwakeWithDef(Item.ItemType.PhysicalItemMover);
+        c.AwakeWithDef(ItemType.PhysicalItemMover);
         // Marks this mover as one that came from a pool.
         c.isPooled = true;
         return c;
@@ -65,7 +65,7 @@ public class AgentManager : MonoBehaviour
 
     ManaPipeItem CreatePipeItemEntity() {
         ManaPipeItem c = new ManaPipeItem();
-        c.AwakeWithDef(Item.ItemType.ManaPipeItem);
+        c.AwakeWithDef(ItemType.ManaPipeItem);
         c.isPooled = true;
         return c;
     }
@@ -164,7 +164,7 @@ public class AgentManager : MonoBehaviour
     /// node must be non-null. The occupied cell is set before path nodes are derived from it, and
     /// both are set before the agent is moved into place.
     /// </summary>
-    public ItemAgent CreateAgent(Item.ItemType agentType, NavData node) {
+    public ItemAgent CreateAgent(ItemType agentType, NavData node) {
         int id = TargetManager.GetNextID();
         ItemAgent n = CreateAgentWithID(agentType, node.position, id);
         n.PerformCreateFromCursor(agentType);
@@ -180,7 +180,7 @@ public class AgentManager : MonoBehaviour
         return n;
     }
 
-    public ItemAgent CreateAgentWithID(Item.ItemType agentType, GridPos pos, int targetID) {
+    public ItemAgent CreateAgentWithID(ItemType agentType, GridPos pos, int targetID) {
         var agentPrefab = ItemAgent.AgentPrefab(agentType);
         var agentObject = GameObject.Instantiate(agentPrefab, pos.WorldVector, Quaternion.identity);
 
@@ -191,10 +191,10 @@ public class AgentManager : MonoBehaviour
         }
 
         ItemAgent n;
-        if (agentType == Item.ItemType.Worker) {
+        if (agentType == ItemType.Worker) {
             n = new PersonAgent();
         }
-        else if (agentType == Item.ItemType.Airship) {
+        else if (agentType == ItemType.Airship) {
             n = new Airship();
         }
         else {
@@ -227,7 +227,7 @@ public class AgentManager : MonoBehaviour
     /// <summary>
     /// A null node logs and returns null. Callers must handle that.
     /// </summary>
-    public ItemConveyor SpawnConveyor(Item.ItemType conveyorType, NavData node, NavData secondary) {
+    public ItemConveyor SpawnConveyor(ItemType conveyorType, NavData node, NavData secondary) {
         if (node == null) {
             Debug.LogError("Trying to create conveyor at null node");
             return null;
@@ -255,7 +255,7 @@ public class AgentManager : MonoBehaviour
         return c;
     }
 
-    public ItemConveyor CreateItemConveyor(Item.ItemType conveyorType, GridPos pos) {
+    public ItemConveyor CreateItemConveyor(ItemType conveyorType, GridPos pos) {
         // Rail carts are instantiated fresh on every call, while pipe items and item movers come
         // from pools. Any other type logs an error and returns null.
         if (conveyorType.IsRailCartUnit()) {
@@ -276,14 +276,14 @@ public class AgentManager : MonoBehaviour
             conveyor.ResetState();
             return conveyor;
         }
-        else if (conveyorType == Item.ItemType.ManaPipeItem) {
+        else if (conveyorType == ItemType.ManaPipeItem) {
             var pipeEntity = pipeItemEntityPool.Get();
             // Get already reset this mover through OnAutoMoverGet. Pipe items are reset a second
             // time here.
             pipeEntity.ResetState();
             return pipeEntity;
         }
-        else if (conveyorType == Item.ItemType.PhysicalItemMover) {
+        else if (conveyorType == ItemType.PhysicalItemMover) {
             var pEntity = physicalItemEntityPool.Get();
             return pEntity;
         }
@@ -303,7 +303,7 @@ public class AgentManager : MonoBehaviour
         return null;
     }
 
-    public static int NumAgentsOfType(Item.ItemType t) {
+    public static int NumAgentsOfType(ItemType t) {
         int i = 0;
         foreach (var kvp in Instance.agents) {
             if(kvp.type == t) {

@@ -1,8 +1,8 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Object = UnityEngine.Object;
-using UnityEngine.Serialization;
 
 /// <summary>
 /// Holds reusable vertex, normal, uv and triangle arrays for one mesh so a tile can be rebuilt

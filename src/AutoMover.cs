@@ -107,7 +107,7 @@ public class AutoMover : ItemConveyor, IDirectRenderSource
 		ignorePathDirRestriction = data.GetBool("ignorePathDirRestriction");
 		// Only movers that were still travelling resume with a valid path. Finished or idle ones
 		// must pathfind again.
-		if (moveState == MoveState.ReachedTarget || moveState == MoveState.None)
+		if (moveState == MoveState.ReachedTarget || moveState == MoveState.Idle)
 		{
 			pathState = PathfindState.None;
 		}
@@ -133,7 +133,7 @@ public class AutoMover : ItemConveyor, IDirectRenderSource
 			railCart.UpdateRailCartSimulation();
 		}
 		// If we have finished our path and ended up in an unloading room then do nothing
-		if (moveState == MoveState.None)
+		if (moveState == MoveState.Idle)
 		{
 			return;
 		}
@@ -1117,11 +1117,11 @@ public class AutoMover : ItemConveyor, IDirectRenderSource
 		// After this we've handled any chance that there is a building and this node is accessible
 		NavMetadata navMetadata = neighbor.GetOrCreateLocalMetadata();
 
-		if (GameUtility.IsShiftedFlagSet(navMetadata.navModifier, (int)NavigationModifier.Blocked))          // Any assigned resitrction that cannot be overruled (can 100% be overridden if a player variant unit does not honor this flag)
+		if (GameUtility.IsShiftedFlagSet(navMetadata.navModifier, (int)NavModifier.Blocked))          // Any assigned resitrction that cannot be overruled (can 100% be overridden if a player variant unit does not honor this flag)
 		{
 			return AutoNodeResult.GateBlocked;
 		}
-		if (GameUtility.IsShiftedFlagSet(navMetadata.navModifier, (int)NavigationModifier.SpecialAccessRequired))   // Overhead pump in fluid tile (can be overridden with consumables blessed by mama mana stone)
+		if (GameUtility.IsShiftedFlagSet(navMetadata.navModifier, (int)NavModifier.SpecialAccessRequired))   // Overhead pump in fluid tile (can be overridden with consumables blessed by mama mana stone)
 		{
 			return AutoNodeResult.OverheadBlocked;
 		}

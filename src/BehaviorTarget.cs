@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 
-using MoreMountains.Tools;
 
 /// <summary>
 /// World entity that agents pick up from or drop off to; owns an inventory and batches inventory

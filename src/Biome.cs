@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using SimplexNoise;
 
 /// <summary>
 /// Terrain biome; resourceAdjustments holds whole-number percentages per item.

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using SimplexNoise;
 using Random = UnityEngine.Random;
 
 /// <summary>

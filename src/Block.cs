@@ -328,13 +328,13 @@ public class Block
         // A belt path in the same block suppresses the prioritized structure top.
         if (null != structure && (null == pathStructure || !pathStructure.type.IsBelt()) && NavPathType.None != Structure.PathTypeForStructureTop(structure.type))
         {
-            return (int)EdgeModifier.PrioritizedPath;
+            return (int)NavModifier.PrioritizedPath;
         }
         else if (null != overlayStructure 
                 && overlayStructure.type == StructureType.PathGate
                 && !((PathGate)overlayStructure).logicStructure.currentBoolValue)
         {
-            return (int)EdgeModifier.IgnoreLinks;
+            return (int)NavModifier.Blocked;
         }
         else if (null != itemSource && itemSource.IsGrown())
         {
@@ -346,10 +346,10 @@ public class Block
             && Position.y == obstructingBuilding.block.Position.y + obstructingBuilding.def.blockHeight - 1)
         {
             // in this case, we're at the bottom-most position of a multi-block structure
-            return (int)EdgeModifier.DetrimentalTerrain;
+            return (int)NavModifier.DetrimentalTerrain;
         }
 
-        return (int)EdgeModifier.None;
+        return (int)NavModifier.None;
     }
 
     public LogicStructure GetLogicStructure()
@@ -443,7 +443,7 @@ public class Block
             {
                 StructureOverlayLayer existingOverlayLayer = Structure.OverlayLayerForStructure(pathStructure.type);
                 StructureOverlayLayer placedOverlayLayer = Structure.OverlayLayerForStructure(potentialStructureType);
-                if (StructureOverlayLayer.Invalid != existingOverlayLayer && StructureOverlayLayer.Invalid != placedOverlayLayer && existingOverlayLayer != placedOverlayLayer)
+                if (StructureOverlayLayer.None != existingOverlayLayer && StructureOverlayLayer.None != placedOverlayLayer && existingOverlayLayer != placedOverlayLayer)
                 {
                     return StructureLayerResult.Block;
                 }
@@ -506,7 +506,7 @@ public class Block
             {
                 StructureOverlayLayer existingOverlayLayer = Structure.OverlayLayerForStructure(overlayStructure.type);
                 StructureOverlayLayer placedOverlayLayer = Structure.OverlayLayerForStructure(potentialStructureType);
-                if (StructureOverlayLayer.Invalid != existingOverlayLayer && StructureOverlayLayer.Invalid != placedOverlayLayer && existingOverlayLayer != placedOverlayLayer)
+                if (StructureOverlayLayer.None != existingOverlayLayer && StructureOverlayLayer.None != placedOverlayLayer && existingOverlayLayer != placedOverlayLayer)
                 {
                     return StructureLayerResult.Block;
                 }

@@ -91,7 +91,7 @@ public static class BlockValidator {
 	public static InvalidReason CalcFoundationStateForStructure(StructureType type, GroundFillState fill) {
 		// The order decides which reason is reported when several apply, e.g. a FarmTile on
 		// CliffSide without a lateral anchor gets SteepTerrain, not UnevenTerrain.
-		if (fill == GroundFillState.Empty) {
+		if (fill == GroundFillState.None) {
 			return InvalidReason.NeedsSupportBlock;
 		}
 		if (fill == GroundFillState.CliffBase
@@ -311,7 +311,7 @@ public static class BlockValidator {
 			return InvalidReason.SteepTerrain;
 		}
 
-		if (fillData.fillState == GroundFillState.Empty) {
+		if (fillData.fillState == GroundFillState.None) {
 			return InvalidReason.NeedsSupportBlock;
 		}
 		if (type == StructureType.Road) {
@@ -445,7 +445,7 @@ public static class BlockValidator {
 					}
 				}
 			} else if (additionalPlacementData.TryGetValue(pos.Down, out AdditionalStructure addInVoxelAbove)) {
-				if (Structure.FillStateForStructure(addInVoxelAbove.structureType) == GroundFillState.Full && Structure.PathTypeForStructureTop(addInVoxelAbove.structureType) != PathTileType.None) {
+				if (Structure.FillStateForStructure(addInVoxelAbove.structureType) == GroundFillState.Full && Structure.PathTypeForStructureTop(addInVoxelAbove.structureType) != NavPathType.None) {
 					LoadFullSupport(currentCorners, pos.y);
 				}
 			}
@@ -572,7 +572,7 @@ public static class BlockValidator {
 		if (offsetDir == 9) {
 			// For offset direction 9, a type that requires a foundation also needs an anchor whose
 			// top has a path type.
-			if (Structure.RequiresFoundation(type) && Structure.PathTypeForStructureTop(anchorType) == PathTileType.None) {
+			if (Structure.RequiresFoundation(type) && Structure.PathTypeForStructureTop(anchorType) == NavPathType.None) {
 				return false;
 			}
 		}

@@ -567,9 +567,9 @@ public partial class Building : BehaviorTarget, ITargetable
         //There are some cases where we may have previous recipes on our stove that we stopped due to issues, good time to reassess
         foreach (RecipeInstance currentlyActiveRecipe in currentlyAssignedRecipes)
         {
-            // Only recipes that are satisfaction-capped or still Initial are recalculated; those
+            // Only recipes that are satisfaction-capped or still None are recalculated; those
             // in other states are left as they are.
-            if(currentlyActiveRecipe.productionState == ProductionState.SatisfactionFull || currentlyActiveRecipe.productionState == ProductionState.Initial)
+            if(currentlyActiveRecipe.productionState == ProductionState.SatisfactionFull || currentlyActiveRecipe.productionState == ProductionState.None)
             {
                 CalcProductionState(currentlyActiveRecipe);
             }
@@ -611,9 +611,9 @@ public partial class Building : BehaviorTarget, ITargetable
 
         if (r.recipeTemplate.isInfiniteResearch)
         {
-            // Infinite research cost is loaded only while the recipe is in the Initial state. The
+            // Infinite research cost is loaded only while the recipe is in the None state. The
             // level is one above the current knowledge level, so knowledge level 3 prices level 4.
-            if (r.productionState == ProductionState.Initial)
+            if (r.productionState == ProductionState.None)
             {
                 //This type of cost is flexible, and should step up in cost for each level
                 int level = Research.LevelOfKnowledge(r.recipeTemplate.cachedOutput[0].itemType) + 1;
@@ -860,7 +860,7 @@ public partial class Building : BehaviorTarget, ITargetable
 
             // Only Crafting and Trade recipes get output slots. Currency and non-physical
             // utilities never get one.
-            if (recipe.category == RecipeCategory.Crafting || recipe.category == RecipeCategory.Trade)
+            if (recipe.category == RecipeCategory.DefaultItem || recipe.category == RecipeCategory.Trade)
             {
                 foreach (ItemCount output in assignedRecipe.outputs)
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Assertions;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 

@@ -11,7 +11,7 @@ public partial class Building : BehaviorTarget, ITargetable
 		availableNavOutput.Clear();
 		foreach (AccessPoint accessPoint in accessPoints)
 		{
-			if ((accessPoint.accessType == AccessType.Out || accessPoint.accessType == AccessType.OutAndIn) && accessPoint.accessNode != null && accessPoint.accessNode.navPathType.IsAutoMoverNode())
+			if ((accessPoint.accessType == AccessType.Out || accessPoint.accessType == AccessType.InOut) && accessPoint.accessNode != null && accessPoint.accessNode.navPathType.IsAutoMoverNode())
 			{
 				isPrimaryOutputOccupied = true;
 				availableNavOutput.Add(accessPoint.accessNode.navPathType);

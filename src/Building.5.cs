@@ -768,7 +768,7 @@ public partial class Building : BehaviorTarget, ITargetable
             // If the foundations are buried, clear them once.
             if (testPos.y == TerrainManager.MinBlockYForGlobalCoord(testPos.x, testPos.z))
             {
-                TerrainManager.ClearDetailFromLayer(LayerType.FoundationsAndBaseMarkings, testPos);
+                TerrainManager.ClearDetailFromLayer((int)LayerType.FoundationsAndBaseMarkings, testPos);
 
                 if (this.type == BuildingType.AirshipDock)
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ThreeEyedGames;
 using static GameUtility;
 
 public partial class Building : BehaviorTarget, ITargetable
@@ -77,7 +76,6 @@ public partial class Building : BehaviorTarget, ITargetable
 
 
 
-    public SlotInventory slotInventory { get; }                //simple local serialized inventory
     [NonSerialized]
     public int xp;
     public bool isStaticProductionModifierStale;

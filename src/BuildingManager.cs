@@ -487,7 +487,7 @@ public class BuildingManager : MonoBehaviour
 
         // The shared static tempNavList is filled by the path search and read right after it, so
         // this method cannot be reentered safely.
-        if ((NavPathOutcome.Found == NavManager.Instance.NavPathWithCondition(startNode, condition, agent, tempNavList)) && (tempNavList.Count > 0))
+        if ((PathErrorType.None == NavManager.Instance.NavPathWithCondition(startNode, condition, agent, tempNavList)) && (tempNavList.Count > 0))
         {
             // The 0th node is the target item location. The last location is the plant node
             var lastNavData = tempNavList[tempNavList.Count - 1];

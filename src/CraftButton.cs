@@ -293,7 +293,7 @@ public class CraftButton : ListItem {
 
 			// Runnable or input-starved instances use the default affordability check; full
 			// outputs pass false and every other state passes true.
-			if ( ProductionState.Valid == recipeInstance.productionState || ProductionState.ExternalInputStarved == recipeInstance.productionState || ProductionState.SharedInputStarved == recipeInstance.productionState || ProductionState.InputStarved == recipeInstance.productionState ) {
+			if ( ProductionState.None == recipeInstance.productionState || ProductionState.ExternalInputStarved == recipeInstance.productionState || ProductionState.SharedInputStarved == recipeInstance.productionState || ProductionState.InputStarved == recipeInstance.productionState ) {
 				costGrid.UpdateAffordability(sourceBehaviorTarget);
 			} else if ( ProductionState.OutputFull == recipeInstance.productionState || ProductionState.LinkableOutputFull == recipeInstance.productionState) {
 				costGrid.UpdateAffordability(sourceBehaviorTarget, false);

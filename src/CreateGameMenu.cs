@@ -407,7 +407,7 @@ public class CreateGameMenu: NestedGameConfigMenu {
 	/// </summary>
 	public void OnLoadResult(LoadResult result) {
 		specifiedStartingMap = result.displayName;
-		if (result.status != LoadResult.Status.Success) {
+		if (result.status != LoadResultStatus.OK) {
 			Menu.Instance.modalMessagePanel.ShowOKMessage(TextDisplay.LabelForLoadResult(result.status), DismissBackToLoadMenu);
 			return;
 		}

@@ -1,7 +1,7 @@
 public enum CreateGameProperty
 {
 	/// <summary>
-	/// None is zero. Values follow declaration order, ending at AllowOreProspecting (95).
+	/// None is zero. Values follow declaration order, ending at AutomatonCategory (106).
 	/// </summary>
 	None,
 	Scenario,
@@ -108,9 +108,23 @@ public enum CreateGameProperty
 	VictoryConditionTechLevel,
 	VictoryConditionWorkerCount,
 	/// <summary>
-	/// The last three members take 93 to 95.
+	/// These three members take 93 to 95.
 	/// </summary>
 	MinecartInventoryRestricted,
 	NumTradingPosts,
-	AllowOreProspecting
+	AllowOreProspecting,
+	/// <summary>
+	/// The display category properties take 96 to 106.
+	/// </summary>
+	BuildingCategory,
+	BuildingSubCategory,
+	TownCategory,
+	TownSubCategory,
+	UnitCategory,
+	UnitSubCategory,
+	ItemCategory,
+	ItemSubCategory,
+	NaturalResourceCategory,
+	NaturalResourceSubCategory,
+	AutomatonCategory
 }

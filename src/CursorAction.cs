@@ -111,7 +111,7 @@ public class CursorAction {
         // the extra structures is added on top in either branch.
         if (c.IsUsingPathPlannerArray()) {
             foreach (PathPlannerItem item in CustomCursor.Instance.pathPlannerItems) {
-                if (item.layerResult == StructureLayerResult.Create || item.layerResult == StructureLayerResult.Replace) {
+                if (item.layerResult == StructureLayerResult.DefaultValid || item.layerResult == StructureLayerResult.Replace) {
                     totalBuildCost.AddList(Crafting.GetCachedStructureCost(item.type));
                 }
             }
@@ -401,7 +401,7 @@ public class CursorAction {
     /// -1.
     /// </summary>
     public virtual int ActionOffsetForCursorHitStructure(Structure s, int cursorHitDir) {
-        if (cursorHitDir == 8 && Structure.PathTypeForStructureTop(s.type) != PathType.None) {
+        if (cursorHitDir == 8 && Structure.PathTypeForStructureTop(s.type) != NavPathType.None) {
             return 8;
         } else {
             return -1;

@@ -202,13 +202,13 @@ public class CursorActionCreateStructure : CursorAction {
       isUsingPlannerArray = false;
     }
 
-    // Only items with a None or Replace layer result count as new structures. For example, 5
+    // Only items with a DefaultValid or Replace layer result count as new structures. For example, 5
     // planner items where 2 are Append gives a count of 3.
     structurePreviewCount = 0;
     if (isUsingPlannerArray) {
       foreach (var plannerItem in pathPlannerItems) {
         c.cursorPreview.previewPath.Add(plannerItem.position);
-        if (plannerItem.layerResult == StructureLayerResult.None ||
+        if (plannerItem.layerResult == StructureLayerResult.DefaultValid ||
             plannerItem.layerResult == StructureLayerResult.Replace) {
           structurePreviewCount++;
         }
@@ -725,7 +725,7 @@ public class CursorActionCreateStructure : CursorAction {
     var block = bm.GetBlock(p);
     if (block != null) {
       var layer = block.LayerResultForPotentialStructure(structureType);
-      if (layer != StructureLayerResult.None) {
+      if (layer != StructureLayerResult.DefaultValid) {
         return HighlightType.None;
       }
     }

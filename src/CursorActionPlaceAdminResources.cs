@@ -1,4 +1,3 @@
-using WorldGridLogic;
 using UnityEngine;
 
 public class CursorActionPlaceAdminResources : CursorAction

@@ -393,7 +393,7 @@ public class CursorActionPlaceGroup : CursorAction
         // Just like with the copy tool, if appending is not allowed, check the layer result
         if (!GameManager.allowPasteAppending)
         {
-            if (layerResult != StructureLayerResult.Success)
+            if (layerResult != StructureLayerResult.DefaultValid)
             {
                 Debug.LogError($"Tried to paste structure with non-default layer result {layerResult}");
                 return null;

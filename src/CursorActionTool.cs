@@ -682,7 +682,7 @@ public class CursorActionTool : CursorAction
             {
                 c.EndTargetAtCurrent();
             }
-            else if (c.targetDragDirection == TargetDragDirection.NoTarget && this.invalidReason == InvalidReason.None)
+            else if (c.targetDragDirection == TargetDragDirection.None && this.invalidReason == InvalidReason.None)
             {
                 if (action.derivedPreviewType == PreviewType.Move)
                 {

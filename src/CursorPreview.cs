@@ -138,7 +138,7 @@ public class CursorPreview : MonoBehaviour
     public void UpdatePreviewMaterialForOverlayState()
     {
         // prepare preview material for the overlay
-        if (Menu.Instance.OverlayState() != OverlayState.None)
+        if (Menu.Instance.OverlayState() != StructureOverlayLayer.None)
         {
             foreach (var keyValuePair in previewMaterials)
             {

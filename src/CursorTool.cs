@@ -1,7 +1,7 @@
 public enum CursorTool
 {
 	/// <summary>
-	/// None is zero. Pause, the last member, is 25.
+	/// None is zero and Pause is 25; Hoe (26) and RailWorker (27) follow it.
 	/// </summary>
 	None,
 	Select,
@@ -28,5 +28,7 @@ public enum CursorTool
 	SmoothDown,
 	PaintAffinity,
 	PlaceGroup,
-	Pause
+	Pause,
+	Hoe,
+	RailWorker
 }

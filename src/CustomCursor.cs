@@ -737,7 +737,7 @@ public class CustomCursor : MonoBehaviour
 	{
 		GameManager gm = GameManager.Instance;
 
-		if (gm.gameState == GameState.LaunchMenus || gm.gameState == GameState.Null || gm.gameState == GameState.MapEditor)
+		if (gm.gameState == GameState.LaunchMenus || gm.gameState == GameState.None || gm.gameState == GameState.MapEditor)
 		{
 			return;
 		}
@@ -1328,9 +1328,9 @@ public class CustomCursor : MonoBehaviour
 
 					condition.origin = nodeStart.position;
 
-					NavResultType result = NavManager.Instance.NavPathWithCondition(nodeStart, condition, overrideAgent, cursorPreview.previewNodes);
+					PathErrorType result = NavManager.Instance.NavPathWithCondition(nodeStart, condition, overrideAgent, cursorPreview.previewNodes);
 
-					if (result == NavResultType.Success)
+					if (result == PathErrorType.None)
 					{
 						foreach (NavData nodeData in cursorPreview.previewNodes)
 						{
@@ -2877,7 +2877,7 @@ public class CustomCursor : MonoBehaviour
 						
 						// A path needs more than one node to hold a harvest target distinct from
 						// the origin. A one-node path keeps the original node.
-						if (NavManager.Instance.NavPathWithCondition(overrideOriginNode, condition, null, tempResourceNavList) == NavResultType.Success && tempResourceNavList.Count > 1)
+						if (NavManager.Instance.NavPathWithCondition(overrideOriginNode, condition, null, tempResourceNavList) == PathErrorType.None && tempResourceNavList.Count > 1)
 						{
 							NavData newTarget = NavManager.TargetResourceNodeInPath(tempResourceNavList, targetItemType);
 							if (newTarget != null)
@@ -3295,7 +3295,7 @@ public class CustomCursor : MonoBehaviour
 			NavData node = target.TargetNode();
 			if (node != null)
 			{
-				if (node.HasModifier(NavModifier.Water))
+				if (node.HasModifier((int)NavModifier.Water))
 				{
 					if (instance.actualStartTarget.behaviorTarget != null && !instance.actualStartTarget.behaviorTarget.isAdjacentTransferAllowed)
 					{
@@ -4054,7 +4054,7 @@ public class CustomCursor : MonoBehaviour
 
 	public void TrySetCursor(EntityId entityId)
 	{
-		if (entityId.type != EntityIdType.None)
+		if (entityId.type != EntityType.None)
 		{
 			BuildObjectAvailability availability = UnlockManager.GetAvailability(entityId);
 
@@ -4079,7 +4079,7 @@ public class CustomCursor : MonoBehaviour
 
 	public void ToggleBackToBuildType()
 	{
-		if (toggleBuildType.type != EntityIdType.None)
+		if (toggleBuildType.type != EntityType.None)
 		{
 			AssignPrimaryActionFromObject(toggleBuildType);
 		} else
@@ -4258,7 +4258,7 @@ public class CustomCursor : MonoBehaviour
 		// Actions whose value is None never match, even when entity is also None.
 		EntityId id = _primaryAction.Value();
 			
-		if (id.type == EntityIdType.None)
+		if (id.type == EntityType.None)
 		{
 			return false;
 		}

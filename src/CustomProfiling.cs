@@ -1,7 +1,5 @@
 using Unity.Profiling;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.Profiling;
 
 /// <summary>
 /// Shared ProfilerMarker instances for timing simulation steps. Each is created once, when the

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
-using UnityEngine.Assertions;
 using FullSerializer;
-using UnityEngine.Serialization;
 
 public class HotkeyData
 {

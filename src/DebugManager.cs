@@ -287,7 +287,7 @@ public class DebugManager : MonoBehaviour
     {
         foreach(ScriptableStructureDef def in defs)
         {
-            ScriptableStructureCategories category = def.category;
+            StructureCategory category = def.category;
         }
 
         // Warns for each structure type that has no default def, except permanently disabled

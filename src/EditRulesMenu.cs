@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Rule;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -807,7 +806,7 @@ public class EditRulesMenu : NestedGameConfigMenu
 		@override.productionTime = new PropertyItem<float>(2.0f);
 		if (selectedProperty == CreateGameProperty.RuleSetTrades)
 		{
-			@override.SetEntityRule(CreateGameProperty.ObjectPropertyCategory, (int)BuildingCategory.Tradepost);
+			@override.SetEntityRule(CreateGameProperty.ObjectPropertyCategory, (int)RecipeCategory.Trade);
 			@override.productionTime.InitializeValue(0.1f);
 		}
 		MenuPanel.gm.ruleSet.overrides[nextId] = @override;

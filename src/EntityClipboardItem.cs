@@ -166,7 +166,7 @@ public class EntityClipboardItem
 			}
 			if (IsValidPlacement())
 			{
-				previewMaterialType = ((!waterConnected) ? PreviewMaterialType.Valid : PreviewMaterialType.Aqua);
+				previewMaterialType = ((!waterConnected) ? PreviewMaterialType.Valid : PreviewMaterialType.Watered);
 			}
 			else
 			{
@@ -182,7 +182,7 @@ public class EntityClipboardItem
 			}
 			if (IsValidPlacement())
 			{
-				previewMaterialType = ((!waterConnected2) ? PreviewMaterialType.Valid : PreviewMaterialType.Aqua);
+				previewMaterialType = ((!waterConnected2) ? PreviewMaterialType.Valid : PreviewMaterialType.Watered);
 			}
 			else
 			{

@@ -436,6 +436,12 @@ public enum ItemType
     UtilityLinkedHouseHappiness = 30059,
     UtilityPipedSteam = 30060,
     UtilityPipedWater = 30061,
+    ElectricDrive = 30062,
+    SteamDrive = 30063,
+    ManaDrive = 30064,
+    BioenergyDrive = 30065,
+    CatalyticDrive = 30066,
+    OmniDrive = 30067,
     KnowledgeCommon = 40000,
     KnowledgeFarming = 40001,
     KnowledgePasture = 40002,
@@ -616,14 +622,6 @@ public enum LoadResultStatus
     NoSaveFileFound = 1,
     Error = 2,
 }
-public enum LoadState
-{
-    None = 0,
-    LoadingMap = 1,
-    PostProcessingMap = 2,
-    Loaded = 3,
-    Clearing = 4,
-}
 public enum LogicGateType
 {
     None = 0,
@@ -668,6 +666,7 @@ public enum LogicMessageType
     SetRepeat = 21,
     StopTimer = 22,
     Decrement = 23,
+    RelatedStructureMissing = 24,
 }
 public enum LogicOutputFunction
 {
@@ -677,6 +676,7 @@ public enum LogicOutputFunction
     OnAgentLeft = 3,
     OnTimerStateChanged = 4,
     OnTimerCompleted = 5,
+    Direct = 6,
 }
 public enum ManaAttachResult
 {
@@ -692,6 +692,7 @@ public enum MapGenSettingsPreset
     Creative = 3,
     Islands = 4,
     Flat = 5,
+    Hills = 6,
 }
 public enum MapSizeType
 {
@@ -813,6 +814,7 @@ public enum MoveState
     PendingFinalize = 9,
     PendingPath = 10,
     WaitingForBuilding = 11,
+    Parked = 12,
 }
 public enum MusicPlayerState
 {
@@ -888,6 +890,7 @@ public enum NavPathType
     Roof = 18,
     Building = 19,
     StairSteps = 20,
+    FullBlock = 21,
 }
 public enum NodeEvent
 {

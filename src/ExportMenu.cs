@@ -1,9 +1,7 @@
 using System;
 using System.IO;
-using Facepunch.Steamworks;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
@@ -365,7 +363,7 @@ public class ExportMenu : MenuPanel
                     var fileType = Platform.Instance.GetExternalFileType(option);
                     // The mode is changed only when the platform knows the item's type. Otherwise
                     // the type the user picked stays.
-                    if (fileType != FileType.NotSet)
+                    if (fileType != FileType.None)
                     {
                         displayedMode = fileType;
                         RefreshFileType();

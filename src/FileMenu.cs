@@ -122,7 +122,7 @@ public class FileMenu : MenuListPanel
 	public void ShowSave(string defaultName, FileType fileType, Menu.OnSelected backFunction, object obj = null)
 	{
 		this.isCreatingNewGame = false;
-		if (fileType == FileType.Unset)
+		if (fileType == FileType.None)
 		{
 			Debug.LogWarning("Did not specify file type before showing save menu!");
 			fileType = FileType.SaveFile;

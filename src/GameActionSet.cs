@@ -213,9 +213,9 @@ public class GameActionSet : PlayerActionSet
 
 	private List<Key> tempKeyList;
 
-	public GameActionSet(bool isController)
+	public GameActionSet(bool useControllerBindings = false)
 	{
-		this.isController = isController;
+		this.isController = useControllerBindings;
 		tempKeyList = new List<Key>();
 		PrimaryAction = CreateGameAction("PlayerActionPrimary");
 		SecondaryAction = CreateGameAction("PlayerActionSecondary");

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System;
 using System.Text;
 using System.Linq;
-using UnityEngine.SceneManagement;
 using UnityEngine.Rendering;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
@@ -2818,7 +2817,7 @@ public class GameManager : MonoBehaviour
 
     public void OnLoadResultMiscFile(LoadResult result)
     {
-        if (result.status == LoadResultStatus.Good)
+        if (result.status == LoadResultStatus.OK)
         {
             if (result.fileType == FileType.RuleSet)
             {
@@ -2837,7 +2836,7 @@ public class GameManager : MonoBehaviour
 
     public void OnLoadResultSaveFile(LoadResult result)
     {
-        if (result.status == LoadResultStatus.Good)
+        if (result.status == LoadResultStatus.OK)
         {
             if (!isRestoredFromAutosave)
             {

@@ -6,11 +6,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 
-using UnityEngine.SceneManagement;
 using System.Linq;
 using UnityEngine.EventSystems;
 using static GameUtility;
-using CustomLogistics;
 using FullSerializer;
 
 [Serializable]
@@ -558,7 +556,7 @@ public class GameSaveFileJson : GameSaveFile
             var container = TerrainManager.Instance.Create(coord, !isPurchased); // !! need to match order of terrainDictionary with terrainBlocksGameObjects, by Coord
             TerrainManager.Instance.chunkDataCache[coord] = data;
             data.RestoreTerrain();
-            container.AssignState(isPurchased ? TerrainDisplayType.DirtWithGrass : TerrainDisplayType.TemporaryPreview);
+            container.AssignState(isPurchased ? TerrainDisplayType.Full : TerrainDisplayType.TemporaryPreview);
             data.LoadDetail();
         }
 

@@ -39,7 +39,7 @@ public class IconModifier : MonoBehaviour
 	public void SetFilterPackage( FilterPackageSetting s )
 	{
 		// Unset Package
-		if( s == FilterPackageSetting.Off )
+		if( s == FilterPackageSetting.None )
 		{
 			if( null != filterPackageImage )
 			{
@@ -61,8 +61,8 @@ public class IconModifier : MonoBehaviour
 
 	public void SetFilterLogic( FilterLogicSetting s )
 	{
-		// Include counts as no modifier, so it hides the overlay just like Off.
-		if( s == FilterLogicSetting.Include || s == FilterLogicSetting.Off )
+		// Include counts as no modifier, so it hides the overlay just like None.
+		if( s == FilterLogicSetting.Include || s == FilterLogicSetting.None )
 		{
 			if( null != filterLogicImage )
 			{

@@ -195,7 +195,7 @@ public class InventoryGridItem : GridItem
         }
 		
 		// Empty slot with a designated item and packaging enabled.
-		if ( s.filledItemType == ItemType.None && s.designatedItemType != ItemType.None && s.slotPackageSetting != FilterPackageSetting.Off )
+		if ( s.filledItemType == ItemType.None && s.designatedItemType != ItemType.None && s.slotPackageSetting != FilterPackageSetting.None )
 		{
 			// For packaging slots, we don't need to show the package, since the package type will be the same as the input for that slot.
 			loadedItem = s.designatedItemType;

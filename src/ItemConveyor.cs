@@ -1772,7 +1772,7 @@ public class ItemConveyor : BehaviorTarget
 		var toPlaceDerivedData = new AttachData(this);
 		AttachTool.DerivePlacementDataFromParent(parent, parentData, toPlaceDerivedData);
 
-		if(BlockValidator.CalcValidityWorker(toPlaceDerivedData) == BlockValidationResult.Valid)
+		if(BlockValidator.CalcValidityWorker(toPlaceDerivedData) == InvalidReason.None)
         {
 			if(childMover == null)
             {

@@ -322,7 +322,7 @@ public class ItemSlotList
       {
          // The new slot is sellable when the inventory accepts only sellables, and its capacity is
          // the inventory's expandable slot capacity.
-         ItemSlot expansion = new ItemSlot(parentInventory.acceptsOnlySellable ? SlotType.Sellable : SlotType.GeneralStorage,
+         ItemSlot expansion = new ItemSlot(parentInventory.acceptsOnlySellable ? SlotType.Sellable : SlotType.Storage,
                                            ItemType.None,
                                            parentInventory.expandableSlotCapacity);
          parentInventory.AddSlot(expansion);

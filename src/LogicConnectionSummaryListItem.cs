@@ -1,4 +1,3 @@
-using DataRepresentations;
 using TMPro;
 using UnityEngine.UI;
 

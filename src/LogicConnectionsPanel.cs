@@ -1,4 +1,3 @@
-using DataRepresentations;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using StateMachineHelper;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

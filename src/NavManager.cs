@@ -414,7 +414,7 @@ public class NavManager : MonoBehaviour
     {
         return t switch {
             NavPathType.None or NavPathType.TerrainGrass => false,
-            NavPathType.PipeGrass or NavPathType.PipeDirt or NavPathType.PipeStone or NavPathType.Omni => true,
+            NavPathType.ManaPipe or NavPathType.WaterPower or NavPathType.SteamPipe or NavPathType.Omni => true,
             _ => false,
         };
     }

@@ -5,7 +5,6 @@ using System.Text;
 using Galaxy.Api;
 using Helpers;
 using UnityEngine;
-using FileType = FileMetadata.FileType;
 
 /// <summary>
 /// Galaxy-backed Platform. Only one instance is kept, through the static PlatformGOGInstance, and
@@ -439,7 +438,7 @@ public class PlatformGOG : Platform
 	{
 		// Cloud-linked files are removed through the storage component and the link is cleared.
 		// Everything else goes to the base behaviour.
-		if (fileMetadata.fileSource == FileMetadata.FileSource.PlatformStorage && fileMetadata.linkedRemoteFile != null)
+		if (fileMetadata.fileSource == FileSource.PlatformStorage && fileMetadata.linkedRemoteFile != null)
 		{
 			// Try from linked remote.
 			storage.RemoveFileFromLocalStorage(fileMetadata.linkedRemoteFile);
@@ -451,7 +450,7 @@ public class PlatformGOG : Platform
 		}
 	}
 
-	public override Platform.LoadResultStatus TryLoadSaveFileFromPlatformStorage(FileMetadata file, FileManager.LoadFlags loadFlags)
+	public override LoadResultStatus TryLoadSaveFileFromPlatformStorage(FileMetadata file, LoadFlags loadFlags)
 	{
 		if (GalaxyFileExists(file.localFilePath))
 		{
@@ -482,9 +481,9 @@ public class PlatformGOG : Platform
 		return null;
 	}
 	
-	public override FileMetadata.FileSource GetFileSource()
+	public override FileSource GetFileSource()
 	{
-		return FileMetadata.FileSource.PlatformStorage;
+		return FileSource.PlatformStorage;
 	}
 	
 	public bool GalaxyFileExists(string fileName)
@@ -518,7 +517,7 @@ public class PlatformGOG : Platform
 				
 				if(validForListing)
 				{
-					var fileMeta = new FileMetadata(fileName, FileMetadata.FileSource.PlatformStorage, fileType);
+					var fileMeta = new FileMetadata(fileName, FileSource.PlatformStorage, fileType);
 					fileMeta.linkedRemoteFile = fileName;
 
 					// Get date.

@@ -10,4 +10,5 @@ public enum ProductionState {
 	OutputFull,
 	OuputTempBlocked,
 	SatisfactionFull,
+	NotEnoughTime,
 }

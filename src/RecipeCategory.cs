@@ -10,4 +10,5 @@ public enum RecipeCategory {
 	ProductionBooster,
 	ProductionUpgrade,
 	InventoryIncrease,
+	User,
 }

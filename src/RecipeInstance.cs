@@ -223,7 +223,7 @@ public class RecipeInstance : ScriptableObject
             //modify by research or other multipliers
             if (category == RecipeCategory.Research)
                 baselineProductionRate *= Crafting.researchSpeedMultiplier;
-            else if (category == RecipeCategory.Default)
+            else if (category == RecipeCategory.DefaultItem)
                 baselineProductionRate *= Crafting.globalProductionMultiplier;
 
         }

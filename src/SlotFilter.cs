@@ -16,5 +16,8 @@ public enum SlotFilter {
 	Reconfigurable = StorageOnly | InputOnly | OutputOnly,
 	WorkerDeposit = StorageOnly | InputOnly | FuelOnly | BoosterOnly,
 	AcceptsInput = StorageOnly | InputOnly,
-	ProducesOutput = StorageOnly | OutputOnly
+	ProducesOutput = StorageOnly | OutputOnly,
+	// Request flags, kept above the bits of the slot types.
+	Supply = 1 << 13,
+	ConversionDestination = 1 << 14
 }

@@ -11,4 +11,5 @@ public enum SlotType {
 	Inactive,
 	Fuel,
 	Booster,
+	Sellable,
 }

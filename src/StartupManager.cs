@@ -4,11 +4,6 @@ using System.Globalization;
 using System.IO;
 
 /// <summary>
-/// Defines the phases of startup that the StartupManager works it's way through
-/// </summary>
-public enum StartupPhase { LoadManagers, LoadPlatform, LoadCamera, LoadBiomes, LoadPreferencesAndLanguage, Complete}
-
-/// <summary>
 /// This is the first script that runs
 /// It is responsible for loading the Platform, the Camera, the highest level managers and the language. 
 /// </summary>

@@ -1,9 +1,12 @@
+/// <summary>
+/// Defines the phases of startup that the StartupManager works it's way through
+/// </summary>
 public enum StartupPhase {
 	None,
 	LoadManagers,
 	LoadPlatform,
 	LoadCamera,
-	LoadPreferencesAndLanguage,
 	LoadBiomes,
+	LoadPreferencesAndLanguage,
 	Complete
 }

@@ -2,4 +2,5 @@ public enum StructureCategory {
 	None,
 	Path,
 	Overlay,
+	Pipe,
 }

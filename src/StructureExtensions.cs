@@ -82,8 +82,8 @@ internal static class StructureExtensions
 	public static bool IsPillar(this StructureType type)
 	{
 		var def = Crafting.GetCachedStructureDef(type).baseScriptableDef;
-		return def.navTypeForCenter == NavType.Impassible
-			&& def.navTypeForTop == NavType.Impassible
+		return def.navTypeForCenter == NavPathType.Unwalkable
+			&& def.navTypeForTop == NavPathType.Unwalkable
 			&& def.category == StructureCategory.None;
 	}
 

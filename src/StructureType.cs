@@ -225,5 +225,7 @@ public enum StructureType {
 	ConveyorBeltWooden,
 	RailUnloader,
 
-	LogicFunctionInverter
+	LogicFunctionInverter,
+	FlowerOfLifePlaner,
+	FlowerOfLifeInvocator
 }

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using NodeCanvas.Framework;
 
-using ParadoxNotion.Design;
 
-using NodeCanvas.Tasks;
-using NodeCanvas.Tasks.Conditions;
-using NodeCanvas.Tasks.Actions;
 
 /// <summary>
 /// Command behavior that sends an agent to supply a target; the target is kept as a private copy so

@@ -5,5 +5,6 @@ public enum TerrainDisplayType
 	PreviewBlank,
 	PreviewWithDummyResources,
 	Full,
-	BiomeEditor
+	BiomeEditor,
+	TemporaryPreview
 }

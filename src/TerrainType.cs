@@ -5,5 +5,6 @@ public enum TerrainType
 	DarkGrass,
 	Rock,
 	BeachSand,
-	Water
+	Water,
+	None
 }

@@ -564,7 +564,7 @@ public class TextDisplay
 
 	public static string LabelForFilterLogicSetting(FilterLogicSetting setting)
 	{
-		if (setting == FilterLogicSetting.Ignore)
+		if (setting == FilterLogicSetting.None)
 		{
 			return TextDisplay.Text("None");
 		}
@@ -1490,7 +1490,7 @@ public class TextDisplay
 			return TextDisplay.Text("StructureStoneParapet");
 		}
 		ScriptableStructureDef structureDefDefault = Data.GetStructureDefDefault(t);
-		if (structureDefDefault.supportStructureMaterial != SupportStructureMaterial.Invalid || structureDefDefault.supportStructureModel != SupportStructureModel.Invalid)
+		if (structureDefDefault.supportStructureMaterial != SupportStructureMaterial.None || structureDefDefault.supportStructureModel != SupportStructureModel.None)
 		{
 			// English and invariant place the material before the model, for example "<Stone>
 			// <Pillar>". Other languages use "model [material]", so word order does not depend on
@@ -1695,7 +1695,7 @@ public class TextDisplay
 
 	public static string LabelForConnectorOverflow(ConnectorOverflowBehavior overflow)
 	{
-		if (overflow == ConnectorOverflowBehavior.Default)
+		if (overflow == ConnectorOverflowBehavior.None)
 		{
 			return TextDisplay.Text("Default");
 		}
@@ -2645,7 +2645,7 @@ public class TextDisplay
 		}
 		else
 		{
-			if (recipe.category == RecipeCategory.Manufactured || recipe.category == RecipeCategory.Upgrade || recipe.category == RecipeCategory.ProductionBooster || recipe.category == RecipeCategory.ProductionUpgrade || recipe.category == RecipeCategory.InventoryIncrease || recipe.category == RecipeCategory.Trigger || recipe.category == RecipeCategory.Agent || recipe.category == RecipeCategory.Utility)
+			if (recipe.category == RecipeCategory.DefaultItem || recipe.category == RecipeCategory.Upgrade || recipe.category == RecipeCategory.ProductionBooster || recipe.category == RecipeCategory.ProductionUpgrade || recipe.category == RecipeCategory.InventoryIncrease || recipe.category == RecipeCategory.Trigger || recipe.category == RecipeCategory.Agent || recipe.category == RecipeCategory.Utility)
 			{
 				return recipe.GenericLabel();
 			}

@@ -2363,7 +2363,7 @@ public class TileHighlightManager : MonoBehaviour
 
         // A drag in progress while creating a structure shows only the drag line. Logic links and
         // worker previews are skipped for that frame.
-        if (cursor.primaryAction is CursorActionCreateStructure csa && csa.primaryDragDirection != GridDirection2.None)
+        if (cursor.primaryAction is CursorActionCreateStructure csa && csa.primaryDragDirection != StructureDragDirection.None)
         {
             ShowStructureDragLine(csa);
             return;

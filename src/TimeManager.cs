@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Galaxy.Api;
 using Random = UnityEngine.Random;
 
 /// <summary>

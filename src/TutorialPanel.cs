@@ -70,7 +70,7 @@ public class TutorialPanel : MenuPanel {
 	public override void Show(){
 		base.Show();
 		Menu.Instance.milestonePanel.RebuildTutorialConditions();
-		BuildActionPanel.SetStale(BuildPanelType.ActionsMilestones);
+		BuildActionPanel.SetStale(BuildActionPanel.staleFlagTutorial);
 	}
 
 	public override void Hide(){
@@ -83,7 +83,7 @@ public class TutorialPanel : MenuPanel {
 
 		base.Hide();
 		Menu.Instance.milestonePanel.RebuildTutorialConditions();
-		BuildActionPanel.SetStale(BuildPanelType.ActionsMilestones);
+		BuildActionPanel.SetStale(BuildActionPanel.staleFlagTutorial);
 	}
 
 	public void RebuildVictoryConditions(){
@@ -200,13 +200,13 @@ public class TutorialPanel : MenuPanel {
 		Show();
 
 		//CASE 1: Not displayed, need the animate in fresh
-		if(currentState == TutorialState.Uninitialized){
+		if(currentState == TutorialState.None){
 			AnimateIn(nextState);
 			return;
 		}
 
 		//CASE 2: Transition to a final state (no longer needed) - animate a fade / scale down
-		if(nextState == TutorialState.Uninitialized){
+		if(nextState == TutorialState.None){
 			Hide();
 			return;
 		}

@@ -1,4 +1,3 @@
-using Steamworks.Ugc;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Transactions;

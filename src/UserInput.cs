@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using InControl;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using TMPro;
 
 public class UserInput : MonoBehaviour
@@ -518,7 +517,7 @@ public class UserInput : MonoBehaviour
             // early out when the secondary action can be performed.
             if (gameActionSet.SecondaryAction.WasPressed &&
                 cursor.secondaryAction != null &&
-                cursor.secondaryAction.invalidReason == CursorInvalidReason.Valid)
+                cursor.secondaryAction.invalidReason == InvalidReason.None)
             {
                 return true;
             }

@@ -16,5 +16,6 @@ public enum UserLanguage
 	TraditionalChinese,
 	Japanese,
 	Czech,
-	Ukrainian
+	Ukrainian,
+	InvariantCulture
 }

@@ -54,7 +54,7 @@ public class VictoryConditionsPanel : MenuListPanel
     public override void Show()
     {
         // The first Show with no tab chosen opens on the victory conditions tab.
-        if(displayMode == VictoryConditionsMode.Default)
+        if(displayMode == VictoryConditionsMode.None)
             displayMode = VictoryConditionsMode.VictoryConditions;
 
         victoryConditionsButton.SetSelectionState(displayMode == VictoryConditionsMode.VictoryConditions);

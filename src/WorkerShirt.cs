@@ -7,5 +7,6 @@ public enum WorkerShirt
 	Green,
 	Blue,
 	Purple,
-	Pink
+	Pink,
+	Gray
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using TMPro;
 using UnityEngine.EventSystems;
-using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using TMPro;
-using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Wireframe;
 using PropertyData = System.Collections.Generic.Dictionary<ulong, int>;
 using static UnityEngine.EventSystems.EventTrigger;
 

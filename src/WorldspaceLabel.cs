@@ -1,10 +1,8 @@
 using TMPro;
-using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Wireframe;
 
 /// <summary>
 /// Text label above a structure that exposes a label property. This override skips the scaling,

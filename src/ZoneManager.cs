@@ -453,7 +453,7 @@ public class ZoneManager
             // Rejected coordinates are not expanded, so the flood never crosses water, cliffs,
             // affinity land or incompatible terrain.
             if (next.IsUnderwaterOrCliff() ||
-                TerrainManager.AffinityForGlobalCoord(next.x, next.z) != TerrainType.None ||
+                TerrainManager.AffinityForGlobalCoord(next.x, next.z) != ItemType.None ||
                 !Item.TerrainCompatibility(TerrainManager.DerivedResourceTerrainForLocalCoord(next.x, next.z), itemInfo))
             {
                 continue;

@@ -1,0 +1,154 @@
+// The start: does in code what the game's first scene does in Unity, and nothing else. It makes the
+// camera object and the startup object (StartupManager) with the prefabs that StartupManager's fields
+// name, each a prefab GameObject that carries its manager component, fills every asset or child
+// reference that the scene would have set and that is still empty with a blank placeholder, and runs
+// the player loop. Usage: Host [frames]  (default 600 frames, or until the game quits).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program
+{
+    // StartupManager's prefab fields and the manager component each prefab carries.
+    static readonly Dictionary<string, string> PrefabComponents = new Dictionary<string, string>
+    {
+        { "menuPrefab", "Menu" },
+        { "timeManagerPrefab", "TimeManager" },
+        { "prefabManagerPrefab", "PrefabManager" },
+        { "iconManagerPrefab", "IconManager" },
+        { "materialManagerPrefab", "MaterialManager" },
+        { "terrainManagerPrefab", "TerrainManager" },
+        { "soundManagerPrefab", "SoundManager" },
+        { "tileHighlightManagerPrefab", "TileHighlightManager" },
+        { "platformSteamPrefab", "PlatformSteam" },
+        { "platformGOGPrefab", "PlatformGOG" },
+        { "platformStandalonePrefab", "PlatformStandalone" },
+        { "musicPlayerPrefab", "MusicPlayer" },
+        { "environmentalAudioPrefab", "EnvironmentalAudioPlayer" },
+        { "localizationManagerPrefab", "LocalizationManager" },
+    };
+
+    const int PlaceholderDepth = 4;
+
+    public static int Main(string[] args)
+    {
+        int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
+        LoadScene();
+        for (int i = 0; i < frames && !PlayerLoopRunner.quitRequested; i++)
+        {
+            PlayerLoopRunner.RunFrame();
+        }
+        return 0;
+    }
+
+    /// <summary>
+    /// Builds the first scene: the main camera, then the startup object with its prefabs. Each object
+    /// is made inactive and switched on last, so its components wake up with their fields set.
+    /// </summary>
+    public static GameObject LoadScene()
+    {
+        Assembly game = Assembly.Load("Game");
+        GameObject cameraObject = new GameObject("Main Camera");
+        cameraObject.SetActive(false);
+        cameraObject.tag = "MainCamera";
+        Camera camera = cameraObject.AddComponent<Camera>();
+        AddByName(cameraObject, game, "CameraManager");
+        FillPlaceholders(cameraObject, game, 0);
+        cameraObject.SetActive(true);
+
+        GameObject startup = new GameObject("Startup");
+        startup.SetActive(false);
+        Component startupManager = AddByName(startup, game, "StartupManager");
+        foreach (KeyValuePair<string, string> pair in PrefabComponents)
+        {
+            FieldInfo field = startupManager.GetType().GetField(pair.Key);
+            GameObject prefab = PlayerLoopRunner.NewPrefab(pair.Key.Replace("Prefab", ""));
+            AddByName(prefab, game, pair.Value);
+            FillPlaceholders(prefab, game, 0);
+            field.SetValue(startupManager, prefab);
+        }
+        startupManager.GetType().GetField("mainCamera").SetValue(startupManager, camera);
+        startup.SetActive(true);
+        return startup;
+    }
+
+    static Component AddByName(GameObject target, Assembly game, string typeName)
+    {
+        Type type = game.GetType(typeName);
+        if (type == null)
+        {
+            Debug.LogWarning("Scene: no class " + typeName + " in the build; " + target.name + " goes without it");
+            return null;
+        }
+        return target.AddComponent(type);
+    }
+
+    /// <summary>
+    /// Gives every empty serialized reference of the object's components what the scene would have
+    /// set: a child object carrying the component, a blank asset, or an empty list.
+    /// </summary>
+    static void FillPlaceholders(GameObject target, Assembly game, int depth)
+    {
+        foreach (Component component in target.GetComponents<Component>())
+        {
+            if (component == null || component.GetType().Assembly != game)
+            {
+                continue;
+            }
+            for (Type type = component.GetType(); type != null && type.Assembly == game; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
+                    if (!serialized || field.IsNotSerialized || field.IsInitOnly || field.GetValue(component) != null)
+                    {
+                        continue;
+                    }
+                    object value = Placeholder(field.FieldType, field.Name, target, game, depth);
+                    if (value != null)
+                    {
+                        field.SetValue(component, value);
+                    }
+                }
+            }
+        }
+    }
+
+    static object Placeholder(Type type, string name, GameObject owner, Assembly game, int depth)
+    {
+        if (type.IsArray)
+        {
+            return Array.CreateInstance(type.GetElementType(), 0);
+        }
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            return Activator.CreateInstance(type);
+        }
+        if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || depth >= PlaceholderDepth)
+        {
+            return null;
+        }
+        if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(owner.transform, false);
+            if (type == typeof(GameObject))
+            {
+                return child;
+            }
+            Component added = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
+            FillPlaceholders(child, game, depth + 1);
+            return added;
+        }
+        ConstructorInfo blank = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+        if (blank == null)
+        {
+            return null;
+        }
+        UnityEngine.Object asset = (UnityEngine.Object)blank.Invoke(null);
+        asset.name = name;
+        return asset;
+    }
+}

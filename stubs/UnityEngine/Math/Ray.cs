@@ -1,0 +1,11 @@
+// Stand-in for Unity's UnityEngine.Ray (not the engine): an origin and a unit direction.
+namespace UnityEngine;
+
+public struct Ray
+{
+    public Vector3 origin, direction;
+
+    public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+
+    public Vector3 GetPoint(float distance) => origin + direction * distance;
+}

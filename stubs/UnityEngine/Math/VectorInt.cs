@@ -1,0 +1,46 @@
+// Stand-in for Unity's UnityEngine.Vector2Int and Vector3Int (not the engine): integer grid vectors.
+using System;
+
+namespace UnityEngine;
+
+public struct Vector2Int : IEquatable<Vector2Int>
+{
+    public int x, y;
+
+    public Vector2Int(int x, int y) { this.x = x; this.y = y; }
+
+    public static Vector2Int zero => new(0, 0);
+    public static Vector2Int one => new(1, 1);
+
+    public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new(a.x + b.x, a.y + b.y);
+    public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new(a.x - b.x, a.y - b.y);
+    public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
+    public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
+    public static implicit operator Vector2(Vector2Int v) => new(v.x, v.y);
+
+    public bool Equals(Vector2Int o) => this == o;
+    public override bool Equals(object o) => o is Vector2Int v && this == v;
+    public override int GetHashCode() => HashCode.Combine(x, y);
+    public override string ToString() => $"({x}, {y})";
+}
+
+public struct Vector3Int : IEquatable<Vector3Int>
+{
+    public int x, y, z;
+
+    public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
+
+    public static Vector3Int zero => new(0, 0, 0);
+    public static Vector3Int one => new(1, 1, 1);
+
+    public static Vector3Int operator +(Vector3Int a, Vector3Int b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
+    public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;
+    public static bool operator !=(Vector3Int a, Vector3Int b) => !(a == b);
+    public static implicit operator Vector3(Vector3Int v) => new(v.x, v.y, v.z);
+
+    public bool Equals(Vector3Int o) => this == o;
+    public override bool Equals(object o) => o is Vector3Int v && this == v;
+    public override int GetHashCode() => HashCode.Combine(x, y, z);
+    public override string ToString() => $"({x}, {y}, {z})";
+}
