@@ -29,6 +29,11 @@ public class ItemSourceFish : ItemSource
         base.LoadFromData(data);
     }
 
+    protected override void SaveSubclassData(ItemSourceData data)
+    {
+        data.SetFloat("regen", regenerationProgress.currentValue);
+    }
+
     public override bool IsGrown()
     {
         return true;

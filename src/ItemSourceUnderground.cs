@@ -27,6 +27,14 @@ public class ItemSourceUnderground : ItemSource
         base.LoadFromData(data);
     }
 
+    protected override void SaveSubclassData(ItemSourceData data)
+    {
+        if (pickaxeSlot != null)
+        {
+            data.SetBool("px", pickaxeState);
+        }
+    }
+
     public override void ConfigureForPosition()
     {
         // A one-item input slot; its count doubles as the pickaxe flag read by pickaxeState.

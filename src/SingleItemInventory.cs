@@ -309,6 +309,24 @@ public class SingleItemInventory : Inventory
         CalcDynamicValues();
     }
 
+    /// <summary>
+    /// A pooled mover keeps its slot, which is emptied and set up again.
+    /// </summary>
+    public override void CreateOrUpdateSingleAgentSlot(ItemType designatedType, int capacity)
+    {
+        if (singleItemSlot == null)
+        {
+            AddSlot(new ItemSlot(SlotType.WorkerTransport, designatedType, capacity));
+        }
+        else
+        {
+            singleItemSlot.SetAsEmpty();
+            singleItemSlot.Init(SlotType.WorkerTransport, designatedType, capacity);
+        }
+
+        CalcDynamicValues();
+    }
+
     public override void AddSlot(ItemSlot slot)
     {
         // The slot is taken as given, not copied, and replaces any slot already held; the cached
@@ -476,6 +494,11 @@ public class SingleItemInventory : Inventory
         }
 
         return totalItemCount > 0 && Item.MatchesFilterCache(singleItemType, filter);
+    }
+
+    public override bool HasTransferCapacity(ItemFilterCache testCache, SlotFilter slotFilter)
+    {
+        return singleItemSlot != null && singleItemSlot.HasTransferCapacity(testCache, slotFilter);
     }
 
     public override bool IsCompatibleType(ItemType type)

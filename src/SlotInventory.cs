@@ -723,6 +723,19 @@ public class SlotInventory : Inventory
         return false;
     }
 
+    public override bool HasTransferCapacity(ItemFilterCache testCache, SlotFilter slotFilter)
+    {
+        foreach (var itemSlot in itemSlotList.itemSlots)
+        {
+            if (itemSlot.HasTransferCapacity(testCache, slotFilter))
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
     public override bool IsCompatibleType(ItemType type)
     {
         foreach (var itemSlot in itemSlotList.itemSlots)
