@@ -35,7 +35,10 @@ public static class Program
     public static int Main(string[] args)
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
-        LoadScene();
+        if (LoadScene() == null)
+        {
+            return 1;
+        }
         for (int i = 0; i < frames && !PlayerLoopRunner.quitRequested; i++)
         {
             PlayerLoopRunner.RunFrame();
@@ -45,7 +48,8 @@ public static class Program
 
     /// <summary>
     /// Builds the first scene: the main camera, then the startup object with its prefabs. Each object
-    /// is made inactive and switched on last, so its components wake up with their fields set.
+    /// is made inactive and switched on last, so its components wake up with their fields set. Null
+    /// when the build has no StartupManager.
     /// </summary>
     public static GameObject LoadScene()
     {
@@ -61,6 +65,10 @@ public static class Program
         GameObject startup = new GameObject("Startup");
         startup.SetActive(false);
         Component startupManager = AddByName(startup, game, "StartupManager");
+        if (startupManager == null)
+        {
+            return null;
+        }
         foreach (KeyValuePair<string, string> pair in PrefabComponents)
         {
             FieldInfo field = startupManager.GetType().GetField(pair.Key);
@@ -102,7 +110,7 @@ public static class Program
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
-                    if (!serialized || field.IsNotSerialized || field.IsInitOnly || field.GetValue(component) != null)
+                    if (!serialized || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || field.GetValue(component) != null)
                     {
                         continue;
                     }
@@ -141,6 +149,24 @@ public static class Program
             Component added = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
             FillPlaceholders(child, game, depth + 1);
             return added;
+        }
+        if (type == typeof(Shader))
+        {
+            return Shader.Find(name);
+        }
+        if (type == typeof(Material))
+        {
+            return new Material(Shader.Find(name)) { name = name };
+        }
+        if (type == typeof(Texture2D) || type == typeof(Texture))
+        {
+            return new Texture2D(1, 1) { name = name };
+        }
+        if (type == typeof(Sprite))
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            sprite.name = name;
+            return sprite;
         }
         ConstructorInfo blank = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
         if (blank == null)
