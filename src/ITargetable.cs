@@ -1,5 +1,5 @@
 /// <summary>
-/// An entity that TargetManager hands an id, so saves and queued tasks can refer to it by number.
+/// An entity that TargetManager hands an id, so saves can refer to it by number.
 /// </summary>
 public interface ITargetable
 {

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// What every inventory offers. SlotInventory keeps any number of type-constrained slots;
-/// SingleItemInventory is the allocation-free one-slot case used by vehicles, movers and resources.
-/// The flags are set by the owner when it creates the inventory.
+/// SingleItemInventory is the allocation-free one-slot case used by vehicles and resources.
 /// </summary>
 public abstract class Inventory
 {
@@ -136,9 +135,8 @@ public abstract class Inventory
     }
 
     /// <summary>
-    /// Room for a recipe output. Only outputs that end up in slots need room (see
-    /// Building.OnCrafted): currencies, research, upgrades, filters, units and non-physical
-    /// utilities always fit.
+    /// Room for a recipe output. Outputs that Building.OnCrafted does not put in slots (currencies,
+    /// research, upgrades, units, non-physical utilities) always fit, and so do filters.
     /// </summary>
     public bool HasSpaceForProductionOutput(ItemType type, int count)
     {
@@ -163,7 +161,7 @@ public abstract class Inventory
     }
 
     /// <summary>
-    /// For nested inventories, disregard all capacity and uniqueness limitations.
+    /// SlotInventory adds past its limits; here the items are added as AddItem adds them.
     /// </summary>
     public virtual void AddItemNoLimits(ItemType type, int count)
     {
@@ -236,7 +234,7 @@ public abstract class Inventory
     }
 
     /// <summary>
-    /// Leaves exactly one empty carrying slot; pooled movers call this every time they are reused.
+    /// Leaves exactly one empty carrying slot of this type and capacity.
     /// </summary>
     public virtual void CreateOrUpdateSingleAgentSlot(ItemType designatedType, int capacity)
     {

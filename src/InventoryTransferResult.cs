@@ -1,10 +1,9 @@
 /// <summary>
-/// Outcome of moving items between inventories: how many operations (or linked units) took part,
-/// how many items moved, and whether the source still held items the destination would take.
+/// Outcome of moving items between inventories: how many items moved, the result code and the
+/// stillHadValidItems flag.
 /// </summary>
 public struct InventoryTransferResult
 {
-    public readonly int numOperations;
     public readonly int numTransfers;
     public readonly ItemTransferResult resultCode;
     public readonly bool stillHadValidItems;
@@ -16,7 +15,6 @@ public struct InventoryTransferResult
 
     public InventoryTransferResult(int inLinks, int numTransfers, ItemTransferResult resultCode, bool stillHadValidItems = false)
     {
-        this.numOperations = inLinks;
         this.numTransfers = numTransfers;
         this.resultCode = resultCode;
         this.stillHadValidItems = stillHadValidItems;

@@ -178,7 +178,7 @@ public static class Item
     }
 
     /// <summary>
-    /// House satisfaction categories, whose members are consumed as they are delivered.
+    /// House satisfaction categories.
     /// </summary>
     public static bool IsDynamicConsumptionFilter(ItemType t)
     {
@@ -199,7 +199,7 @@ public static class Item
     }
 
     //
-    // Packing: a package holds four of one packable item
+    // Packing: a package of an item is kept as the item's negated number
     //
     public static bool IsPackage(ItemType t)
     {
@@ -579,7 +579,7 @@ public static class Item
     }
 
     /// <summary>
-    /// The item a planting, placing or prospecting action puts down; None for the maintenance
+    /// The item a planting, placing or prospecting action is for; None for the maintenance
     /// actions.
     /// </summary>
     public static ItemType PlantedItemFromFarmingAction(FarmingAction f)
@@ -721,17 +721,13 @@ public static class Item
     }
 
     /// <summary>
-    /// The NavModifier bit a grown source puts on its node: trees block, crops slow workers.
+    /// The NavModifier bit a grown source puts on its node: Blocked where its node is unwalkable.
     /// </summary>
     public static int NavModifierForItemSource(ItemType t)
     {
         if (IsUnwalkableWhenGrown(t))
         {
             return (int)NavModifier.Blocked;
-        }
-        if (MatchesFilterCache(t, ItemType.FilterFarmOutput))
-        {
-            return (int)NavModifier.DetrimentalTerrain;
         }
         return (int)NavModifier.None;
     }
@@ -853,13 +849,14 @@ public static class Item
     }
 
     /// <summary>
-    /// A custom icon also becomes the texture the physical item is drawn with.
+    /// A custom icon also becomes the texture the physical item is drawn with, made from the
+    /// sprite as MaterialManager makes its fallback physical-item texture.
     /// </summary>
     public static void UpdateItemImageData(ItemDef def)
     {
         if (def.sprite != null)
         {
-            def.physicalItemTexture = def.sprite.texture;
+            def.physicalItemTexture = IconManager.TextureFromSprite(def.sprite);
         }
     }
 }

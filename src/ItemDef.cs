@@ -6,7 +6,6 @@ using UnityEngine;
 /// </summary>
 public class ItemDef
 {
-    public readonly ItemType type;
     public bool enabled;
     public Sprite sprite;
 
@@ -17,7 +16,6 @@ public class ItemDef
 
     public ItemDef(ItemType type)
     {
-        this.type = type;
         enabled = true;
     }
 }

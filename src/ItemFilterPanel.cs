@@ -501,7 +501,7 @@ public class ItemFilterPanel : MenuListPanel
 
 				if (!Item.MatchesFilterCache(itemType, additionalPathFilter)) continue;
 
-				if (outSlot.isFilterConversion && !GameUtility.IsFlagSet((int)slotFilter, (int)SlotFilter.ConversionDestination)) {
+				if (outSlot.isFilterConversion && !GameUtility.IsShiftedFlagSet((int)slotFilter, (int)SlotFilter.ConversionDestination)) {
 					continue;
 				}
 

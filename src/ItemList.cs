@@ -24,11 +24,6 @@ public class ItemList
     //
     public void AddItem(ItemType t, int count = 1)
     {
-        // None is never an item, so empty slots summed into a list leave no entry.
-        if (t == ItemType.None)
-        {
-            return;
-        }
         int current;
         items.TryGetValue(t, out current);
         items[t] = current + count;

@@ -310,7 +310,7 @@ public class SingleItemInventory : Inventory
     }
 
     /// <summary>
-    /// A pooled mover keeps its slot, which is emptied and set up again.
+    /// A slot already held is kept, emptied and set up again.
     /// </summary>
     public override void CreateOrUpdateSingleAgentSlot(ItemType designatedType, int capacity)
     {
