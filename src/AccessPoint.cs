@@ -50,6 +50,11 @@ public class AccessPoint
         offset = new GridPos(offsetX, 0, offsetZ);
     }
 
+    public AccessPoint(AccessPointTemplate template) {
+        this.template = template;
+        offset = new GridPos(template.offset.x, 0, template.offset.z);
+    }
+
     /// <summary>
     /// Copies only the template values. Parent building, world fields, nav link, indicator and
     /// preview are unset, so the copy needs CalcWorldPos before use.

@@ -13,8 +13,8 @@ public class AgentDebug : MonoBehaviour
 
     public void Update() {
         textMesh.text = conveyor.moveState.ToString() + "-" + conveyor.pathState.ToString() + "(" + conveyor.moveDir.ToString() + ")";
-        // Shows only the first log entry. An empty log blanks the line.
-        if (conveyor.dataLog.dataLog.Count == 0) {
+        // Shows only the first log entry. A missing or empty log blanks the line.
+        if (conveyor.dataLog == null || conveyor.dataLog.dataLog.Count == 0) {
             subMesh.text = string.Empty;
         }
         else {

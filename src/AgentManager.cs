@@ -39,8 +39,8 @@ public class AgentManager : MonoBehaviour
         railCarts = new HashSet<RailCart>();
         airships = new HashSet<Airship>();
 
-        physicalItemComponentPool = new DynamicPool<PhysicalItemRender>(PrefabManager.Instance.physicalItemMover, 5);
-        pipeItemComponentPool = new DynamicPool<PipeItemComponent>(PrefabManager.Instance.manaPipeItem, 0);
+        physicalItemComponentPool = new DynamicPool<PhysicalItemRender>(PrefabManager.Instance.physicalItemMover, 5, null);
+        pipeItemComponentPool = new DynamicPool<PipeItemComponent>(PrefabManager.Instance.manaPipeItem, 0, null);
 
         // collectionCheck is true, so releasing the same mover twice throws. Above 10000 idle
         // entries a released mover is dropped, not kept. Every Get resets state through

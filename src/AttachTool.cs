@@ -234,11 +234,11 @@ public static class AttachTool
             float progress = data.progressToNextNode;
             if (occupiedPreviousNode != null)
             {
-                specifiedPosition = NavData.PositionForProgress(occupiedNode, occupiedNode, occupiedPreviousNode, derivedMoveDir, progress);
+                specifiedPosition = NavData.PositionForProgress(occupiedNode, occupiedNode, occupiedPreviousNode, derivedMoveDir, progress, 0f);
             }
             else
             {
-                specifiedPosition = NavData.PositionForProgress(occupiedNode, null, null, derivedMoveDir, 0);
+                specifiedPosition = NavData.PositionForProgress(occupiedNode, null, null, derivedMoveDir, 0, 0f);
             }
             specifiedRotation = ItemConveyor.RotationForProgress(
                 occupiedNode, data.secondaryOccupied, data.previousNode, data.secondaryPreviousNode,

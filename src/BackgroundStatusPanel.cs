@@ -88,7 +88,7 @@ public class BackgroundStatusPanel : MenuPanel
 		}
 		stringBuilder.Clear();
 		// Positive values get a sign, e.g. "+5".
-		stringBuilder.Append(TextDisplay.LocalizedNumber(gm.happinessProvided, addPositiveSign: true));
+		stringBuilder.Append(TextDisplay.SignedInt(gm.happinessProvided));
 		happiness.icon.sprite = IconManager.Instance.happinessGeneral;
 		happiness.countText.SetText(stringBuilder);
 		yellowCoins.Refresh();

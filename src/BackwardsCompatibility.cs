@@ -735,7 +735,7 @@ public class BackwardsCompatibility
 					foreach (ItemCount input in currentlyAssignedRecipe.inputs)
 					{
 						ItemType itemType = Item.ManaPowerVersionOfCrystal(input.itemType);
-						currentlyAssignedRecipe.outputs.Add(new ItemCount(itemType));
+						currentlyAssignedRecipe.outputs.Add(new ItemCount(itemType, input.count));
 					}
 				}
 			}
@@ -795,7 +795,7 @@ public class BackwardsCompatibility
 		}
 		if (lastSavedVersion < 0.1965f)
 		{
-			b.AddInventorySlotsForBoosters();
+			b.AddInventorySlotsForBoosters(null);
 			if (b.type == BuildingType.Recharger)
 			{
 				foreach (ItemSlot itemSlot2 in b.slotInventory.itemSlotList.itemSlots)
@@ -848,7 +848,7 @@ public class BackwardsCompatibility
 		// already handled before 0.1965.
 		if (lastSavedVersion < 2.201f)
 		{
-			b.AddInventorySlotsForBoosters();
+			b.AddInventorySlotsForBoosters(null);
 		}
 	}
 

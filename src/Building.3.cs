@@ -690,7 +690,7 @@ public partial class Building : BehaviorTarget, ITargetable
                 break;
 
             case BuildingType.Extractor:
-                List<ItemType> chargedElementsList = Crafting.PhysicalItemsInRecursiveFilter(ItemType.FilterChargedElement);
+                HashSet<ItemType> chargedElementsList = Crafting.PhysicalItemsInRecursiveFilter(ItemType.FilterChargedElement);
                 foreach(ItemType elementType in chargedElementsList)
                 {
                     theInventory.AddSlot(new ItemSlot(SlotType.Storage, elementType, 20));

@@ -761,7 +761,7 @@ public partial class Building : BehaviorTarget, ITargetable
     public void OnWorldPositionChanged()
     {
         // Set the original foundation tiles back to their textures because they are no longer needed
-        List<GridPos> testOccupyingPos = Building.FoundationPositions(this.type, this.block.Position, this.facingDir);
+        HashSet<GridPos> testOccupyingPos = Building.FoundationPositions(this.type, this.block.Position, this.facingDir);
 
         foreach (GridPos testPos in testOccupyingPos)
         {
@@ -785,7 +785,7 @@ public partial class Building : BehaviorTarget, ITargetable
 
         // The position set comes from a shared source, so it is filled here and used right away.
         HashSet<GridPos> occupyingPositions = GameUtility.GetFreshGridPosSet();
-        this.GetOccupyingPositions(this.type, this.block.Position, this.facingDir, occupyingPositions);
+        GetOccupyingPositions(this.type, this.block.Position, this.facingDir, occupyingPositions);
 
         foreach (GridPos testPos in occupyingPositions)
         {
@@ -803,7 +803,7 @@ public partial class Building : BehaviorTarget, ITargetable
 
         HashSet<GridPos> occupyingPositions = GameUtility.GetFreshGridPosSet();
 
-        this.GetOccupyingPositions(this.type, this.block.Position, this.facingDir, occupyingPositions);
+        GetOccupyingPositions(this.type, this.block.Position, this.facingDir, occupyingPositions);
 
         foreach (GridPos testPos in occupyingPositions)
         {
@@ -1096,7 +1096,7 @@ public partial class Building : BehaviorTarget, ITargetable
 
         // Foundations are laid out with facing 0, so the border ignores the building's rotation.
         // Foundation tiles are forced walkable, which lets the border search reach past them.
-        List<GridPos> foundationPositions = FoundationPositions(t, origin, 0);
+        HashSet<GridPos> foundationPositions = FoundationPositions(t, origin, 0);
         foreach (GridPos foundationPosition in foundationPositions)
         {
             conditionAny.overrideIsWalkablePositions.Add(foundationPosition);

@@ -428,7 +428,7 @@ public partial class Building : BehaviorTarget, ITargetable
             modified.linkedSoloBuildings.AddChild(this);
             return;
         }
-        modified.linkedSoloBuildings.RemoveChild(this);
+        modified.linkedSoloBuildings.RemoveChild(this, true);
     }
 
     void OnPowerGearChildModified(PowerGear modifiedChild, bool nextState)
@@ -492,6 +492,7 @@ public partial class Building : BehaviorTarget, ITargetable
     {
         type = typeToLoad;
         def = Crafting.GetCachedBuildingDef(typeToLoad);
+        CreateProgressValuesForType();
         def.ConfigureBuilding(this);
         areInventorySlotsFixed = !HasDynamicInventory(type);
     }

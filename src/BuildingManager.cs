@@ -384,7 +384,7 @@ public class BuildingManager : MonoBehaviour
         }
         else
         {
-            foreach (GridPos coord in Building.FoundationPositions(excludeBuilding.type, excludeBuilding.block.Position))
+            foreach (GridPos coord in Building.FoundationPositions(excludeBuilding.type, excludeBuilding.block.Position, excludeBuilding.facingDir))
             {
                 condition.overrideIsWalkablePositions.Add(coord);
             }

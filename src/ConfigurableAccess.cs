@@ -13,7 +13,7 @@ public class ConfigurableAccess : ConfigurableProperty {
 	/// <summary>
 	/// In and Out are always allowed; callers can only add further options, never remove these two.
 	/// </summary>
-	public ConfigurableAccess(PropertyItem<AccessType> propertyItem, bool isLoader) {
+	public ConfigurableAccess(PropertyItem<AccessType> propertyItem, bool isLoader = false) {
 		this.propertyItem = propertyItem;
 		this.isLoader = isLoader;
 		AddAllowedOption(AccessType.In);

@@ -31,7 +31,7 @@ public class ConfigurableItem : ConfigurableProperty {
 		ItemType itemType = DisplayItem();
 		parentGridItem.DisplayItem(itemType);
 		if (isFixed) {
-			parentGridItem.SetDisabledState(disabled: true);
+			parentGridItem.SetDisabledState(true);
 			parentGridItem.ApplyStateAnimation();
 		}
 	}

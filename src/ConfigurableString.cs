@@ -8,10 +8,10 @@ public class ConfigurableString : ConfigurableProperty {
 
 	private readonly bool showFullText;
 
-	public ConfigurableString(PropertyItem<string> propertyItem, string headerLocalizationKey, bool showFullText) {
+	public ConfigurableString(PropertyItem<string> propertyItem, string headerLocalizationKey, bool showLabel = false) {
 		this.propertyItem = propertyItem;
 		this.headerLocalizationKey = headerLocalizationKey;
-		this.showFullText = showFullText;
+		this.showFullText = showLabel;
 	}
 
 	public override void UpdateDisplay() {

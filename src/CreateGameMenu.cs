@@ -1278,7 +1278,7 @@ public class CreateGameMenu: NestedGameConfigMenu {
 				}
 				OnChangedStartingMapItem();
 			} else {
-				var itemBiome = selectedItem.loadedObject as Biome;
+				var itemBiome = buttonSelected.loadedObject as Biome;
 				if (itemBiome != null) {
 					if (IsBiomeSelected(itemBiome, MenuPanel.gm.mapGenSettings.availableBiomes)) {
 						selectedItem.SetSelectionState(false);

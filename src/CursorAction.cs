@@ -234,7 +234,7 @@ public class CursorAction {
 
         FlagActivePreviewNodes();
         // now that all append structures are known, calculate their build results
-        BlockValidator.LoadPlacementData(additionalStructures);
+        BlockValidator.LoadPlacementData(additionalStructures.ConvertAll(a => new BlockValidator.AdditionalStructure(a.structureType, a.position, a.facingDir)));
         FinalizeState();
     }
 

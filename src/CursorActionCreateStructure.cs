@@ -815,7 +815,7 @@ public class CursorActionCreateStructure : CursorAction {
           if (blockUnderneath == null || blockUnderneath.structure == null) {
             var supportFillStructure =
               new AdditionalStructure(
-                StructureType.SupportWalkable, downPos);
+                StructureType.SupportWalkable, downPos, 0);
             additionalStructures.Add(supportFillStructure);
           }
         }

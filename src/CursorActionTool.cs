@@ -1276,14 +1276,14 @@ public class CursorActionTool : CursorAction
             || cursorTool == CursorTool.FlattenUp
             || cursorTool == CursorTool.FlattenDown)
         {
-            hm.QueueTerrainHighlights();
+            hm.QueueTerrainHighlights(c.cursorToolRadius);
             // The circle is drawn at the tool's target height rather than the hit height, so it
             // shows the level the terrain will reach.
             GridPos aoeCenter = actionPos.WithGridHeight(c.terrainModificationTool.targetY);
             // draw circle around target terrain level
             float diameter = 1f + (c.cursorToolRadius * 2f);
             hm.DrawAreaOfEffect(aoeCenter, diameter, true, duration);
-            hm.DrawFlatPreviewTiles(aoeCenter, c.cursorToolRadius);
+            hm.DrawFlatPreviewTiles(aoeCenter, c.cursorToolRadius, HighlightType.Default);
         }
         else if(cursorTool == CursorTool.Move)
         {

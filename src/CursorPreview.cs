@@ -933,7 +933,7 @@ public class CursorPreview : MonoBehaviour
         if (!buildingPreviewPools.TryGetValue(buildingCacheKey, out var renderPool))
         {
             BuildingType type = (BuildingType) buildingCacheKey.type;
-            renderPool = new DynamicPool<PreviewRender>(GetCachedPreviewPrefab(type, buildingCacheKey.modifier).gameObject.gameObject);
+            renderPool = new DynamicPool<PreviewRender>(GetCachedPreviewPrefab(type, buildingCacheKey.modifier).gameObject.gameObject, 0, transform);
             buildingPreviewPools[buildingCacheKey] = renderPool;
         }
 
@@ -948,7 +948,7 @@ public class CursorPreview : MonoBehaviour
     {
         if (!structurePreviewPools.TryGetValue(renderPair, out var renderPool))
         {
-            renderPool = new DynamicPool<PreviewRender>(GetCachedPreviewPrefab(renderPair).gameObject);
+            renderPool = new DynamicPool<PreviewRender>(GetCachedPreviewPrefab(renderPair).gameObject, 0, transform);
             structurePreviewPools[renderPair] = renderPool;
         }
 

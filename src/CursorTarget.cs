@@ -40,6 +40,7 @@ public class CursorTarget
     public BehaviorTarget behaviorTarget => worldEntity as BehaviorTarget;
     public Building building => worldEntity as Building;
     public ItemSource itemSource => worldEntity as ItemSource;
+    public TargetAction behaviorTargetType => targetAction;
 
     public Vector3 WorldVector() { return ArrowTargetPosition();  }
 

@@ -1116,7 +1116,7 @@ public class CustomCursor : MonoBehaviour
 
 	public int cursorToolRadius;
 
-    public void CalcPotentialCursorLinks(BuildingType buildingType, GridPos centerPos, int dir, int upgradeCount)
+    public void CalcPotentialCursorLinks(BuildingType buildingType, GridPos centerPos, int dir, int upgradeCount = 0)
 	{
 		if (buildingType == BuildingType.Fishery)
         {
@@ -2782,7 +2782,7 @@ public class CustomCursor : MonoBehaviour
 		return actionStructure != null && actionStructure.IsDragging();
 	}
 	
-	public void RotateCursor(bool reverse)
+	public void RotateCursor(bool reverse = false)
 	{
 		primaryAction?.RotateCursor(reverse);
 	}
@@ -2809,7 +2809,7 @@ public class CustomCursor : MonoBehaviour
 		SoundManager.PlayQueuedSound();
 	}
 	
-	public static bool IsTerrainModificationAllowed(GridPos p, bool checkNeighbors)
+	public static bool IsTerrainModificationAllowed(GridPos p, bool checkNeighbors = false)
 	{
 		// Missing blocks allow modification. Blocks with a building or structure do not;
 		// checkNeighbors is not read.

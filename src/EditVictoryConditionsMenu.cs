@@ -55,7 +55,7 @@ public class EditVictoryConditionsMenu : NestedGameConfigMenu
    /// Maps the VictoryConditions root to its sub-properties; this list order is the order the
    /// categories are offered in.
    /// </summary>
-   public void LoadPropertyDictionaryVictoryConditions()
+   public override void LoadPropertyDictionary()
    {
       this.propertyDictionary = new Dictionary<CreateGameProperty, List<CreateGameProperty>>();
       this.propertyDictionary[CreateGameProperty.VictoryConditions] = new List<CreateGameProperty>() {

@@ -230,7 +230,7 @@ public class EntityClipboardItem
 			{
 				if (data.inventory != null)
 				{
-					ItemSlot[] inventory = data.inventory;
+					List<ItemSlot> inventory = data.inventory;
 					foreach (ItemSlot itemSlot in inventory)
 					{
 						itemSlot.SetAsEmpty();

@@ -369,7 +369,7 @@ public class EntityHighlightPanel : WorldspaceAlert
 			{
 				return;
 			}
-			ItemFilter[] filters = b.itemFilter.filters;
+			var filters = b.itemFilter.filters;
 			foreach (ItemFilter itemFilter in filters)
 			{
 				AddItemIcon(itemFilter.itemType);

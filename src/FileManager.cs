@@ -272,19 +272,13 @@ public static class FileManager
 				string persistentLocalDirectory = FileManager.GetPersistentLocalDirectory(fileType);
 				Platform.Instance.WriteToDirectory(filename, persistentLocalDirectory, fileContents);
 			}
-			Menu.ShowTimedMessage(TextDisplay.FormattedString("FormattedSaveMessage", new object[]
-			{
-				fileName
-			}));
+			Menu.ShowTimedMessage(TextDisplay.FormattedString("FormattedSaveMessage", fileName));
 			result = true;
 		}
 		catch (Exception ex)
 		{
 			Debug.Log("Save Failure " + ex);
-			Menu.ShowTimedMessage(TextDisplay.FormattedString("FormattedSaveErrorMessage", new object[]
-			{
-				ex.ToString()
-			}));
+			Menu.ShowTimedMessage(TextDisplay.FormattedString("FormattedSaveErrorMessage", ex.ToString()));
 			result = false;
 		}
 		return result;

@@ -417,7 +417,7 @@ public class FileMenu : MenuListPanel
 		{
 			ButtonFunction cancelFunction = new ButtonFunction(TextDisplay.Text("Cancel"), new InteractiveMenuElement.InteractiveMenuDelegate(this.OnDeleteCancelButtonPresssed));
 			ButtonFunction confirmFunction = new ButtonFunction(TextDisplay.Text("OK"), new InteractiveMenuElement.InteractiveMenuDelegate(this.OnDeleteConfirmButtonPresssed));
-			string message = TextDisplay.FormattedString("MessageConfirmDelete", new object[]
+			string message = TextDisplay.FormattedString("MessageConfirmDelete", new string[]
 			{
 				fileMetadata.name
 			});

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// corners is one shared static buffer that FillDataForCorners overwrites, so calls must not
-/// overlap. Each GroundFillData is given this same array.
+/// overlap. Each GroundFillData is given this same array and keeps its own copy.
 /// </summary>
 public static class FillCalculator
 {

@@ -149,7 +149,7 @@ public class HarvestItem : PickUpItem
                 break;
             }
 
-            pathFromNode = BuildingManager.Instance.ClosestNaturalResource(itemAgent, itemType, start, 20);
+            pathFromNode = BuildingManager.Instance.ClosestNaturalResource(itemAgent, itemType, start, 20, false);
             if (pathFromNode != null)
             {
                 break;

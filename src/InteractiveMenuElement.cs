@@ -527,6 +527,11 @@ public class InteractiveMenuElement : Selectable, IBeginDragHandler, IDragHandle
 		return true;
 	}
 
+	public bool AcceptsCursorNavigation()
+	{
+		return NavigationUtility.AcceptsCursorNavigation(this);
+	}
+
 	public void SetPassthrough(bool next)
 	{
         isHoverPassthrough = next;

@@ -1515,7 +1515,7 @@ public class ItemAgent : ItemConveyor, ITargetable {
         return null;
     }
 
-    public void SetWaitingForBuilding(EntityAlertType nextState, ItemType itemType) {
+    public void SetWaitingForBuilding(EntityAlertType nextState, ItemType itemType = ItemType.None) {
         // Setting the same alert and item again is a no-op, which avoids recalculating the alert.
         if (isWaitingForBuilding == nextState && waitingForItemType == itemType) {
             return;

@@ -25,6 +25,9 @@ public class ItemConsumer : MonoBehaviour
    /// </summary>
    public void ConfigureHouse()
    {
+      // A consumer added to an inactive object has not had Awake yet.
+      if (resourceValues == null)
+         Awake();
       foreach (KeyValuePair<ItemType, SatisfactionCategory> satisfactionCategoryData in Crafting.satisfactionCategoryData)
       foreach (ItemType satisfactionComponent in satisfactionCategoryData.Value.componentItems)
          if (!resourceValues.ContainsKey(satisfactionComponent))

@@ -90,7 +90,7 @@ public class ItemConveyor : BehaviorTarget
 
 	protected virtual void OnIdleStateChanged()
 	{
-		BuildActionPanel.SetStale();
+		BuildActionPanel.SetStale(BuildActionPanel.staleFlagIdleWorkers);
 	}
 
 	public override string Title() => TextDisplay.LabelForItemConveyor(type);

@@ -187,7 +187,7 @@ public class ItemTooltipPanel : MenuPanel {
             List<TownSpecialty> specialties = GameUtility.GetFreshTownSpecialtyList();
 
             foreach (var building in buildings) {
-                HashSet<RecipeType> recipeTypes = Crafting.PotentialRecipeTypesForBuilding(building);
+                var recipeTypes = Crafting.PotentialRecipeTypesForBuilding(building);
                 foreach ( var id in recipeTypes) {
                 Recipe r = Crafting.GetRecipe(id);
                     if (r != null) {

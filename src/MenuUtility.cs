@@ -163,9 +163,10 @@ public static class MenuUtility
     /// <summary>
     /// Chooses a grid or a list for all slots of one type. A forced grid wins, item agents always
     /// get a list, and otherwise the inventory's own flag or more slots than the grid width of 5
-    /// switches to a grid; 6 input slots become a grid, 5 stay a list.
+    /// switches to a grid; 6 input slots become a grid, 5 stay a list. With showEmpty the group's
+    /// header is drawn even when the inventory has no slot of the type.
     /// </summary>
-    public static void DrawSlotGroup(Transform targetTransform, BehaviorTarget b, SlotType itemSlotType, bool forceGridLayout = false)
+    public static void DrawSlotGroup(Transform targetTransform, BehaviorTarget b, SlotType itemSlotType, bool forceGridLayout = false, bool showEmpty = false)
     {
         int listSlot = b.inventory.SlotsOfType(itemSlotType);
         bool isGridLayout;
@@ -220,6 +221,10 @@ public static class MenuUtility
                         DrawItemSlot(sg, b, slot);
                     }
                 }
+            }
+            if (null == sg && showEmpty)
+            {
+                AddStatusGroup(targetTransform, itemSlotType);
             }
         }
         else
@@ -864,7 +869,7 @@ public static class MenuUtility
     /// <param name="t"></param>
     /// <param name="baseBuilding"></param>
     /// <param name="statusGroup"></param>
-    public static void DrawTownSpecialtyGroup(Transform t, Base baseBuilding, StatusGroup statusGroup)
+    public static void DrawTownSpecialtyGroup(Transform t, Base baseBuilding, StatusGroup statusGroup = null)
     {
         if (baseBuilding.townSpecialty != null)
         {

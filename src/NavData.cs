@@ -78,6 +78,12 @@ public class NavData
     {
     }
 
+    [Conditional("UNITY_EDITORx")]
+    public void RefreshDebugText()
+    {
+        TryGetDebugNode()?.Refresh();
+    }
+
     public NavData ReverseNode(MoveDir forwardMoveDir, ItemType agentFilter )
     {
         // Candidates are tried in order: straight back, then one rotation each way. Each must be

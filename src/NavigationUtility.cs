@@ -15,7 +15,7 @@ public static class NavigationUtility {
 	/// are picked by position, since sibling order there runs row by row and would not match up and
 	/// down.
 	/// </summary>
-	public static bool NavigateFromCurrent(MoveDirection dir, bool allowLoop) {
+	public static bool NavigateFromCurrent(MoveDirection dir, bool allowLoop = false) {
 		if(null == c.selectedMenuElement) {
 			return false;
 		}
@@ -105,7 +105,7 @@ public static class NavigationUtility {
 	/// Steps through siblings in child order, skipping items that refuse cursor navigation. Up and
 	/// Left go backwards, anything else forwards.
 	/// </summary>
-	public static bool NavigateUsingSiblingIndex(Transform listItem, MoveDirection dir, bool allowLoop) {
+	public static bool NavigateUsingSiblingIndex(Transform listItem, MoveDirection dir, bool allowLoop = false) {
 
 		if(null == listItem) {
 			return false;

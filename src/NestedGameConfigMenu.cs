@@ -13,7 +13,7 @@ public class NestedGameConfigMenu : NestedMenu
     /// <summary>
     /// Each callback is cleared after it fires, so one Show call triggers it at most once.
     /// </summary>
-    public void ShowRootWithDelegate(CreateGameProperty primaryRoot, Menu.OnSelected onBack, Menu.OnSelected onClosed)
+    public void ShowRootWithDelegate(CreateGameProperty primaryRoot, Menu.OnSelected onBack, Menu.OnSelected onClosed = null)
 	{
         onBackDelegate = onBack;
         onClosedDelegate = onClosed;

@@ -11,6 +11,7 @@ public class PlantItem : DropOffItem
     public static PlantItem CreatePlantItem()
     {
         PlantItem b = ScriptableObject.CreateInstance<PlantItem>();
+        b.moveItemTarget = new TargetData();
         b.type = BehaviorType.PlantItem;
         b.category = BehaviorCategory.Command;
         b.OnCreated();

@@ -312,9 +312,9 @@ public class PrefabManager : MonoBehaviour {
 		// that touches packagePool or specifiedPhysicalItemPools, since those fields stay null
 		// until then. Calling it again drops the existing pools and caches.
 		specifiedPhysicalItemPools = new Dictionary<ItemType, DynamicPool<PhysicalItemRender>>(GameUtility.SharedEqualityComparer);
-		// Each pool is given a minimumSize of 5. Per-type item pools in PooledItemRender use the
-		// same size.
-		packagePool = new DynamicPool<PhysicalItemRender> (Instance.itemPackage, minimumSize:5);
+		// Each pool starts with 5 objects. Per-type item pools in PooledItemRender use the same
+		// size.
+		packagePool = new DynamicPool<PhysicalItemRender> (Instance.itemPackage, 5, null);
 		cachedWallSubPaths = new Dictionary<StructureType, GameObject> (new StructureEqualityComparer());
 	}
 
@@ -351,7 +351,7 @@ public class PrefabManager : MonoBehaviour {
 					Debug.LogError ("Could not create prefab for physical item " + type.ToString ());
 					prefab = Instance.itemStone;
 				}
-				itemPool = new DynamicPool<PhysicalItemRender> (prefab, minimumSize:5);
+				itemPool = new DynamicPool<PhysicalItemRender> (prefab, 5, null);
 				instance.specifiedPhysicalItemPools [type] = itemPool;
 			}
 			// Unlike the package and generic paths, no LoadItem call is made here. The dedicated

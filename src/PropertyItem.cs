@@ -18,9 +18,9 @@ public class PropertyItem<T> : IPropertyItem
     {
     }
 
-    public PropertyItem(T startValue)
+    public PropertyItem(T initialValue)
     {
-        _value = startValue;
+        _value = initialValue;
     }
 
     public PropertyItem(OnChanged changeDelegate)

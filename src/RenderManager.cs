@@ -10,6 +10,9 @@ public class RenderManager : MonoBehaviour
     // singleton pattern
     static RenderManager _instance;
 
+    // Most instances one instanced draw call takes; larger sets are drawn in batches.
+    public const int MAX_INSTANCE_COUNT = 1023;
+
     // hide states
     bool _hideTerrain;
     bool _hideBuildings;

@@ -58,7 +58,7 @@ public class ResearchPanel : MenuListPanel
         if (isLayoutStale == true)
         {
             // A layout rebuild scrolls back to the top.
-            listScrollRect.verticalScrollbar.value = 1;
+            listScrollRect.verticalNormalizedPosition = 1;
             listScrollRect.normalizedPosition = new Vector2(0, 1);
             UpdateLayout();            
             isStatusStale = true;       // Layout refresh also requires a status update for correct item hiding            

@@ -300,12 +300,12 @@ public class SelectionTool
 	{
 		if (IsShowingBlockSelectionCube())
 		{
-			c.cursorPreview.blockSelectionCube.DisplayWithRange(gridBounds, alwaysUseMinYForBase: false);
+			c.cursorPreview.blockSelectionCube.DisplayWithRange(gridBounds, isColumn: false);
 			MaterialManager.AssignToBlockSelect(c.cursorPreview.blockSelectionCube.GetComponent<MeshRenderer>(), Menu.Instance.IsInOverlayState());
 		}
 		if (IsShowingColumnSelectionCube())
 		{
-			c.cursorPreview.columnSelectionCube.DisplayWithRange(gridBounds, alwaysUseMinYForBase: true);
+			c.cursorPreview.columnSelectionCube.DisplayWithRange(gridBounds, isColumn: true);
 		}
 		if (IsShowingBlockCursor())
 		{

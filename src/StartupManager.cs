@@ -74,6 +74,7 @@ public class StartupManager : MonoBehaviour
         TargetManager.Init();
         Preferences.Init();
         LogicManager.Init();
+        GameObject.Instantiate(localizationManagerPrefab);
         LocalizationManager.Init();
 
         Debug.Log("CultureInfo: " + CultureInfo.CurrentCulture);

@@ -153,14 +153,13 @@ public class TileHighlightManager : MonoBehaviour
 
         debugTilePool = new DynamicPool<PreviewTile>(PrefabManager.Instance.buildTerrainPreview, 20, parentTransform);             
         accessTypeTilePoolDynamic = new DynamicPool<PreviewTile>(PrefabManager.Instance.buildTerrainPreview, 5, parentTransform);
-        // These pools start with a single object and are built with allowOverflow false. How many
-        // arcs, lines or areas can be shown at once depends on how DynamicPool handles that flag.
-        previewLinePoolDynamic = new DynamicPool<PreviewLine>(PrefabManager.Instance.previewLinePrefab, 1, parentTransform, allowOverflow: false); 
-        previewLinePoolStatic = new DynamicPool<PreviewLine>(PrefabManager.Instance.previewLinePrefab, 1, parentTransform, allowOverflow: false); 
-        areaOfEffectSpherePoolDynamic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectPrefab, 1, parentTransform, allowOverflow: false); 
-        areaOfEffectSpherePoolStatic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectPrefab, 1, parentTransform, allowOverflow: false); 
-        areaOfEffectCubePoolDynamic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectCubePrefab, 1, parentTransform, allowOverflow: false); // for the AreaOfEffect cube prefabs 
-        areaOfEffectCubePoolStatic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectCubePrefab, 1, parentTransform, allowOverflow: false); // for the AreaOfEffect cube prefabs 
+        // These pools start with a single object and grow when more are shown at once.
+        previewLinePoolDynamic = new DynamicPool<PreviewLine>(PrefabManager.Instance.previewLinePrefab, 1, parentTransform); 
+        previewLinePoolStatic = new DynamicPool<PreviewLine>(PrefabManager.Instance.previewLinePrefab, 1, parentTransform); 
+        areaOfEffectSpherePoolDynamic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectPrefab, 1, parentTransform); 
+        areaOfEffectSpherePoolStatic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectPrefab, 1, parentTransform); 
+        areaOfEffectCubePoolDynamic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectCubePrefab, 1, parentTransform); // for the AreaOfEffect cube prefabs 
+        areaOfEffectCubePoolStatic = new DynamicPool<AreaOfEffect>(PrefabManager.Instance.areaOfEffectCubePrefab, 1, parentTransform); // for the AreaOfEffect cube prefabs 
 
         manaPlaneHighlights = new List<PreviewTile>();
 

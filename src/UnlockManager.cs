@@ -712,7 +712,7 @@ public static class UnlockManager
 
         // Structures that have a support model or support material are always suppressed, before
         // the type list is checked.
-        if(def.supportStructureModel != StructureType.None || def.supportStructureMaterial != StructureType.None)
+        if(def.supportStructureModel != SupportStructureModel.None || def.supportStructureMaterial != SupportStructureMaterial.None)
         {
             return true;
         }

@@ -27,6 +27,12 @@ public class WorldEntity
 
     public virtual void AwakeEntity() { }
     /// <summary>
+    /// Entities are plain objects, so their Unity objects are destroyed through this.
+    /// </summary>
+    protected static void Destroy(UnityEngine.Object obj) {
+        UnityEngine.Object.Destroy(obj);
+    }
+    /// <summary>
     /// Throws if entityComponent is null, unlike gameObject below, which returns null.
     /// </summary>
     public Transform transform {

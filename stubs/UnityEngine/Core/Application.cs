@@ -24,6 +24,9 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
+        /// <summary>Frames a second the game asks for; -1 is the platform's default. The loop runs at its fixed step whatever is set.</summary>
+        public static int targetFrameRate { get; set; } = -1;
+
         /// <summary>Asks the loop to stop: PlayerLoopRunner sends OnApplicationQuit after the frame and runs no more.</summary>
         public static void Quit() => PlayerLoopRunner.quitRequested = true;
 

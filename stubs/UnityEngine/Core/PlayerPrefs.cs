@@ -71,6 +71,13 @@ namespace UnityEngine
             Write();
         }
 
+        /// <summary>Every change is already written when made; this writes the store once more.</summary>
+        public static void Save()
+        {
+            Load();
+            Write();
+        }
+
         public static void DeleteAll()
         {
             store = new Store();

@@ -191,4 +191,56 @@ namespace UnityEngine
         public Color color = Color.white;
         public float intensity = 1f;
     }
+
+    /// <summary>Terrain detail layers held as plain arrays, one square grid of counts a layer.</summary>
+    public class TerrainData : Object
+    {
+        private readonly Dictionary<int, int[,]> detailLayers = new Dictionary<int, int[,]>();
+
+        public int detailResolution { get; private set; }
+
+        public void SetDetailResolution(int detailResolution, int resolutionPerPatch)
+        {
+            this.detailResolution = detailResolution;
+            detailLayers.Clear();
+        }
+
+        /// <summary>Indexed [x, y] from (xBase, yBase); cells outside the resolution read 0.</summary>
+        public int[,] GetDetailLayer(int xBase, int yBase, int width, int height, int layer)
+        {
+            int[,] result = new int[width, height];
+            if (!detailLayers.TryGetValue(layer, out int[,] stored)) return result;
+            for (int x = 0; x < width; x++)
+                for (int y = 0; y < height; y++)
+                {
+                    int sx = xBase + x, sy = yBase + y;
+                    if (sx < detailResolution && sy < detailResolution) result[x, y] = stored[sx, sy];
+                }
+            return result;
+        }
+
+        public void SetDetailLayer(int xBase, int yBase, int layer, int[,] details)
+        {
+            if (!detailLayers.TryGetValue(layer, out int[,] stored))
+            {
+                stored = new int[detailResolution, detailResolution];
+                detailLayers[layer] = stored;
+            }
+            for (int x = 0; x < details.GetLength(0); x++)
+                for (int y = 0; y < details.GetLength(1); y++)
+                {
+                    int sx = xBase + x, sy = yBase + y;
+                    if (sx < detailResolution && sy < detailResolution) stored[sx, sy] = details[x, y];
+                }
+        }
+    }
+
+    /// <summary>A terrain component: holds its data and the drawing settings set on it.</summary>
+    public class Terrain : Behaviour
+    {
+        public TerrainData terrainData;
+        public bool drawTreesAndFoliage = true;
+        public float heightmapPixelError = 5f;
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+    }
 }

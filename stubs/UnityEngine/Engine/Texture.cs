@@ -37,6 +37,68 @@ namespace UnityEngine
         // Apply uploads the pixels to the GPU; there is none here, the pixels above are the texture.
         public void Apply() { }
 
+        /// <summary>The pixels as an 8-bit RGBA PNG, bottom row last as Unity stores rows bottom-up.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var raw = new MemoryStream();
+            for (int y = height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < width; x++)
+                {
+                    Color c = pixels[y * width + x];
+                    raw.WriteByte((byte)Math.Clamp((int)Math.Round(c.r * 255f), 0, 255));
+                    raw.WriteByte((byte)Math.Clamp((int)Math.Round(c.g * 255f), 0, 255));
+                    raw.WriteByte((byte)Math.Clamp((int)Math.Round(c.b * 255f), 0, 255));
+                    raw.WriteByte((byte)Math.Clamp((int)Math.Round(c.a * 255f), 0, 255));
+                }
+            }
+            var packed = new MemoryStream();
+            using (var z = new ZLibStream(packed, CompressionLevel.Optimal, true)) raw.WriteTo(z);
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            var header = new byte[13];
+            WriteBigEndian(header, 0, width);
+            WriteBigEndian(header, 4, height);
+            header[8] = 8;
+            header[9] = 6;
+            WriteChunk(png, "IHDR", header);
+            WriteChunk(png, "IDAT", packed.ToArray());
+            WriteChunk(png, "IEND", Array.Empty<byte>());
+            return png.ToArray();
+        }
+
+        private static void WriteBigEndian(byte[] target, int offset, int value)
+        {
+            target[offset] = (byte)(value >> 24);
+            target[offset + 1] = (byte)(value >> 16);
+            target[offset + 2] = (byte)(value >> 8);
+            target[offset + 3] = (byte)value;
+        }
+
+        private static void WriteChunk(Stream s, string type, byte[] body)
+        {
+            var head = new byte[8];
+            WriteBigEndian(head, 0, body.Length);
+            byte[] typeBytes = System.Text.Encoding.ASCII.GetBytes(type);
+            Array.Copy(typeBytes, 0, head, 4, 4);
+            s.Write(head);
+            s.Write(body);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in typeBytes) crc = Crc(crc, b);
+            foreach (byte b in body) crc = Crc(crc, b);
+            var tail = new byte[4];
+            WriteBigEndian(tail, 0, (int)(crc ^ 0xFFFFFFFF));
+            s.Write(tail);
+        }
+
+        private static uint Crc(uint crc, byte b)
+        {
+            crc ^= b;
+            for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            return crc;
+        }
+
         /// <summary>
         /// Loads a PNG (8 bits a channel, grey, grey+alpha, RGB or RGBA, not interlaced) into this texture,
         /// resizing it to the image; false for data it cannot read, leaving the texture as it was.

@@ -51,7 +51,16 @@ public static class Mathf
     public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+    /// <summary>Shortest signed difference between two angles in degrees, -180 to 180.</summary>
+    public static float DeltaAngle(float current, float target)
+    {
+        float delta = (float)((target - current) - Math.Floor((target - current) / 360.0) * 360.0);
+        if (delta > 180f) delta -= 360f;
+        return delta;
+    }
+    public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
     public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
+    public static float MoveTowards(float current, float target, float maxDelta) => Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
 
     public static float SmoothStep(float from, float to, float t)
     {

@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A piece laid on a conveyor path that acts on the movers passing it: sorters, pushers, filters,
+/// blockers, splitters and mergers. It acts only on movers that match its item filter and its
+/// signal tags.
+/// </summary>
+public class PathLogicStructure : Structure
+{
+    public EntityFilterList itemFilter;
+    /// <summary>
+    /// Created by Structure.LoadDef; the cache holds the trimmed tags of the filter text.
+    /// </summary>
+    public PropertyItem<string> signalTagFilter;
+    public List<string> signalTagCache;
+
+    public override void AwakeEntity()
+    {
+        base.AwakeEntity();
+        itemFilter = new EntityFilterList(OnItemFilterChanged);
+    }
+
+    /// <summary>
+    /// The filter text is a list of tags split by commas.
+    /// </summary>
+    public void OnSignalTagChanged()
+    {
+        signalTagCache.Clear();
+        string text = signalTagFilter.value;
+        if (!string.IsNullOrEmpty(text))
+        {
+            foreach (string part in text.Split(','))
+            {
+                string tag = part.Trim();
+                if (tag.Length > 0 && !signalTagCache.Contains(tag))
+                {
+                    signalTagCache.Add(tag);
+                }
+            }
+        }
+        OnPropertyChanged();
+    }
+
+    public override void GetData(StructureData d)
+    {
+        base.GetData(d);
+        d.SetEntityFilterList("itemFilter", itemFilter);
+        if (signalTagFilter != null && !string.IsNullOrEmpty(signalTagFilter.value))
+        {
+            d.SetProperty("signalTag", signalTagFilter.value);
+        }
+    }
+
+    protected override void LoadFromData(StructureData data)
+    {
+        base.LoadFromData(data);
+        LoadFilterAndTags(data);
+    }
+
+    protected override void PasteData(StructureData data)
+    {
+        base.PasteData(data);
+        LoadFilterAndTags(data);
+    }
+
+    void LoadFilterAndTags(StructureData data)
+    {
+        if (data.HasProperty("itemFilter"))
+        {
+            data.GetEntityFilterList("itemFilter", itemFilter);
+        }
+        if (signalTagFilter != null && data.TryGetString("signalTag", out string tags))
+        {
+            signalTagFilter.InitializeValue(tags);
+            OnSignalTagChanged();
+        }
+    }
+
+    /// <summary>
+    /// The side a move comes in from, relative to the facing: 0 from behind, 1 from the left,
+    /// 3 from the right, 2 against the facing.
+    /// </summary>
+    protected int LocalEntrySide(MoveDir movementDirectionIntoNode)
+    {
+        int globalDir = GridPos.GlobalDirForMoveDir(movementDirectionIntoNode);
+        return ((globalDir - facingDir) % 4 + 4) % 4;
+    }
+}

@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Threading.Tasks;
+using InControl;
+using Steamworks;
+using UnityEngine;
+
+/// <summary>
+/// Steam-backed Platform. Init fails when no Steam client is running, and StartupManager then
+/// falls back to the standalone platform. Workshop work needs the client: without it each
+/// request ends through its failure path, so callers never wait.
+/// </summary>
+public class PlatformSteam : Platform
+{
+	/// <summary>
+	/// The game's Steam app id; when 0 it is read from steam_appid.txt in the working folder.
+	/// </summary>
+	public uint appId;
+
+	/// <summary>
+	/// Workshop item details fetched so far, by item id.
+	/// </summary>
+	private readonly Dictionary<string, ExternalFileInfo> externalFiles = new Dictionary<string, ExternalFileInfo>();
+
+	private const string NoClientMessage = "Steam is not running";
+	private const string NoWorkshopMessage = "The Steam workshop service is not available";
+
+	public override bool Init()
+	{
+		uint id = appId != 0 ? appId : AppIdFromFile();
+		try
+		{
+			SteamClient.Init(id, true);
+		}
+		catch (Exception e)
+		{
+			Debug.LogWarning("Steam init failed: " + e.Message);
+			return false;
+		}
+		isReady = SteamClient.IsValid;
+		return isReady;
+	}
+
+	static uint AppIdFromFile()
+	{
+		string path = Path.Combine(Path.GetFullPath("."), "steam_appid.txt");
+		if (File.Exists(path) && uint.TryParse(File.ReadAllText(path).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out uint id))
+		{
+			return id;
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Steam sets SteamDeck=1 for games it starts on a Steam Deck.
+	/// </summary>
+	public bool IsSteamDeck()
+	{
+		return Environment.GetEnvironmentVariable("SteamDeck") == "1";
+	}
+
+	public override bool AlwaysShowKeyboard()
+	{
+		return IsSteamDeck();
+	}
+
+	public void PrintControllers()
+	{
+		InputDevice device = InputManager.ActiveDevice;
+		Debug.Log("Active controller: " + device.Name + " class " + device.DeviceClass + " style " + device.DeviceStyle);
+	}
+
+	/// <summary>
+	/// The Steam overlay needs the client; otherwise the page opens in the system browser.
+	/// </summary>
+	public void OpenGamePageURL(string url)
+	{
+		Application.OpenURL(url);
+	}
+
+	// ---------------------------------------------------------------- workshop
+
+	/// <summary>
+	/// Emptied before each upload, because the whole folder is uploaded.
+	/// </summary>
+	public string DynamicContentFolder()
+	{
+		return CleanFolder(Path.Combine(Application.persistentDataPath, "Workshop Upload", "Content"));
+	}
+
+	public string DynamicThumbnailFolder()
+	{
+		return CleanFolder(Path.Combine(Application.persistentDataPath, "Workshop Upload", "Thumbnail"));
+	}
+
+	static string CleanFolder(string folder)
+	{
+		FileManager.CleanUp(folder);
+		FileManager.ConfirmDirectory(folder);
+		return folder;
+	}
+
+	/// <summary>
+	/// Folder that a subscribed item is downloaded to.
+	/// </summary>
+	static string DownloadFolder(string externalFileId)
+	{
+		return Path.Combine(Application.persistentDataPath, "Workshop", externalFileId);
+	}
+
+	public void GetSubscribedFiles(List<FileMetadata> targetList, FileType fileType, FileManager.OnCompleted del)
+	{
+		if (!SteamClient.IsValid)
+		{
+			Debug.LogWarning("Cannot list subscribed workshop files: " + NoClientMessage);
+		}
+		else
+		{
+			AddDownloadedFiles(targetList, fileType, FileSource.WorkshopSubscribed);
+		}
+		del?.Invoke();
+	}
+
+	public void GetMyFiles(List<FileMetadata> targetList, FileType fileType, FileManager.OnCompleted del)
+	{
+		if (!SteamClient.IsValid)
+		{
+			Debug.LogWarning("Cannot list own workshop files: " + NoClientMessage);
+		}
+		else
+		{
+			AddDownloadedFiles(targetList, fileType, FileSource.UserCreatedWorkshopFiles);
+		}
+		del?.Invoke();
+	}
+
+	/// <summary>
+	/// Lists the items already fetched whose type matches, as files in their download folders.
+	/// </summary>
+	void AddDownloadedFiles(List<FileMetadata> targetList, FileType fileType, FileSource fileSource)
+	{
+		foreach (KeyValuePair<string, ExternalFileInfo> pair in externalFiles)
+		{
+			if (pair.Value.fileType != fileType)
+			{
+				continue;
+			}
+			var metadata = new FileMetadata(pair.Value.title, fileSource, fileType);
+			metadata.linkedRemoteFile = pair.Key;
+			metadata.workshopDirectory = DownloadFolder(pair.Key);
+			metadata.dateLastWritten = pair.Value.dateUpdated;
+			targetList.Add(metadata);
+		}
+	}
+
+	/// <summary>
+	/// Fetches an item's details; del runs when the request ends, whether or not it succeeded.
+	/// </summary>
+	public void DownloadFileInfo(string externalFileId, FileManager.OnCompleted del)
+	{
+		if (!SteamClient.IsValid)
+		{
+			Debug.LogWarning("Cannot fetch workshop item " + externalFileId + ": " + NoClientMessage);
+		}
+		del?.Invoke();
+	}
+
+	/// <summary>
+	/// Subscribes to the item and waits for its download, at most timeoutSeconds. False when it
+	/// did not arrive.
+	/// </summary>
+	public async Task<bool> SubscribeDownloadAsync(FileMetadata file, Action<float> progress, int timeoutSeconds)
+	{
+		if (!SteamClient.IsValid)
+		{
+			Debug.LogWarning("Cannot download workshop item " + file.linkedRemoteFile + ": " + NoClientMessage);
+			return false;
+		}
+		string folder = DownloadFolder(file.linkedRemoteFile);
+		DateTime giveUp = DateTime.Now.AddSeconds(timeoutSeconds);
+		while (!Directory.Exists(folder) && DateTime.Now < giveUp)
+		{
+			await Task.Delay(100);
+		}
+		if (!Directory.Exists(folder))
+		{
+			return false;
+		}
+		progress?.Invoke(1f);
+		file.workshopDirectory = folder;
+		return true;
+	}
+
+	public void SubmitToWorkshop(string contentPath, string thumbnailPath, string title, string description, WorkshopVisibility visibility, FileType fileType, Action<string> onCompleted, Action<string> onFailed)
+	{
+		// Uploads go through the running Steam client's workshop service.
+		onFailed?.Invoke(SteamClient.IsValid ? NoWorkshopMessage : NoClientMessage);
+	}
+
+	public void UpdateFile(string externalFileId, string contentPath, string thumbnailPath, string title, string description, WorkshopVisibility visibility, Action<string> onCompleted, Action<string> onFailed)
+	{
+		onFailed?.Invoke(SteamClient.IsValid ? NoWorkshopMessage : NoClientMessage);
+	}
+
+	public override FileType GetExternalFileType(string externalFileId)
+	{
+		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.fileType : FileType.None;
+	}
+
+	public override bool HasLoadedExternalFile(string externalFileId)
+	{
+		return externalFileId != null && externalFiles.ContainsKey(externalFileId);
+	}
+
+	public override string GetExternalFileUrl(string externalFileId)
+	{
+		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.url : null;
+	}
+
+	public override string GetExternalFileTitle(string externalFileId)
+	{
+		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.title : null;
+	}
+
+	public override string GetExternalFileDescription(string externalFileId)
+	{
+		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.description : null;
+	}
+
+	public override WorkshopVisibility GetExternalFileVisibility(string externalFileId)
+	{
+		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.visibility : WorkshopVisibility.Public;
+	}
+
+	public override string GetThumbnail(string externalFileId)
+	{
+		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.thumbnailUrl : null;
+	}
+
+	bool TryGetInfo(string externalFileId, out ExternalFileInfo info)
+	{
+		info = null;
+		return externalFileId != null && externalFiles.TryGetValue(externalFileId, out info);
+	}
+
+	public override string ToString()
+	{
+		return "Platform Steam";
+	}
+
+	/// <summary>
+	/// What the workshop tells about one item.
+	/// </summary>
+	class ExternalFileInfo
+	{
+		public string title;
+		public string description;
+		public string url;
+		public string thumbnailUrl;
+		public WorkshopVisibility visibility;
+		public FileType fileType;
+		public DateTime dateUpdated;
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// A saved position, rotation and scale, e.g. the camera's when a game is saved.
+/// </summary>
+[Serializable]
+public class TransformData
+{
+	public Vector3 position;
+
+	public Quaternion rotation = Quaternion.identity;
+
+	public Vector3 localScale = Vector3.one;
+}
