@@ -1,11 +1,12 @@
 // The start: does in code what the game's first scene does in Unity, and nothing else. It makes the
-// camera object and the startup object (StartupManager) with the prefabs that StartupManager's fields
-// name, each a prefab GameObject that carries its manager component, fills every asset or child
-// reference that the scene would have set and that is still empty with a blank placeholder, and runs
-// the player loop. Usage: Host [frames]  (default 600 frames, or until the game quits).
+// camera object, the startup object (StartupManager) with the prefabs that StartupManager's fields
+// name, each a prefab GameObject that carries its manager component, and the scene's other managers;
+// fills every asset or child reference that the scene would have set and that is still empty with a
+// blank placeholder, and runs the player loop. Usage: Host [frames]  (default 600 frames, or until the game quits).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -29,6 +30,11 @@ public static class Program
         { "environmentalAudioPrefab", "EnvironmentalAudioPlayer" },
         { "localizationManagerPrefab", "LocalizationManager" },
     };
+
+    // The scene's other objects: managers reached through an Instance that their own Awake sets and
+    // that nothing in the game creates. They wake after StartupManager, which makes the prefab
+    // managers their Awake reads.
+    static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
     const int PlaceholderDepth = 4;
 
@@ -54,6 +60,12 @@ public static class Program
     public static GameObject LoadScene()
     {
         Assembly game = Assembly.Load("Game");
+        PlayerLoopRunner.onPlaceholderComponent = component =>
+        {
+            FillPlaceholders(component.gameObject, game, 1);
+            FillFields(component, component.gameObject, typeof(Component).Assembly, 1);
+        };
+        PlayerLoopRunner.onScriptableObjectCreated = asset => FillAssetReferences(asset, game);
         GameObject cameraObject = new GameObject("Main Camera");
         cameraObject.SetActive(false);
         cameraObject.tag = "MainCamera";
@@ -79,6 +91,17 @@ public static class Program
         }
         startupManager.GetType().GetField("mainCamera").SetValue(startupManager, camera);
         startup.SetActive(true);
+
+        GameObject input = new GameObject("InControl");
+        input.AddComponent<InControl.InControlManager>();
+        foreach (string typeName in SceneManagers)
+        {
+            GameObject manager = new GameObject(typeName);
+            manager.SetActive(false);
+            AddByName(manager, game, typeName);
+            FillPlaceholders(manager, game, 0);
+            manager.SetActive(true);
+        }
         return startup;
     }
 
@@ -101,25 +124,51 @@ public static class Program
     {
         foreach (Component component in target.GetComponents<Component>())
         {
-            if (component == null || component.GetType().Assembly != game)
+            if (component != null)
             {
-                continue;
+                FillFields(component, target, game, depth);
             }
-            for (Type type = component.GetType(); type != null && type.Assembly == game; type = type.BaseType)
+        }
+    }
+
+    /// <summary>Fills the empty serialized fields of one of the game's components or assets.</summary>
+    static void FillFields(object target, GameObject owner, Assembly game, int depth)
+    {
+        for (Type type = target.GetType(); type != null && type.Assembly == game; type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
+                if (!serialized || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || field.GetValue(target) != null)
                 {
-                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
-                    if (!serialized || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    object value = Placeholder(field.FieldType, field.Name, target, game, depth);
-                    if (value != null)
-                    {
-                        field.SetValue(component, value);
-                    }
+                    continue;
                 }
+                object value = Placeholder(field.FieldType, field.Name, owner, game, depth);
+                if (value != null)
+                {
+                    field.SetValue(target, value);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A ScriptableObject made at run time stands in for an asset file: its empty references to other
+    /// assets (prefabs, meshes, materials, sprites) get blank placeholders; its data stays as made.
+    /// </summary>
+    static void FillAssetReferences(ScriptableObject asset, Assembly game)
+    {
+        for (Type type = asset.GetType(); type != null && type.Assembly == game; type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                Type fieldType = field.FieldType;
+                bool reference = typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && !typeof(Component).IsAssignableFrom(fieldType) && !typeof(ScriptableObject).IsAssignableFrom(fieldType);
+                if (!reference || field.IsInitOnly || field.GetValue(asset) != null)
+                {
+                    continue;
+                }
+                field.SetValue(asset, fieldType == typeof(GameObject) ? PlayerLoopRunner.NewPlaceholder(field.Name, null) : Placeholder(fieldType, field.Name, null, game, PlaceholderDepth - 1));
             }
         }
     }
@@ -134,18 +183,26 @@ public static class Program
         {
             return Activator.CreateInstance(type);
         }
+        if (type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+        {
+            // An abstract component field holds one of its kinds; any concrete one will do.
+            type = Array.Find(type.Assembly.GetTypes().OrderBy(t => t.Name).ToArray(), t => !t.IsAbstract && type.IsAssignableFrom(t)) ?? type;
+        }
         if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || depth >= PlaceholderDepth)
         {
             return null;
         }
-        if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+        if (type == typeof(GameObject))
+        {
+            // A GameObject reference is a prefab when its name says so or PrefabManager holds it,
+            // else a part of the owner's hierarchy. Either carries what the code asks of it.
+            bool prefab = name.EndsWith("Prefab") || Array.Exists(owner.GetComponents<Component>(), c => c.GetType().Name == "PrefabManager");
+            return PlayerLoopRunner.NewPlaceholder(name, prefab ? null : owner.transform);
+        }
+        if (typeof(Component).IsAssignableFrom(type))
         {
             GameObject child = new GameObject(name);
             child.transform.SetParent(owner.transform, false);
-            if (type == typeof(GameObject))
-            {
-                return child;
-            }
             Component added = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
             FillPlaceholders(child, game, depth + 1);
             return added;
@@ -175,6 +232,7 @@ public static class Program
         }
         UnityEngine.Object asset = (UnityEngine.Object)blank.Invoke(null);
         asset.name = name;
+        FillFields(asset, owner, game, depth + 1);
         return asset;
     }
 }

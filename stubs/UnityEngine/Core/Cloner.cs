@@ -90,6 +90,7 @@ namespace UnityEngine
         {
             var go = new GameObject(source.name) { tag = source.tag, layer = source.layer, hideFlags = source.hideFlags };
             go.SetActiveQuiet(source.activeSelf);
+            go.isPlaceholder = source.isPlaceholder;
             map[source] = go;
             foreach (Component c in source.components)
             {

@@ -8,6 +8,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool isPrefab;
+        internal bool isPlaceholder;
         bool active = true;
 
         public string tag { get; set; } = "Untagged";
@@ -83,14 +84,28 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (c is T t) return t;
-            return default;
+            return (T)(object)PlaceholderComponent(typeof(T));
         }
 
         public Component GetComponent(Type type)
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c)) return c;
-            return null;
+            return PlaceholderComponent(type);
+        }
+
+        /// <summary>
+        /// A placeholder stands in for a prefab whose asset is not here, so it carries whatever concrete
+        /// component the code asks it for: the component is added blank, handed to
+        /// PlayerLoopRunner.onPlaceholderComponent, then woken as AddComponent would.
+        /// </summary>
+        Component PlaceholderComponent(Type type)
+        {
+            if (!isPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type)) return null;
+            Component c = Attach(type);
+            PlayerLoopRunner.onPlaceholderComponent?.Invoke(c);
+            PlayerLoopRunner.Refresh(c);
+            return c;
         }
 
         public T[] GetComponents<T>()
@@ -111,7 +126,7 @@ namespace UnityEngine
         {
             var found = new List<T>();
             Collect(this, found, includeInactive, true);
-            return found.Count > 0 ? found[0] : default;
+            return found.Count > 0 ? found[0] : (T)(object)PlaceholderComponent(typeof(T));
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

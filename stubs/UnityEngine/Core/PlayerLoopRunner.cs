@@ -110,6 +110,27 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>
+        /// An object standing in for one whose asset is not here: it carries any component asked of it.
+        /// With no parent it is a prefab; with one, a child in the parent's hierarchy.
+        /// </summary>
+        public static GameObject NewPlaceholder(string name, Transform parent)
+        {
+            GameObject go = parent == null ? NewPrefab(name) : new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            go.isPlaceholder = true;
+            return go;
+        }
+
+        /// <summary>
+        /// Called with each ScriptableObject made at run time, before it wakes. Here such objects stand in
+        /// for asset files, so the host gives their empty asset references blank placeholders.
+        /// </summary>
+        public static Action<ScriptableObject> onScriptableObjectCreated;
+
+        /// <summary>Called with each component a placeholder takes on, before it wakes.</summary>
+        public static Action<Component> onPlaceholderComponent;
+
         internal static void AddRoot(GameObject go)
         {
             if (assembliesSeen == 0) RunLoadMethods();

@@ -6,6 +6,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject
         {
             var created = (T)System.Activator.CreateInstance(typeof(T), true);
+            PlayerLoopRunner.onScriptableObjectCreated?.Invoke(created);
             PlayerLoopRunner.Send(created, "Awake");
             PlayerLoopRunner.Send(created, "OnEnable");
             return created;
