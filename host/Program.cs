@@ -85,6 +85,7 @@ public static class Program
         {
             FieldInfo field = startupManager.GetType().GetField(pair.Key);
             GameObject prefab = PlayerLoopRunner.NewPrefab(pair.Key.Replace("Prefab", ""));
+            prefab.AddComponent<RectTransform>();
             AddByName(prefab, game, pair.Value);
             FillPlaceholders(prefab, game, 0);
             field.SetValue(startupManager, prefab);
@@ -196,12 +197,16 @@ public static class Program
         {
             // A GameObject reference is a prefab when its name says so or PrefabManager holds it,
             // else a part of the owner's hierarchy. Either carries what the code asks of it.
+            // Placeholders take a RectTransform, which is still a Transform, so UI code finds one.
             bool prefab = name.EndsWith("Prefab") || Array.Exists(owner.GetComponents<Component>(), c => c.GetType().Name == "PrefabManager");
-            return PlayerLoopRunner.NewPlaceholder(name, prefab ? null : owner.transform);
+            GameObject placeholder = PlayerLoopRunner.NewPlaceholder(name, prefab ? null : owner.transform);
+            placeholder.AddComponent<RectTransform>();
+            return placeholder;
         }
         if (typeof(Component).IsAssignableFrom(type))
         {
             GameObject child = new GameObject(name);
+            child.AddComponent<RectTransform>();
             child.transform.SetParent(owner.transform, false);
             Component added = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
             FillPlaceholders(child, game, depth + 1);

@@ -200,11 +200,8 @@ public class Menu : MonoBehaviour
             temporaryAlertPool = new DynamicPool<TemporaryAlert>(temporaryAlertPrefab, 0, WorldspaceParent());
         }
 
-        // Panels start closed, as they are saved in the scene; each is opened when needed.
-        foreach (MenuPanel panel in AllPanels())
-        {
-            panel.gameObject.SetActive(false);
-        }
+        buildActionPanel.Init();
+
         if (null != tooltip)
         {
             tooltip.gameObject.SetActive(false);
@@ -220,6 +217,15 @@ public class Menu : MonoBehaviour
         if (null != debugInput)
         {
             debugInput.gameObject.SetActive(false);
+        }
+    }
+
+    void Start()
+    {
+        // Panels start closed once each has woken; each is opened when needed.
+        foreach (MenuPanel panel in AllPanels())
+        {
+            panel.gameObject.SetActive(false);
         }
     }
 

@@ -5,4 +5,13 @@ public class MenuTabButton : ListButton
 {
     [System.NonSerialized]
     public ActionTabType actionTabType;
+
+    public override void OnHover()
+    {
+        if (null == buttonText || string.IsNullOrEmpty(buttonText.text))
+        {
+            defaultHoverText = TextDisplay.LabelForTabType(actionTabType);
+        }
+        base.OnHover();
+    }
 }

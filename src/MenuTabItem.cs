@@ -19,7 +19,7 @@ public class MenuTabItem : MonoBehaviour
 
     /// <summary>
     /// Tabs start switched off. With a label the tab shows its name, otherwise its name is the
-    /// hover text.
+    /// hover text, read when hovered.
     /// </summary>
     public MenuTabButton CreateTab(ActionTabType tabType, InteractiveMenuElement.InteractiveMenuDelegate onSelected, bool showLabel)
     {
@@ -27,18 +27,13 @@ public class MenuTabItem : MonoBehaviour
         tab.actionTabType = tabType;
         tab.isClickable = true;
         tab.onSelectedDelegate += onSelected;
-        string label = TextDisplay.LabelForTabType(tabType);
         if (showLabel && null != tab.buttonText)
         {
-            tab.buttonText.text = label;
+            tab.buttonText.text = TextDisplay.LabelForTabType(tabType);
         }
-        else
+        else if (null != tab.buttonText)
         {
-            tab.defaultHoverText = label;
-            if (null != tab.buttonText)
-            {
-                tab.buttonText.text = string.Empty;
-            }
+            tab.buttonText.text = string.Empty;
         }
         tab.gameObject.SetActive(false);
         tabButtons.Add(tab);

@@ -14,5 +14,6 @@ public class StartupTests
         Assert.True(Menu.Instance.basicMenu.IsVisible());
         Assert.Equal(MenuFunction.Welcome, Menu.Instance.basicMenu.currentDisplayedMenu);
         Assert.True(GameManager.Instance.enabled);
+        Assert.Empty(GameStart.errors);
     }
 }

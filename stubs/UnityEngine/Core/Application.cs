@@ -6,6 +6,13 @@ namespace UnityEngine
 {
     public static class Application
     {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        /// <summary>Each message the log writes, as it is written.</summary>
+        public static event LogCallback logMessageReceived;
+
+        internal static void Report(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
+
         /// <summary>The host has no window, so nothing ever takes the focus away.</summary>
         public static bool isFocused => true;
 
