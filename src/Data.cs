@@ -336,6 +336,14 @@ public class Data
         {
             biomeTemplateCache.AddRange(file.biomes);
         }
+        // The terrain generator's own stacks are the biome templates, after any the file lists.
+        TerrainGenFunctionStack[] stacks = { TerrainGenFunctionLoader.GetStackPlainsAndRivers(), TerrainGenFunctionLoader.GetStackPlateausAndLakes(),
+            TerrainGenFunctionLoader.GetStackMountainLakes(), TerrainGenFunctionLoader.GetStackMountainLakes2(), TerrainGenFunctionLoader.GetStackArchipelago(),
+            TerrainGenFunctionLoader.GetStackVolcanicIslands(), TerrainGenFunctionLoader.GetStackSuperFlat() };
+        foreach (TerrainGenFunctionStack stack in stacks)
+        {
+            biomeTemplateCache.Add(new Biome(stack) { id = biomeTemplateCache.Count });
+        }
         if (file.startConditions != null)
         {
             foreach (KeyValuePair<StartState, StartConditions> kvp in file.startConditions)
