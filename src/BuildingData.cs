@@ -53,42 +53,4 @@ public class BuildingData : PropertyList
         }
         return 0;
     }
-
-    /// <summary>
-    /// Stores the values joined by the separator, e.g. 1,4,7.
-    /// </summary>
-    public void SetList<T>(string key, List<T> values, char separator)
-    {
-        if (values == null || values.Count == 0)
-        {
-            RemoveProperty(key);
-            return;
-        }
-        SetProperty(key, string.Join(separator.ToString(), values));
-    }
-
-    /// <summary>
-    /// Reads back a list stored by SetList; null when the key is missing. Entries that do not parse
-    /// are skipped.
-    /// </summary>
-    public List<T> GetList<T>(string key, char separator)
-    {
-        string stored;
-        if (!TryGetString(key, out stored) || string.IsNullOrEmpty(stored))
-        {
-            return null;
-        }
-        var result = new List<T>();
-        foreach (string part in stored.Split(separator))
-        {
-            try
-            {
-                result.Add((T)Convert.ChangeType(part, typeof(T), System.Globalization.CultureInfo.InvariantCulture));
-            }
-            catch (FormatException)
-            {
-            }
-        }
-        return result;
-    }
 }

@@ -52,11 +52,6 @@ public class FlexData
 		this.value = value;
 	}
 
-	public bool IsNull
-	{
-		get { return value == null; }
-	}
-
 	public bool TryAsBool(out bool result)
 	{
 		if (value is bool b)

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 /// </summary>
 public class HappinessAlert : WorldspaceAlert
 {
-    public Image iconImage;
     public Image fillImage;
     public TMPro.TextMeshProUGUI label;
 

@@ -295,15 +295,6 @@ public class IconManager : MonoBehaviour
 		return Named("Building" + buildingType);
 	}
 
-	public static Sprite SpriteForBuilding(Building building)
-	{
-		if (building == null)
-		{
-			return SpriteForNoneItem();
-		}
-		return SpriteForBuilding(building.type);
-	}
-
 	public static Sprite SpriteForStructure(StructureType structureType)
 	{
 		return Named("Structure" + structureType);

@@ -209,8 +209,8 @@ public class ItemSource : BehaviorTarget, ITargetable
     }
 
     /// <summary>
-    /// Fills the stock to this tile's yield. Growth that earth mana paid for (a mine output, or a
-    /// source its def would not have kept) spends one unit.
+    /// Fills the stock to this tile's yield, using up what a yield takes. Growth that earth mana
+    /// paid for (a mine output, or a source its def would not have kept) spends one unit.
     /// </summary>
     public void CompleteGrowth()
     {
@@ -229,6 +229,7 @@ public class ItemSource : BehaviorTarget, ITargetable
         if (stock > 0)
         {
             singleItemInventory.AddItem(item, stock);
+            ConsumeYieldResources();
         }
 
         CreateRandomRender();

@@ -123,14 +123,6 @@ public class LogicStructure
     }
 
     /// <summary>
-    /// Sends the current value, as a TriggerOutput message would, but at once.
-    /// </summary>
-    public void TriggerOutput()
-    {
-        SendOutput(CurrentOutputValue());
-    }
-
-    /// <summary>
     /// The stored value sent on a trigger: the float value, else the bool value as 1 or 0.
     /// </summary>
     public virtual float CurrentOutputValue()

@@ -3,7 +3,7 @@
 /// segments are present; subclasses say how the bits map to the four cardinal sides.
 ///
 /// A path dir names one segment through the block: 0 runs N-S, 1 runs E-W, and 2 to 5 are the
-/// turns N-E, E-S, S-W and W-N, so turn k joins sides k - 2 and k - 1.
+/// turns N-E, E-S, S-W and W-N, so turn k joins sides k - 2 and (k - 1) mod 4.
 /// </summary>
 public class MultiPathRoot : AgentPath
 {

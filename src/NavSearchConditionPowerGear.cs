@@ -9,7 +9,7 @@ public class NavSearchConditionPowerGear : NavSearchCondition
         if (n == null)
             return false;
 
-        return n.GetStructure() is PowerGear && RangeResult(n) == WalkabilityResultType.Walkable;
+        return n.GetObstructingBuilding() is PowerGear && RangeResult(n) == WalkabilityResultType.Walkable;
     }
 
     public override WalkabilityResultType WalkabilityResult(NavData n)
@@ -21,7 +21,7 @@ public class NavSearchConditionPowerGear : NavSearchCondition
         if (rangeResult != WalkabilityResultType.Walkable)
             return rangeResult;
 
-        if (!(n.GetStructure() is PowerGear))
+        if (!(n.GetObstructingBuilding() is PowerGear))
             return WalkabilityResultType.UnwalkablePathType;
 
         return WalkabilityResultType.Walkable;

@@ -11,7 +11,14 @@ public class PathGate : Structure
     {
         base.AwakeEntity();
         if (logicStructure == null)
-            InitLogic();
+        {
+            // A new gate stands open.
+            LogicStructure s = new LogicStructure();
+            s.AddPropertyActiveState();
+            s.AddPropertyBool();
+            s.boolValue.InitializeValue(true);
+            InitLogic(s);
+        }
     }
 
     public override void UpdateSimulation()

@@ -75,6 +75,7 @@ public class PipeTransmitterStructure : Structure
         overflowBehavior.onChangedDelegate += OnPropertyChanged;
 
         connectorLogicProcessor = new ConnectorLogic(this);
+        InitLogic(connectorLogicProcessor);
     }
 
     IEnumerable<PropertyItem<bool>> TransferToggles()

@@ -19,11 +19,6 @@ public class PlatformSteam : Platform
 	/// </summary>
 	public uint appId;
 
-	/// <summary>
-	/// Workshop item details fetched so far, by item id.
-	/// </summary>
-	private readonly Dictionary<string, ExternalFileInfo> externalFiles = new Dictionary<string, ExternalFileInfo>();
-
 	private const string NoClientMessage = "Steam is not running";
 	private const string NoWorkshopMessage = "The Steam workshop service is not available";
 
@@ -112,58 +107,23 @@ public class PlatformSteam : Platform
 
 	public void GetSubscribedFiles(List<FileMetadata> targetList, FileType fileType, FileManager.OnCompleted del)
 	{
-		if (!SteamClient.IsValid)
-		{
-			Debug.LogWarning("Cannot list subscribed workshop files: " + NoClientMessage);
-		}
-		else
-		{
-			AddDownloadedFiles(targetList, fileType, FileSource.WorkshopSubscribed);
-		}
+		Debug.LogWarning("Cannot list subscribed workshop files: " + (SteamClient.IsValid ? NoWorkshopMessage : NoClientMessage));
 		del?.Invoke();
 	}
 
 	public void GetMyFiles(List<FileMetadata> targetList, FileType fileType, FileManager.OnCompleted del)
 	{
-		if (!SteamClient.IsValid)
-		{
-			Debug.LogWarning("Cannot list own workshop files: " + NoClientMessage);
-		}
-		else
-		{
-			AddDownloadedFiles(targetList, fileType, FileSource.UserCreatedWorkshopFiles);
-		}
+		Debug.LogWarning("Cannot list own workshop files: " + (SteamClient.IsValid ? NoWorkshopMessage : NoClientMessage));
 		del?.Invoke();
 	}
 
 	/// <summary>
-	/// Lists the items already fetched whose type matches, as files in their download folders.
-	/// </summary>
-	void AddDownloadedFiles(List<FileMetadata> targetList, FileType fileType, FileSource fileSource)
-	{
-		foreach (KeyValuePair<string, ExternalFileInfo> pair in externalFiles)
-		{
-			if (pair.Value.fileType != fileType)
-			{
-				continue;
-			}
-			var metadata = new FileMetadata(pair.Value.title, fileSource, fileType);
-			metadata.linkedRemoteFile = pair.Key;
-			metadata.workshopDirectory = DownloadFolder(pair.Key);
-			metadata.dateLastWritten = pair.Value.dateUpdated;
-			targetList.Add(metadata);
-		}
-	}
-
-	/// <summary>
-	/// Fetches an item's details; del runs when the request ends, whether or not it succeeded.
+	/// Item details come from the client's workshop service; without it the request ends at once
+	/// and del runs.
 	/// </summary>
 	public void DownloadFileInfo(string externalFileId, FileManager.OnCompleted del)
 	{
-		if (!SteamClient.IsValid)
-		{
-			Debug.LogWarning("Cannot fetch workshop item " + externalFileId + ": " + NoClientMessage);
-		}
+		Debug.LogWarning("Cannot fetch workshop item " + externalFileId + ": " + (SteamClient.IsValid ? NoWorkshopMessage : NoClientMessage));
 		del?.Invoke();
 	}
 
@@ -204,63 +164,8 @@ public class PlatformSteam : Platform
 		onFailed?.Invoke(SteamClient.IsValid ? NoWorkshopMessage : NoClientMessage);
 	}
 
-	public override FileType GetExternalFileType(string externalFileId)
-	{
-		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.fileType : FileType.None;
-	}
-
-	public override bool HasLoadedExternalFile(string externalFileId)
-	{
-		return externalFileId != null && externalFiles.ContainsKey(externalFileId);
-	}
-
-	public override string GetExternalFileUrl(string externalFileId)
-	{
-		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.url : null;
-	}
-
-	public override string GetExternalFileTitle(string externalFileId)
-	{
-		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.title : null;
-	}
-
-	public override string GetExternalFileDescription(string externalFileId)
-	{
-		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.description : null;
-	}
-
-	public override WorkshopVisibility GetExternalFileVisibility(string externalFileId)
-	{
-		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.visibility : WorkshopVisibility.Public;
-	}
-
-	public override string GetThumbnail(string externalFileId)
-	{
-		return TryGetInfo(externalFileId, out ExternalFileInfo info) ? info.thumbnailUrl : null;
-	}
-
-	bool TryGetInfo(string externalFileId, out ExternalFileInfo info)
-	{
-		info = null;
-		return externalFileId != null && externalFiles.TryGetValue(externalFileId, out info);
-	}
-
 	public override string ToString()
 	{
 		return "Platform Steam";
-	}
-
-	/// <summary>
-	/// What the workshop tells about one item.
-	/// </summary>
-	class ExternalFileInfo
-	{
-		public string title;
-		public string description;
-		public string url;
-		public string thumbnailUrl;
-		public WorkshopVisibility visibility;
-		public FileType fileType;
-		public DateTime dateUpdated;
 	}
 }

@@ -313,7 +313,7 @@ public class RailCart : AutoMover, ITargetable
     }
 
     /// <summary>
-    /// Speed stays within what the track allows; a stopped engine has no lower limit.
+    /// Speed stays within what the track allows.
     /// </summary>
     protected override void RecalcMoveSpeedForTerrain()
     {

@@ -131,11 +131,6 @@ public class TerrainContainer
         return new Coord(minGridPosCoord.x + localX, minGridPosCoord.z + localZ);
     }
 
-    public bool ContainsGlobal(int x, int z)
-    {
-        return x >= minGridPosCoord.x && x <= maxGridPosCoord.x && z >= minGridPosCoord.z && z <= maxGridPosCoord.z;
-    }
-
     public bool ContainsPoint(int pointX, int pointZ)
     {
         return pointX >= minGridPosCoord.x && pointX <= maxGridPosCoord.x + 1 && pointZ >= minGridPosCoord.z && pointZ <= maxGridPosCoord.z + 1;

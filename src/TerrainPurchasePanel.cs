@@ -1,13 +1,9 @@
-using UnityEngine.UI;
-
 /// <summary>
-/// Offers the selected land for purchase; the selection tool moves the menu cursor onto its
-/// button.
+/// The land purchase panel; the selection tool moves the menu cursor onto its button.
 /// </summary>
 public class TerrainPurchasePanel : MenuPanel
 {
     public InteractiveMenuElement purchaseButton;
-    public Text costLabel;
 
     public override MenuClassification IsModal()
     {

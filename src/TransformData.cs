@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A saved position, rotation and scale, e.g. the camera's when a game is saved.
+/// A saved position and rotation, e.g. the camera's when a game is saved.
 /// </summary>
 [Serializable]
 public class TransformData
@@ -10,6 +10,4 @@ public class TransformData
 	public Vector3 position;
 
 	public Quaternion rotation = Quaternion.identity;
-
-	public Vector3 localScale = Vector3.one;
 }
