@@ -36,6 +36,18 @@ public static class Program
     // managers their Awake reads.
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
+    // Parts the scene's prefabs set up beyond a blank placeholder, where the code relies on it: the
+    // component a prefab field's asset carries when the code asks it only for a base class, and
+    // the range of a slider whose code reads it on a fixed scale.
+    static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
+    {
+        { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
+    };
+    static readonly Dictionary<string, float> SliderMaxValues = new Dictionary<string, float>
+    {
+        { "BasicSlider.slider", 100f },
+    };
+
     const int PlaceholderDepth = 4;
 
     public static int Main(string[] args)
@@ -147,6 +159,16 @@ public static class Program
                 if (value != null)
                 {
                     field.SetValue(target, value);
+                    string part = target.GetType().Name + "." + field.Name;
+                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string component))
+                    {
+                        AddByName(prefab, game, component);
+                        FillPlaceholders(prefab, game, 1);
+                    }
+                    if (value is UnityEngine.UI.Slider slider && SliderMaxValues.TryGetValue(part, out float maxValue))
+                    {
+                        slider.maxValue = maxValue;
+                    }
                 }
             }
         }
