@@ -37,15 +37,15 @@ public static class Program
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
     // Parts the scene's prefabs set up beyond a blank placeholder, where the code relies on it: the
-    // component a prefab field's asset carries when the code asks it only for a base class, and
-    // the range of a slider whose code reads it on a fixed scale.
+    // component a prefab field's asset carries when the code asks it only for a base class, and a
+    // slider's range and the method of its owner that its changes call.
     static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
     {
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
-    static readonly Dictionary<string, float> SliderMaxValues = new Dictionary<string, float>
+    static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
     {
-        { "BasicSlider.slider", 100f },
+        { "BasicSlider.slider", (100f, "OnSliderChanged") },
     };
 
     const int PlaceholderDepth = 4;
@@ -165,9 +165,10 @@ public static class Program
                         AddByName(prefab, game, component);
                         FillPlaceholders(prefab, game, 1);
                     }
-                    if (value is UnityEngine.UI.Slider slider && SliderMaxValues.TryGetValue(part, out float maxValue))
+                    if (value is UnityEngine.UI.Slider slider && Sliders.TryGetValue(part, out var setup))
                     {
-                        slider.maxValue = maxValue;
+                        slider.maxValue = setup.maxValue;
+                        slider.onValueChanged.AddPersistentListener((UnityEngine.Object)target, setup.onChanged);
                     }
                 }
             }
