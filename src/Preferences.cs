@@ -358,6 +358,12 @@ public static class Preferences
 					Menu.Instance.canvas.scaleFactor = ScalingForVideoOption(ValueForKey(key));
 				}
 				break;
+			case "PrefInterfaceKeyScreenEdgeScrolling":
+				if (CustomCursor.Instance != null && CustomCursor.Instance.userInput != null)
+				{
+					CustomCursor.Instance.userInput.allowScreenEdgeScrolling = GetBoolValue(key);
+				}
+				break;
 			case AutosaveKey:
 				TimeManager.autosaveIntervalSeconds = IntervalForAutosaveOption(ValueForKey(key)) * 60f;
 				break;

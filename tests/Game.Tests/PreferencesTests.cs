@@ -195,6 +195,9 @@ public class PreferencesTests
         Menu.Instance.videoPreferencesMenu.OnBackButtonPressed();
 
         Choose(MenuFunction.Interface);
+        Assert.True(CustomCursor.Instance.userInput.allowScreenEdgeScrolling);
+        ChooseOption("PrefInterfaceKeyScreenEdgeScrolling", Preferences.Off);
+        Assert.False(CustomCursor.Instance.userInput.allowScreenEdgeScrolling);
         // The camera inversion switches are offered on the controls menu instead.
         Assert.DoesNotContain(Menu.Instance.videoPreferencesMenu.categoryItems.Cast<PreferenceCategoryItem>(), i => i.preferenceKey == "PrefInterfaceKeyInvertCameraX");
         ChooseOption(Preferences.AutosaveKey, Preferences.Off);
@@ -212,6 +215,7 @@ public class PreferencesTests
         Assert.Equal(0f, TimeManager.autosaveIntervalSeconds);
         Assert.Equal(1.5f, Menu.Instance.canvas.scaleFactor);
         Assert.True(Preferences.GetBoolValue("PrefInterfaceKeyInvertCameraX"));
+        Assert.False(CustomCursor.Instance.userInput.allowScreenEdgeScrolling);
     }
 
     [Fact]
