@@ -351,6 +351,11 @@ public static class Preferences
 				break;
 			case LanguageKey:
 				LocalizationManager.SetLanguage(LocalizationManager.LanguageForCode(ValueForKey(key)));
+				// The preference names on the options screen are in the old language until rebuilt.
+				if (Menu.Instance != null && Menu.Instance.videoPreferencesMenu != null)
+				{
+					Menu.Instance.videoPreferencesMenu.isStale = true;
+				}
 				break;
 			case ScalingKey:
 				if (Menu.Instance != null && Menu.Instance.canvas != null)

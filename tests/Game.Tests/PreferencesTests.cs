@@ -77,6 +77,10 @@ public class PreferencesTests
         Assert.Contains("French", Category(Preferences.LanguageKey).preferenceValueLabel.text);
         Assert.DoesNotContain("(", Category(Preferences.LanguageKey).preferenceValueLabel.text);
         Menu.Instance.videoPreferencesMenu.OnBackButtonPressed();
+        Choose(MenuFunction.Interface);
+        Assert.Equal(TextDisplay.LabelForPreferenceKey(Preferences.LanguageKey), Category(Preferences.LanguageKey).buttonText.text);
+        Assert.NotEqual("Language", Category(Preferences.LanguageKey).buttonText.text);
+        Menu.Instance.videoPreferencesMenu.OnBackButtonPressed();
 
         Choose(MenuFunction.Controls);
         ControlsListItem row = Menu.Instance.controlsMenu.listItems.OfType<ControlsListItem>().First(r => r.playerAction == KeyboardSet.QuickSave);
