@@ -36,6 +36,18 @@ public static class Program
     // managers their Awake reads.
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
+    // Parts the scene's prefabs set up beyond a blank placeholder, where the code relies on it: the
+    // component a prefab field's asset carries when the code asks it only for a base class, and a
+    // slider's range and the method of its owner that its changes call.
+    static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
+    {
+        { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
+    };
+    static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
+    {
+        { "BasicSlider.slider", (100f, "OnSliderChanged") },
+    };
+
     const int PlaceholderDepth = 4;
 
     public static int Main(string[] args)
@@ -148,6 +160,17 @@ public static class Program
                 if (value != null)
                 {
                     field.SetValue(target, value);
+                    string part = target.GetType().Name + "." + field.Name;
+                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string component))
+                    {
+                        AddByName(prefab, game, component);
+                        FillPlaceholders(prefab, game, 1);
+                    }
+                    if (value is UnityEngine.UI.Slider slider && Sliders.TryGetValue(part, out var setup))
+                    {
+                        slider.maxValue = setup.maxValue;
+                        slider.onValueChanged.AddPersistentListener((UnityEngine.Object)target, setup.onChanged);
+                    }
                 }
             }
         }

@@ -351,11 +351,22 @@ public static class Preferences
 				break;
 			case LanguageKey:
 				LocalizationManager.SetLanguage(LocalizationManager.LanguageForCode(ValueForKey(key)));
+				// The preference names on the options screen are in the old language until rebuilt.
+				if (Menu.Instance != null && Menu.Instance.videoPreferencesMenu != null)
+				{
+					Menu.Instance.videoPreferencesMenu.isStale = true;
+				}
 				break;
 			case ScalingKey:
 				if (Menu.Instance != null && Menu.Instance.canvas != null)
 				{
 					Menu.Instance.canvas.scaleFactor = ScalingForVideoOption(ValueForKey(key));
+				}
+				break;
+			case "PrefInterfaceKeyScreenEdgeScrolling":
+				if (CustomCursor.Instance != null && CustomCursor.Instance.userInput != null)
+				{
+					CustomCursor.Instance.userInput.allowScreenEdgeScrolling = GetBoolValue(key);
 				}
 				break;
 			case AutosaveKey:
