@@ -36,6 +36,13 @@ public static class Program
     // managers their Awake reads.
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
+    // The component a prefab field's asset carries when the code asks it only for a base class.
+    static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
+    {
+        { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
+        { "BuildMenu.spacerPrefab", "SpacerLabel" },
+    };
+
     const int PlaceholderDepth = 4;
 
     public static int Main(string[] args)
@@ -148,6 +155,12 @@ public static class Program
                 if (value != null)
                 {
                     field.SetValue(target, value);
+                    string part = target.GetType().Name + "." + field.Name;
+                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string component))
+                    {
+                        AddByName(prefab, game, component);
+                        FillPlaceholders(prefab, game, 1);
+                    }
                 }
             }
         }

@@ -729,6 +729,7 @@ public class BlockManager
         building.facingDir = facingDir;
         building.AwakeEntity();
         building.LoadDef(type);
+        building.LoadFixedItemSlots();
         block.building = building;
         building.LoadObstructingPositions();
         TargetManager.Add(building, targetID);

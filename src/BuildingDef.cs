@@ -77,6 +77,9 @@ public class BuildingDef
         {
             b.progressValueWorkers.maxBoosts = maxWorkerCount;
         }
+        // Storage buildings hold the player's shared stock, which costs are paid from.
+        b.inventory.isStorage = isStorage;
+        b.inventory.usesSharedInventory = isStorage;
     }
 
     /// <summary>

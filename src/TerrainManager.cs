@@ -65,6 +65,8 @@ public class TerrainManager : MonoBehaviour
         }
         GameObject chunkObject = new GameObject("Terrain " + chunkCoord.x + "," + chunkCoord.z);
         chunkObject.transform.SetParent(transform, false);
+        // The cursor tells terrain hits by this tag.
+        chunkObject.tag = "Terrain";
         chunkObject.transform.position = new Vector3(chunkCoord.x * terrainSize, 0f, chunkCoord.z * terrainSize);
         chunkObject.AddComponent<TerrainChunk>();
         Terrain terrain = chunkObject.AddComponent<Terrain>();
