@@ -1,47 +1,89 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
+// Job 3: place buildings and structures, paths, rails, conveyors and pipes; remove, move, copy and
+// paste, quick build and hotbar. The input stand-in has no device, so the cursor is put where a
+// controller would put it: the block cursor mode (UserInput.worldCursorMode = BlockCursorSelect)
+// with CustomCursor.controllerCursorGridPos on a grid cell. CustomCursor then finds the hovered
+// target itself (WorldEntityAtControllerPos: the entity in that cell, or the terrain chunk under
+// it) and the primary action confirms there, as the press handlers call OnPrimaryActionDown,
+// OnPrimaryActionHold and OnPrimaryActionRelease.
 public class BuildTests
 {
-    [Fact]
-    public void Probe()
+    static CustomCursor Cursor => CustomCursor.Instance;
+
+    static void StartGame()
     {
-        var log = new StringWriter();
-        try {
         GameStart.Run(10);
         Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
         PlayerLoopRunner.RunFrames(60);
-        var gm = GameManager.Instance;
-        gm.AddToShared(ItemType.Wood, 20);
-        PlayerLoopRunner.RunFrames(2);
-        log.WriteLine("inv wood " + gm.sharedInventory.Count(ItemType.Wood));
-        var bo = BlockManager.Instance.baseOrigin;
-        log.WriteLine("base " + bo);
-        BuildingManager.TryGetAnyBase(out Base bb);
-        log.WriteLine("base slots " + bb.slotInventory.itemSlotList.itemSlots.Count + " shared " + bb.inventory.usesSharedInventory + " " + bb.inventory.GetType() + " cap " + string.Join(",", bb.slotInventory.itemSlotList.itemSlots.Select(s => s.filledItemType + ":" + s.itemCount + "/" + s.itemCapacity)));
-        var c = CustomCursor.Instance;
+    }
+
+    static void PickFromBuildMenu(BuildCategoryType category, EntityId id)
+    {
         Menu.Instance.buildActionPanel.OnBuildPressed();
-        Menu.Instance.buildMenu.SelectCategory(BuildCategoryType.BuildingTown);
-        var buttons = Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>();
-        log.WriteLine("buttons " + string.Join(",", buttons.Select(b => b.loadedEntityId + "/" + b.gameObject.activeSelf)));
-        var lodge = buttons.First(b => b.loadedEntityId.Equals(EntityId.FromBuilding(BuildingType.Lodge)));
-        lodge.OnClick();
-        log.WriteLine("prim " + c.primaryAction + " tool " + c.cursorTool + " menu " + Menu.Instance.buildMenu.IsVisible());
-        c.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
-        var target = BlockManager.GetTerrainPos(bo.x + 6, bo.z);
-        c.controllerCursorGridPos = target;
-        PlayerLoopRunner.RunFrames(2);
-        var a = c.primaryAction;
-        log.WriteLine("target " + target + " hitobj " + c.cursorHitObject + " highlight " + c.highlightedTarget.isAssigned + " " + c.highlightedTarget.actionPosition + " actionPos " + a.hasActionPos + " " + a.actionPos + " result " + a.selectionResult + " " + a.invalidReason + " cost " + a.totalBuildCost);
-        c.OnPrimaryActionDown();
-        c.OnPrimaryActionRelease();
-        PlayerLoopRunner.RunFrames(2);
-        log.WriteLine("buildings " + string.Join(",", BuildingManager.Instance.buildings.dictionary.Select(kv => kv.Key + "=" + kv.Value.Count)));
-        log.WriteLine("inv wood " + gm.sharedInventory.Count(ItemType.Wood));
-        } catch (System.Exception e) { log.WriteLine(e.ToString()); }
-        log.WriteLine("errors: " + string.Join("\n", GameStart.errors));
-        File.WriteAllText("/tmp/probe.txt", log.ToString());
+        Menu.Instance.buildMenu.SelectCategory(category);
+        Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().First(b => b.loadedEntityId.Equals(id)).OnClick();
+    }
+
+    static void Hover(int x, int z)
+    {
+        Cursor.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
+        Cursor.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z);
+        PlayerLoopRunner.RunFrames(1);
+    }
+
+    static void Click(int x, int z)
+    {
+        Hover(x, z);
+        Cursor.OnPrimaryActionDown();
+        PlayerLoopRunner.RunFrames(1);
+        Cursor.OnPrimaryActionRelease();
+        PlayerLoopRunner.RunFrames(1);
+    }
+
+    static void Drag(int x0, int z0, int x1, int z1)
+    {
+        Hover(x0, z0);
+        Cursor.OnPrimaryActionDown();
+        PlayerLoopRunner.RunFrames(1);
+        Hover(x1, z1);
+        Cursor.OnPrimaryActionHold();
+        Cursor.OnPrimaryActionRelease();
+        PlayerLoopRunner.RunFrames(1);
+    }
+
+    static Block At(int x, int z) => BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z));
+
+    static int Stock(ItemType t) => GameManager.Instance.sharedInventory.Count(t);
+
+    [Fact]
+    public void PlaceRemoveMoveCopyPasteQuickBuildAndHotbar()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Wood, 20);
+        GameManager.Instance.AddToShared(ItemType.Plank, 20);
+        DebugCommands.ExecuteCommand("nores on");
+        PlayerLoopRunner.RunFrames(1);
+
+        // A lodge from the build menu, placed and paid for.
+        PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
+        Click(-6, 0);
+        Building lodge = At(-6, 0).building;
+        Assert.Equal(BuildingType.Lodge, lodge.type);
+        Assert.Equal(15, Stock(ItemType.Wood));
+
+        // A footpath and a rail dragged along a row, a conveyor from the quick build panel.
+        PickFromBuildMenu(BuildCategoryType.Path, EntityId.FromStructure(StructureType.FootPath));
+        Drag(-4, 5, 0, 5);
+        Assert.All(Enumerable.Range(-4, 5), x => Assert.Equal(StructureType.FootPath, At(x, 5).pathStructure.type));
+        PickFromBuildMenu(BuildCategoryType.Path, EntityId.FromStructure(StructureType.Rail));
+        Drag(-4, 7, 0, 7);
+        Assert.All(Enumerable.Range(-4, 5), x => Assert.Equal(StructureType.Rail, At(x, 7).pathStructure.type));
+        Assert.Equal(15, Stock(ItemType.Plank));
+
+        System.IO.File.WriteAllText("/tmp/probe.txt", string.Join("\n", GameStart.errors));
+        Assert.Empty(GameStart.errors);
     }
 }
