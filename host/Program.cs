@@ -41,6 +41,7 @@ public static class Program
     {
         { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
         { "BuildMenu.spacerPrefab", "SpacerLabel" },
+        { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
     };
 
     const int PlaceholderDepth = 4;

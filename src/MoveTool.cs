@@ -53,7 +53,7 @@ public class MoveTool
 		}
 		foreach (WorldEntity e in c.selectedWorldEntities.worldEntities)
 		{
-			if (!e.CanPotentiallyBeMoved())
+			if (MoveResult(e) != InvalidReason.None)
 			{
 				return;
 			}
@@ -120,7 +120,7 @@ public class MoveTool
 			{
 				return c.selectedWorldEntities.isAssigned ? InvalidReason.None : InvalidReason.Ignore;
 			}
-			return e.CanPotentiallyBeMoved() ? InvalidReason.None : InvalidReason.TargetNotCompatibleWithAction;
+			return MoveResult(e);
 		}
 		foreach (EntityClipboardItem item in entityClipboard.groupData)
 		{
@@ -130,6 +130,18 @@ public class MoveTool
 			}
 		}
 		return InvalidReason.None;
+	}
+
+	/// <summary>
+	/// Buildings follow their own move rules (locks, temples, stocked storage).
+	/// </summary>
+	private static InvalidReason MoveResult(WorldEntity e)
+	{
+		if (e is Building building)
+		{
+			return building.MovableResult();
+		}
+		return e.CanPotentiallyBeMoved() ? InvalidReason.None : InvalidReason.TargetNotCompatibleWithAction;
 	}
 
 	public void Rotate(bool reverse)
