@@ -102,7 +102,8 @@ public class QuickBuildPanel : MenuPanel
         {
             EntityId chosen = entityOptions[index];
             Hide();
-            CustomCursor.Instance.AssignPrimaryActionFromObject(chosen);
+            // Locked entities are listed but not taken, as from the hotbar.
+            CustomCursor.Instance.TrySetCursor(chosen);
         }
     }
 

@@ -1,14 +1,15 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // Job 3: place buildings and structures, paths, rails, conveyors and pipes; remove, move, copy and
 // paste, quick build and hotbar. The input stand-in has no device, so the cursor is put where a
-// controller would put it: the block cursor mode (UserInput.worldCursorMode = BlockCursorSelect)
-// with CustomCursor.controllerCursorGridPos on a grid cell. CustomCursor then finds the hovered
-// target itself (WorldEntityAtControllerPos: the entity in that cell, or the terrain chunk under
-// it) and the primary action confirms there, as the press handlers call OnPrimaryActionDown,
-// OnPrimaryActionHold and OnPrimaryActionRelease.
+// controller would put it: block cursor mode (UserInput.worldCursorMode = BlockCursorSelect) with
+// CustomCursor.controllerCursorGridPos on the terrain cell of a column. Each frame CustomCursor
+// then finds the hovered target itself (WorldEntityAtControllerPos: the entity in that cell, else
+// the terrain chunk under it), and the press handlers' calls (OnPrimaryActionDown, Hold, Release)
+// confirm the primary action there.
 public class BuildTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
@@ -43,6 +44,7 @@ public class BuildTests
         PlayerLoopRunner.RunFrames(1);
     }
 
+    // Press at the first cell, hold while the cursor moves to the second, release there.
     static void Drag(int x0, int z0, int x1, int z1)
     {
         Hover(x0, z0);
@@ -50,19 +52,21 @@ public class BuildTests
         PlayerLoopRunner.RunFrames(1);
         Hover(x1, z1);
         Cursor.OnPrimaryActionHold();
+        PlayerLoopRunner.RunFrames(1);
         Cursor.OnPrimaryActionRelease();
         PlayerLoopRunner.RunFrames(1);
     }
 
     static Block At(int x, int z) => BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z));
 
-    static System.IO.StringWriter log = new System.IO.StringWriter();
-
-    static bool HasEntries(BuildCategoryType c) => Crafting.displayCategories.TryGetValue(c, out var l) && l.Count > 0;
-
-    static int NumberIn<T>(System.Collections.Generic.IEnumerable<T> options, T wanted) => options.ToList().IndexOf(wanted) + 1;
-
     static int Stock(ItemType t) => GameManager.Instance.sharedInventory.Count(t);
+
+    static int Lodges => BuildingManager.Instance.buildings.GetList(BuildingType.Lodge)?.Count ?? 0;
+
+    static int NumberIn<T>(IEnumerable<T> options, T wanted) => options.ToList().IndexOf(wanted) + 1;
+
+    static IEnumerable<BuildCategoryType> QuickBuildCategories =>
+        Data.Instance.buildCategories.Where(c => Crafting.displayCategories.TryGetValue(c, out var l) && l.Count > 0);
 
     [Fact]
     public void PlaceRemoveMoveCopyPasteQuickBuildAndHotbar()
@@ -76,76 +80,135 @@ public class BuildTests
         // A lodge from the build menu, placed and paid for.
         PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
         Click(-6, 0);
-        Building lodge = At(-6, 0).building;
-        Assert.Equal(BuildingType.Lodge, lodge.type);
+        Assert.Equal(BuildingType.Lodge, At(-6, 0).building.type);
         Assert.Equal(15, Stock(ItemType.Wood));
 
-        // A footpath and a rail dragged along a row, a conveyor from the quick build panel.
+        // A footpath and a rail dragged along rows.
         PickFromBuildMenu(BuildCategoryType.Path, EntityId.FromStructure(StructureType.FootPath));
         Drag(-4, 5, 0, 5);
         Assert.All(Enumerable.Range(-4, 5), x => Assert.Equal(StructureType.FootPath, At(x, 5).pathStructure.type));
         PickFromBuildMenu(BuildCategoryType.Path, EntityId.FromStructure(StructureType.Rail));
         Drag(-4, 7, 0, 7);
         Assert.All(Enumerable.Range(-4, 5), x => Assert.Equal(StructureType.Rail, At(x, 7).pathStructure.type));
-        Assert.Equal(15, Stock(ItemType.Plank));
 
-        // A wooden belt from the quick build panel: its category, then the belt.
+        // A wooden belt from the quick build panel: the number of its category, then its own.
         Menu.Instance.ShowQuickBuildMenu();
-        Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(Data.Instance.buildCategories.Where(HasEntries), BuildCategoryType.BlockLogistic));
+        Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(QuickBuildCategories, BuildCategoryType.BlockLogistic));
         Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(Crafting.displayCategories[BuildCategoryType.BlockLogistic], EntityId.FromStructure(StructureType.ConveyorBeltWooden)));
-        log.WriteLine("qb prim " + Cursor.primaryAction.Value() + " visible " + Menu.Instance.quickBuildPanel.IsVisible());
-        Hover(-4, -4);
-        var csa = (CursorActionCreateStructure)Cursor.primaryAction;
-        log.WriteLine("start " + csa.actionPos + " " + csa.selectionResult + " " + csa.invalidReason);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Hover(-2, -4);
-        log.WriteLine("end " + csa.actionPos + " " + csa.selectionResult + " " + csa.invalidReason + " drag " + csa.primaryDragDirection + " items " + string.Join(",", Cursor.pathPlannerItems.Select(i => i.position + "/" + i.layerResult + "/" + i.invalidReason)));
-        Cursor.OnPrimaryActionHold();
-        Cursor.OnPrimaryActionRelease();
-        PlayerLoopRunner.RunFrames(1);
-        log.WriteLine("belts " + string.Join(" ", BlockManager.Blocks.Values.Where(b => b.pathStructure != null).Select(b => b.Position + ":" + b.pathStructure.type)) + " " + Cursor.primaryAction.invalidReason);
-        System.IO.File.WriteAllText("/tmp/probe.txt", log.ToString());
-        Assert.Equal(StructureType.ConveyorBeltWooden, At(-3, -4).pathStructure.type);
+        Drag(-4, -4, -2, -4);
+        Assert.All(Enumerable.Range(-4, 3), x => Assert.Equal(StructureType.ConveyorBeltWooden, At(x, -4).pathStructure.type));
 
-        // A water pipe put on hotbar slot 1 (shift and the number), then taken from it and laid
-        // cell by cell while the button is held.
+        // A water pipe stored on hotbar slot 1 (as shift and the number do), taken from it again,
+        // and laid cell by cell while the button is held.
         Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.WaterPipe));
-        Menu.Instance.hotbarPanel.SetHotbarNum(1, Cursor._primaryAction.Value());
+        Menu.Instance.hotbarPanel.SetHotbarNum(1, Cursor.primaryAction.Value());
         Cursor.RevertToSelect();
         Menu.Instance.hotbarPanel.ActivateHotbarNum(1);
-        Assert.Equal(EntityId.FromStructure(StructureType.WaterPipe), Cursor.primaryAction.Value());
-        Hover(-4, -6);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Hover(-3, -6);
-        Cursor.OnPrimaryActionHold();
-        PlayerLoopRunner.RunFrames(1);
-        Cursor.OnPrimaryActionRelease();
-        log.WriteLine("pipes: " + string.Join(" ", BlockManager.Blocks.Values.Where(b => b.structure != null).Select(b => b.Position + ":" + b.structure.type)));
-        log.WriteLine("planks " + Stock(ItemType.Plank));
+        Drag(-4, -6, -3, -6);
+        Assert.Equal(StructureType.WaterPipe, At(-4, -6).structure.type);
+        Assert.Equal(StructureType.WaterPipe, At(-3, -6).structure.type);
+        Assert.Equal(20 - 5 - 3 - 2, Stock(ItemType.Plank));
 
         // Remove (the action bar's button) takes a rail piece back and refunds it.
         Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Remove);
         Click(-2, 7);
-        log.WriteLine("after remove " + At(-2, 7)?.pathStructure + " planks " + Stock(ItemType.Plank) + " prim " + Cursor.primaryAction.Value() + " " + Cursor.primaryAction.invalidReason);
+        Assert.Null(At(-2, 7)?.pathStructure);
+        Assert.Equal(11, Stock(ItemType.Plank));
 
-        // Move picks the lodge up and puts it down elsewhere.
+        // Move picks the lodge up and puts it down elsewhere, free of charge.
         Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Move);
         Click(-6, 0);
-        log.WriteLine("moving " + Cursor.moveTool.isMovingEntities + " " + Cursor.primaryAction.invalidReason);
         Click(5, -6);
-        log.WriteLine("moved " + At(-6, 0)?.building + " / " + At(5, -6)?.building + " wood " + Stock(ItemType.Wood) + " " + Cursor.primaryAction.invalidReason);
+        Assert.Null(At(-6, 0)?.building);
+        Assert.Equal(BuildingType.Lodge, At(5, -6).building.type);
+        Assert.Equal(15, Stock(ItemType.Wood));
 
-        // Copy the lodge and paste it.
+        // Select the lodge, copy it and paste a second one, which is paid for.
         Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Select);
         Click(5, -6);
-        log.WriteLine("selected " + Cursor.selectedWorldEntities.isAssigned);
         Cursor.PerformCopySelection();
         Click(5, 3);
-        log.WriteLine("pasted " + At(5, 3)?.building + " wood " + Stock(ItemType.Wood) + " " + Cursor.primaryAction.invalidReason + " lodges " + BuildingManager.Instance.buildings.GetList(BuildingType.Lodge).Count);
-
-        System.IO.File.WriteAllText("/tmp/probe.txt", log + string.Join("\n", GameStart.errors));
+        Assert.Equal(BuildingType.Lodge, At(5, 3).building.type);
+        Assert.Equal(2, Lodges);
+        Assert.Equal(10, Stock(ItemType.Wood));
         Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void PlacementIsRefusedOnOccupiedGroundOrWithoutTheCostAndNothingIsPaid()
+    {
+        StartGame();
+        PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
+
+        Hover(-6, 0);
+        Assert.Equal(InvalidReason.CanNotAfford, Cursor.primaryAction.invalidReason);
+        Click(-6, 0);
+        Assert.Equal(0, Lodges);
+
+        GameManager.Instance.AddToShared(ItemType.Wood, 5);
+        PlayerLoopRunner.RunFrames(1);
+        Click(0, 0);
+        Assert.Equal(0, Lodges);
+        Assert.Equal(5, Stock(ItemType.Wood));
+
+        Click(-6, 0);
+        Assert.Equal(1, Lodges);
+        Assert.Equal(0, Stock(ItemType.Wood));
+    }
+
+    [Fact]
+    public void QuickBuildPutsOnlyUnlockedEntitiesOnTheCursor()
+    {
+        StartGame();
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Rail)));
+
+        Menu.Instance.ShowQuickBuildMenu();
+        Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(QuickBuildCategories, BuildCategoryType.Path));
+        Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(Crafting.displayCategories[BuildCategoryType.Path], EntityId.FromStructure(StructureType.Rail)));
+
+        Assert.Equal(EntityId.FromCursorTool(CursorTool.Select), Cursor.primaryAction.Value());
+    }
+
+    [Fact]
+    public void RemoveRefundsABuildingButNeverTakesTheOnlyBase()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Wood, 5);
+        PlayerLoopRunner.RunFrames(1);
+        PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
+        Click(-6, 0);
+        Assert.Equal(0, Stock(ItemType.Wood));
+
+        // The cell just built on is ignored until the cursor has left it.
+        Hover(-10, 0);
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Remove);
+        Click(-6, 0);
+        Click(0, 0);
+
+        Assert.Equal(0, Lodges);
+        Assert.Equal(5, Stock(ItemType.Wood));
+        Assert.Equal(BuildingType.Base, At(0, 0).building.type);
+    }
+
+    [Fact]
+    public void AStockedBaseCannotBeMovedAndNoBaseCanBePasted()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Wood, 30);
+        PlayerLoopRunner.RunFrames(1);
+
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Move);
+        Hover(0, 0);
+        Assert.Equal(InvalidReason.StorageBuildingNotEmpty, Cursor.primaryAction.invalidReason);
+        Click(0, 0);
+        Assert.False(Cursor.moveTool.isMovingEntities);
+
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Select);
+        Click(0, 0);
+        Cursor.PerformCopySelection();
+        Hover(-6, 0);
+        Assert.Equal(InvalidReason.TargetNotCompatibleWithAction, Cursor.primaryAction.invalidReason);
+        Click(-6, 0);
+        Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
     }
 }
