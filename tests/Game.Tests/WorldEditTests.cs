@@ -1,0 +1,129 @@
+using UnityEngine;
+using Xunit;
+
+// Job 12: world editing (terrain shaping, painting, placing resources), as the world editor mode
+// (creative mode, here switched on by the admin command) allows it. Tools are taken through the
+// action bar's handler (BuildActionPanel.PerformAction), the pipette key's call
+// (TryPipetteOverride) and the press handlers. The cursor is put as in BuildTests: block cursor mode
+// with CustomCursor.controllerCursorGridPos on the terrain cell of a column, from which
+// CustomCursor finds the terrain chunk or the entity there itself.
+public class WorldEditTests
+{
+    static CustomCursor Cursor => CustomCursor.Instance;
+
+    static BuildActionPanel ActionBar => Menu.Instance.buildActionPanel;
+
+    static void StartGame(bool worldEditor)
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        if (worldEditor)
+        {
+            DebugCommands.ExecuteCommand("admin");
+            PlayerLoopRunner.RunFrames(1);
+        }
+    }
+
+    static void Hover(int x, int z)
+    {
+        Cursor.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
+        Cursor.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z);
+        PlayerLoopRunner.RunFrames(1);
+    }
+
+    static void Click(int x, int z)
+    {
+        Hover(x, z);
+        Cursor.OnPrimaryActionDown();
+        PlayerLoopRunner.RunFrames(1);
+        Cursor.OnPrimaryActionRelease();
+        PlayerLoopRunner.RunFrames(1);
+    }
+
+    static void Paint(TerrainType texture, int x, int z)
+    {
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.PaintTerrain));
+        ActionBar.PerformAction(EntityId.FromTerrain(texture));
+        Click(x, z);
+    }
+
+    static ItemSource ResourceAt(int x, int z) => BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z))?.itemSource;
+
+    [Fact]
+    public void ShapePaintAndPlaceResourcesInTheWorldEditor()
+    {
+        StartGame(true);
+        Assert.True(GameManager.isEditingWorld);
+
+        // Raise the ground one step.
+        Assert.Equal(2, TerrainManager.MinBlockYForGlobalCoord(-5, -2));
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.BlockUp));
+        Click(-5, -2);
+        Assert.Equal(3, TerrainManager.MinBlockYForGlobalCoord(-5, -2));
+
+        // Paint sand, and grass where a tree is then placed.
+        Paint(TerrainType.Sand, -5, 4);
+        Assert.Equal(TerrainType.Sand, TerrainManager.DerivedTerrainTypeForGlobalCoord(-5, 4));
+        Paint(TerrainType.Grass, 6, -6);
+        ActionBar.PerformAction(EntityId.FromNaturalResource(NaturalResource.Tree));
+        Click(6, -6);
+        Assert.Equal(ItemType.Wood, ResourceAt(6, -6).item);
+
+        // Paint the tree's affinity, taken from it with the pipette, onto another cell.
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.PaintAffinity));
+        Hover(6, -6);
+        Assert.True(Cursor.primaryAction.TryPipetteOverride());
+        Click(-5, 8);
+        Assert.Equal(ItemType.Wood, TerrainManager.AffinityForGlobalCoord(-5, 8));
+
+        // Remove the tree again.
+        ActionBar.PerformAction(PlayerActionMode.RemoveResource);
+        Click(6, -6);
+        Assert.Null(ResourceAt(6, -6));
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void RaisingGroundIsPaidOutsideTheEditorAndRefusedUnderABuilding()
+    {
+        StartGame(false);
+        GameManager.Instance.AddToShared(ItemType.Stone, 10);
+        PlayerLoopRunner.RunFrames(1);
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.BlockUp));
+
+        // All four corners of the cell go up one step, at one stone a step.
+        Click(-5, -2);
+        Assert.Equal(3, TerrainManager.MinBlockYForGlobalCoord(-5, -2));
+        Assert.Equal(6, GameManager.Instance.sharedInventory.Count(ItemType.Stone));
+
+        Click(0, 0);
+        Assert.Equal(2, TerrainManager.MinBlockYForGlobalCoord(0, 0));
+        Assert.Equal(6, GameManager.Instance.sharedInventory.Count(ItemType.Stone));
+    }
+
+    [Fact]
+    public void AResourceIsPlacedOnlyOnTerrainItGrowsOn()
+    {
+        StartGame(true);
+        Paint(TerrainType.Sand, 6, -6);
+        ActionBar.PerformAction(EntityId.FromNaturalResource(NaturalResource.Tree));
+
+        Hover(6, -6);
+        Assert.Equal(InvalidReason.InvalidTerrain, Cursor.primaryAction.invalidReason);
+        Click(6, -6);
+        Assert.Null(ResourceAt(6, -6));
+    }
+
+    [Fact]
+    public void TerrainPaintingIsOnlyForTheWorldEditor()
+    {
+        StartGame(false);
+        Assert.Equal(BuildObjectAvailability.Disabled, UnlockManager.GetAvailability(EntityId.FromCursorTool(CursorTool.PaintTerrain)));
+
+        // A hotbar slot holding the tool does not hand it out.
+        Menu.Instance.hotbarPanel.SetHotbarNum(1, EntityId.FromCursorTool(CursorTool.PaintTerrain));
+        Menu.Instance.hotbarPanel.ActivateHotbarNum(1);
+        Assert.Equal(EntityId.FromCursorTool(CursorTool.Select), Cursor.primaryAction.Value());
+    }
+}
