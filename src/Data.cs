@@ -287,6 +287,8 @@ public class Data
             foreach (NaturalResourceDef def in file.naturalResourceDefinitions)
             {
                 naturalResourceDefs[def.type] = def;
+                // Placed by hand only in the world editor, whose build menu shows this category.
+                AddToDisplayCategory(BuildCategoryType.Resources, EntityId.FromNaturalResource(def.type));
             }
         }
         CopyInto(file.cursorToolCosts, defaultCursorToolCosts);

@@ -3,7 +3,7 @@ using Xunit;
 
 // Job 12: world editing (terrain shaping, painting, placing resources), as the world editor mode
 // (creative mode, here switched on by the admin command) allows it. Tools are taken through the
-// action bar's handler (BuildActionPanel.PerformAction), the pipette key's call
+// build menu's Resources category, the action bar's handler (BuildActionPanel.PerformAction), the pipette key's call
 // (TryPipetteOverride) and the press handlers. The cursor is put as in BuildTests: block cursor mode
 // with CustomCursor.controllerCursorGridPos on the terrain cell of a column, from which
 // CustomCursor finds the terrain chunk or the entity there itself.
@@ -66,7 +66,9 @@ public class WorldEditTests
         Paint(TerrainType.Sand, -5, 4);
         Assert.Equal(TerrainType.Sand, TerrainManager.DerivedTerrainTypeForGlobalCoord(-5, 4));
         Paint(TerrainType.Grass, 6, -6);
-        ActionBar.PerformAction(EntityId.FromNaturalResource(NaturalResource.Tree));
+        ActionBar.OnBuildPressed();
+        Menu.Instance.buildMenu.SelectCategory(BuildCategoryType.Resources);
+        System.Linq.Enumerable.First(Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>(), b => b.loadedEntityId.Equals(EntityId.FromNaturalResource(NaturalResource.Tree))).OnClick();
         Click(6, -6);
         Assert.Equal(ItemType.Wood, ResourceAt(6, -6).item);
 
