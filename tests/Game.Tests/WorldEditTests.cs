@@ -3,10 +3,10 @@ using Xunit;
 
 // Job 12: world editing (terrain shaping, painting, placing resources), as the world editor mode
 // (creative mode, here switched on by the admin command) allows it. Tools are taken through the
-// build menu's Resources category, the action bar's handler (BuildActionPanel.PerformAction), the pipette key's call
-// (TryPipetteOverride) and the press handlers. The cursor is put as in BuildTests: block cursor mode
-// with CustomCursor.controllerCursorGridPos on the terrain cell of a column, from which
-// CustomCursor finds the terrain chunk or the entity there itself.
+// build menu's Resources category, the action bar's handler (BuildActionPanel.PerformAction), the
+// pipette key's call (TryPipetteOverride) and the press handlers. The cursor is put as in
+// BuildTests: block cursor mode with CustomCursor.controllerCursorGridPos on the terrain cell of a
+// column, from which CustomCursor finds the terrain chunk or the entity there itself.
 public class WorldEditTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
