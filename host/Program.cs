@@ -41,6 +41,9 @@ public static class Program
     // slider's range and the method of its owner that its changes call.
     static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
     {
+        { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
+        { "BuildMenu.spacerPrefab", "SpacerLabel" },
+        { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
