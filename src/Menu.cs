@@ -216,8 +216,20 @@ public class Menu : MonoBehaviour
         }
         if (null != debugInput)
         {
+            debugInput.onSubmit.AddListener(OnDebugInputSubmitted);
             debugInput.gameObject.SetActive(false);
         }
+    }
+
+    /// <summary>
+    /// The console runs the typed line, then empties and closes, leaving text input.
+    /// </summary>
+    void OnDebugInputSubmitted(string command)
+    {
+        DebugCommands.ExecuteCommand(command);
+        debugInput.text = string.Empty;
+        debugInput.gameObject.SetActive(false);
+        UserInput.DidExitTextInput = true;
     }
 
     void Start()
