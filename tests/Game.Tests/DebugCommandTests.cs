@@ -1,0 +1,132 @@
+using UnityEngine;
+using Xunit;
+
+// Job 13: debug commands typed into the menu's debug console, and the admin resource tool.
+public class DebugCommandTests
+{
+    static GameManager StartGame()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        return GameManager.Instance;
+    }
+
+    // What the admin console key opens, then the line typed and submitted.
+    static void Submit(string line)
+    {
+        TMPro.TMP_InputField input = Menu.Instance.debugInput;
+        input.gameObject.SetActive(true);
+        Menu.SetFocusOnInputField(input, false);
+        input.text = line;
+        input.OnSubmit(null);
+        PlayerLoopRunner.RunFrames(1);
+    }
+
+    static int Gold()
+    {
+        return GameManager.Instance.sharedInventory.Count(ItemType.Gold);
+    }
+
+    [Fact]
+    public void ConsoleGivesGoldAndTurnsOnAdminModeInWhichTheAdminToolPlacesATreeForFree()
+    {
+        GameManager gm = StartGame();
+        int gold = Gold();
+
+        Submit("a Gold 50");
+        Assert.Equal(gold + 50, Gold());
+        Assert.False(Menu.Instance.debugInput.gameObject.activeSelf);
+        Assert.Equal(string.Empty, Menu.Instance.debugInput.text);
+
+        Submit("admin");
+        Assert.True(gm.creativeMode);
+        CustomCursor cursor = CustomCursor.Instance;
+        cursor.TrySetCursor(EntityId.FromNaturalResource(NaturalResource.Tree));
+        CursorAction tool = cursor.primaryAction;
+        Assert.IsType<CursorActionPlaceAdminResources>(tool);
+        GridPos tile = FreeTile(tool);
+        tool.actionPos = tile;
+        tool.hasActionPos = true;
+        tool.LoadCurrentState();
+        tool.CalcTotalBuildCost();
+        Assert.Equal(0, tool.totalBuildCost.Count(ItemType.Wood));
+        cursor.PerformCursorAction(tool);
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.Equal(ItemType.Wood, BlockManager.Instance.GetBlock(tile).itemSource.item);
+        Assert.Empty(GameStart.errors);
+    }
+
+    static GridPos FreeTile(CursorAction tool)
+    {
+        for (int r = 0; r < 20; r++)
+        {
+            for (int x = -r; x <= r; x++)
+            {
+                for (int z = -r; z <= r; z++)
+                {
+                    GridPos p = new GridPos(x, TerrainManager.MinBlockYForGlobalCoord(x, z), z);
+                    if (tool.TileActionResult(p) == InvalidReason.None)
+                    {
+                        return p;
+                    }
+                }
+            }
+        }
+        throw new System.Exception("no free tile");
+    }
+
+    [Fact]
+    public void RemovingGoldTakesItAwayAndLinesThatDoNotParseChangeNothing()
+    {
+        StartGame();
+        Submit("a Gold 50");
+        int gold = Gold();
+
+        Submit("r Gold 20");
+        Assert.Equal(gold - 20, Gold());
+
+        Submit("a Gold many");
+        Submit("a Gold  5");
+        Submit("a NoSuchItem 5");
+        Submit("");
+        DebugCommands.ExecuteCommand(null);
+        Assert.Equal(gold - 20, Gold());
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void SwitchesTurnOffAgainAndResearchIsCompletedByItsShortName()
+    {
+        GameManager gm = StartGame();
+        Submit("admin");
+        Submit("admin off");
+        Assert.False(gm.creativeMode);
+        Submit("nores on");
+        Assert.True(gm.ignoreResearchRequirements);
+        Submit("nores off");
+        Assert.False(gm.ignoreResearchRequirements);
+
+        ItemType farming = Research.KnowledgeItemFromResearchRecipe(RecipeType.ResearchFarming);
+        Assert.False(Research.IsCompleted(farming));
+        Submit("complete Farming");
+        Assert.True(Research.IsCompleted(farming));
+
+        Submit("techLvl 2");
+        Assert.Equal(2, gm.numTechLevelsGained);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void VictoryCommandDeclaresVictoryFiveSecondsLater()
+    {
+        GameManager gm = StartGame();
+        Submit("victory");
+        PlayerLoopRunner.RunFrames(240);
+        Assert.Equal(GameState.InGame, gm.gameState);
+        PlayerLoopRunner.RunFrames(80);
+        Assert.Equal(GameState.Victory, gm.gameState);
+        Assert.Empty(GameStart.errors);
+    }
+}

@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 9: edit rules, victory conditions and object properties from the in-game editor menu.
+public class EditRulesTests
+{
+    static readonly EntityId crate = EntityId.FromBuilding(BuildingType.Crate);
+
+    static ListButton Row(IEnumerable<InteractiveMenuElement> items, object loaded)
+    {
+        return (ListButton)items.First(e => e is ListButton b && loaded.Equals(b.loadedObject));
+    }
+
+    static void Type(TextElement row, string text)
+    {
+        row.inputField.text = text;
+        row.inputField.onEndEdit.Invoke(text);
+    }
+
+    static EditRulesMenu StartAndOpenCrateProperty(CreateGameProperty property)
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.EditRules);
+        EditRulesMenu menu = Menu.Instance.editRulesMenu;
+        Row(menu.categoryItems, CreateGameProperty.RuleSetBuildings).OnClick();
+        Row(menu.listItems, crate).OnClick();
+        Row(menu.categoryItems, property).OnClick();
+        return menu;
+    }
+
+    static int CrateWoodCharged()
+    {
+        CustomCursor.Instance.TrySetCursor(crate);
+        CursorAction action = CustomCursor.Instance.primaryAction;
+        action.CalcTotalBuildCost();
+        return action.totalBuildCost.Count(ItemType.Wood);
+    }
+
+    [Fact]
+    public void RuleAndVictoryEditsChangeWhatTheGameChargesAllowsAndCountsAsVictory()
+    {
+        EditRulesMenu menu = StartAndOpenCrateProperty(CreateGameProperty.ObjectPropertyCost);
+        Assert.Equal(2, CrateWoodCharged());
+
+        Type((TextElement)menu.listItems.First(e => e is TextElement), "7");
+        Assert.Equal(7, CrateWoodCharged());
+
+        Row(menu.categoryItems, CreateGameProperty.ObjectPropertyEnabled).OnClick();
+        Row(menu.listItems, "Off").OnClick();
+        CustomCursor.Instance.TrySetCursor(crate);
+        Assert.Equal(BuildingType.None, CustomCursor.Instance.cursorBuildingType);
+        menu.BackFromRoot();
+
+        GameManager gm = GameManager.Instance;
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.EditVictoryConditions);
+        EditVictoryConditionsMenu victoryMenu = Menu.Instance.editVictoryConditionsMenu;
+        Row(victoryMenu.categoryItems, CreateGameProperty.VictoryConditionTechLevel).OnClick();
+        gm.TryConfirmVictory();
+        Assert.Equal(GameState.InGame, gm.gameState);
+        Type((TextElement)victoryMenu.listItems.Single(), "0");
+        victoryMenu.BackFromRoot();
+        gm.TryConfirmVictory();
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.Equal(GameState.Victory, gm.gameState);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void ResetFromTheRowPopupBringsBackTheDefaultAndRemovingEveryCostRowMakesItFree()
+    {
+        EditRulesMenu menu = StartAndOpenCrateProperty(CreateGameProperty.ObjectPropertyCost);
+        TextElement row = (TextElement)menu.listItems.First(e => e is TextElement);
+        Type(row, "7");
+        Type(row, "4");
+        Assert.Equal(4, CrateWoodCharged());
+
+        row.OnSecondaryClick();
+        Menu.Instance.popupMenu.listItems.OfType<LabelButton>().Last().OnClick();
+        Assert.Equal(0, CrateWoodCharged());
+        Assert.True(GameManager.Instance.ruleSet.GetCurrentOverride(crate).IsPropertyModified(CreateGameProperty.ObjectPropertyCost));
+
+        Row(menu.categoryItems, CreateGameProperty.ObjectPropertyCost).OnSecondaryClick();
+        Menu.Instance.popupMenu.listItems.OfType<LabelButton>().First().OnClick();
+        Assert.Equal(2, CrateWoodCharged());
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void VictoryLevelsAreClampedAndTextThatIsNoNumberDropsTheRequirement()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.EditVictoryConditions);
+        EditVictoryConditionsMenu menu = Menu.Instance.editVictoryConditionsMenu;
+        VictoryConditions conditions = GameManager.Instance.victoryConditions;
+        CreateGameCategoryItem techLevel = (CreateGameCategoryItem)Row(menu.categoryItems, CreateGameProperty.VictoryConditionTechLevel);
+        techLevel.OnClick();
+
+        Type((TextElement)menu.listItems.Single(), "15");
+        Assert.Equal(10, conditions.techLevelRequirement.requiredLevel);
+        Assert.Equal("10", techLevel.valueLabel.text);
+
+        Type((TextElement)menu.listItems.Single(), "none");
+        Assert.Null(conditions.techLevelRequirement);
+        Assert.False(conditions.IsMet());
+        Assert.Empty(GameStart.errors);
+    }
+}
