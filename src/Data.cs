@@ -264,6 +264,28 @@ public class Data
                     researchRecipes.Add(recipe.type);
                     AddToDisplayCategory(BuildCategoryType.Research, EntityId.FromRecipe(recipe.type));
                 }
+                else if (recipe.category == RecipeCategory.Trade)
+                {
+                    AddToDisplayCategory(BuildCategoryType.Trades, EntityId.FromRecipe(recipe.type));
+                }
+                else if (recipe.category == RecipeCategory.DefaultItem)
+                {
+                    // Production recipes are the ones the rules menu lists and buildings may be given;
+                    // the items they make are the items the menus offer.
+                    AddToDisplayCategory(BuildCategoryType.Recipe, EntityId.FromRecipe(recipe.type));
+                    if (recipe.outputs != null)
+                    {
+                        foreach (KeyValuePair<ItemType, int> output in recipe.outputs.items)
+                        {
+                            List<EntityId> items;
+                            EntityId item = EntityId.FromItem(output.Key);
+                            if (!defaultDisplayCategories.TryGetValue(BuildCategoryType.Item, out items) || !items.Contains(item))
+                            {
+                                AddToDisplayCategory(BuildCategoryType.Item, item);
+                            }
+                        }
+                    }
+                }
             }
         }
         if (file.agentDefinitions != null)
