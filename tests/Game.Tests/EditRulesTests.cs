@@ -111,4 +111,31 @@ public class EditRulesTests
         Assert.False(conditions.IsMet());
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void RecipeTimeGlobalMultiplierAndABuildingsTickedRecipesReachTheGame()
+    {
+        EditRulesMenu menu = StartAndOpenCrateProperty(CreateGameProperty.ObjectPropertyName);
+        menu.backButton.onClick.Invoke();
+        Row(menu.categoryItems, CreateGameProperty.RuleSetRecipes).OnClick();
+        Row(menu.listItems, EntityId.FromRecipe(RecipeType.SawPlank)).OnClick();
+        Row(menu.categoryItems, CreateGameProperty.ObjectPropertyProductionTime).OnClick();
+        Type(menu.listItems.OfType<TextElement>().Single(), "9");
+        Assert.Equal(9f, Crafting.GetRecipe(RecipeType.SawPlank).craftingTime);
+
+        menu.backButton.onClick.Invoke();
+        Row(menu.categoryItems, CreateGameProperty.GlobalRules).OnClick();
+        Row(menu.categoryItems, CreateGameProperty.OverallProductionMultiplier).OnClick();
+        Type(menu.listItems.OfType<TextElement>().Single(), "150");
+        Assert.Equal(1.5f, Crafting.globalProductionMultiplier);
+
+        menu.backButton.onClick.Invoke();
+        Row(menu.categoryItems, CreateGameProperty.RuleSetBuildings).OnClick();
+        Row(menu.listItems, EntityId.FromBuilding(BuildingType.Farm)).OnClick();
+        Row(menu.categoryItems, CreateGameProperty.ObjectPropertyPotentialRecipes).OnClick();
+        Assert.True(Row(menu.listItems, RecipeType.FarmGrain).isSelected);
+        Row(menu.listItems, RecipeType.SawPlank).OnClick();
+        Assert.Equal(new[] { RecipeType.FarmGrain, RecipeType.SawPlank }, Crafting.PotentialRecipeTypesForBuilding(BuildingType.Farm));
+        Assert.Empty(GameStart.errors);
+    }
 }
