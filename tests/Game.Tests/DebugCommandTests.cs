@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -127,6 +128,22 @@ public class DebugCommandTests
         Assert.Equal(GameState.InGame, gm.gameState);
         PlayerLoopRunner.RunFrames(80);
         Assert.Equal(GameState.Victory, gm.gameState);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void UpgradeCommandRaisesTheSelectedBaseAndMiningCompletesDeepMining()
+    {
+        StartGame();
+        Base townBase = (Base)BuildingManager.Instance.buildings.GetList(BuildingType.Base).Single();
+        CustomCursor.Instance.selectedWorldEntities.SetTarget(townBase);
+        int level = townBase.primaryUpgradeCount;
+
+        Submit("u");
+        Submit("mining");
+
+        Assert.Equal(level + 1, townBase.primaryUpgradeCount);
+        Assert.True(Research.IsCompleted(ItemType.KnowledgeDeepMining));
         Assert.Empty(GameStart.errors);
     }
 }
