@@ -78,7 +78,7 @@ public class BuildTests
         PlayerLoopRunner.RunFrames(1);
 
         // A lodge from the build menu, placed and paid for.
-        PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
+        PickFromBuildMenu(BuildCategoryType.Building, EntityId.FromBuilding(BuildingType.Lodge));
         Click(-6, 0);
         Assert.Equal(BuildingType.Lodge, At(-6, 0).building.type);
         Assert.Equal(15, Stock(ItemType.Wood));
@@ -138,7 +138,7 @@ public class BuildTests
     public void PlacementIsRefusedOnOccupiedGroundOrWithoutTheCostAndNothingIsPaid()
     {
         StartGame();
-        PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
+        PickFromBuildMenu(BuildCategoryType.Building, EntityId.FromBuilding(BuildingType.Lodge));
 
         Hover(-6, 0);
         Assert.Equal(InvalidReason.CanNotAfford, Cursor.primaryAction.invalidReason);
@@ -175,7 +175,7 @@ public class BuildTests
         StartGame();
         GameManager.Instance.AddToShared(ItemType.Wood, 5);
         PlayerLoopRunner.RunFrames(1);
-        PickFromBuildMenu(BuildCategoryType.BuildingTown, EntityId.FromBuilding(BuildingType.Lodge));
+        PickFromBuildMenu(BuildCategoryType.Building, EntityId.FromBuilding(BuildingType.Lodge));
         Click(-6, 0);
         Assert.Equal(0, Stock(ItemType.Wood));
 
