@@ -598,9 +598,15 @@ public class TerrainContainer
                     heightsToScan.Add(y);
                 }
                 heightsToScan.Sort();
+                // The calculator's preserving call reads the column as set here.
+                NavPathTypeCalculator.chunk = this;
+                NavPathTypeCalculator.terrainMinY = minY;
+                NavPathTypeCalculator.terrainMaxY = maxHeights[x, z];
+                NavPathTypeCalculator.isBlockColumnEmpty = column == null;
                 NavManager.Instance.ScanInitialColumn(this, global.x, global.z, heightsToScan);
             }
         }
+        NavPathTypeCalculator.Clear();
     }
 
     public void DrawDebugHeightmap(float duration)
