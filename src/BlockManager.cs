@@ -731,6 +731,7 @@ public class BlockManager
         building.LoadDef(type);
         block.building = building;
         building.LoadObstructingPositions();
+        building.CalcAccessPoints();
         TargetManager.Add(building, targetID);
         BuildingManager.Instance.AddBuilding(building);
         QueueMetadataForBuilding(building);
@@ -740,6 +741,8 @@ public class BlockManager
     public Building CreateBuildingFromCursor(BuildingType type, GridPos p, int facingDir)
     {
         Building building = CreateBuilding(type, p, facingDir, TargetManager.GetNextID());
+        // A loaded building restores its slots from its data; a new one gets its type's fixed slots.
+        building.LoadFixedItemSlots();
         building.PerformCreateFromCursor(type);
         return building;
     }
