@@ -60,6 +60,10 @@ public class NavSearchCondition
         if (n == null)
             return false;
 
+        // A building's own cells all count as reaching it; its centre node can't be walked to.
+        if (seekBuilding != null && n.GetObstructingBuilding() == seekBuilding)
+            return true;
+
         if (targetNode != null)
             return n == targetNode;
 
@@ -74,9 +78,6 @@ public class NavSearchCondition
             var s = n.GetStructure();
             return s != null && s.type == seekStructureType;
         }
-
-        if (seekBuilding != null)
-            return n.GetObstructingBuilding() == seekBuilding;
 
         return false;
     }
