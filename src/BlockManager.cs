@@ -744,6 +744,8 @@ public class BlockManager
         // A loaded building restores its slots from its data; a new one gets its type's fixed slots.
         building.LoadFixedItemSlots();
         building.PerformCreateFromCursor(type);
+        // Placed buildings are complete at once, as a pasted one is.
+        GameManager.Instance.OnPlayerCreatedBuilding(building);
         return building;
     }
 

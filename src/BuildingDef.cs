@@ -77,6 +77,12 @@ public class BuildingDef
         {
             b.progressValueWorkers.maxBoosts = maxWorkerCount;
         }
+        // A market's reserved inputs are the goods categories its type supplies.
+        if (b is Market && Data.Instance.marketCategories.TryGetValue(type, out List<ItemType> categories))
+        {
+            b.fixedInputItems.Clear();
+            b.fixedInputItems.AddRange(categories);
+        }
     }
 
     /// <summary>
