@@ -511,6 +511,11 @@ public partial class Building
     /// </summary>
     void CreateProgressValuesForType()
     {
+        // The footprint the town network matches against; filled when linked positions are worked out.
+        if (cachedFootprint == null)
+        {
+            cachedFootprint = new HashSet<GridPos>();
+        }
         if (progressValueAbsorbWater == null)
         {
             progressValueAbsorbWater = new ProgressValueAbsorbWater();

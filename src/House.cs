@@ -31,6 +31,7 @@ public class House : Building
     {
         base.AwakeEntity();
         linkedMarkets = new List<Market>();
+        cachedTownBorderEffect = new HashSet<GridPos>();
         linkedSoloBuildings = new EntityLinkSet<House, Building>(this);
         cachedNeighbors = new List<House>();
         isNeighborHouseNetworkStale = true;

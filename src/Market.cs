@@ -14,6 +14,16 @@ public class Market : Building
     {
         base.AwakeEntity();
         linkedHouses = new List<House>();
+        cachedInfluenceNetwork = new HashSet<GridPos>();
+    }
+
+    /// <summary>
+    /// A market also reaches the houses along its roads.
+    /// </summary>
+    protected override void PerformCalcLinkedPositions()
+    {
+        base.PerformCalcLinkedPositions();
+        LoadMarketInfluenceGrid(cachedInfluenceNetwork, block.Position);
     }
 
     /// <summary>
