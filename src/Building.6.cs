@@ -206,12 +206,6 @@ public partial class Building
             return;
         }
 
-        if (isInactive)
-        {
-            r.productionState = ProductionState.None;
-            return;
-        }
-
         // Outputs need room before anything is consumed.
         foreach (ItemCount output in r.outputs)
         {
