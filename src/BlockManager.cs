@@ -482,6 +482,16 @@ public class BlockManager
             {
                 Block b = GetBlock(p);
                 b?.CalcPathConnectionsAndDisplay();
+                // A building whose origin changed around it links its nearby positions again;
+                // houses, markets and bases then need their road links redone.
+                if (b?.building != null && !b.building.isBeingRemoved)
+                {
+                    b.building.CalcAllLinkedPositions();
+                    if (b.building is House || b.building is Market || b.building is Base)
+                    {
+                        isHouseMarketRoadNetworkActuallyStale = true;
+                    }
+                }
             }
         }
         ProcessNavUpdateQueue();

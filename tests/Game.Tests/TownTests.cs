@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Job 4: run the town. Buildings are placed through the calls the build cursor makes on confirm,
+// workers take orders as the cursor gives them, and frames run through TimeManager.
+public class TownTests
+{
+    static BlockManager bm => BlockManager.Instance;
+    static GameManager gm => GameManager.Instance;
+
+    static Base StartDefaultGame()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        BuildingManager.TryGetAnyBase(out Base townCenter);
+        return townCenter;
+    }
+
+    static Building Place(BuildingType type, int x, int z)
+    {
+        GridPos p = BlockManager.GetTerrainPos(x, z);
+        Assert.Equal(InvalidReason.None, BlockValidator.CalcValidityBuilding(type, p, 0));
+        Building b = bm.CreateBuildingFromCursor(type, p, 0);
+        bm.ProcessMetadataQueue();
+        return b;
+    }
+
+    // The cursor's pick-up-then-drop-off order for a worker, with Wood as the chosen item.
+    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to)
+    {
+        CustomCursor.Instance.transferItemTypes.Clear();
+        CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+        worker.ClearCommandBehavior();
+        worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(from) { isSpecified = true });
+        worker.AddDropoffBehavior(new TargetData(to) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
+        worker.FinalizeBehaviorAssignment();
+    }
+
+    [Fact]
+    public void AWorkerCarriesWoodFromTheBaseToAMillThatSawsPlanks()
+    {
+        Base townCenter = StartDefaultGame();
+
+        // The default start: a base holding the starting wood, and its starting workers.
+        Assert.Equal(20, townCenter.inventory.Count(ItemType.Wood));
+        Assert.Equal(4, AgentManager.NumAgentsOfType(ItemType.Worker));
+        int populationMax = gm.populationMax;
+
+        House lodge = (House)Place(BuildingType.Lodge, -6, 0);
+        Assert.Equal(populationMax + lodge.CalcCapacity(), gm.populationMax);
+
+        Building mill = Place(BuildingType.LumberMill, 6, 0);
+        mill.SetActiveRecipe(RecipeType.SawPlank);
+        mill.ModifyAssignedWorkers(1);
+        Assert.Equal(1, mill.workersAssigned);
+
+        NavData spawn = NavManager.GetNode(BlockManager.GetTerrainPos(3, -4));
+        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, spawn, null);
+        OrderCarry(worker, townCenter, mill);
+
+        PlayerLoopRunner.RunFrames(60 * 25);
+
+        Assert.True(townCenter.inventory.Count(ItemType.Wood) < 20);
+        Assert.True(mill.inventory.Count(ItemType.Plank) >= 1);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void EveryTerrainColumnOfTheNewMapHasANavNode()
+    {
+        StartDefaultGame();
+
+        // Columns of every height, not only those as high as the first one scanned.
+        var heights = new HashSet<int>();
+        for (int x = -40; x <= 40; x += 4)
+        {
+            for (int z = -40; z <= 40; z += 4)
+            {
+                GridPos p = BlockManager.GetTerrainPos(x, z);
+                heights.Add(p.y);
+                Assert.NotNull(NavManager.GetNode(p));
+            }
+        }
+        Assert.True(heights.Count > 1);
+    }
+
+    [Fact]
+    public void APlacedBuildingHasItsDoorAndSlotsAndAPathToItEndsBesideIt()
+    {
+        Base townCenter = StartDefaultGame();
+        Building crate = Place(BuildingType.Crate, 5, -5);
+
+        Assert.NotEmpty(crate.accessPoints);
+        Assert.NotNull(crate.accessPoints[0].accessNode);
+        Assert.Equal(20, crate.inventory.AddItem(ItemType.Wood, 25));
+
+        // A search for a building is met on its own cells, never on the road to it.
+        var condition = new NavSearchCondition { targetNode = crate.TargetNavNode(), seekBuilding = crate };
+        var path = new List<NavData>();
+        NavData start = townCenter.accessPoints[0].accessNode;
+        Assert.Equal(PathErrorType.None, NavManager.Instance.NavPathWithCondition(start, condition, null, path));
+        Assert.Same(crate, path[path.Count - 1].GetObstructingBuilding());
+        Assert.Null(path[path.Count - 2].GetObstructingBuilding());
+    }
+
+    [Fact]
+    public void RecipesWaitForWorkersAndRoomAndWorkersNeedPopulation()
+    {
+        StartDefaultGame();
+        Building mill = Place(BuildingType.LumberMill, 6, 0);
+        mill.SetActiveRecipe(RecipeType.SawPlank);
+        mill.inventory.AddItem(ItemType.Wood, 3);
+        mill.OnInventoryChanged(InventoryChangeMode.Add);
+
+        // Without workers nothing is made, and the recipe starts as soon as one arrives.
+        PlayerLoopRunner.RunFrames(60 * 8);
+        Assert.Equal(0, mill.inventory.Count(ItemType.Plank));
+        mill.ModifyAssignedWorkers(1);
+        PlayerLoopRunner.RunFrames(60 * 8);
+        Assert.True(mill.inventory.Count(ItemType.Plank) >= 1);
+
+        // No more workers than the population allows.
+        int free = gm.populationMax - gm.populationCurrent;
+        mill.ModifyAssignedWorkers(free + 1);
+        Assert.Equal(1, mill.workersAssigned);
+    }
+}
