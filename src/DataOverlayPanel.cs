@@ -29,7 +29,7 @@ public class DataOverlayPanel : MenuListPanel
 		base.Show();
 
 		// Rows are built only on the first Show; later shows reuse them.
-		if(listItems == null)
+		if(listItems == null || listItems.Count == 0)
 		{
 			listItems = new List<InteractiveMenuElement>();
 

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using UnityEngine.UI;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 11: the economy, production charts, data overlays, worker overview and tasks, opened through
+// the action panel's handler as its buttons call it.
+public class EconomyTests
+{
+    static Base StartDefaultGame()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        BuildingManager.TryGetAnyBase(out Base townCenter);
+        return townCenter;
+    }
+
+    static List<string> Rows(LayoutGroup grid)
+    {
+        var rows = new List<string>();
+        for (int i = 0; i < grid.transform.childCount; i++)
+        {
+            GameObject child = grid.transform.GetChild(i).gameObject;
+            KeyValueItem row = child.GetComponent<KeyValueItem>();
+            if (child.activeSelf && row != null)
+            {
+                rows.Add(row.valueLabel.text);
+            }
+        }
+        return rows;
+    }
+
+    [Fact]
+    public void ThePanelsShowTheEconomyTheOverlaysAndTheWorkersTasks()
+    {
+        Base townCenter = StartDefaultGame();
+        Menu menu = Menu.Instance;
+        GameManager gm = GameManager.Instance;
+
+        // Five seconds of game time close a snapshot; spending gold shows in the next one.
+        PlayerLoopRunner.RunFrames(60 * 6);
+        var cost = new ItemList();
+        cost.AddItem(ItemType.Gold, 20);
+        gm.SubtractFromShared(cost);
+        PlayerLoopRunner.RunFrames(60 * 6);
+        var gold = new List<int>();
+        EconomyTracker.GetItemHistory(gold, ItemType.Gold, 1, 2);
+        Assert.Equal(new List<int> { 30, 50 }, gold);
+
+        menu.buildActionPanel.PerformAction(PlayerActionMode.Production);
+        Assert.True(menu.productionChartPanel.IsVisible());
+        Assert.Contains("30 (-20)", Rows(menu.productionChartPanel.layoutGroup));
+
+        menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
+        Assert.True(menu.dataOverlayPanel.IsVisible());
+        var workersRow = menu.dataOverlayPanel.listItems.Cast<DataOverlayListItem>()
+            .First(item => item.attribute == DataOverlayAttribute.Workers);
+        workersRow.OnClick();
+        Assert.Equal(new[] { DataOverlayAttribute.Workers }, menu.displayedOverlayAttributes);
+
+        // One worker gets a carry order; the overview lists it after the idle ones, and its task
+        // list shows both steps.
+        ItemAgent worker = AgentManager.Instance.agents.First();
+        CustomCursor.Instance.transferItemTypes.Clear();
+        CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+        worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
+        worker.AddDropoffBehavior(new TargetData(townCenter) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
+        worker.FinalizeBehaviorAssignment();
+
+        menu.buildActionPanel.PerformAction(PlayerActionMode.Workers);
+        Assert.True(menu.workerOverviewPanel.IsVisible());
+        var listed = menu.workerOverviewPanel.listItems.Select(item => item.GetComponent<WorkerOverviewItem>().loadedAgent).ToList();
+        Assert.Equal(AgentManager.Instance.agents.Count, listed.Count);
+        Assert.Same(worker, listed.Last());
+
+        // Showing the worker in the action panel lists its tasks, numbered from one.
+        menu.actionButtonPanel.ShowTarget(worker);
+        Assert.Equal(ActionTabType.Tasks, menu.actionButtonPanel.menuTabItem.displayedTabType);
+        var tasks = menu.actionButtonPanel.layoutGroup.GetComponentsInChildren<WorkerTaskListItem>().ToList();
+        Assert.Equal(new[] { "1", "2" }, tasks.Select(task => task.headerText.text));
+        Assert.Empty(GameStart.errors);
+    }
+}
