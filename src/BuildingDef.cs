@@ -77,6 +77,9 @@ public class BuildingDef
         {
             b.progressValueWorkers.maxBoosts = maxWorkerCount;
         }
+        // Storage buildings hold the player's shared stock.
+        b.inventory.isStorage = isStorage;
+        b.inventory.usesSharedInventory = isStorage;
         // A market's reserved inputs are the goods categories its type supplies.
         if (b is Market && Data.Instance.marketCategories.TryGetValue(type, out List<ItemType> categories))
         {

@@ -31,7 +31,11 @@ public class ProductionChartPanel : MenuPanel
         foreach (KeyValuePair<ItemType, int> kvp in GameManager.Instance.sharedInventory.items)
         {
             history.Clear();
-            EconomyTracker.GetItemHistory(history, kvp.Key, 1, maxSnapshots);
+            // Snapshots keep only the coins; other goods have no past count to compare with.
+            if (Item.IsCurrency(kvp.Key))
+            {
+                EconomyTracker.GetItemHistory(history, kvp.Key, 1, maxSnapshots);
+            }
             int earliest = history.Count > 0 ? history[history.Count - 1] : kvp.Value;
             int change = kvp.Value - earliest;
             if (kvp.Value == 0 && change == 0)

@@ -82,4 +82,17 @@ public class EconomyTests
         Assert.Equal(new[] { "1", "2" }, tasks.Select(task => task.headerText.text));
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void TheChartShowsNoChangeForGoodsTheSnapshotsDoNotTrack()
+    {
+        Base townCenter = StartDefaultGame();
+        PlayerLoopRunner.RunFrames(60 * 12);
+        Assert.Equal(20, GameManager.Instance.sharedInventory.Count(ItemType.Wood));
+
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Production);
+        List<string> rows = Rows(Menu.Instance.productionChartPanel.layoutGroup);
+        Assert.Contains("50 (0)", rows);
+        Assert.Contains("20 (0)", rows);
+    }
 }
