@@ -126,4 +126,34 @@ public class TownTests
         mill.ModifyAssignedWorkers(free + 1);
         Assert.Equal(1, mill.workersAssigned);
     }
+
+    static Structure PlaceStructure(StructureType type, int x, int z)
+    {
+        var item = new PathPlannerItem { type = type, position = BlockManager.GetTerrainPos(x, z), layerResult = StructureLayerResult.Replace };
+        bm.CreateStructurePathFromCursor(new List<PathPlannerItem> { item });
+        return bm.GetBlock(item.position).structure;
+    }
+
+    [Fact]
+    public void ATimerLinkedToALampSwitchesItOn()
+    {
+        StartDefaultGame();
+        Structure timer = PlaceStructure(StructureType.LogicFunctionTimer, 4, 6);
+        Structure lamp = PlaceStructure(StructureType.LogicLamp, 6, 6);
+
+        // The link tool's confirm links the selected block to the one under the cursor.
+        LogicLink link = timer.GetLogicStructure().LinkStructure(lamp.GetLogicStructure());
+        Assert.Same(lamp.GetLogicStructure(), link.cachedTarget);
+        Assert.False(lamp.GetLogicStructure().DisplayedState());
+
+        var processor = (LogicProcessorTimer)timer.GetLogicStructure();
+        processor.maxTime.ChangeValue(1f);
+        // The timer's start and stop switch the lamp on and off again.
+        processor.StartTimer();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.True(lamp.GetLogicStructure().DisplayedState());
+        PlayerLoopRunner.RunFrames(60 * 2);
+        Assert.False(lamp.GetLogicStructure().DisplayedState());
+        Assert.Empty(GameStart.errors);
+    }
 }
