@@ -156,4 +156,36 @@ public class TownTests
         Assert.False(lamp.GetLogicStructure().DisplayedState());
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
+    {
+        Base townCenter = StartDefaultGame();
+        var belt = new List<PathPlannerItem>();
+        for (int x = 2; x <= 8; x++)
+        {
+            belt.Add(new PathPlannerItem { type = StructureType.ConveyorBeltWooden, position = BlockManager.GetTerrainPos(x, -6), layerResult = StructureLayerResult.Replace, facingDir = 1 });
+        }
+        bm.CreateStructurePathFromCursor(belt);
+        Structure first = bm.GetBlock(belt[0].position).pathStructure;
+        Assert.NotNull(first);
+
+        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
+        CustomCursor.Instance.transferItemTypes.Clear();
+        CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+        worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
+        worker.AddDropoffBehavior(new TargetData(first), null, CustomCursor.Instance.transferItemTypes);
+        worker.FinalizeBehaviorAssignment();
+
+        // The worker brings wood to the belt's head, and the belt runs it to its far end.
+        PlayerLoopRunner.RunFrames(60 * 20);
+        var ends = new List<GridPos>();
+        foreach (AutoMover mover in AgentManager.Instance.inUseAutoMovers)
+        {
+            Assert.Equal(1, mover.inventory.Count(ItemType.Wood));
+            ends.Add(mover.occupiedNode.position);
+        }
+        Assert.Contains(belt[belt.Count - 1].position, ends);
+        Assert.Empty(GameStart.errors);
+    }
 }
