@@ -36,6 +36,13 @@ public static class Program
     // managers their Awake reads.
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
+    // List panels whose code casts each row of listItemPrefab to its own row class; their prefab
+    // carries that class.
+    static readonly Dictionary<string, string> ListRowComponents = new Dictionary<string, string>
+    {
+        { "EconomyPanel", "EconomyListItem" },
+    };
+
     const int PlaceholderDepth = 4;
 
     public static int Main(string[] args)
@@ -201,6 +208,14 @@ public static class Program
             bool prefab = name.EndsWith("Prefab") || Array.Exists(owner.GetComponents<Component>(), c => c.GetType().Name == "PrefabManager");
             GameObject placeholder = PlayerLoopRunner.NewPlaceholder(name, prefab ? null : owner.transform);
             placeholder.AddComponent<RectTransform>();
+            foreach (Component c in owner.GetComponents<Component>())
+            {
+                if (name == "listItemPrefab" && ListRowComponents.TryGetValue(c.GetType().Name, out string row))
+                {
+                    AddByName(placeholder, game, row);
+                    FillPlaceholders(placeholder, game, depth + 1);
+                }
+            }
             return placeholder;
         }
         if (typeof(Component).IsAssignableFrom(type))

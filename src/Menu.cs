@@ -670,6 +670,8 @@ public class Menu : MonoBehaviour
         targetOverlayLayer = StructureOverlayLayer.None;
         invertedStructureLayer = StructureOverlayLayer.None;
         draggedInventoryItem = null;
+        // The next map's goods are listed afresh.
+        economyPanel.Clear();
         HidePopupMenu();
         HideTooltip();
     }

@@ -53,6 +53,12 @@ public class EconomyTests
         Assert.True(menu.productionChartPanel.IsVisible());
         Assert.Contains("30 (-20)", Rows(menu.productionChartPanel.layoutGroup));
 
+        // The goods houses buy, cheapest first.
+        menu.buildActionPanel.PerformAction(PlayerActionMode.Economy);
+        Assert.True(menu.economyPanel.IsVisible());
+        var goods = menu.economyPanel.listItems.Select(item => ((EconomyListItem)item).mainItemLabel.text);
+        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Flour), TextDisplay.GetLabel(ItemType.Bread) }, goods);
+
         menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
         Assert.True(menu.dataOverlayPanel.IsVisible());
         var workersRow = menu.dataOverlayPanel.listItems.Cast<DataOverlayListItem>()
