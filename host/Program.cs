@@ -36,11 +36,12 @@ public static class Program
     // managers their Awake reads.
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
-    // List panels whose code casts each row of listItemPrefab to its own row class; their prefab
-    // carries that class.
-    static readonly Dictionary<string, string> ListRowComponents = new Dictionary<string, string>
+    // Prefabs whose copies the code casts to a row class of its own rather than asks for it; the
+    // prefab carries that class. Keyed by owner class and field.
+    static readonly Dictionary<string, string> RowPrefabComponents = new Dictionary<string, string>
     {
-        { "EconomyPanel", "EconomyListItem" },
+        { "EconomyPanel.listItemPrefab", "EconomyListItem" },
+        { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
     };
 
     const int PlaceholderDepth = 4;
@@ -210,7 +211,7 @@ public static class Program
             placeholder.AddComponent<RectTransform>();
             foreach (Component c in owner.GetComponents<Component>())
             {
-                if (name == "listItemPrefab" && ListRowComponents.TryGetValue(c.GetType().Name, out string row))
+                if (RowPrefabComponents.TryGetValue(c.GetType().Name + "." + name, out string row))
                 {
                     AddByName(placeholder, game, row);
                     FillPlaceholders(placeholder, game, depth + 1);

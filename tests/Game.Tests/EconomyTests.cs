@@ -101,4 +101,22 @@ public class EconomyTests
         Assert.Contains("50 (0)", rows);
         Assert.Contains("20 (0)", rows);
     }
+
+    [Fact]
+    public void WithABuildingSelectedTheOverviewListsOnlyTheWorkersServingIt()
+    {
+        Base townCenter = StartDefaultGame();
+        ItemAgent worker = AgentManager.Instance.agents.First();
+        CustomCursor.Instance.transferItemTypes.Clear();
+        worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
+        worker.FinalizeBehaviorAssignment();
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Workers);
+        Assert.Equal(AgentManager.Instance.agents.Count, Menu.Instance.workerOverviewPanel.listItems.Count);
+
+        CustomCursor.Instance.SetSelection(townCenter);
+        Menu.Instance.workerOverviewPanel.TestForDisplayStateChange();
+
+        var listed = Menu.Instance.workerOverviewPanel.listItems.Select(item => item.GetComponent<WorkerOverviewItem>().loadedAgent);
+        Assert.Equal(new[] { worker }, listed);
+    }
 }
