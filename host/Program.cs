@@ -43,6 +43,7 @@ public static class Program
     {
         { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
         { "BuildMenu.spacerPrefab", "SpacerLabel" },
+        { "EconomyPanel.listItemPrefab", "EconomyListItem" },
         { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };

@@ -482,6 +482,16 @@ public class BlockManager
             {
                 Block b = GetBlock(p);
                 b?.CalcPathConnectionsAndDisplay();
+                // A building whose origin changed around it links its nearby positions again;
+                // houses, markets and bases then need their road links redone.
+                if (b?.building != null && !b.building.isBeingRemoved)
+                {
+                    b.building.CalcAllLinkedPositions();
+                    if (b.building is House || b.building is Market || b.building is Base)
+                    {
+                        isHouseMarketRoadNetworkActuallyStale = true;
+                    }
+                }
             }
         }
         ProcessNavUpdateQueue();
@@ -732,6 +742,7 @@ public class BlockManager
         building.LoadFixedItemSlots();
         block.building = building;
         building.LoadObstructingPositions();
+        building.CalcAccessPoints();
         TargetManager.Add(building, targetID);
         BuildingManager.Instance.AddBuilding(building);
         QueueMetadataForBuilding(building);
@@ -741,7 +752,11 @@ public class BlockManager
     public Building CreateBuildingFromCursor(BuildingType type, GridPos p, int facingDir)
     {
         Building building = CreateBuilding(type, p, facingDir, TargetManager.GetNextID());
+        // A loaded building restores its slots from its data; a new one gets its type's fixed slots.
+        building.LoadFixedItemSlots();
         building.PerformCreateFromCursor(type);
+        // Placed buildings are complete at once, as a pasted one is.
+        GameManager.Instance.OnPlayerCreatedBuilding(building);
         return building;
     }
 

@@ -206,12 +206,6 @@ public partial class Building
             return;
         }
 
-        if (isInactive)
-        {
-            r.productionState = ProductionState.None;
-            return;
-        }
-
         // Outputs need room before anything is consumed.
         foreach (ItemCount output in r.outputs)
         {
@@ -511,6 +505,11 @@ public partial class Building
     /// </summary>
     void CreateProgressValuesForType()
     {
+        // The footprint the town network matches against; filled when linked positions are worked out.
+        if (cachedFootprint == null)
+        {
+            cachedFootprint = new HashSet<GridPos>();
+        }
         if (progressValueAbsorbWater == null)
         {
             progressValueAbsorbWater = new ProgressValueAbsorbWater();

@@ -80,6 +80,12 @@ public class BuildingDef
         // Storage buildings hold the player's shared stock, which costs are paid from.
         b.inventory.isStorage = isStorage;
         b.inventory.usesSharedInventory = isStorage;
+        // A market's reserved inputs are the goods categories its type supplies.
+        if (b is Market && Data.Instance.marketCategories.TryGetValue(type, out List<ItemType> categories))
+        {
+            b.fixedInputItems.Clear();
+            b.fixedInputItems.AddRange(categories);
+        }
     }
 
     /// <summary>
