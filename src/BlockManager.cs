@@ -1475,6 +1475,8 @@ public class BlockManager
     {
         TerrainManager tm = TerrainManager.Instance;
         tm.zoneManager.Clear();
+        // What the balancer assigned belongs to the zones cleared here.
+        ResourceBalancer.Instance.Clear();
         ZoneManager.SetStale();
         foreach (KeyValuePair<Coord, TerrainContainer> kv in tm.terrainDictionary)
         {

@@ -575,7 +575,8 @@ public class Menu : MonoBehaviour
 
     public void SetInGameState(GameState state)
     {
-        bool nextState = state == GameState.InGame || state == GameState.MapEditor || state == GameState.Victory;
+        // The create-game screen (MapEditor) shows only its preview map behind the menu, no game UI.
+        bool nextState = state == GameState.InGame || state == GameState.Victory;
         if (nextState == isInGameState)
         {
             return;

@@ -22,11 +22,19 @@ public class MenuCategoryListPanel : MenuListPanel
 
     protected InteractiveMenuElement GetCategoryItem()
     {
+        return GetCategoryItem<InteractiveMenuElement>();
+    }
+
+    /// <summary>
+    /// A category item of the kind the prefab carries, for menus whose items are a subclass.
+    /// </summary>
+    protected T GetCategoryItem<T>() where T : InteractiveMenuElement
+    {
         if (null == categoryItems)
         {
             categoryItems = new List<InteractiveMenuElement>();
         }
-        InteractiveMenuElement item = MenuUtility.GetGenericItem<InteractiveMenuElement>(categoryItemPrefab, categoryItemGrid.transform);
+        T item = MenuUtility.GetGenericItem<T>(categoryItemPrefab, categoryItemGrid.transform);
         item.onSelectedDelegate += OnSelectedCategory;
         categoryItems.Add(item);
         return item;

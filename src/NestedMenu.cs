@@ -172,7 +172,7 @@ public class NestedMenu : MenuCategoryListPanel
             {
                 continue;
             }
-            CreateGameCategoryItem item = (CreateGameCategoryItem)GetCategoryItem();
+            CreateGameCategoryItem item = GetCategoryItem<CreateGameCategoryItem>();
             item.loadedObject = p;
             item.isClickable = true;
             ConfigureCategoryItem(item);
