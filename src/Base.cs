@@ -41,6 +41,7 @@ public class Base : Building {
 		omniTempleOutputCounter = new ProgressValueCounter();
 		omniTempleOutputCounter.maxValue = 1000;
 		cachedInfluenceNetwork = new HashSet<GridPos>();
+		cachedFootprint = new HashSet<GridPos>();
 		townRoadPositions = new HashSet<GridPos>();
 		rawTownPositions = new HashSet<GridPos>();
 		actualTownPositions = new HashSet<GridPos>();

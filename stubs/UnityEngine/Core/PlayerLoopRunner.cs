@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>
-    /// Runs the frames for the host and tests. A frame: Start for new components, Update, coroutines, Invoke,
+    /// Runs the frames for the host and tests. A frame: Start for new components, Update, coroutines, awaits resumed, Invoke,
     /// LateUpdate, WaitForEndOfFrame coroutines, then the destroys due. Messages are found by name, private or public.
     /// </summary>
     public static class PlayerLoopRunner
@@ -55,6 +55,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             RunLoadMethods();
+            UnitySynchronizationContext.Install();
             Time.Step();
             inFrame = true;
             try
@@ -67,6 +68,7 @@ namespace UnityEngine
                 }
                 SendToStarted("Update");
                 ResumeCoroutines();
+                UnitySynchronizationContext.main.ExecuteTasks();
                 RunInvokes();
                 SendToStarted("LateUpdate");
                 inEndOfFrame = true;
@@ -97,6 +99,8 @@ namespace UnityEngine
             quitRequested = quitSent = false;
             Time.Reset();
             PlayerPrefs.ClearCache();
+            UnitySynchronizationContext.main.Clear();
+            UnitySynchronizationContext.Install();
             assembliesRun.Clear();
             assembliesSeen = 0;
             RunLoadMethods();
