@@ -386,17 +386,14 @@ public class Menu : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides the modal panels, except pinned ones and, unless includePermanent, permanent ones.
+    /// Hides every modal panel, the game menu too (as Return to Game does); pinned ones (a won
+    /// game's victory panel) only with includePinned, when the display is reset.
     /// </summary>
-    public void HideAllModalPanels(bool includePermanent)
+    public void HideAllModalPanels(bool includePinned)
     {
         foreach (MenuPanel panel in modalPanels.ToArray())
         {
-            if (null == panel || panel.isPinned)
-            {
-                continue;
-            }
-            if (!includePermanent && IsPermanentClass(panel.IsModal()))
+            if (null == panel || (panel.isPinned && !includePinned))
             {
                 continue;
             }
@@ -408,9 +405,19 @@ public class Menu : MonoBehaviour
         HidePopupMenu();
     }
 
+    /// <summary>
+    /// Hides the modal panels a click into the world would dismiss: not permanent, not pinned.
+    /// </summary>
     public void HideDismissableModalMenus()
     {
-        HideAllModalPanels(false);
+        foreach (MenuPanel panel in modalPanels.ToArray())
+        {
+            if (null != panel && !panel.isPinned && !IsPermanentClass(panel.IsModal()) && panel.IsVisible())
+            {
+                panel.Hide();
+            }
+        }
+        HidePopupMenu();
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
@@ -31,7 +32,7 @@ public class SaveLoadTests
             PlayerLoopRunner.RunFrame();
             Thread.Sleep(5);
         }
-        Assert.True(done(), string.Join("\n", GameStart.errors) + " state " + GameManager.loadState + " " + GameManager.Instance.gameState);
+        Assert.True(done(), string.Join("\n", GameStart.errors));
         PlayerLoopRunner.RunFrames(10);
     }
 
@@ -78,6 +79,97 @@ public class SaveLoadTests
         Assert.Equal(basePos, loadedBase.block.Position);
         Assert.Equal(stone, loadedBase.inventory.Count(ItemType.Stone));
         Assert.Equal("My Town", GameManager.Instance.currentFileName);
+        Assert.Empty(GameStart.errors);
+    }
+
+    static void SaveAs(string name)
+    {
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.SaveAs);
+        Menu.Instance.fileMenu.fileNameInputField.text = name;
+        Menu.Instance.fileMenu.OnActionButtonPressed();
+        PlayerLoopRunner.RunFrames(5);
+    }
+
+    static void LoadListed(string name)
+    {
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Load);
+        PlayerLoopRunner.RunFrames(5);
+        ListButton listed = ListedFile(name);
+        Assert.NotNull(listed);
+        listed.OnClick();
+        Menu.Instance.fileMenu.OnActionButtonPressed();
+        if (Menu.Instance.basicMenu.currentDisplayedMenu == MenuFunction.SavePrompt)
+        {
+            Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CloseWithoutSaving);
+        }
+        RunFramesUntil(() => GameManager.loadState == LoadState.Loaded && GameManager.Instance.gameState == GameState.InGame);
+    }
+
+    [Fact]
+    public void TheGameAutosavesBesideItsSaveAndTheAutosaveLoadsUnderTheSaveName()
+    {
+        StartDefaultGame();
+        SaveAs("My Town");
+        // Saving returns to the game menu, which the player closes.
+        Assert.Equal(MenuFunction.GameMenu, Menu.Instance.basicMenu.currentDisplayedMenu);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ReturnToGame);
+        // The preference's default interval is ten minutes; the debug command puts the timer
+        // three seconds before it.
+        Assert.Equal(600f, TimeManager.autosaveIntervalSeconds);
+        TheBase().inventory.AddItem(ItemType.Stone, 3);
+        int stone = TheBase().inventory.Count(ItemType.Stone);
+        DebugCommands.ExecuteCommand("astest");
+        PlayerLoopRunner.RunFrames(240);
+
+        Assert.True(TimeManager.timeSinceAutosave < 2f);
+        Assert.Equal("My Town", GameManager.Instance.currentFileName);
+        LoadListed("My Town" + Data.AutosaveName);
+
+        Assert.True(GameManager.Instance.isRestoredFromAutosave);
+        Assert.Equal("My Town", GameManager.Instance.currentFileName);
+        Assert.Equal(stone, TheBase().inventory.Count(ItemType.Stone));
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AnExportedGameImportsAsASave()
+    {
+        StartDefaultGame();
+        TheBase().inventory.AddItem(ItemType.Stone, 4);
+        int stone = TheBase().inventory.Count(ItemType.Stone);
+
+        // The save menu's export (its button is shown on Steam only) opens the export menu with a
+        // text file here; a title names the file.
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.SaveAs);
+        Menu.Instance.fileMenu.OnExportPressed();
+        ExportMenu export = Menu.Instance.exportMenu;
+        Assert.True(export.IsVisible());
+        export.titleInput.text = "Shared Town";
+        export.OnExportPressed();
+        string exported = Path.Combine(Platform.TextFileExportFolder(), "Shared Town" + FileManager.ExtensionForType(FileType.SaveFile));
+        Assert.True(File.Exists(exported));
+
+        // Imported into the saves folder, it is listed and loads.
+        File.Copy(exported, Path.Combine(FileManager.GetPersistentLocalDirectory(FileType.SaveFile), Path.GetFileName(exported)));
+        export.OnBackPressed();
+        LoadListed("Shared Town");
+        Assert.Equal(stone, TheBase().inventory.Count(ItemType.Stone));
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void ASaveUnderTheAutosaveNameIsRefusedAndAMissingSaveLoadsNothing()
+    {
+        StartDefaultGame();
+        SaveAs(Data.AutosaveName);
+        Assert.True(Menu.Instance.fileMenu.IsVisible());
+        Assert.Empty(Platform.PersistentLocalFiles(FileType.SaveFile));
+        Menu.Instance.fileMenu.OnCancelButtonPressed();
+
+        // Resume with a last saved game whose file is gone.
+        PlayerPrefs.SetString("LastSavedGame", "Gone");
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
+        RunFramesUntil(() => Menu.Instance.modalMessagePanel.IsVisible() && GameManager.loadState != LoadState.LoadingMap);
         Assert.Empty(GameStart.errors);
     }
 }
