@@ -172,4 +172,30 @@ public class SaveLoadTests
         RunFramesUntil(() => Menu.Instance.modalMessagePanel.IsVisible() && GameManager.loadState != LoadState.LoadingMap);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void QuittingWithoutSavingAndResumingLoadsTheLastSave()
+    {
+        StartDefaultGame();
+        TheBase().inventory.AddItem(ItemType.Stone, 2);
+        int stone = TheBase().inventory.Count(ItemType.Stone);
+        SaveAs("My Town");
+        BasicMenu basicMenu = Menu.Instance.basicMenu;
+        basicMenu.ExecuteFunction(MenuFunction.ReturnToGame);
+        TheBase().inventory.AddItem(ItemType.Stone, 9);
+        PlayerLoopRunner.RunFrames(2);
+
+        // Quit from the game menu asks to save the game played since; the player declines.
+        basicMenu.ExecuteFunction(MenuFunction.GameMenu);
+        basicMenu.ExecuteFunction(MenuFunction.Quit);
+        Assert.Equal(MenuFunction.SavePrompt, basicMenu.currentDisplayedMenu);
+        basicMenu.ExecuteFunction(MenuFunction.CloseWithoutSaving);
+        RunFramesUntil(() => basicMenu.currentDisplayedMenu == MenuFunction.Welcome && basicMenu.IsVisible());
+
+        basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
+        RunFramesUntil(() => GameManager.loadState == LoadState.Loaded && GameManager.Instance.gameState == GameState.InGame);
+        Assert.Equal("My Town", GameManager.Instance.currentFileName);
+        Assert.Equal(stone, TheBase().inventory.Count(ItemType.Stone));
+        Assert.Empty(GameStart.errors);
+    }
 }
