@@ -116,4 +116,32 @@ public class NewGameTests
         Assert.Equal(first, Layout());
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AMapPresetChosenFromTheLoadListRemakesTheMap()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateAdvanced);
+        PlayerLoopRunner.RunFrames(5);
+        CreateGameMenu menu = Menu.Instance.createGameMenu;
+        Item(menu.categoryItems, CreateGameProperty.StartingMap).OnClick();
+        string before = Layout();
+
+        // Starting map > Load lists the built-in presets; the player picks Flat.
+        menu.OnLoadButtonPressed();
+        FileMenu fileMenu = Menu.Instance.fileMenu;
+        fileMenu.listItems.OfType<ListButton>().First(b => b.loadedObject is MapGenSettings m && m.localizationKey == "MapGenFlat").OnClick();
+        fileMenu.OnActionButtonPressed();
+        Assert.False(fileMenu.IsVisible());
+        Assert.True(menu.IsVisible());
+        PlayerLoopRunner.RunFrames(120);
+        Assert.NotEqual(before, Layout());
+
+        menu.OnConfirmButtonPressed();
+        PlayerLoopRunner.RunFrames(60);
+        Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+        Assert.Equal("MapGenFlat", BlockManager.Instance.cachedMapGenSettings.localizationKey);
+        Assert.Equal(Data.Instance.biomeTemplateCache[6].genFunction.displayName, BlockManager.Instance.cachedMapGenSettings.primaryBiome.genFunction.displayName);
+        Assert.Empty(GameStart.errors);
+    }
 }
