@@ -55,6 +55,7 @@ public class NewGameTests
         Assert.Equal(16, TerrainManager.Instance.terrainDictionary.Count);
         Assert.NotNull(BlockManager.Instance.cachedMapGenSettings.primaryBiome);
         Assert.True(ResourceCount() > 0);
+        Assert.Contains(BlockManager.Instance.blocks.Values, b => b.itemSource != null);
         Assert.Equal(1, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.Base));
         Assert.Empty(GameStart.errors);
     }
