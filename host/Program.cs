@@ -210,6 +210,8 @@ public static class Program
             child.transform.SetParent(owner.transform, false);
             Component added = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
             FillPlaceholders(child, game, depth + 1);
+            // An engine or UI component's own references (a scroll view's content) are the scene's too.
+            FillFields(added, child, typeof(Component).Assembly, depth + 1);
             return added;
         }
         if (type == typeof(Shader))

@@ -1,0 +1,97 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 5: research an item from the research panel, its cost paid, and what it unlocks becomes available.
+public class ResearchTests
+{
+    static void StartGame()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+    }
+
+    // The research button of the action bar opens the panel; a row is clicked as the player does.
+    static void ClickResearch(RecipeType research)
+    {
+        if (!Menu.Instance.researchPanel.IsVisible())
+        {
+            Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Research);
+            PlayerLoopRunner.RunFrames(2);
+        }
+        ResearchListItem row = Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true)
+            .First(item => item.loadedResearch == research && item.gameObject.activeSelf);
+        row.OnClick();
+        PlayerLoopRunner.RunFrames(2);
+    }
+
+    static int Gold => GameManager.Instance._playerInventory.Count(ItemType.Gold);
+
+    [Fact]
+    public void ResearchBoughtFromThePanelIsPaidAndUnlocksWhatNeedsIt()
+    {
+        StartGame();
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
+        int gold = Gold;
+
+        ClickResearch(RecipeType.ResearchFarming);
+
+        Assert.Equal(gold - 10, Gold);
+        Assert.Equal(BuildObjectAvailability.Completed, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetRecipeAvailability(RecipeType.BakeBread));
+        ResearchListItem row = Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true).First(i => i.loadedResearch == RecipeType.ResearchFarming);
+        Assert.True(row.isDisabled);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void LockedOrUnaffordableResearchIsNotBoughtAndPrerequisitesUnlockTheNext()
+    {
+        StartGame();
+        int gold = Gold;
+
+        ClickResearch(RecipeType.ResearchStone);
+        Assert.Equal(gold, Gold);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetRecipeAvailability(RecipeType.ResearchStone));
+
+        ClickResearch(RecipeType.ResearchWoodworking);
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetRecipeAvailability(RecipeType.ResearchStone));
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Road)));
+        ClickResearch(RecipeType.ResearchStone);
+        Assert.Equal(gold - 20, Gold);
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Road)));
+
+        GameManager.Instance.ModifyPlayerResource(0, ItemType.Gold, 5 - Gold);
+        ClickResearch(RecipeType.ResearchFarming);
+        Assert.Equal(5, Gold);
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A school hands in research points: they add up to the research's count, complete it once, and
+    // points past completion are not kept.
+    [Fact]
+    public void ResearchPointsCompleteTheResearchOnceAtItsCount()
+    {
+        StartGame();
+        int needed = Research.MaxCountForResearchType(ItemType.KnowledgeFarming);
+
+        GameManager.Instance.ModifyPlayerResearch(0, ItemType.KnowledgeFarming, needed - 1, out bool completed);
+        Assert.False(completed);
+        Assert.False(Research.IsCompleted(ItemType.KnowledgeFarming));
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
+
+        GameManager.Instance.ModifyPlayerResearch(0, ItemType.KnowledgeFarming, 5, out completed);
+        Assert.True(completed);
+        Assert.Equal(1, Research.LevelOfKnowledge(ItemType.KnowledgeFarming));
+        Assert.Equal(0, GameManager.Instance.researchInventory.Count(ItemType.KnowledgeFarming));
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
+
+        GameManager.Instance.ModifyPlayerResearch(0, ItemType.KnowledgeFarming, 5, out completed);
+        Assert.False(completed);
+        Assert.Equal(1, Research.LevelOfKnowledge(ItemType.KnowledgeFarming));
+        Assert.Empty(GameStart.errors);
+    }
+}
