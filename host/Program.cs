@@ -36,6 +36,19 @@ public static class Program
     // managers their Awake reads.
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
+    // The row prefabs of list panels, and the row component each carries in the scene: the panels
+    // ask their rows for it, or cast to it, after making them as plain list buttons.
+    static readonly Dictionary<string, string> RowPrefabComponents = new Dictionary<string, string>
+    {
+        { "CampaignSelectPanel.listItemPrefab", "CampaignSelectButton" },
+        { "ContextTipMenu.listItemPrefab", "ContextMenuItem" },
+        { "EconomyPanel.listItemPrefab", "EconomyListItem" },
+        { "HouseHappinessPanel.listItemPrefab", "ConsumptionStatusItem" },
+        { "ResearchPanel.listItemPrefab", "ResearchListItem" },
+        { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
+        { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
+    };
+
     const int PlaceholderDepth = 4;
 
     public static int Main(string[] args)
@@ -145,6 +158,11 @@ public static class Program
                     continue;
                 }
                 object value = Placeholder(field.FieldType, field.Name, owner, game, depth);
+                if (value is GameObject rowPrefab && RowPrefabComponents.TryGetValue(target.GetType().Name + "." + field.Name, out string rowComponent))
+                {
+                    AddByName(rowPrefab, game, rowComponent);
+                    FillPlaceholders(rowPrefab, game, depth + 1);
+                }
                 if (value != null)
                 {
                     field.SetValue(target, value);

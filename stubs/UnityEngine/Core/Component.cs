@@ -9,8 +9,6 @@ namespace UnityEngine
         internal GameObject owner;
         // Where the component is in its life, kept by PlayerLoopRunner.
         internal bool awoken, enabledSent, started, listed;
-        // Taken on by a placeholder because the code asked for it.
-        internal bool placeholderMade;
 
         public Component()
         {

@@ -103,20 +103,6 @@ namespace UnityEngine
         {
             if (!isPlaceholder || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type)) return null;
             Component c = Attach(type);
-            c.placeholderMade = true;
-            // A component taken on earlier as a base of this kind was the same part of the prefab,
-            // asked for by its base first: it becomes the kind asked for now, keeping its fields.
-            Component earlier = components.Find(k => k.placeholderMade && k != c && k.GetType().IsAssignableFrom(type));
-            if (!(earlier is null))
-            {
-                for (Type t = earlier.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
-                    foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                        f.SetValue(c, f.GetValue(earlier));
-                components.Remove(c);
-                components[components.IndexOf(earlier)] = c;
-                earlier.enabledSent = false;
-                earlier.destroyed = true;
-            }
             PlayerLoopRunner.onPlaceholderComponent?.Invoke(c);
             PlayerLoopRunner.Refresh(c);
             return c;
