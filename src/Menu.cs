@@ -386,17 +386,14 @@ public class Menu : MonoBehaviour
     }
 
     /// <summary>
-    /// Hides the modal panels, except pinned ones and, unless includePermanent, permanent ones.
+    /// Hides the modal panels; pinned ones stay unless includePermanent. A permanent-class panel
+    /// (the victory screen once unpinned) closes here too.
     /// </summary>
     public void HideAllModalPanels(bool includePermanent)
     {
         foreach (MenuPanel panel in modalPanels.ToArray())
         {
-            if (null == panel || panel.isPinned)
-            {
-                continue;
-            }
-            if (!includePermanent && IsPermanentClass(panel.IsModal()))
+            if (null == panel || (panel.isPinned && !includePermanent))
             {
                 continue;
             }
