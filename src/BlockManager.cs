@@ -742,7 +742,9 @@ public class BlockManager
         Building building = CreateBuilding(type, p, facingDir, TargetManager.GetNextID());
         building.PerformCreateFromCursor(type);
         // Placed whole, not as a construction site: the player has it now (counts, the first base's
-        // workers and starting goods), as a pasted building does.
+        // workers and starting goods), as a pasted building does. Its ground is walkable first, so
+        // the first base's workers find their places.
+        ProcessMetadataQueue();
         GameManager.Instance.OnPlayerCreatedBuilding(building);
         return building;
     }
