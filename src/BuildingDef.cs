@@ -77,6 +77,16 @@ public class BuildingDef
         {
             b.progressValueWorkers.maxBoosts = maxWorkerCount;
         }
+        // Town members keep the cells they cover, which the town and market networks test; a house
+        // also keeps the cells its border reaches.
+        if (b is Base || b is House || b is Market)
+        {
+            b.cachedFootprint = b.cachedFootprint ?? new HashSet<GridPos>();
+        }
+        if (b is House)
+        {
+            b.cachedTownBorderEffect = b.cachedTownBorderEffect ?? new HashSet<GridPos>();
+        }
     }
 
     /// <summary>

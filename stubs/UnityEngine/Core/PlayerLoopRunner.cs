@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>
-    /// Runs the frames for the host and tests. A frame: Start for new components, Update, coroutines, Invoke,
+    /// Runs the frames for the host and tests. A frame: Start for new components, Update, coroutines, awaits resumed, Invoke,
     /// LateUpdate, WaitForEndOfFrame coroutines, then the destroys due. Messages are found by name, private or public.
     /// </summary>
     public static class PlayerLoopRunner
@@ -57,6 +57,7 @@ namespace UnityEngine
             RunLoadMethods();
             Time.Step();
             inFrame = true;
+            UnitySynchronizationContext context = UnitySynchronizationContext.Install();
             try
             {
                 foreach (Component c in LiveSnapshot())
@@ -67,6 +68,7 @@ namespace UnityEngine
                 }
                 SendToStarted("Update");
                 ResumeCoroutines();
+                context.ExecuteTasks();
                 RunInvokes();
                 SendToStarted("LateUpdate");
                 inEndOfFrame = true;
@@ -99,6 +101,8 @@ namespace UnityEngine
             PlayerPrefs.ClearCache();
             assembliesRun.Clear();
             assembliesSeen = 0;
+            // Awaits of the game before are forgotten with it.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new UnitySynchronizationContext());
             RunLoadMethods();
         }
 

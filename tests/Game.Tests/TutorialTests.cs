@@ -1,0 +1,135 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// Job 7: a campaign and a tutorial map started from the menus; the tutorial moves on as its steps are done.
+public class TutorialTests
+{
+    static GameManager gm => GameManager.Instance;
+    static TutorialManager tutorial => TutorialManager.Instance;
+    static TutorialPanel tutorialPanel => Menu.Instance.tutorialPanel;
+
+    // Maps load in awaited tasks that resume after real delays: frames run until the game is there.
+    static void RunUntil(Func<bool> condition)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
+        {
+            PlayerLoopRunner.RunFrames(10);
+            Thread.Sleep(5);
+        }
+        Assert.True(condition());
+    }
+
+    static void StartFirstCampaign()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateCampaign);
+        PlayerLoopRunner.RunFrames(2);
+        Assert.True(Menu.Instance.campaignSelectPanel.confirmButton.interactable);
+        Menu.Instance.campaignSelectPanel.OnConfirmPressed();
+        RunUntil(() => gm.gameState == GameState.InGame && tutorialPanel.IsVisible());
+    }
+
+    // The tutorial panel's confirm button, as the player presses it.
+    static void ConfirmStep()
+    {
+        Assert.True(tutorialPanel.isReadyToAdvance);
+        tutorialPanel.confirmButton.OnClick();
+        PlayerLoopRunner.RunFrames(2);
+    }
+
+    static void BuildHouse()
+    {
+        GridPos origin = BlockManager.Instance.baseOrigin;
+        foreach (Coord offset in GameUtility.ExpandingCoordList(4, 20))
+        {
+            GridPos p = BlockManager.GetTerrainPos(origin.x + offset.x, origin.z + offset.z);
+            if (BlockValidator.CalcValidityBuilding(BuildingType.Lodge, p, 0) == InvalidReason.None)
+            {
+                BlockManager.Instance.CreateBuildingFromCursor(BuildingType.Lodge, p, 0);
+                BlockManager.Instance.ProcessMetadataQueue();
+                PlayerLoopRunner.RunFrames(2);
+                return;
+            }
+        }
+        Assert.Fail("no place for a house");
+    }
+
+    [Fact]
+    public void TheFirstCampaignRunsTheTutorialStepByStep()
+    {
+        StartFirstCampaign();
+        Assert.Equal(1, gm.campaignNum);
+        Assert.Equal(TutorialState.WelcomeMessage, tutorial.currentState);
+
+        ConfirmStep();
+        Assert.Equal(TutorialState.MoveCamera, tutorial.currentState);
+        CustomCursor.Instance.TryActivateCameraLook();
+        ConfirmStep();
+        Assert.Equal(TutorialState.BuildHouse, tutorial.currentState);
+        BuildHouse();
+        ConfirmStep();
+
+        Assert.Equal(TutorialState.CreateWorker, tutorial.currentState);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A step is only done by what it asks while it is the step shown, and the tutorial waits for the
+    // player to confirm it before moving on.
+    [Fact]
+    public void AStepWaitsForItsOwnActionAndForTheConfirm()
+    {
+        StartFirstCampaign();
+        ConfirmStep();
+
+        BuildHouse();
+        Assert.False(tutorialPanel.isReadyToAdvance);
+        Assert.Equal(TutorialState.MoveCamera, tutorial.currentState);
+
+        CustomCursor.Instance.TryActivateCameraLook();
+        PlayerLoopRunner.RunFrames(30);
+        Assert.Equal(TutorialState.MoveCamera, tutorial.currentState);
+        ConfirmStep();
+        // The house built before its step counts: that step is passed over.
+        Assert.Equal(TutorialState.CreateWorker, tutorial.currentState);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A tutorial map chosen from the launch menus loads as a map of its own, with no campaign steps.
+    [Fact]
+    public void ATutorialMapLoadsFromTheMenus()
+    {
+        GameStart.Run(10);
+        TutorialDef def = TutorialData.TutorialDefForMap(TutorialMap.Markets);
+
+        Menu.Instance.fileMenu.TryLoadSelectedTutorial(def.fileMetadata);
+        RunUntil(() => gm.gameState == GameState.InGame);
+
+        Assert.Equal(FileSource.StreamingTutorial, gm.currentFileSource);
+        Assert.Null(gm.currentFileName);
+        Assert.Equal(0, gm.campaignNum);
+        Assert.False(TutorialManager.IsRunningTutorial);
+        Assert.Equal(1, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.Base));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A campaign chapter is locked until the one before it is won; winning marks it complete.
+    [Fact]
+    public void WinningACampaignUnlocksTheNext()
+    {
+        StartFirstCampaign();
+        CampaignDef second = CampaignData.campaignDefinitions.list.First(d => d.campaignNum == 2);
+        Assert.False(second.IsUnlocked());
+
+        gm.DeclareVictory();
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.True(CampaignData.IsCampaignComplete(1));
+        Assert.True(second.IsUnlocked());
+        Assert.Empty(GameStart.errors);
+    }
+}
