@@ -99,14 +99,17 @@ public class TutorialTests
         Assert.Empty(GameStart.errors);
     }
 
-    // A tutorial map chosen from the launch menus loads as a map of its own, with no campaign steps.
+    // A tutorial map chosen in the guide loads as a map of its own, with no campaign steps.
     [Fact]
-    public void ATutorialMapLoadsFromTheMenus()
+    public void ATutorialMapLoadsFromTheGuide()
     {
         GameStart.Run(10);
-        TutorialDef def = TutorialData.TutorialDefForMap(TutorialMap.Markets);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Help);
+        PlayerLoopRunner.RunFrames(2);
+        ListButton markets = Menu.Instance.guideMenu.GetComponentsInChildren<ListButton>()
+            .First(b => b.loadedObject is TutorialDef def && def.map == TutorialMap.Markets);
 
-        Menu.Instance.fileMenu.TryLoadSelectedTutorial(def.fileMetadata);
+        markets.OnClick();
         RunUntil(() => gm.gameState == GameState.InGame);
 
         Assert.Equal(FileSource.StreamingTutorial, gm.currentFileSource);
