@@ -43,7 +43,13 @@ public static class Program
     {
         { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
         { "BuildMenu.spacerPrefab", "SpacerLabel" },
+        { "CampaignSelectPanel.listItemPrefab", "CampaignSelectButton" },
+        { "ContextTipMenu.listItemPrefab", "ContextMenuItem" },
         { "EconomyPanel.listItemPrefab", "EconomyListItem" },
+        { "HouseHappinessPanel.listItemPrefab", "ConsumptionStatusItem" },
+        { "ResearchPanel.listItemPrefab", "ResearchListItem" },
+        { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
+        { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
         { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
@@ -237,7 +243,8 @@ public static class Program
             child.transform.SetParent(owner.transform, false);
             Component added = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
             FillPlaceholders(child, game, depth + 1);
-            // A library component's own references (an input field's text) are set in the scene too.
+            // An engine or UI component's own references (an input field's text, a scroll view's
+            // content) are set in the scene too.
             FillFields(added, child, typeof(Component).Assembly, depth + 1);
             return added;
         }

@@ -755,7 +755,10 @@ public class BlockManager
         // A loaded building restores its slots from its data; a new one gets its type's fixed slots.
         building.LoadFixedItemSlots();
         building.PerformCreateFromCursor(type);
-        // Placed buildings are complete at once, as a pasted one is.
+        // Placed whole, not as a construction site: the player has it now (counts, the first base's
+        // workers and starting goods), as a pasted building does. Its ground is walkable first, so
+        // the first base's workers find their places.
+        ProcessMetadataQueue();
         GameManager.Instance.OnPlayerCreatedBuilding(building);
         return building;
     }
