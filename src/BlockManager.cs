@@ -739,7 +739,6 @@ public class BlockManager
         building.facingDir = facingDir;
         building.AwakeEntity();
         building.LoadDef(type);
-        building.LoadFixedItemSlots();
         block.building = building;
         building.LoadObstructingPositions();
         building.CalcAccessPoints();

@@ -19,6 +19,13 @@ public class BuildTests
         GameStart.Run(10);
         Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
         PlayerLoopRunner.RunFrames(60);
+        // The tests count wood from none, so the base's starting wood is taken away.
+        foreach (Base b in BuildingManager.Instance.cachedBases)
+        {
+            b.inventory.RemoveItem(ItemType.Wood, b.inventory.Count(ItemType.Wood));
+        }
+        GameManager.Instance.isSharedInventoryStale = true;
+        PlayerLoopRunner.RunFrames(1);
     }
 
     static void PickFromBuildMenu(BuildCategoryType category, EntityId id)
