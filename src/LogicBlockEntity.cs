@@ -33,25 +33,9 @@ public class LogicBlockEntity : Structure
 
     public LogicBlockComponent logicBlockComponent => entityComponent as LogicBlockComponent;
 
-    /// <summary>
-    /// The filter text is a list of tags split by commas; the cache holds them trimmed, without
-    /// empty entries.
-    /// </summary>
     public void OnSignalTagChanged()
     {
-        signalTagCache.Clear();
-        string text = signalTagFilter.value;
-        if (!string.IsNullOrEmpty(text))
-        {
-            foreach (string part in text.Split(','))
-            {
-                string tag = part.Trim();
-                if (tag.Length > 0 && !signalTagCache.Contains(tag))
-                {
-                    signalTagCache.Add(tag);
-                }
-            }
-        }
+        LogicStructure.ReadSignalTags(signalTagFilter.value, signalTagCache);
         OnPropertyChanged();
     }
 

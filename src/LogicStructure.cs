@@ -57,6 +57,27 @@ public class LogicStructure
         activeState.onChangedDelegate += OnLogicPropertyChanged;
     }
 
+    /// <summary>
+    /// A signal tag text is a list of tags split by commas; the list gets them trimmed, once each,
+    /// without empty entries.
+    /// </summary>
+    public static void ReadSignalTags(string text, List<string> tags)
+    {
+        tags.Clear();
+        if (string.IsNullOrEmpty(text))
+        {
+            return;
+        }
+        foreach (string part in text.Split(','))
+        {
+            string tag = part.Trim();
+            if (tag.Length > 0 && !tags.Contains(tag))
+            {
+                tags.Add(tag);
+            }
+        }
+    }
+
     public static bool IsTrue(float value)
     {
         return value != 0f;

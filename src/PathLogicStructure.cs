@@ -20,24 +20,9 @@ public class PathLogicStructure : Structure
         itemFilter = new EntityFilterList(OnItemFilterChanged);
     }
 
-    /// <summary>
-    /// The filter text is a list of tags split by commas.
-    /// </summary>
     public void OnSignalTagChanged()
     {
-        signalTagCache.Clear();
-        string text = signalTagFilter.value;
-        if (!string.IsNullOrEmpty(text))
-        {
-            foreach (string part in text.Split(','))
-            {
-                string tag = part.Trim();
-                if (tag.Length > 0 && !signalTagCache.Contains(tag))
-                {
-                    signalTagCache.Add(tag);
-                }
-            }
-        }
+        LogicStructure.ReadSignalTags(signalTagFilter.value, signalTagCache);
         OnPropertyChanged();
     }
 

@@ -135,19 +135,7 @@ public class RailCart : AutoMover, ITargetable
 
     void UpdateSignalTagCache()
     {
-        signalTagCache.Clear();
-        if (string.IsNullOrEmpty(signalTag.value))
-        {
-            return;
-        }
-        foreach (string tag in signalTag.value.Split(','))
-        {
-            string trimmed = tag.Trim();
-            if (trimmed.Length > 0)
-            {
-                signalTagCache.Add(trimmed);
-            }
-        }
+        LogicStructure.ReadSignalTags(signalTag.value, signalTagCache);
     }
 
     /// <summary>
