@@ -49,6 +49,9 @@ public class SaveLoadTests
         townBase.inventory.AddItem(ItemType.Stone, 7);
         int stone = townBase.inventory.Count(ItemType.Stone);
         GridPos basePos = townBase.block.Position;
+        // The base's starting workers, each where it stands.
+        string[] workers = WorkerPlaces();
+        Assert.Equal(4, workers.Length);
 
         // Game menu > Save As, type a name, Save.
         BasicMenu basicMenu = Menu.Instance.basicMenu;
@@ -78,8 +81,15 @@ public class SaveLoadTests
         Assert.NotSame(townBase, loadedBase);
         Assert.Equal(basePos, loadedBase.block.Position);
         Assert.Equal(stone, loadedBase.inventory.Count(ItemType.Stone));
+        Assert.Equal(workers, WorkerPlaces());
         Assert.Equal("My Town", GameManager.Instance.currentFileName);
         Assert.Empty(GameStart.errors);
+    }
+
+    static string[] WorkerPlaces()
+    {
+        return AgentManager.Instance.agents.Where(a => a.type == ItemType.Worker)
+            .Select(a => a.occupiedNode.SerializedValue()).OrderBy(s => s).ToArray();
     }
 
     static void SaveAs(string name)
