@@ -65,6 +65,7 @@ public class TutorialTests
         StartFirstCampaign();
         Assert.Equal(1, gm.campaignNum);
         Assert.Equal(TutorialState.WelcomeMessage, tutorial.currentState);
+        Assert.Equal(4, AgentManager.NumAgentsOfType(ItemType.Worker));
 
         ConfirmStep();
         Assert.Equal(TutorialState.MoveCamera, tutorial.currentState);
@@ -117,6 +118,8 @@ public class TutorialTests
         Assert.Equal(0, gm.campaignNum);
         Assert.False(TutorialManager.IsRunningTutorial);
         Assert.Equal(1, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.Base));
+        // The map carries the base's starting workers.
+        Assert.Equal(4, AgentManager.NumAgentsOfType(ItemType.Worker));
         Assert.Empty(GameStart.errors);
     }
 
