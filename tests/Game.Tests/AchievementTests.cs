@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +23,33 @@ public class AchievementTests
         return CampaignData.campaignDefinitions.TryGetValue(campaignNum, out CampaignDef def) && def.IsUnlocked();
     }
 
+    // Maps load in awaited tasks that resume after real delays: frames run until the game is there.
+    static void RunUntil(Func<bool> condition)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
+        {
+            PlayerLoopRunner.RunFrames(10);
+            Thread.Sleep(5);
+        }
+        Assert.True(condition(), string.Join("\n", GameStart.errors));
+    }
+
+    // A milestone's confirm button, pressed as the player does.
+    static void Confirm(MilestoneGroup group)
+    {
+        Assert.False(group.confirmUpgradeButton.isDisabled);
+        group.confirmUpgradeButton.OnClick();
+        PlayerLoopRunner.RunFrames(2);
+    }
+
+    // A welcome menu button, clicked as the player does.
+    static void Choose(MenuFunction function)
+    {
+        Menu.Instance.basicMenu.listItems.First(i => ((BasicMenuListItem)i).linkedFunction == function).OnClick();
+        PlayerLoopRunner.RunFrames(1);
+    }
+
     [Fact]
     public void WinningACampaignChapterEarnsItsAchievementOnTheStandalonePlatform()
     {
@@ -27,12 +58,39 @@ public class AchievementTests
         Assert.False(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign1));
         Assert.False(IsUnlocked(2));
 
-        // What GameManager.DeclareVictory does when chapter 1 is won.
-        CampaignData.SetCampaignComplete(1, 1);
+        // The player turns the tutorial off (Options > Interface), so the chapter shows its
+        // victory goal from the start.
+        Choose(MenuFunction.Options);
+        Choose(MenuFunction.Interface);
+        VideoPreferencesMenu interfaceMenu = Menu.Instance.videoPreferencesMenu;
+        interfaceMenu.categoryItems.Cast<PreferenceCategoryItem>().First(i => i.preferenceKey == "PrefInterfaceKeyTutorial").OnClick();
+        interfaceMenu.listItems.OfType<ListButton>().First(i => (string)i.loadedObject == Preferences.Off).OnClick();
+        PlayerLoopRunner.RunFrames(1);
+        Assert.False(Preferences.IsTutorialEnabled);
+        interfaceMenu.OnBackButtonPressed();
+
+        // The first chapter, from the campaign menu.
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateCampaign);
+        PlayerLoopRunner.RunFrames(2);
+        Menu.Instance.campaignSelectPanel.OnConfirmPressed();
+        RunUntil(() => GameManager.Instance.gameState == GameState.InGame && GameManager.Instance.campaignNum == 1);
+
+        // Won through its milestones: the tech levels its victory asks for, then the victory confirm.
+        MilestonePanel milestones = Menu.Instance.milestonePanel;
+        GameManager.Instance.AddProductionCount(ItemType.Wood, 20);
+        PlayerLoopRunner.RunFrames(2);
+        Confirm(milestones.techLevelGroup);
+        GameManager.Instance.AddProductionCount(ItemType.Plank, 20);
+        PlayerLoopRunner.RunFrames(2);
+        Confirm(milestones.techLevelGroup);
+        Confirm(milestones.victoryConditionsGroup);
+        PlayerLoopRunner.RunFrames(60);
+        Assert.Equal(GameState.Victory, GameManager.Instance.gameState);
 
         Assert.True(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign1));
         Assert.False(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign2));
         Assert.True(IsUnlocked(2));
+        Assert.Empty(GameStart.errors);
         Restart();
         Assert.True(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign1));
         Assert.True(IsUnlocked(2));
@@ -50,6 +108,43 @@ public class AchievementTests
         Assert.True(CampaignData.IsCampaignComplete(3));
         Assert.True(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign3));
         Assert.False(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign1));
+    }
+
+    // The research panel's row for a research, clicked as the player does.
+    static void ClickResearch(RecipeType research)
+    {
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Research);
+        PlayerLoopRunner.RunFrames(2);
+        Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true)
+            .First(item => item.loadedResearch == research && item.gameObject.activeSelf).OnClick();
+        PlayerLoopRunner.RunFrames(2);
+    }
+
+    // Research completed in play is counted in the platform's stats; loading a game with research
+    // already done counts none of it again.
+    [Fact]
+    public void ResearchDoneInPlayIsCountedAndLoadingItIsNot()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        Assert.Equal(0, Platform.Instance.GetStat(StatType.ResearchCompleted));
+
+        ClickResearch(RecipeType.ResearchFarming);
+        Assert.Equal(BuildObjectAvailability.Completed, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
+        Assert.Equal(1, Platform.Instance.GetStat(StatType.ResearchCompleted));
+
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.SaveAs);
+        Menu.Instance.fileMenu.fileNameInputField.text = "Farms";
+        Menu.Instance.fileMenu.OnActionButtonPressed();
+        PlayerLoopRunner.RunFrames(5);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.Quit);
+        RunUntil(() => Menu.Instance.basicMenu.currentDisplayedMenu == MenuFunction.Welcome);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.ResumeLastGame);
+        RunUntil(() => GameManager.loadState == LoadState.Loaded && GameManager.Instance.gameState == GameState.InGame);
+        Assert.Equal(BuildObjectAvailability.Completed, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
+        Assert.Equal(1, Platform.Instance.GetStat(StatType.ResearchCompleted));
+        Assert.Empty(GameStart.errors);
     }
 
     [Fact]
