@@ -48,6 +48,8 @@ public class BuildingManager : MonoBehaviour
         animationCompleteItemSources = new List<int>(20);
         fishItemSources = new List<ItemSourceFish>();
         buildings = new DictionarySet<BuildingType, Building>(new BuildingEqualityComparer());
+        // Houses() hands out the lodge set, so it is there before the first lodge is built.
+        buildings.dictionary[BuildingType.Lodge] = new HashSet<Building>();
         cachedBases = new List<Base>();
         cachedHouses = new List<House>();
         cachedMarkets = new List<Market>();
@@ -112,6 +114,7 @@ public class BuildingManager : MonoBehaviour
         animatingItemSources.Clear();
         animationCompleteItemSources.Clear();
         buildings.Clear();
+        buildings.dictionary[BuildingType.Lodge] = new HashSet<Building>();
         cachedBases.Clear();
         cachedHouses.Clear();
         cachedMarkets.Clear();
