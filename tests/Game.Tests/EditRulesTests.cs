@@ -138,4 +138,21 @@ public class EditRulesTests
         Assert.Equal(new[] { RecipeType.FarmGrain, RecipeType.SawPlank }, Crafting.PotentialRecipeTypesForBuilding(BuildingType.Farm));
         Assert.Empty(GameStart.errors);
     }
+
+    // The rules menu refreshes every house after an item's satisfaction category changes; a game
+    // without a lodge yet has an empty lodge set to walk.
+    [Fact]
+    public void ASatisfactionCategoryEditReachesTheGameBeforeAnyLodgeIsBuilt()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
+        PlayerLoopRunner.RunFrames(60);
+        GameManager gm = GameManager.Instance;
+
+        gm.ruleSet.GetOrCreateOverride(EntityId.FromItem(ItemType.Bread)).SetEntityRule(CreateGameProperty.ObjectPropertySatisfactionCategory, (int)ItemType.None);
+        gm.RefreshRuleEffects(false, CreateGameProperty.ObjectPropertySatisfactionCategory);
+
+        Assert.Equal(ItemType.None, gm.ruleSet.DerivedSatisfactionCategory(EntityId.FromItem(ItemType.Bread)));
+        Assert.Empty(GameStart.errors);
+    }
 }
