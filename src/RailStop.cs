@@ -66,6 +66,17 @@ public class RailStop : LogicBlockEntity
         found?.railStopLinks.AddChild(this, true);
     }
 
+    /// <summary>
+    /// A stop built from the cursor starts with the settings of its kind and links to the
+    /// building beside it.
+    /// </summary>
+    protected override void OnCreatedFromCursor(StructureType typeToAssign)
+    {
+        base.OnCreatedFromCursor(typeToAssign);
+        ConsolidateRailStopFromPreset(typeToAssign);
+        ScanConnections();
+    }
+
     public override void RemoveFromGame(bool updateMetadata)
     {
         loadTargetBuilding?.railStopLinks.RemoveChild(this, true);

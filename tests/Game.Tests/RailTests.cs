@@ -2,8 +2,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 4, carts: a rail laid from the cursor, a cart placed on it with the cart tool
-// (CursorActionPlaceWorker), started with its Go button, rolls along the rail.
+// Job 4, carts: a rail laid with the cursor, a rail stop on it beside a crate, a cart placed on
+// the rail with the cart tool (CursorActionPlaceWorker) and started with its Go button. The row
+// z = -6 is flat from x = 2 to 8 on the default map.
 public class RailTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
@@ -25,19 +26,11 @@ public class RailTests
         PlayerLoopRunner.RunFrames(1);
     }
 
-    static void Press(bool hold)
+    static void Click(int x, int z)
     {
+        Hover(x, z);
         Cursor.OnPrimaryActionDown();
         PlayerLoopRunner.RunFrames(1);
-        if (hold)
-        {
-            Cursor.OnPrimaryActionHold();
-            PlayerLoopRunner.RunFrames(1);
-        }
-    }
-
-    static void Release()
-    {
         Cursor.OnPrimaryActionRelease();
         PlayerLoopRunner.RunFrames(1);
     }
@@ -46,38 +39,77 @@ public class RailTests
     {
         Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.RailWooden));
         Hover(x0, z);
-        Press(false);
+        Cursor.OnPrimaryActionDown();
+        PlayerLoopRunner.RunFrames(1);
         Hover(x1, z);
         Cursor.OnPrimaryActionHold();
         PlayerLoopRunner.RunFrames(1);
-        Release();
+        Cursor.OnPrimaryActionRelease();
+        PlayerLoopRunner.RunFrames(1);
     }
 
-    static void PickCartTool(int dir)
+    static void Build(EntityId id, int x, int z)
+    {
+        Cursor.AssignPrimaryActionFromObject(id);
+        Click(x, z);
+    }
+
+    static RailCart PlaceCartAndGo(int x, int z)
     {
         Cursor.AssignPrimaryActionFromObject(EntityId.FromItemConveyor(ItemType.RailCartWooden));
-        Cursor.derivedPlacementDir = dir;
+        Cursor.derivedPlacementDir = 1;
+        Click(x, z);
+        RailCart cart = Assert.Single(AgentManager.Instance.railCarts);
+        Assert.Equal(BlockManager.GetTerrainPos(x, z), cart.occupiedNode.position);
+        cart.OnGoButtonPressed();
+        return cart;
     }
 
+    static Block At(int x, int z) => BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z));
+
     [Fact]
-    public void ACartPlacedOnALaidRailRollsAlongIt()
+    public void ACartRollsAlongALaidRailAndLoadsAtAStopBesideACrate()
     {
         StartGame();
-        LayRail(2, 10, -6);
-        Assert.All(Enumerable.Range(2, 9), x => Assert.Equal(StructureType.RailWooden,
-            BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, -6)).pathStructure.type));
+        LayRail(2, 8, -6);
+        Assert.All(Enumerable.Range(2, 7), x => Assert.Equal(StructureType.RailWooden, At(x, -6).pathStructure.type));
+        Build(EntityId.FromBuilding(BuildingType.Crate), 7, -7);
+        Building crate = At(7, -7).building;
+        crate.inventory.AddItem(ItemType.Stone, 5);
+        Build(EntityId.FromStructure(StructureType.RailStop), 7, -6);
 
-        PickCartTool(1);
-        Hover(3, -6);
-        Press(false);
-        Release();
-        RailCart cart = Assert.Single(AgentManager.Instance.railCarts);
-        Assert.Equal(BlockManager.GetTerrainPos(3, -6), cart.occupiedNode.position);
+        RailCart cart = PlaceCartAndGo(3, -6);
+        PlayerLoopRunner.RunFrames(60 * 2);
 
-        cart.OnGoButtonPressed();
+        // The cart has rolled to the stop, waits there and has taken the crate's stone.
+        Assert.Equal(BlockManager.GetTerrainPos(7, -6), cart.occupiedNode.position);
+        Assert.Equal(MoveState.ReachedTarget, cart.moveState);
+        Assert.Equal(5, cart.inventory.Count(ItemType.Stone));
+        Assert.Equal(0, crate.inventory.Count(ItemType.Stone));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A stop built from the cursor links to the building beside it and loads minecarts, as a
+    // rail stop does; with no building beside it a cart rolls on through.
+    [Fact]
+    public void AStopLinksTheBuildingBesideItAndOneWithoutABuildingLetsCartsPass()
+    {
+        StartGame();
+        LayRail(2, 8, -6);
+        Build(EntityId.FromStructure(StructureType.RailStop), 5, -6);
+        var lone = (RailStop)At(5, -6).overlayStructure;
+        Assert.Null(lone.loadTargetBuilding);
+        Assert.True(lone.transfersMinecartCargo.value);
+        Assert.Equal(AccessType.Out, lone.accessType.value);
+
+        RailCart cart = PlaceCartAndGo(3, -6);
         PlayerLoopRunner.RunFrames(60);
-        Assert.True(cart.occupiedNode.position.x > 3);
-        Assert.Equal(-6, cart.occupiedNode.position.z);
+        Assert.True(cart.occupiedNode.position.x > 5);
+        Assert.Null(cart.currentRailStop);
+
+        Build(EntityId.FromBuilding(BuildingType.Crate), 4, -7);
+        Build(EntityId.FromStructure(StructureType.RailStop), 4, -6);
+        Assert.Same(At(4, -7).building, ((RailStop)At(4, -6).overlayStructure).loadTargetBuilding);
         Assert.Empty(GameStart.errors);
     }
 }
