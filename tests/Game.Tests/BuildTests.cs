@@ -167,11 +167,12 @@ public class BuildTests
     public void QuickBuildPutsOnlyUnlockedEntitiesOnTheCursor()
     {
         StartGame();
-        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Rail)));
+        // A road, not a rail: a rail once owned stays unlocked for the rest of the session.
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Road)));
 
         Menu.Instance.ShowQuickBuildMenu();
         Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(QuickBuildCategories, BuildCategoryType.Path));
-        Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(Crafting.displayCategories[BuildCategoryType.Path], EntityId.FromStructure(StructureType.Rail)));
+        Menu.Instance.quickBuildPanel.ActivateNumber(NumberIn(Crafting.displayCategories[BuildCategoryType.Path], EntityId.FromStructure(StructureType.Road)));
 
         Assert.Equal(EntityId.FromCursorTool(CursorTool.Select), Cursor.primaryAction.Value());
     }
