@@ -543,6 +543,11 @@ public class BlockManager
         {
             BuildingManager.ScanStaleMiningNetworks(false);
         }
+        if (isHouseMarketRoadNetworkPotentiallyStale)
+        {
+            // A road was built or removed: every reach along roads may have changed with it.
+            MarkHouseMarketReachStale();
+        }
         if (isHouseMarketRoadNetworkPotentiallyStale || isHouseMarketRoadNetworkActuallyStale)
         {
             BuildingManager.CalcAllHouseMarketLinks(isHouseMarketRoadNetworkActuallyStale);
@@ -566,6 +571,23 @@ public class BlockManager
                 }
             }
         }
+    }
+
+    void MarkHouseMarketReachStale()
+    {
+        foreach (Base b in BuildingManager.Instance.cachedBases)
+        {
+            b.isCachedNetworkStale = true;
+        }
+        foreach (Market m in BuildingManager.Instance.cachedMarkets)
+        {
+            m.isCachedNetworkStale = true;
+        }
+        foreach (House h in BuildingManager.Instance.cachedHouses)
+        {
+            h.isCachedNetworkStale = true;
+        }
+        isHouseMarketRoadNetworkActuallyStale = true;
     }
 
     /// <summary>

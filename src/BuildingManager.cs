@@ -750,8 +750,7 @@ public class BuildingManager : MonoBehaviour
             {
                 foreach (Market market in markets)
                 {
-                    // A market or house joins a base only when its whole cached footprint lies
-                    // inside the base's road positions; a partial overlap does not count.
+                    // A market or house joins a base when its footprint touches the base's road positions.
                     if (GridPos.IsSetInSet(b.townRoadPositions, market.cachedFootprint))
                     {
                         b.townNetwork.AddToNetworkIfCloser(market);

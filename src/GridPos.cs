@@ -259,22 +259,22 @@ public struct GridPos : IEquatable<GridPos>
     }
 
     /// <summary>
-    /// True when the subset has positions and every one of them is in the container.
+    /// True when the two sets share a position: a footprint touching a reach counts as in it.
     /// </summary>
     public static bool IsSetInSet(HashSet<GridPos> container, HashSet<GridPos> subset)
     {
-        if (container == null || subset == null || subset.Count == 0)
+        if (container == null || subset == null)
         {
             return false;
         }
         foreach (GridPos p in subset)
         {
-            if (!container.Contains(p))
+            if (container.Contains(p))
             {
-                return false;
+                return true;
             }
         }
-        return true;
+        return false;
     }
 
     /// <summary>

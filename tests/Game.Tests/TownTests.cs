@@ -188,4 +188,29 @@ public class TownTests
         Assert.Contains(belt[belt.Count - 1].position, ends);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AMarketOnARoadBesideAHouseSellsItBreadAndMakesItHappy()
+    {
+        StartDefaultGame();
+        Market market = (Market)Place(BuildingType.Market, 6, 0);
+        House lodge = (House)Place(BuildingType.Lodge, 6, -4);
+        // One road cell between them: it touches the market's reach and one side of the house.
+        PlaceStructure(StructureType.Road, 6, -2);
+        bm.ProcessMetadataQueue();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.Contains(lodge, market.linkedHouses);
+
+        int gold = gm.sharedInventory.Count(ItemType.Gold);
+        market.inventory.AddItem(ItemType.Bread, 2);
+        market.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 2);
+
+        // The house takes one loaf, is happier for it, and the sale pays gold.
+        Assert.Equal(1, market.inventory.Count(ItemType.Bread));
+        Assert.True(lodge.currentHappinessProvided > 0);
+        Assert.Equal(lodge.currentHappinessProvided, gm.happinessProvided);
+        Assert.True(gm.sharedInventory.Count(ItemType.Gold) > gold);
+        Assert.Empty(GameStart.errors);
+    }
 }
