@@ -53,6 +53,16 @@ public partial class Building
         }
 
         isSimulating = false;
+
+        // Inventory changes queued during the step (water soaked up, goods sold) are handled once
+        // it is over; the queue holds one flag bit per change mode.
+        if (queuedInventoryChange > 0)
+        {
+            bool added = GameUtility.IsFlagSet(queuedInventoryChange, (int)InventoryChangeMode.Add);
+            bool removed = GameUtility.IsFlagSet(queuedInventoryChange, (int)InventoryChangeMode.Remove);
+            queuedInventoryChange = 0;
+            OnInventoryChanged(added && removed ? InventoryChangeMode.AddAndRemove : added ? InventoryChangeMode.Add : InventoryChangeMode.Remove);
+        }
     }
 
     /// <summary>
@@ -181,13 +191,13 @@ public partial class Building
     }
 
     /// <summary>
-    /// Water is only soaked up while there is water nearby and room left for it.
+    /// Water is soaked up while there is room left for it, at the rate the linked water gives (set
+    /// with the links, after this state is worked out).
     /// </summary>
     void CalcAbsorbWaterState()
     {
         canCurrentlyAbsorbWater = canPotentiallyAbsorbWater
             && progressValueAbsorbWater != null
-            && progressValueAbsorbWater.rate > 0
             && inventory.HasSpaceForSingleItem(ItemType.Water, SlotFilter.Deposit);
     }
 

@@ -213,4 +213,34 @@ public class TownTests
         Assert.True(gm.sharedInventory.Count(ItemType.Gold) > gold);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void APumpDrawsWaterFromAPondThroughAPipe()
+    {
+        StartDefaultGame();
+        // The world editor's lower tool levels the ground and digs a pond in it.
+        DebugCommands.ExecuteCommand("admin");
+        PlayerLoopRunner.RunFrames(1);
+        var dig = CustomCursor.Instance.terrainModificationTool;
+        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 6), 0f, Data.move_dir_down, 7, CursorTool.BlockDown);
+        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 4), -1f, Data.move_dir_down, 2, CursorTool.BlockDown);
+        bm.ProcessMetadataQueue();
+
+        // A pipe from the shore to a pump that stands away from the water.
+        var pipe = new List<PathPlannerItem>();
+        for (int z = 8; z <= 10; z++)
+        {
+            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(pipe);
+        Building pump = Place(BuildingType.WaterPump, -10, 12);
+        Assert.False(BlockManager.Instance.IsWaterAdjacent(pump.block.Position, BuildingType.WaterPump, 0));
+        Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
+
+        // The pump soaks water up and pumps it on.
+        PlayerLoopRunner.RunFrames(60 * 5);
+        Assert.True(pump.inventory.Count(ItemType.Water) >= 1);
+        Assert.Equal(ProductionState.Producing, pump.currentlyAssignedRecipes[0].productionState);
+        Assert.Empty(GameStart.errors);
+    }
 }
