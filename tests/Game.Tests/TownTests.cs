@@ -188,4 +188,59 @@ public class TownTests
         Assert.Contains(belt[belt.Count - 1].position, ends);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AMarketOnARoadBesideAHouseSellsItBreadAndMakesItHappy()
+    {
+        StartDefaultGame();
+        Market market = (Market)Place(BuildingType.Market, 6, 0);
+        House lodge = (House)Place(BuildingType.Lodge, 6, -4);
+        // One road cell between them: it touches the market's reach and one side of the house.
+        PlaceStructure(StructureType.Road, 6, -2);
+        bm.ProcessMetadataQueue();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.Contains(lodge, market.linkedHouses);
+
+        int gold = gm.sharedInventory.Count(ItemType.Gold);
+        market.inventory.AddItem(ItemType.Bread, 2);
+        market.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 2);
+
+        // The house takes one loaf, is happier for it, and the sale pays gold.
+        Assert.Equal(1, market.inventory.Count(ItemType.Bread));
+        Assert.True(lodge.currentHappinessProvided > 0);
+        Assert.Equal(lodge.currentHappinessProvided, gm.happinessProvided);
+        Assert.True(gm.sharedInventory.Count(ItemType.Gold) > gold);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void APumpDrawsWaterFromAPondThroughAPipe()
+    {
+        StartDefaultGame();
+        // The world editor's lower tool levels the ground and digs a pond in it.
+        DebugCommands.ExecuteCommand("admin");
+        PlayerLoopRunner.RunFrames(1);
+        var dig = CustomCursor.Instance.terrainModificationTool;
+        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 6), 0f, Data.move_dir_down, 7, CursorTool.BlockDown);
+        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 4), -1f, Data.move_dir_down, 2, CursorTool.BlockDown);
+        bm.ProcessMetadataQueue();
+
+        // A pipe from the shore to a pump that stands away from the water.
+        var pipe = new List<PathPlannerItem>();
+        for (int z = 8; z <= 10; z++)
+        {
+            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(pipe);
+        Building pump = Place(BuildingType.WaterPump, -10, 12);
+        Assert.False(BlockManager.Instance.IsWaterAdjacent(pump.block.Position, BuildingType.WaterPump, 0));
+        Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
+
+        // The pump soaks water up and pumps it on.
+        PlayerLoopRunner.RunFrames(60 * 5);
+        Assert.True(pump.inventory.Count(ItemType.Water) >= 1);
+        Assert.Equal(ProductionState.Producing, pump.currentlyAssignedRecipes[0].productionState);
+        Assert.Empty(GameStart.errors);
+    }
 }
