@@ -87,7 +87,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object at once, forgets coroutines, invokes and the PlayerPrefs cache, and restarts time.</summary>
+        /// <summary>Destroys every object at once, forgets coroutines, invokes and the PlayerPrefs cache, and restarts time and the random sequence.</summary>
         public static void Reset()
         {
             foreach (GameObject go in roots.ToArray()) DestroyNow(go);
@@ -98,6 +98,7 @@ namespace UnityEngine
             doomed.Clear();
             quitRequested = quitSent = false;
             Time.Reset();
+            Random.InitState(0);
             PlayerPrefs.ClearCache();
             UnitySynchronizationContext.main.Clear();
             UnitySynchronizationContext.Install();
