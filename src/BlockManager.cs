@@ -51,6 +51,7 @@ public class BlockManager
     // Queues
     private readonly HashSet<GridPos> metadataQueue = new HashSet<GridPos>();
     private readonly List<GridPos> metadataProcessList = new List<GridPos>();
+    private readonly HashSet<Building> metadataRelinkBuildings = new HashSet<Building>();
     public readonly HashSet<GridPos> modifiedPositionQueue = new HashSet<GridPos>();
     public readonly HashSet<GridPos> newlyInvalidChutes = new HashSet<GridPos>();
     public readonly HashSet<WorldEntity> entityAlertQueue = new HashSet<WorldEntity>();
@@ -478,19 +479,29 @@ public class BlockManager
             {
                 NavManager.Instance.UpdateLocalNavDataAtPosition(p);
             }
+            metadataRelinkBuildings.Clear();
             foreach (GridPos p in metadataProcessList)
             {
                 Block b = GetBlock(p);
                 b?.CalcPathConnectionsAndDisplay();
-                // A building whose origin changed around it links its nearby positions again;
-                // houses, markets and bases then need their road links redone.
-                if (b?.building != null && !b.building.isBeingRemoved)
+                // A building with a changed block in or beside its footprint (such as a pipe or
+                // connector built or removed next to it) links its nearby positions again, once.
+                for (int i = -1; i < 4; i++)
                 {
-                    b.building.CalcAllLinkedPositions();
-                    if (b.building is House || b.building is Market || b.building is Base)
+                    Building occupant = GetBlock(i < 0 ? p : p.Offset(i))?.obstructingBuilding;
+                    if (occupant != null && !occupant.isBeingRemoved)
                     {
-                        isHouseMarketRoadNetworkActuallyStale = true;
+                        metadataRelinkBuildings.Add(occupant);
                     }
+                }
+            }
+            foreach (Building building in metadataRelinkBuildings)
+            {
+                building.CalcAllLinkedPositions();
+                // Houses, markets and bases then need their road links redone.
+                if (building is House || building is Market || building is Base)
+                {
+                    isHouseMarketRoadNetworkActuallyStale = true;
                 }
             }
         }

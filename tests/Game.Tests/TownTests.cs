@@ -27,6 +27,17 @@ public class TownTests
         return b;
     }
 
+    // The world editor's lower tool levels the ground and digs a pond in it.
+    static void DigPond()
+    {
+        DebugCommands.ExecuteCommand("admin");
+        PlayerLoopRunner.RunFrames(1);
+        var dig = CustomCursor.Instance.terrainModificationTool;
+        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 6), 0f, Data.move_dir_down, 7, CursorTool.BlockDown);
+        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 4), -1f, Data.move_dir_down, 2, CursorTool.BlockDown);
+        bm.ProcessMetadataQueue();
+    }
+
     // The cursor's pick-up-then-drop-off order for a worker, with Wood as the chosen item.
     static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to)
     {
@@ -218,13 +229,7 @@ public class TownTests
     public void APumpDrawsWaterFromAPondThroughAPipe()
     {
         StartDefaultGame();
-        // The world editor's lower tool levels the ground and digs a pond in it.
-        DebugCommands.ExecuteCommand("admin");
-        PlayerLoopRunner.RunFrames(1);
-        var dig = CustomCursor.Instance.terrainModificationTool;
-        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 6), 0f, Data.move_dir_down, 7, CursorTool.BlockDown);
-        dig.ClampOrFillTerrainToWorldHeight(BlockManager.GetTerrainPos(-10, 4), -1f, Data.move_dir_down, 2, CursorTool.BlockDown);
-        bm.ProcessMetadataQueue();
+        DigPond();
 
         // A pipe from the shore to a pump that stands away from the water.
         var pipe = new List<PathPlannerItem>();
@@ -241,6 +246,28 @@ public class TownTests
         PlayerLoopRunner.RunFrames(60 * 5);
         Assert.True(pump.inventory.Count(ItemType.Water) >= 1);
         Assert.Equal(ProductionState.Producing, pump.currentlyAssignedRecipes[0].productionState);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void APumpStandingFirstLinksThePipeLaidToItAfterwards()
+    {
+        StartDefaultGame();
+        DigPond();
+
+        // The pump stands first, without water; the pipe from the shore reaches it afterwards.
+        Building pump = Place(BuildingType.WaterPump, -10, 12);
+        Assert.Equal(0, pump.linkedResources.Count(ItemType.UtilityNearbyWater));
+        var pipe = new List<PathPlannerItem>();
+        for (int z = 8; z <= 10; z++)
+        {
+            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(pipe);
+        Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
+
+        PlayerLoopRunner.RunFrames(60 * 5);
+        Assert.True(pump.inventory.Count(ItemType.Water) >= 1);
         Assert.Empty(GameStart.errors);
     }
 }
