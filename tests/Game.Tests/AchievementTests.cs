@@ -5,34 +5,16 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 14: achievements and stats reported through the platform; with no Steam or GOG client the
 // standalone platform records them in the player's preferences.
 public class AchievementTests
 {
-    // Quits and starts the game again on the same player data folder.
-    static void Restart()
-    {
-        PlayerLoopRunner.Reset();
-        Program.LoadScene();
-        PlayerLoopRunner.RunFrames(10);
-    }
 
     static bool IsUnlocked(int campaignNum)
     {
         return CampaignData.campaignDefinitions.TryGetValue(campaignNum, out CampaignDef def) && def.IsUnlocked();
-    }
-
-    // Maps load in awaited tasks that resume after real delays: frames run until the game is there.
-    static void RunUntil(Func<bool> condition)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
-        {
-            PlayerLoopRunner.RunFrames(10);
-            Thread.Sleep(5);
-        }
-        Assert.True(condition(), string.Join("\n", GameStart.errors));
     }
 
     // A milestone's confirm button, pressed as the player does.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 3: place buildings and structures, paths, rails, conveyors and pipes; remove, move, copy and
 // paste, quick build and hotbar. The input stand-in has no device, so the cursor is put where a
@@ -16,9 +17,7 @@ public class BuildTests
 
     static void StartGame()
     {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
+        StartDefaultGame();
         // The tests count wood from none, so the base's starting wood is taken away.
         foreach (Base b in BuildingManager.Instance.cachedBases)
         {
@@ -33,35 +32,6 @@ public class BuildTests
         Menu.Instance.buildActionPanel.OnBuildPressed();
         Menu.Instance.buildMenu.SelectCategory(category);
         Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().First(b => b.loadedEntityId.Equals(id)).OnClick();
-    }
-
-    static void Hover(int x, int z)
-    {
-        Cursor.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
-        Cursor.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z);
-        PlayerLoopRunner.RunFrames(1);
-    }
-
-    static void Click(int x, int z)
-    {
-        Hover(x, z);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Cursor.OnPrimaryActionRelease();
-        PlayerLoopRunner.RunFrames(1);
-    }
-
-    // Press at the first cell, hold while the cursor moves to the second, release there.
-    static void Drag(int x0, int z0, int x1, int z1)
-    {
-        Hover(x0, z0);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Hover(x1, z1);
-        Cursor.OnPrimaryActionHold();
-        PlayerLoopRunner.RunFrames(1);
-        Cursor.OnPrimaryActionRelease();
-        PlayerLoopRunner.RunFrames(1);
     }
 
     static Block At(int x, int z) => BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z));

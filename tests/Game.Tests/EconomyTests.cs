@@ -3,19 +3,12 @@ using UnityEngine.UI;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 11: the economy, production charts, data overlays, worker overview and tasks, opened through
 // the action panel's handler as its buttons call it.
 public class EconomyTests
 {
-    static Base StartDefaultGame()
-    {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
-        BuildingManager.TryGetAnyBase(out Base townCenter);
-        return townCenter;
-    }
 
     static List<string> Rows(LayoutGroup grid)
     {

@@ -2,6 +2,7 @@ using System.Linq;
 using InControl;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 10: audio, video, interface (language) and control preferences, chosen from the welcome
 // menu, applied at once and kept in PlayerPrefs for the next start.
@@ -39,14 +40,6 @@ public class PreferencesTests
             action.AddBinding(binding);
             set.ListenOptions.OnBindingAdded(action, binding);
         }
-    }
-
-    // Quits and starts the game again on the same player data folder.
-    static void Restart()
-    {
-        PlayerLoopRunner.Reset();
-        Program.LoadScene();
-        PlayerLoopRunner.RunFrames(10);
     }
 
     static GameActionSet KeyboardSet => CustomCursor.Instance.userInput.gameActionSet;

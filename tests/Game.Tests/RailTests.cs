@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 4, carts: a rail laid with the cursor, a rail stop on it beside a crate, a cart placed on
 // the rail with the cart tool (CursorActionPlaceWorker) and started with its Go button. The row
@@ -11,41 +12,16 @@ public class RailTests
 
     static void StartGame()
     {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
+        StartDefaultGame();
         GameManager.Instance.AddToShared(ItemType.Plank, 40);
         DebugCommands.ExecuteCommand("nores on");
-        PlayerLoopRunner.RunFrames(1);
-    }
-
-    static void Hover(int x, int z)
-    {
-        Cursor.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
-        Cursor.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z);
-        PlayerLoopRunner.RunFrames(1);
-    }
-
-    static void Click(int x, int z)
-    {
-        Hover(x, z);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Cursor.OnPrimaryActionRelease();
         PlayerLoopRunner.RunFrames(1);
     }
 
     static void LayRail(int x0, int x1, int z)
     {
         Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.RailWooden));
-        Hover(x0, z);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Hover(x1, z);
-        Cursor.OnPrimaryActionHold();
-        PlayerLoopRunner.RunFrames(1);
-        Cursor.OnPrimaryActionRelease();
-        PlayerLoopRunner.RunFrames(1);
+        Drag(x0, z, x1, z);
     }
 
     static void Build(EntityId id, int x, int z)

@@ -1,16 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 5: research an item from the research panel, its cost paid, and what it unlocks becomes available.
 public class ResearchTests
 {
-    static void StartGame()
-    {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
-    }
 
     // The research button of the action bar opens the panel; a row is clicked as the player does.
     static void ClickResearch(RecipeType research)
@@ -31,7 +26,7 @@ public class ResearchTests
     [Fact]
     public void ResearchBoughtFromThePanelIsPaidAndUnlocksWhatNeedsIt()
     {
-        StartGame();
+        StartDefaultGame();
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
         int gold = Gold;
 
@@ -49,7 +44,7 @@ public class ResearchTests
     [Fact]
     public void LockedOrUnaffordableResearchIsNotBoughtAndPrerequisitesUnlockTheNext()
     {
-        StartGame();
+        StartDefaultGame();
         int gold = Gold;
 
         ClickResearch(RecipeType.ResearchStone);
@@ -75,7 +70,7 @@ public class ResearchTests
     [Fact]
     public void ResearchPointsCompleteTheResearchOnceAtItsCount()
     {
-        StartGame();
+        StartDefaultGame();
         int needed = Research.MaxCountForResearchType(ItemType.KnowledgeFarming);
 
         GameManager.Instance.ModifyPlayerResearch(0, ItemType.KnowledgeFarming, needed - 1, out bool completed);

@@ -5,15 +5,14 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 6: save, autosave, load and list games; export and import.
 public class SaveLoadTests
 {
     static void StartDefaultGame()
     {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
+        GameStart.StartDefaultGame();
         Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
     }
 

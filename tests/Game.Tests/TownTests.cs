@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 4: run the town. Buildings are placed through the calls the build cursor makes on confirm,
 // workers take orders as the cursor gives them, and frames run through TimeManager.
@@ -8,15 +9,6 @@ public class TownTests
 {
     static BlockManager bm => BlockManager.Instance;
     static GameManager gm => GameManager.Instance;
-
-    static Base StartDefaultGame()
-    {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
-        BuildingManager.TryGetAnyBase(out Base townCenter);
-        return townCenter;
-    }
 
     static Building Place(BuildingType type, int x, int z)
     {

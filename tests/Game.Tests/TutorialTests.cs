@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 7: a campaign and a tutorial map started from the menus; the tutorial moves on as its steps are done.
 public class TutorialTests
@@ -11,18 +12,6 @@ public class TutorialTests
     static GameManager gm => GameManager.Instance;
     static TutorialManager tutorial => TutorialManager.Instance;
     static TutorialPanel tutorialPanel => Menu.Instance.tutorialPanel;
-
-    // Maps load in awaited tasks that resume after real delays: frames run until the game is there.
-    static void RunUntil(Func<bool> condition)
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
-        {
-            PlayerLoopRunner.RunFrames(10);
-            Thread.Sleep(5);
-        }
-        Assert.True(condition());
-    }
 
     static void StartFirstCampaign()
     {

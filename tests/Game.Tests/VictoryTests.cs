@@ -1,18 +1,12 @@
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 8: a game's victory conditions, met through its milestones, end in the victory panel.
 public class VictoryTests
 {
     static GameManager gm => GameManager.Instance;
     static MilestonePanel milestones => Menu.Instance.milestonePanel;
-
-    static void StartGame()
-    {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
-    }
 
     // A milestone's confirm button, pressed as the player does: a disabled one takes no click.
     static void Confirm(MilestoneGroup group)
@@ -33,7 +27,7 @@ public class VictoryTests
     [Fact]
     public void ReachingTheTechLevelTheGameAsksForShowsTheVictoryPanel()
     {
-        StartGame();
+        StartDefaultGame();
         Assert.Equal(3, gm.victoryConditions.techLevelRequirement.requiredLevel);
         Assert.True(milestones.victoryConditionsGroup.confirmUpgradeButton.isDisabled);
         Assert.True(milestones.techLevelGroup.confirmUpgradeButton.isDisabled);
@@ -60,7 +54,7 @@ public class VictoryTests
     [Fact]
     public void TechLevelsWaitForTheirOwnGoalsAndUnmetVictoryIsNotDeclared()
     {
-        StartGame();
+        StartDefaultGame();
         Produce(ItemType.Plank, 20);
         Assert.True(milestones.techLevelGroup.confirmUpgradeButton.isDisabled);
         Produce(ItemType.Wood, 20);
@@ -77,7 +71,7 @@ public class VictoryTests
     [Fact]
     public void AGameWithoutConditionsIsNeverWon()
     {
-        StartGame();
+        StartDefaultGame();
         gm.victoryConditions.LoadPreset(VictoryConditionsPreset.None);
         milestones.RebuildVictoryConditions();
 
@@ -92,7 +86,7 @@ public class VictoryTests
     [Fact]
     public void ABuildingCountGoalIsWonAndPlayGoesOn()
     {
-        StartGame();
+        StartDefaultGame();
         gm.victoryConditions.Reset();
         gm.victoryConditions.SetBuildingCount(BuildingType.Lodge, 1);
         milestones.RebuildVictoryConditions();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 // Job 12: world editing (terrain shaping, painting, placing resources), as the world editor mode
 // (creative mode, here switched on by the admin command) allows it. Tools are taken through the
@@ -15,30 +16,12 @@ public class WorldEditTests
 
     static void StartGame(bool worldEditor)
     {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateDefault);
-        PlayerLoopRunner.RunFrames(60);
+        StartDefaultGame();
         if (worldEditor)
         {
             DebugCommands.ExecuteCommand("admin");
             PlayerLoopRunner.RunFrames(1);
         }
-    }
-
-    static void Hover(int x, int z)
-    {
-        Cursor.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
-        Cursor.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z);
-        PlayerLoopRunner.RunFrames(1);
-    }
-
-    static void Click(int x, int z)
-    {
-        Hover(x, z);
-        Cursor.OnPrimaryActionDown();
-        PlayerLoopRunner.RunFrames(1);
-        Cursor.OnPrimaryActionRelease();
-        PlayerLoopRunner.RunFrames(1);
     }
 
     static void Paint(TerrainType texture, int x, int z)
