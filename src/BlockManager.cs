@@ -60,6 +60,7 @@ public class BlockManager
 
     // Stale flags read by ProcessMetadataQueue
     public bool areAnyMineShaftLinksStale;
+    public bool areAnyWaterLinksStale;
     public bool isHouseMarketRoadNetworkPotentiallyStale;
     public bool isHouseMarketRoadNetworkActuallyStale;
     public bool isHouseConsumptionStale;
@@ -185,6 +186,7 @@ public class BlockManager
         baseOrigin = GridPos.Zero;
         mapGenLogicVersion = CurrentMapGenLogicVersion;
         areAnyMineShaftLinksStale = false;
+        areAnyWaterLinksStale = false;
         isHouseMarketRoadNetworkPotentiallyStale = false;
         isHouseMarketRoadNetworkActuallyStale = false;
         isHouseConsumptionStale = false;
@@ -554,6 +556,22 @@ public class BlockManager
         {
             BuildingManager.ScanStaleMiningNetworks(false);
         }
+        if (areAnyWaterLinksStale)
+        {
+            // A water pipe or connector was built or removed: whatever draws water links again.
+            areAnyWaterLinksStale = false;
+            foreach (HashSet<Building> group in BuildingManager.Instance.buildings.dictionary.Values)
+            {
+                foreach (Building b in group)
+                {
+                    if (Building.CanConnectToWater(b.type) && !b.isBeingRemoved)
+                    {
+                        b.CalcAllLinkedPositions();
+                        entityAlertQueue.Add(b);
+                    }
+                }
+            }
+        }
         if (isHouseMarketRoadNetworkPotentiallyStale)
         {
             // A road was built or removed: every reach along roads may have changed with it.
@@ -893,6 +911,7 @@ public class BlockManager
             TargetManager.Add(structure, targetID);
         }
         BuildingManager.Instance.AddStructure(structure);
+        areAnyWaterLinksStale |= Structure.OverlayLayerForStructure(type) == StructureOverlayLayer.Water;
         ForceQueueMetadata(p);
         ForceQueueMetadata(p.Up);
         for (int i = 0; i < 4; i++)

@@ -578,6 +578,8 @@ public class Structure : WorldEntity, ITargetable
             {
                 TileHighlightManager.Instance.areStaticHighlightsStale = true;
             }
+            // Water pipes and connectors: whatever draws water through them links again.
+            BlockManager.Instance.areAnyWaterLinksStale |= OverlayLayerForStructure(type) == StructureOverlayLayer.Water;
 
             var pos = block.Position;
             // The position is captured before the block is told the component is gone.

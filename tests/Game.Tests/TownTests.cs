@@ -262,4 +262,29 @@ public class TownTests
         Assert.True(pump.inventory.Count(ItemType.Water) >= 1);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void RemovingAPipePieceMidLineCutsThePumpsWater()
+    {
+        StartDefaultGame();
+        DigPond();
+        var pipe = new List<PathPlannerItem>();
+        for (int z = 8; z <= 10; z++)
+        {
+            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(pipe);
+        Building pump = Place(BuildingType.WaterPump, -10, 12);
+        Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
+
+        // The remove tool takes out the middle piece: the pump is cut off and stops drawing.
+        Hover(0, 0);
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Remove);
+        Click(-10, 9);
+        Assert.Null(BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(-10, 9))?.structure);
+        Assert.Equal(0, pump.linkedResources.Count(ItemType.UtilityNearbyWater));
+        PlayerLoopRunner.RunFrames(60 * 5);
+        Assert.Equal(0, pump.inventory.Count(ItemType.Water));
+        Assert.Empty(GameStart.errors);
+    }
 }
