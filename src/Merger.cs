@@ -18,12 +18,9 @@ public class Merger : PathLogicStructure
     public override void AwakeEntity()
     {
         base.AwakeEntity();
-        counterLeft = new PropertyItem<int>(1);
-        counterStraight = new PropertyItem<int>(1);
-        counterRight = new PropertyItem<int>(1);
-        counterLeft.onChangedDelegate += OnRatioChanged;
-        counterStraight.onChangedDelegate += OnRatioChanged;
-        counterRight.onChangedDelegate += OnRatioChanged;
+        counterLeft = NewRatioCounter(OnRatioChanged);
+        counterStraight = NewRatioCounter(OnRatioChanged);
+        counterRight = NewRatioCounter(OnRatioChanged);
     }
 
     void OnRatioChanged()
@@ -93,9 +90,7 @@ public class Merger : PathLogicStructure
     public override void GetData(StructureData d)
     {
         base.GetData(d);
-        d.SetInt("ratioL", counterLeft.value);
-        d.SetInt("ratioS", counterStraight.value);
-        d.SetInt("ratioR", counterRight.value);
+        SaveRatioCounters(d, counterLeft, counterStraight, counterRight);
     }
 
     protected override void LoadFromData(StructureData data)
@@ -112,18 +107,7 @@ public class Merger : PathLogicStructure
 
     void LoadRatios(StructureData data)
     {
-        if (data.TryGetInt("ratioL", out int left))
-        {
-            counterLeft.InitializeValue(left);
-        }
-        if (data.TryGetInt("ratioS", out int straight))
-        {
-            counterStraight.InitializeValue(straight);
-        }
-        if (data.TryGetInt("ratioR", out int right))
-        {
-            counterRight.InitializeValue(right);
-        }
+        LoadRatioCounters(data, counterLeft, counterStraight, counterRight);
         OnRatioChanged();
     }
 }

@@ -62,6 +62,39 @@ public class PathLogicStructure : Structure
     }
 
     /// <summary>
+    /// A splitter's or merger's ratio count: one mover a turn until set, calling onChanged when changed.
+    /// </summary>
+    protected static PropertyItem<int> NewRatioCounter(OnChanged onChanged)
+    {
+        PropertyItem<int> counter = new PropertyItem<int>(1);
+        counter.onChangedDelegate += onChanged;
+        return counter;
+    }
+
+    protected static void SaveRatioCounters(StructureData d, PropertyItem<int> left, PropertyItem<int> straight, PropertyItem<int> right)
+    {
+        d.SetInt("ratioL", left.value);
+        d.SetInt("ratioS", straight.value);
+        d.SetInt("ratioR", right.value);
+    }
+
+    protected static void LoadRatioCounters(StructureData data, PropertyItem<int> left, PropertyItem<int> straight, PropertyItem<int> right)
+    {
+        if (data.TryGetInt("ratioL", out int l))
+        {
+            left.InitializeValue(l);
+        }
+        if (data.TryGetInt("ratioS", out int s))
+        {
+            straight.InitializeValue(s);
+        }
+        if (data.TryGetInt("ratioR", out int r))
+        {
+            right.InitializeValue(r);
+        }
+    }
+
+    /// <summary>
     /// The side a move comes in from, relative to the facing: 0 from behind, 1 from the left,
     /// 3 from the right, 2 against the facing.
     /// </summary>

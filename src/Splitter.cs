@@ -27,13 +27,10 @@ public class Splitter : PathLogicStructure
     public override void AwakeEntity()
     {
         base.AwakeEntity();
-        counterLeft = new PropertyItem<int>(1);
-        counterStraight = new PropertyItem<int>(1);
-        counterRight = new PropertyItem<int>(1);
+        counterLeft = NewRatioCounter(OnRatioChanged);
+        counterStraight = NewRatioCounter(OnRatioChanged);
+        counterRight = NewRatioCounter(OnRatioChanged);
         overflowBehavior = new PropertyItem<ConnectorOverflowBehavior>(ConnectorOverflowBehavior.Bypass);
-        counterLeft.onChangedDelegate += OnRatioChanged;
-        counterStraight.onChangedDelegate += OnRatioChanged;
-        counterRight.onChangedDelegate += OnRatioChanged;
         overflowBehavior.onChangedDelegate += OnPropertyChanged;
         localOutlet = 3;
     }
@@ -108,9 +105,7 @@ public class Splitter : PathLogicStructure
     public override void GetData(StructureData d)
     {
         base.GetData(d);
-        d.SetInt("ratioL", counterLeft.value);
-        d.SetInt("ratioS", counterStraight.value);
-        d.SetInt("ratioR", counterRight.value);
+        SaveRatioCounters(d, counterLeft, counterStraight, counterRight);
         d.SetInt("overflow", (int)overflowBehavior.value);
     }
 
@@ -128,18 +123,7 @@ public class Splitter : PathLogicStructure
 
     void LoadSettings(StructureData data)
     {
-        if (data.TryGetInt("ratioL", out int left))
-        {
-            counterLeft.InitializeValue(left);
-        }
-        if (data.TryGetInt("ratioS", out int straight))
-        {
-            counterStraight.InitializeValue(straight);
-        }
-        if (data.TryGetInt("ratioR", out int right))
-        {
-            counterRight.InitializeValue(right);
-        }
+        LoadRatioCounters(data, counterLeft, counterStraight, counterRight);
         if (data.TryGetInt("overflow", out int overflow))
         {
             overflowBehavior.InitializeValue((ConnectorOverflowBehavior)overflow);
