@@ -21,9 +21,11 @@ public class NavSearchCondition
     public bool testWalkabilityDirection;
 
     // Zero turns each limit off. Block distance counts x and z steps from the origin, block radius
-    // is a square around it, and path cost is the number of steps walked.
+    // is a square around it, square radius a circle (squared x and z distance), and path cost is
+    // the number of steps walked.
     public int maxBlockDistance;
     public int maxBlockRadius;
+    public int maxSqrRadius;
     public int maxPathCost;
 
     /// <summary>
@@ -123,6 +125,9 @@ public class NavSearchCondition
 
         if (maxBlockRadius > 0 && !n.position.IsInRadius(origin, maxBlockRadius))
             return WalkabilityResultType.ExceedsMaxBlockRadius;
+
+        if (maxSqrRadius > 0 && SqrDistanceFromOrigin(n) > maxSqrRadius)
+            return WalkabilityResultType.ExceedsMaxSqrRadius;
 
         return WalkabilityResultType.Walkable;
     }

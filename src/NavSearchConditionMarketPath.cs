@@ -11,7 +11,6 @@ public class NavSearchConditionMarketPath : NavSearchCondition
     // Off-road nodes within this square radius of a connector are served.
     public int includeRadius;
     public int maxHeightDiff;
-    public int maxSqrRadius;
 
     public override bool MeetsRequirement(NavData n)
     {
@@ -50,9 +49,6 @@ public class NavSearchConditionMarketPath : NavSearchCondition
         var rangeResult = RangeResult(n);
         if (rangeResult != WalkabilityResultType.Walkable)
             return rangeResult;
-
-        if (maxSqrRadius > 0 && SqrDistanceFromOrigin(n) > maxSqrRadius)
-            return WalkabilityResultType.ExceedsMaxSqrRadius;
 
         if (maxHeightDiff > 0 && UnityEngine.Mathf.Abs(n.position.y - origin.y) > maxHeightDiff)
             return WalkabilityResultType.ExceedsMaxHeightDiff;

@@ -5,7 +5,6 @@
 public class NavSearchConditionResourceLinks : NavSearchCondition
 {
     public int includeRadius;
-    public int maxSqrRadius;
     public bool requireLand;
     public NavPathType walkableNavPathType = NavPathType.None;
 
@@ -44,9 +43,6 @@ public class NavSearchConditionResourceLinks : NavSearchCondition
         var rangeResult = RangeResult(n);
         if (rangeResult != WalkabilityResultType.Walkable)
             return rangeResult;
-
-        if (maxSqrRadius > 0 && SqrDistanceFromOrigin(n) > maxSqrRadius)
-            return WalkabilityResultType.ExceedsMaxSqrRadius;
 
         if (requireLand && IsOcean(n))
             return WalkabilityResultType.RequiresLand;
