@@ -15,18 +15,9 @@ public class PaintAffinityTool
 
 	public void Perform(GridPos actionPos, int radius)
 	{
-		for (int i = -radius; i <= radius; i++)
+		foreach (Coord coord in TerrainManager.PurchasedCoordsInSquare(actionPos, radius))
 		{
-			for (int j = -radius; j <= radius; j++)
-			{
-				int x = actionPos.x + i;
-				int z = actionPos.z + j;
-				if (!TerrainManager.HasPurchased(x, z))
-				{
-					continue;
-				}
-				TerrainManager.SetAffinity(x, z, affinityType);
-			}
+			TerrainManager.SetAffinity(coord.x, coord.z, affinityType);
 		}
 		// The painted cells are drawn by the static highlights.
 		TileHighlightManager.Instance.areStaticHighlightsStale = true;

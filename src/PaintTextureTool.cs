@@ -16,19 +16,12 @@ public class PaintTextureTool
 	/// </summary>
 	public void Perform(GridPos actionPos, int radius)
 	{
-		for (int i = -radius; i <= radius; i++)
+		foreach (Coord coord in TerrainManager.PurchasedCoordsInSquare(actionPos, radius))
 		{
-			for (int j = -radius; j <= radius; j++)
-			{
-				int x = actionPos.x + i;
-				int z = actionPos.z + j;
-				if (!TerrainManager.HasPurchased(x, z))
-				{
-					continue;
-				}
-				GridPos p = new GridPos(x, TerrainManager.MinBlockYForGlobalCoord(x, z), z);
-				TerrainManager.SetTerrainTexture(textureType, p);
-			}
+			int x = coord.x;
+			int z = coord.z;
+			GridPos p = new GridPos(x, TerrainManager.MinBlockYForGlobalCoord(x, z), z);
+			TerrainManager.SetTerrainTexture(textureType, p);
 		}
 	}
 }

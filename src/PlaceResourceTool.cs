@@ -33,19 +33,12 @@ public class PlaceResourceTool
 			tempGridPosSet.Add(actionPos);
 			return;
 		}
-		for (int i = -radius; i <= radius; i++)
+		foreach (Coord coord in TerrainManager.PurchasedCoordsInSquare(actionPos, radius))
 		{
-			for (int j = -radius; j <= radius; j++)
-			{
-				int x = actionPos.x + i;
-				int z = actionPos.z + j;
-				if (!TerrainManager.HasPurchased(x, z))
-				{
-					continue;
-				}
-				int y = actionPos.y >= 1000 ? actionPos.y : TerrainManager.MinBlockYForGlobalCoord(x, z);
-				tempGridPosSet.Add(new GridPos(x, y, z));
-			}
+			int x = coord.x;
+			int z = coord.z;
+			int y = actionPos.y >= 1000 ? actionPos.y : TerrainManager.MinBlockYForGlobalCoord(x, z);
+			tempGridPosSet.Add(new GridPos(x, y, z));
 		}
 	}
 

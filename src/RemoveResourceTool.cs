@@ -36,28 +36,19 @@ public class RemoveResourceTool
 	{
 		loadedSources.Clear();
 		highlightedPositions.Clear();
-		for (int i = -radius; i <= radius; i++)
+		foreach (Coord coord in TerrainManager.PurchasedCoordsInSquare(actionPos, radius))
 		{
-			for (int j = -radius; j <= radius; j++)
+			BlockColumn column = bm.GetBlockColumn(coord.x, coord.z);
+			if (column == null)
 			{
-				int x = actionPos.x + i;
-				int z = actionPos.z + j;
-				if (!TerrainManager.HasPurchased(x, z))
+				continue;
+			}
+			foreach (var (y, block) in column.blocks)
+			{
+				if (y < 1000 && block.itemSource != null && !(block.itemSource is ItemSourceUnderground))
 				{
-					continue;
-				}
-				BlockColumn column = bm.GetBlockColumn(x, z);
-				if (column == null)
-				{
-					continue;
-				}
-				foreach (var (y, block) in column.blocks)
-				{
-					if (y < 1000 && block.itemSource != null && !(block.itemSource is ItemSourceUnderground))
-					{
-						loadedSources.Add(block.itemSource);
-						highlightedPositions.Add(block.Position);
-					}
+					loadedSources.Add(block.itemSource);
+					highlightedPositions.Add(block.Position);
 				}
 			}
 		}

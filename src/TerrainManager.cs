@@ -149,6 +149,25 @@ public class TerrainManager : MonoBehaviour
         return container.isPurchased;
     }
 
+    /// <summary>
+    /// The purchased columns of the square of the given radius around a position, row by row in x.
+    /// </summary>
+    public static IEnumerable<Coord> PurchasedCoordsInSquare(GridPos center, int radius)
+    {
+        for (int i = -radius; i <= radius; i++)
+        {
+            for (int j = -radius; j <= radius; j++)
+            {
+                int x = center.x + i;
+                int z = center.z + j;
+                if (HasPurchased(x, z))
+                {
+                    yield return new Coord(x, z);
+                }
+            }
+        }
+    }
+
     //
     // Heights
     //
