@@ -103,16 +103,42 @@ public class RemoveBlockTool
 	/// </summary>
 	public void CalcCurrentCost()
 	{
-		currentCost.Clear();
+		CalcToolCost(currentCost, loadedTool, loadedEntities.Count);
+	}
+
+	/// <summary>
+	/// One unit of the tool's cost per item taken; creative mode leaves the cost empty.
+	/// </summary>
+	public static void CalcToolCost(ItemList cost, CursorTool tool, int count)
+	{
+		cost.Clear();
 		if (GameManager.Instance.creativeMode)
 		{
 			return;
 		}
-		ItemList unitCost = Crafting.GetCachedCursorToolCost(loadedTool);
-		foreach (WorldEntity e in loadedEntities)
+		ItemList unitCost = Crafting.GetCachedCursorToolCost(tool);
+		for (int i = 0; i < count; i++)
 		{
-			currentCost.AddList(unitCost);
+			cost.AddList(unitCost);
 		}
+	}
+
+	/// <summary>
+	/// Takes the cost from the shared stock (nothing in creative mode); false, with a message,
+	/// when the player cannot pay.
+	/// </summary>
+	public static bool TryPay(ItemList cost)
+	{
+		if (!GameManager.CanPlayerAfford(cost))
+		{
+			Menu.ShowTimedMessage(TextDisplay.LabelForInvalidReason(InvalidReason.CanNotAfford));
+			return false;
+		}
+		if (!GameManager.Instance.creativeMode)
+		{
+			GameManager.Instance.SubtractFromShared(cost);
+		}
+		return true;
 	}
 
 	public InvalidReason TargetActionResult()
@@ -133,14 +159,9 @@ public class RemoveBlockTool
 			return;
 		}
 		CalcCurrentCost();
-		if (!GameManager.CanPlayerAfford(currentCost))
+		if (!TryPay(currentCost))
 		{
-			Menu.ShowTimedMessage(TextDisplay.LabelForInvalidReason(InvalidReason.CanNotAfford));
 			return;
-		}
-		if (!GameManager.Instance.creativeMode)
-		{
-			GameManager.Instance.SubtractFromShared(currentCost);
 		}
 		foreach (WorldEntity e in loadedEntities)
 		{

@@ -59,16 +59,7 @@ public class RemoveResourceTool
 	/// </summary>
 	public void CalcCurrentCost()
 	{
-		currentCost.Clear();
-		if (GameManager.Instance.creativeMode)
-		{
-			return;
-		}
-		ItemList unitCost = Crafting.GetCachedCursorToolCost(CursorTool.RemoveResource);
-		foreach (ItemSource source in loadedSources)
-		{
-			currentCost.AddList(unitCost);
-		}
+		RemoveBlockTool.CalcToolCost(currentCost, CursorTool.RemoveResource, loadedSources.Count);
 	}
 
 	public bool IsHighlightedPosition(GridPos p)
@@ -106,14 +97,9 @@ public class RemoveResourceTool
 			return;
 		}
 		CalcCurrentCost();
-		if (!GameManager.CanPlayerAfford(currentCost))
+		if (!RemoveBlockTool.TryPay(currentCost))
 		{
-			Menu.ShowTimedMessage(TextDisplay.LabelForInvalidReason(InvalidReason.CanNotAfford));
 			return;
-		}
-		if (!GameManager.Instance.creativeMode)
-		{
-			GameManager.Instance.SubtractFromShared(currentCost);
 		}
 		foreach (ItemSource source in loadedSources)
 		{
