@@ -117,6 +117,19 @@ public class GameUtility
         }
     }
 
+    /// <summary>
+    /// The pool's entry at index, growing the pool with new entries up to it.
+    /// </summary>
+    public static T PooledItem<T>(List<T> pool, int index) where T : new()
+    {
+        while (pool.Count <= index)
+        {
+            pool.Add(new T());
+        }
+
+        return pool[index];
+    }
+
     public static T[] ClonedArray<T>(T[] array)
     {
         return array == null ? null : (T[])array.Clone();

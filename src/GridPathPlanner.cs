@@ -83,7 +83,7 @@ public class GridPathPlanner
         if (BlockValidator.CalcValidityStructure(position, structureType, facingDir, 0) != InvalidReason.None)
             return;
 
-        var item = PooledItem(plannerItems.Count);
+        var item = GameUtility.PooledItem(itemPool, plannerItems.Count);
         item.Clear();
         item.type = structureType;
         item.placementType = placementType;
@@ -101,15 +101,5 @@ public class GridPathPlanner
         item.LoadPreliminaryWorldData();
 
         plannerItems.Add(item);
-    }
-
-    private PathPlannerItem PooledItem(int index)
-    {
-        while (itemPool.Count <= index)
-        {
-            itemPool.Add(new PathPlannerItem());
-        }
-
-        return itemPool[index];
     }
 }

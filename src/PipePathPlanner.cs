@@ -32,7 +32,7 @@ public class PipePathPlanner
 
         for (int i = 0; i < route.Count; i++)
         {
-            var item = PooledItem(i);
+            var item = GameUtility.PooledItem(itemPool, i);
             item.Clear();
             item.type = structureType;
             item.placementType = PathPlacementType.Pipe;
@@ -113,15 +113,5 @@ public class PipePathPlanner
                 }
                 break;
         }
-    }
-
-    private PathPlannerItem PooledItem(int index)
-    {
-        while (itemPool.Count <= index)
-        {
-            itemPool.Add(new PathPlannerItem());
-        }
-
-        return itemPool[index];
     }
 }

@@ -40,7 +40,7 @@ public class WorldPathPlanner
 
         for (int i = 0; i < route.Count; i++)
         {
-            var item = PooledItem(i);
+            var item = GameUtility.PooledItem(itemPool, i);
             item.Clear();
             item.type = structureType;
             item.placementType = placementType;
@@ -156,16 +156,6 @@ public class WorldPathPlanner
                 route.Add(current);
             }
         }
-    }
-
-    private PathPlannerItem PooledItem(int index)
-    {
-        while (itemPool.Count <= index)
-        {
-            itemPool.Add(new PathPlannerItem());
-        }
-
-        return itemPool[index];
     }
 
     /// <summary>
