@@ -30,6 +30,17 @@ public class TownTests
         bm.ProcessMetadataQueue();
     }
 
+    // A water pipe from the pond's shore (z 8 to 10), laid through the build cursor's call.
+    static void LayPipeFromTheShore()
+    {
+        var pipe = new List<PathPlannerItem>();
+        for (int z = 8; z <= 10; z++)
+        {
+            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(pipe);
+    }
+
     // The cursor's pick-up-then-drop-off order for a worker, with Wood as the chosen item.
     static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to)
     {
@@ -224,12 +235,7 @@ public class TownTests
         DigPond();
 
         // A pipe from the shore to a pump that stands away from the water.
-        var pipe = new List<PathPlannerItem>();
-        for (int z = 8; z <= 10; z++)
-        {
-            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
-        }
-        bm.CreateStructurePathFromCursor(pipe);
+        LayPipeFromTheShore();
         Building pump = Place(BuildingType.WaterPump, -10, 12);
         Assert.False(BlockManager.Instance.IsWaterAdjacent(pump.block.Position, BuildingType.WaterPump, 0));
         Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
@@ -250,12 +256,7 @@ public class TownTests
         // The pump stands first, without water; the pipe from the shore reaches it afterwards.
         Building pump = Place(BuildingType.WaterPump, -10, 12);
         Assert.Equal(0, pump.linkedResources.Count(ItemType.UtilityNearbyWater));
-        var pipe = new List<PathPlannerItem>();
-        for (int z = 8; z <= 10; z++)
-        {
-            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
-        }
-        bm.CreateStructurePathFromCursor(pipe);
+        LayPipeFromTheShore();
         Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
 
         PlayerLoopRunner.RunFrames(60 * 5);
@@ -268,12 +269,7 @@ public class TownTests
     {
         StartDefaultGame();
         DigPond();
-        var pipe = new List<PathPlannerItem>();
-        for (int z = 8; z <= 10; z++)
-        {
-            pipe.Add(new PathPlannerItem { type = StructureType.WaterPipe, position = BlockManager.GetTerrainPos(-10, z), layerResult = StructureLayerResult.Replace });
-        }
-        bm.CreateStructurePathFromCursor(pipe);
+        LayPipeFromTheShore();
         Building pump = Place(BuildingType.WaterPump, -10, 12);
         Assert.True(pump.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
 
