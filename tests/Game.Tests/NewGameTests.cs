@@ -6,13 +6,13 @@ using Xunit;
 // Job 2: the create-game menu's settings make a map (terrain, biomes, resources) and enter it.
 public class NewGameTests
 {
-    static ListButton Item(List<InteractiveMenuElement> items, object loaded)
+    internal static ListButton Item(List<InteractiveMenuElement> items, object loaded)
     {
         return items.OfType<ListButton>().First(b => loaded.Equals(b.loadedObject));
     }
 
     // Welcome > New Game > Advanced, then Starting map > Edit, the way the player gets there.
-    static CreateGameMenu OpenRandomMapSettings()
+    internal static CreateGameMenu OpenRandomMapSettings()
     {
         GameStart.Run(10);
         BasicMenu basicMenu = Menu.Instance.basicMenu;
@@ -26,7 +26,7 @@ public class NewGameTests
         return menu;
     }
 
-    static void Choose(CreateGameMenu menu, CreateGameProperty category, object value)
+    internal static void Choose(CreateGameMenu menu, CreateGameProperty category, object value)
     {
         Item(menu.categoryItems, category).OnClick();
         Item(menu.listItems, value).OnClick();
@@ -80,7 +80,7 @@ public class NewGameTests
         Assert.Empty(GameStart.errors);
     }
 
-    static void TypeSeed(CreateGameMenu menu, int seed)
+    internal static void TypeSeed(CreateGameMenu menu, int seed)
     {
         Item(menu.categoryItems, CreateGameProperty.RandomSeed).OnClick();
         TextElement field = menu.listItems.OfType<TextElement>().Single();

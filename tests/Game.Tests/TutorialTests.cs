@@ -48,23 +48,54 @@ public class TutorialTests
         Assert.Fail("no place for a house");
     }
 
+    // The worker tool from the action bar, clicked beside the base, as the step asks.
+    static void PlaceWorker()
+    {
+        int workers = AgentManager.NumAgentsOfType(ItemType.Worker);
+        GridPos origin = BlockManager.Instance.baseOrigin;
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromItemConveyor(ItemType.Worker));
+        foreach (Coord offset in GameUtility.ExpandingCoordList(3, 10))
+        {
+            Click(origin.x + offset.x, origin.z + offset.z);
+            if (AgentManager.NumAgentsOfType(ItemType.Worker) > workers)
+            {
+                return;
+            }
+        }
+        Assert.Fail("no place for a worker");
+    }
+
     [Fact]
     public void TheFirstCampaignRunsTheTutorialStepByStep()
     {
         StartFirstCampaign();
         Assert.Equal(1, gm.campaignNum);
         Assert.Equal(TutorialState.WelcomeMessage, tutorial.currentState);
-        Assert.Equal(4, AgentManager.NumAgentsOfType(ItemType.Worker));
+        // The chapter starts with the 5 workers and 10 wood the tutorial's steps count from.
+        Assert.Equal(5, AgentManager.NumAgentsOfType(ItemType.Worker));
+        Assert.Equal(10, gm.sharedInventory.Count(ItemType.Wood));
 
         ConfirmStep();
         Assert.Equal(TutorialState.MoveCamera, tutorial.currentState);
+        // The look key held, then let go.
         CustomCursor.Instance.TryActivateCameraLook();
+        CustomCursor.Instance.userInput.ClearCameraMoveFlags();
         ConfirmStep();
         Assert.Equal(TutorialState.BuildHouse, tutorial.currentState);
         BuildHouse();
         ConfirmStep();
 
         Assert.Equal(TutorialState.CreateWorker, tutorial.currentState);
+        Assert.Equal(0, tutorial.numWorkersCreated);
+        PlaceWorker();
+        PlaceWorker();
+        Assert.Equal(2, tutorial.numWorkersCreated);
+        ConfirmStep();
+
+        // No wood gathered yet: the step waits for it.
+        Assert.Equal(TutorialState.GatherWood, tutorial.currentState);
+        Assert.Equal(0, tutorial.numWoodGathered);
+        Assert.False(tutorialPanel.isReadyToAdvance);
         Assert.Empty(GameStart.errors);
     }
 
@@ -112,7 +143,8 @@ public class TutorialTests
         Assert.Empty(GameStart.errors);
     }
 
-    // A campaign chapter is locked until the one before it is won; winning marks it complete.
+    // A campaign chapter is locked until the one before it is won; winning marks it complete, and the
+    // next chapter then loads its own map, with its base and its goals shown.
     [Fact]
     public void WinningACampaignUnlocksTheNext()
     {
@@ -125,6 +157,17 @@ public class TutorialTests
 
         Assert.True(CampaignData.IsCampaignComplete(1));
         Assert.True(second.IsUnlocked());
+
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.NextCampaign);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CloseWithoutSaving);
+        RunUntil(() => gm.gameState == GameState.InGame);
+        Assert.Equal(2, gm.campaignNum);
+        Assert.False(TutorialManager.IsRunningTutorial);
+        Assert.Equal(1, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.Base));
+        Assert.Equal(4, AgentManager.NumAgentsOfType(ItemType.Worker));
+        Assert.True(Menu.Instance.milestonePanel.IsVisible());
+        Assert.True(Menu.Instance.milestonePanel.victoryConditionsGroup.gameObject.activeInHierarchy);
+        Assert.NotEmpty(Menu.Instance.milestonePanel.victoryConditionsGroup.milestoneItems);
         Assert.Empty(GameStart.errors);
     }
 }
