@@ -280,7 +280,8 @@ public class TerrainManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes the corner's point in every chunk that holds it, since chunk edges share points.
+    /// Writes the corner's point in every chunk that holds it, since chunk edges share points, and
+    /// derives again the heights of the columns around it.
     /// </summary>
     public static void SetHeightmapForGlobalCorner(Coord c, int cornerIndex, int gridHeight)
     {
@@ -302,6 +303,7 @@ public class TerrainManager : MonoBehaviour
                 }
             }
         }
+        CalcMetadataForGlobalCoord(c);
     }
 
     public static bool TrySetCornersToGridHeight(int x, int z, int gridHeight)

@@ -314,7 +314,9 @@ public class TerrainModificationTool
 		bm.ProcessMetadataQueue();
 		foreach (var (itemConveyor2, gridPos) in conveyorsToRemap)
 		{
-			NavData data = NavManager.Instance.GetData(gridPos);
+			// A column changed in several steps was queued at an earlier surface; the agent goes
+			// to the surface it ends at.
+			NavData data = NavManager.Instance.GetData(gridPos.WithGridHeight(TerrainManager.MinBlockYForGlobalCoord(gridPos.x, gridPos.z)));
 			if (data != null)
 			{
 				// A conveyor still on its node only refreshes its transform; one on an empty node

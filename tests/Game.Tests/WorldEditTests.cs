@@ -101,6 +101,22 @@ public class WorldEditTests
     }
 
     [Fact]
+    public void AWorkerInASmoothedAreaKeepsItsNode()
+    {
+        StartGame(true);
+        ItemAgent worker = System.Linq.Enumerable.First(AgentManager.Instance.agents);
+        GridPos at = worker.occupiedNode.position;
+
+        // Smoothing up beside the worker raises its cell a step, corner by corner; the worker is
+        // moved up onto the new surface.
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.SmoothUp));
+        Click(at.x, at.z + 2);
+        Assert.Equal(TerrainManager.MinBlockYForGlobalCoord(at.x, at.z), worker.occupiedNode.position.y);
+        Assert.True(worker.occupiedNode.position.y > at.y);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
     public void TerrainPaintingIsOnlyForTheWorldEditor()
     {
         StartGame(false);
