@@ -1473,10 +1473,12 @@ public class BlockManager
     }
 
     /// <summary>
-    /// Regenerates every chunk from the cached settings after the biome editor changed them.
+    /// Regenerates every chunk from the cached settings after the biome editor changed them; the
+    /// edited biome, put as primary, is shown alone over the whole map.
     /// </summary>
     public void RebuildSingleBiome()
     {
+        cachedMapGenSettings.availableBiomes.Clear();
         cachedMapGenSettings.CacheCalculations();
         foreach (KeyValuePair<Coord, TerrainContainer> kv in TerrainManager.Instance.terrainDictionary)
         {

@@ -937,10 +937,12 @@ public class TerrainManager : MonoBehaviour
     //
 
     /// <summary>
-    /// Height (world units) and ground pattern the map's biomes give a point. A primary biome
-    /// covers the whole map; otherwise the available biomes share it in large noise cells, each
-    /// biome's weight being its own noise value raised to the fourth power, so one biome dominates
-    /// away from the borders and heights blend across them.
+    /// Height (world units) and ground pattern the map's biomes give a point. The primary biome
+    /// covers the start, one chunk around the origin, and blends over the next chunk into the
+    /// available biomes, which share the rest of the map; with no available biomes it covers the
+    /// whole map, and with no primary the available biomes do. They share it in large noise
+    /// cells, each biome's weight being its own noise value raised to the fourth power, so one
+    /// biome dominates away from the borders and heights blend across them.
     /// </summary>
     public static TerrainGenPattern SampleBiomes(MapGenSettings settings, float x, float z, out float height)
     {
@@ -959,10 +961,29 @@ public class TerrainManager : MonoBehaviour
         {
             return TerrainGenPattern.None;
         }
+        float primaryShare = 0f;
         if (settings.primaryBiome != null && settings.primaryBiome.genFunction != null)
         {
-            return ProcessBiome(settings.primaryBiome, x, z, out height);
+            primaryShare = settings.availableBiomes == null || settings.availableBiomes.Count == 0 ? 1f : 1f - Mathf.InverseLerp(terrainSize, terrainSize * 2, Mathf.Sqrt(x * x + z * z));
         }
+        TerrainGenPattern pattern = primaryShare < 1f ? SampleAvailableBiomes(settings, x, z, out height, out biomeIndex) : TerrainGenPattern.None;
+        if (primaryShare > 0f)
+        {
+            TerrainGenPattern primaryPattern = ProcessBiome(settings.primaryBiome, x, z, out float primaryHeight);
+            height = Mathf.Lerp(height, primaryHeight, primaryShare);
+            if (primaryShare >= 0.5f)
+            {
+                biomeIndex = -1;
+                pattern = primaryPattern;
+            }
+        }
+        return pattern;
+    }
+
+    private static TerrainGenPattern SampleAvailableBiomes(MapGenSettings settings, float x, float z, out float height, out int biomeIndex)
+    {
+        height = 0f;
+        biomeIndex = -1;
         List<Biome> biomes = settings.availableBiomes;
         if (biomes == null || biomes.Count == 0)
         {

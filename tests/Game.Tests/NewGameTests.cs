@@ -118,6 +118,42 @@ public class NewGameTests
         Assert.Empty(GameStart.errors);
     }
 
+    // Ground heights of the cells within 8 of the origin, and of a chunk far from it.
+    static string StartHeights()
+    {
+        return string.Join(",", Enumerable.Range(-8, 16).SelectMany(x => Enumerable.Range(-8, 16).Select(z => TerrainManager.MinBlockYForGlobalCoord(x, z))));
+    }
+
+    static byte[] FarHeights() => TerrainManager.Instance.terrainDictionary[new Coord(2, 2)].heightmapCondensed.Cast<byte>().ToArray();
+
+    [Fact]
+    public void ThePrimaryBiomeMakesTheStartAndTheAvailableBiomesTheRestOfTheMap()
+    {
+        CreateGameMenu menu = OpenRandomMapSettings();
+        Choose(menu, CreateGameProperty.FlattenOrigin, "Off");
+        PlayerLoopRunner.RunFrames(120);
+        string start = StartHeights();
+        byte[] farWithAll = FarHeights();
+
+        // None: the primary biome makes the whole map, so only the far ground changes.
+        Choose(menu, CreateGameProperty.AvailableBiomes, "None");
+        PlayerLoopRunner.RunFrames(120);
+        Assert.Equal(start, StartHeights());
+        Assert.NotEqual(farWithAll, FarHeights());
+
+        // Super flat alone: the far ground is nowhere above the sea.
+        Item(menu.listItems, Data.Instance.biomeTemplateCache[6]).OnClick();
+        PlayerLoopRunner.RunFrames(120);
+        Assert.Equal(start, StartHeights());
+        Assert.All(FarHeights(), h => Assert.True(h - TerrainManager.HeightByteOffset <= Data.seaLevel));
+
+        // Another primary biome changes the start.
+        Choose(menu, CreateGameProperty.Biome, Data.Instance.biomeTemplateCache[1]);
+        PlayerLoopRunner.RunFrames(120);
+        Assert.NotEqual(start, StartHeights());
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void AMapPresetChosenFromTheLoadListRemakesTheMap()
     {
