@@ -1460,6 +1460,19 @@ public class BlockManager
         baseOrigin = GridPos.Zero;
 
         int buildRadius = settings.sizeLimit == MapSizeType.Infinite ? 4 : maxChunkRadius;
+        // With temples on, the four temples wait each in a chunk of its own quarter of the map. The
+        // four chunks around the origin, where the base starts, are left clear.
+        List<Coord> templeChunks = new List<Coord>();
+        if (settings.spawnTemples == SpawnTempleSetting.On)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                int x = terrainRandom.Next(1, buildRadius);
+                int z = terrainRandom.Next(1, buildRadius);
+                templeChunks.Add(new Coord(i % 2 == 0 ? x : -1 - x, i < 2 ? z : -1 - z));
+            }
+        }
+        int size = TerrainManager.terrainSize;
         for (int x = -buildRadius; x < buildRadius; x++)
         {
             for (int z = -buildRadius; z < buildRadius; z++)
@@ -1467,9 +1480,62 @@ public class BlockManager
                 TerrainContainer container = TerrainManager.Instance.Create(new Coord(x, z), true);
                 container.GenerateHeightmap(cachedMapGenSettings);
                 container.AssignState(TerrainDisplayType.PreviewBlank);
+                // A chunk holds its temple, or a trading post at the chance set per chunk, hidden
+                // until the chunk is owned.
+                Coord column = container.GetGlobalCoord(terrainRandom.Next(size / 4, size * 3 / 4), terrainRandom.Next(size / 4, size * 3 / 4));
+                int temple = templeChunks.IndexOf(container.coord);
+                if (temple >= 0)
+                {
+                    hiddenBuildings[column] = new HiddenBuilding(BuildingType.FireTemple + temple);
+                }
+                else if ((x < -1 || x > 0 || z < -1 || z > 0) && terrainRandom.Next(0, 100) < settings.tradingPostProbabilityPerChunk)
+                {
+                    hiddenBuildings[column] = new HiddenBuilding(BuildingType.TradingPost);
+                }
             }
         }
         baseOrigin = GetTerrainPos(0, 0);
+    }
+
+    /// <summary>
+    /// Hidden buildings on owned chunks are placed, each at the nearest valid spot to its column
+    /// (as far as the initial base looks), with the recipes they were given or their defaults. They belong to no player: trading posts
+    /// are locked, temples as GameManager.areTemplesLocked says. One with no valid spot is dropped.
+    /// </summary>
+    public void RevealHiddenBuildings()
+    {
+        foreach (KeyValuePair<Coord, HiddenBuilding> kv in new List<KeyValuePair<Coord, HiddenBuilding>>(hiddenBuildings))
+        {
+            if (!TerrainManager.HasPurchased(kv.Key.x, kv.Key.z))
+            {
+                continue;
+            }
+            hiddenBuildings.Remove(kv.Key);
+            foreach (Coord offset in GameUtility.ExpandingCoordList(0, 24))
+            {
+                GridPos p = GetTerrainPos(kv.Key.x + offset.x, kv.Key.z + offset.z);
+                if (BlockValidator.CalcValidityBuilding(kv.Value.type, p, 0) != InvalidReason.None)
+                {
+                    continue;
+                }
+                Building b = CreateBuilding(kv.Value.type, p, 0, TargetManager.GetNextID());
+                b.LoadFixedItemSlots();
+                b.isLocked = kv.Value.type == BuildingType.TradingPost || GameManager.areTemplesLocked;
+                if (kv.Value.initialRecipes == null)
+                {
+                    b.SelectDefaultRecipes();
+                }
+                else
+                {
+                    foreach (RecipeType recipe in kv.Value.initialRecipes)
+                    {
+                        b.SetActiveRecipe(recipe, true);
+                    }
+                }
+                ProcessMetadataQueue();
+                break;
+            }
+        }
     }
 
     /// <summary>

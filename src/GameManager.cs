@@ -1060,6 +1060,7 @@ public class GameManager : MonoBehaviour
         {
             BlockManager.Instance.SpawnInitialBase();
         }
+        BlockManager.Instance.RevealHiddenBuildings();
         
         InitDefaultInventoryHotbar();
         InitDefaultActionHotbar(hotbarConfigRecords);

@@ -80,12 +80,12 @@ public class NewGameTests
         Assert.Empty(GameStart.errors);
     }
 
-    static void TypeSeed(CreateGameMenu menu, int seed)
+    static void TypeNumber(CreateGameMenu menu, CreateGameProperty category, int value)
     {
-        Item(menu.categoryItems, CreateGameProperty.RandomSeed).OnClick();
+        Item(menu.categoryItems, category).OnClick();
         TextElement field = menu.listItems.OfType<TextElement>().Single();
-        field.inputField.text = seed.ToString();
-        field.inputField.onEndEdit.Invoke(seed.ToString());
+        field.inputField.text = value.ToString();
+        field.inputField.onEndEdit.Invoke(value.ToString());
         PlayerLoopRunner.RunFrames(120);
     }
 
@@ -101,14 +101,14 @@ public class NewGameTests
     public void TheTypedSeedMakesTheSameTerrainAndResourcesInThePreviewAndTheGame()
     {
         CreateGameMenu menu = OpenRandomMapSettings();
-        TypeSeed(menu, 12345);
+        TypeNumber(menu, CreateGameProperty.RandomSeed, 12345);
         Assert.Equal(12345, BlockManager.Instance.randomSeed);
         string first = Layout();
         Assert.Contains("Stone", first);
 
-        TypeSeed(menu, 777);
+        TypeNumber(menu, CreateGameProperty.RandomSeed, 777);
         Assert.NotEqual(first, Layout());
-        TypeSeed(menu, 12345);
+        TypeNumber(menu, CreateGameProperty.RandomSeed, 12345);
         Assert.Equal(first, Layout());
 
         menu.OnConfirmButtonPressed();
@@ -151,6 +151,37 @@ public class NewGameTests
         Choose(menu, CreateGameProperty.Biome, Data.Instance.biomeTemplateCache[1]);
         PlayerLoopRunner.RunFrames(120);
         Assert.NotEqual(start, StartHeights());
+        Assert.Empty(GameStart.errors);
+    }
+
+    static int HiddenOfType(System.Func<BuildingType, bool> match) => BlockManager.Instance.hiddenBuildings.Values.Count(b => match(b.type));
+
+    static bool IsTemple(BuildingType t) => t >= BuildingType.FireTemple && t <= BuildingType.AirTemple;
+
+    [Fact]
+    public void TradingPostsPerChunkAndTemplesWaitHiddenUntilTheirChunkIsOwned()
+    {
+        CreateGameMenu menu = OpenRandomMapSettings();
+        TypeNumber(menu, CreateGameProperty.NumTradingPosts, 0);
+        Assert.Equal(0, HiddenOfType(t => t == BuildingType.TradingPost));
+        Assert.Equal(4, HiddenOfType(IsTemple));
+
+        // At 100% each of the 36 chunks of the medium map but the four around the origin holds a
+        // temple or a trading post.
+        TypeNumber(menu, CreateGameProperty.NumTradingPosts, 100);
+        Assert.Equal(28, HiddenOfType(t => t == BuildingType.TradingPost));
+        Assert.Equal(4, HiddenOfType(IsTemple));
+
+        // Those on the 16 owned chunks are placed, belonging to no player; the rest stay hidden.
+        menu.OnConfirmButtonPressed();
+        PlayerLoopRunner.RunFrames(60);
+        Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+        Assert.Equal(20, HiddenOfType(t => true));
+        Assert.All(BlockManager.Instance.hiddenBuildings.Keys, c => Assert.False(TerrainManager.HasPurchased(c.x, c.z)));
+        HashSet<Building> tradingPosts = BuildingManager.Instance.buildings.GetList(BuildingType.TradingPost);
+        Assert.Equal(12, tradingPosts.Count + 4 - HiddenOfType(IsTemple));
+        Assert.All(tradingPosts, b => Assert.True(b.isNPC && TerrainManager.HasPurchased(b.block.Position.x, b.block.Position.z)));
+        Assert.Equal(0, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.TradingPost));
         Assert.Empty(GameStart.errors);
     }
 
