@@ -1499,8 +1499,9 @@ public class BlockManager
 
     /// <summary>
     /// Hidden buildings on owned chunks are placed, each at the nearest valid spot to its column
-    /// (as far as the initial base looks), with the recipes they were given or their defaults. They belong to no player: trading posts
-    /// are locked, temples as GameManager.areTemplesLocked says. One with no valid spot is dropped.
+    /// (as far as the initial base looks), with the recipes they were given or their defaults.
+    /// They belong to no player: trading posts are locked, temples as GameManager.areTemplesLocked
+    /// says. One with no valid spot is dropped.
     /// </summary>
     public void RevealHiddenBuildings()
     {
