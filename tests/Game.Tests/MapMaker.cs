@@ -54,7 +54,7 @@ public class MapMaker
     {
         CreateGameMenu menu = NewGameTests.OpenRandomMapSettings();
         NewGameTests.Choose(menu, CreateGameProperty.MapSize, MapSizeType.Small);
-        NewGameTests.TypeSeed(menu, seed);
+        NewGameTests.TypeNumber(menu, CreateGameProperty.RandomSeed, seed);
         GameManager gm = GameManager.Instance;
         if (campaignNum == 1)
         {
