@@ -63,6 +63,16 @@ public class SensorStructure : LogicBlockEntity
         LinkToSensedNode();
     }
 
+    /// <summary>
+    /// Runs after the nav update of the sensor's block, which may have replaced the watched node
+    /// and so dropped the registration.
+    /// </summary>
+    public override void CalcNeighborPathConnections()
+    {
+        base.CalcNeighborPathConnections();
+        LinkToSensedNode();
+    }
+
     public override void FinalizeLoadFromData()
     {
         base.FinalizeLoadFromData();

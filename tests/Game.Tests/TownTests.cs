@@ -172,6 +172,24 @@ public class TownTests
     }
 
     [Fact]
+    public void AWorkerWalkingOntoAnAgentTriggerLightsItsLamp()
+    {
+        StartDefaultGame();
+        Structure trigger = PlaceStructure(StructureType.AgentTrigger, 3, -6);
+        Structure lamp = PlaceStructure(StructureType.LogicLamp, 5, -6);
+        trigger.GetLogicStructure().LinkStructure(lamp.GetLogicStructure());
+        Assert.False(lamp.GetLogicStructure().DisplayedState());
+
+        // A worker sent across the trigger's cell sets the lamp on its way.
+        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(3, -4)), null);
+        worker.AssignBehavior(PreviewType.Move, new TargetData(NavManager.GetNode(BlockManager.GetTerrainPos(3, -8))));
+        PlayerLoopRunner.RunFrames(60 * 5);
+        Assert.Equal(BlockManager.GetTerrainPos(3, -8), worker.occupiedNode.position);
+        Assert.True(lamp.GetLogicStructure().DisplayedState());
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
     public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
     {
         Base townCenter = StartDefaultGame();
