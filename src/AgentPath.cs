@@ -105,9 +105,10 @@ public class AgentPath : Structure {
 				matchingNeighborStructures[i] = null;
 
 				// A facing side that meets a building instead of a compatible path marks this
-				// piece as touching a building.
+				// piece as touching a building; a piece on the building's door leads into it.
 				if (neighborBlock != null && neighborBlock.obstructingBuilding != null && HasPathFacing(moveDir)) { 
 					isConnectedToBuilding = true;
+					connectedNeighbors[i] = NavManager.Instance.GetAccessPoint(block.Position)?.parentBuilding == neighborBlock.obstructingBuilding;
 				}
 			}
 		}

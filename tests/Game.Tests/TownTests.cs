@@ -10,11 +10,11 @@ public class TownTests
     static BlockManager bm => BlockManager.Instance;
     static GameManager gm => GameManager.Instance;
 
-    static Building Place(BuildingType type, int x, int z)
+    static Building Place(BuildingType type, int x, int z, int facingDir = 0)
     {
         GridPos p = BlockManager.GetTerrainPos(x, z);
-        Assert.Equal(InvalidReason.None, BlockValidator.CalcValidityBuilding(type, p, 0));
-        Building b = bm.CreateBuildingFromCursor(type, p, 0);
+        Assert.Equal(InvalidReason.None, BlockValidator.CalcValidityBuilding(type, p, facingDir));
+        Building b = bm.CreateBuildingFromCursor(type, p, facingDir);
         bm.ProcessMetadataQueue();
         return b;
     }
@@ -189,14 +189,14 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    [Fact]
-    public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
+    // A belt laid through the build cursor's call along the row z -6, from x 1 to 7, running east;
+    // a worker carries wood from the base to its head.
+    static List<PathPlannerItem> LayBeltAndDropWoodOnIt(Base townCenter, StructureType beltType)
     {
-        Base townCenter = StartDefaultGame();
         var belt = new List<PathPlannerItem>();
-        for (int x = 2; x <= 8; x++)
+        for (int x = 1; x <= 7; x++)
         {
-            belt.Add(new PathPlannerItem { type = StructureType.ConveyorBeltWooden, position = BlockManager.GetTerrainPos(x, -6), layerResult = StructureLayerResult.Replace, facingDir = 1 });
+            belt.Add(new PathPlannerItem { type = beltType, position = BlockManager.GetTerrainPos(x, -6), layerResult = StructureLayerResult.Replace, facingDir = 1 });
         }
         bm.CreateStructurePathFromCursor(belt);
         Structure first = bm.GetBlock(belt[0].position).pathStructure;
@@ -208,6 +208,14 @@ public class TownTests
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
         worker.AddDropoffBehavior(new TargetData(first), null, CustomCursor.Instance.transferItemTypes);
         worker.FinalizeBehaviorAssignment();
+        return belt;
+    }
+
+    [Fact]
+    public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
+    {
+        Base townCenter = StartDefaultGame();
+        List<PathPlannerItem> belt = LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBeltWooden);
 
         // The worker brings wood to the belt's head, and the belt runs it to its far end.
         PlayerLoopRunner.RunFrames(60 * 20);
@@ -218,6 +226,21 @@ public class TownTests
             ends.Add(mover.occupiedNode.position);
         }
         Assert.Contains(belt[belt.Count - 1].position, ends);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void ABeltEndingAtACratesDoorCarriesWoodIntoIt()
+    {
+        Base townCenter = StartDefaultGame();
+        // The crate turned to face west has its door on the belt's last cell.
+        Building crate = Place(BuildingType.Crate, 8, -6, 1);
+        Assert.Equal(BlockManager.GetTerrainPos(7, -6), crate.accessPoints[0].accessNode.position);
+        LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBeltWooden);
+
+        PlayerLoopRunner.RunFrames(60 * 25);
+        Assert.True(crate.inventory.Count(ItemType.Wood) >= 1);
+        Assert.Empty(AgentManager.Instance.inUseAutoMovers);
         Assert.Empty(GameStart.errors);
     }
 
