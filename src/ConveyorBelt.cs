@@ -5,15 +5,9 @@ public class ConveyorBelt : AgentPath
 {
     public float moveSpeed;
 
-    public override void AwakeEntity()
-    {
-        base.AwakeEntity();
-        moveSpeed = AutoMover.WoodenBeltSpeed;
-    }
-
     /// <summary>
     /// Takes the current speed for the belt's kind, as set from research by
-    /// AutoMover.CalcBeltSpeed.
+    /// AutoMover.CalcBeltSpeed: once the kind is known (Structure.LoadDef), and again on research.
     /// </summary>
     public void ConfigureBeltFromType()
     {

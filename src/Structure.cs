@@ -345,6 +345,8 @@ public class Structure : WorldEntity, ITargetable
             // changes to the def do not reach it.
             path.pathFilter = Crafting.GetCachedStructureDef(type).pathFilter;
         }
+
+        (this as ConveyorBelt)?.ConfigureBeltFromType();
     }
 
 

@@ -230,6 +230,20 @@ public class TownTests
     }
 
     [Fact]
+    public void AMetalBeltCarriesWoodAtItsOwnSpeed()
+    {
+        Base townCenter = StartDefaultGame();
+        LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBelt);
+
+        // Half a second after the wood is put down it runs at the metal belt's speed, not the
+        // wooden one's.
+        RunUntil(() => AgentManager.Instance.inUseAutoMovers.Count > 0);
+        PlayerLoopRunner.RunFrames(30);
+        Assert.All(AgentManager.Instance.inUseAutoMovers, mover => Assert.Equal(Data.ConveyorBeltMetalSpeed, mover.currentMoveSpeed));
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
     public void ABeltEndingAtACratesDoorCarriesWoodIntoIt()
     {
         Base townCenter = StartDefaultGame();
