@@ -142,7 +142,7 @@ public class Structure : WorldEntity, ITargetable
 
     public static bool UsesDraggablePathCursor(StructureType type)
     {
-        return IsPath(type) || IsFence(type) || IsPlanter(type);
+        return IsPath(type) || IsFence(type) || IsPlanter(type) || IsPipe(type);
     }
 
     /**

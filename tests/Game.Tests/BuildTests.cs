@@ -76,7 +76,7 @@ public class BuildTests
         Assert.All(Enumerable.Range(-4, 3), x => Assert.Equal(StructureType.ConveyorBeltWooden, At(x, -4).pathStructure.type));
 
         // A water pipe stored on hotbar slot 1 (as shift and the number do), taken from it again,
-        // and laid cell by cell while the button is held.
+        // and dragged along the row as one planned line.
         Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.WaterPipe));
         Menu.Instance.hotbarPanel.SetHotbarNum(1, Cursor.primaryAction.Value());
         Cursor.RevertToSelect();
@@ -108,6 +108,25 @@ public class BuildTests
         Assert.Equal(BuildingType.Lodge, At(5, 3).building.type);
         Assert.Equal(2, Lodges);
         Assert.Equal(10, Stock(ItemType.Wood));
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void APipeDraggedWithTheCursorRunsFromEachPieceIntoTheNext()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Plank, 5);
+        PlayerLoopRunner.RunFrames(1);
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.WaterPipe));
+        Drag(-4, -6, 0, -6);
+
+        // Each piece has an outlet east into the next and an inlet from the west out of the one
+        // before; the ends join only their one neighbour.
+        var pipe = Enumerable.Range(-4, 5).Select(x => (PipePath)At(x, -6).structure).ToList();
+        Assert.Equal(new[] { 1, 2, 2, 2, 1 }, pipe.Select(p => p.numConnectedNeighbors));
+        Assert.All(pipe.Take(4), p => Assert.True(p.HasPathOutletFacing(MoveDir.E)));
+        Assert.All(pipe.Skip(1), p => Assert.True(p.HasPathInletFacing(MoveDir.W)));
+        Assert.Equal(0, Stock(ItemType.Plank));
         Assert.Empty(GameStart.errors);
     }
 
