@@ -142,7 +142,7 @@ public class Structure : WorldEntity, ITargetable
 
     public static bool UsesDraggablePathCursor(StructureType type)
     {
-        return IsPath(type) || IsFence(type) || IsPlanter(type);
+        return IsPath(type) || IsFence(type) || IsPlanter(type) || IsPipe(type);
     }
 
     /**
@@ -345,6 +345,8 @@ public class Structure : WorldEntity, ITargetable
             // changes to the def do not reach it.
             path.pathFilter = Crafting.GetCachedStructureDef(type).pathFilter;
         }
+
+        (this as ConveyorBelt)?.ConfigureBeltFromType();
     }
 
 
