@@ -313,6 +313,13 @@ public class Data
                 AddToDisplayCategory(BuildCategoryType.Resources, EntityId.FromNaturalResource(def.type));
             }
         }
+        if (file.cursorTools != null)
+        {
+            foreach (CursorTool tool in file.cursorTools)
+            {
+                AddToDisplayCategory(BuildCategoryType.Tools, EntityId.FromCursorTool(tool));
+            }
+        }
         CopyInto(file.cursorToolCosts, defaultCursorToolCosts);
         CopyInto(file.farmingActionCosts, defaultFarmingActionCosts);
         CopyInto(file.upgradeLevels, defaultUpgradeLevels);

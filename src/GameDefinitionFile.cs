@@ -20,6 +20,8 @@ public class GameDefinitionFile
 	public List<HouseSellData> sellDefinitions;
 	public List<NaturalResourceDef> naturalResourceDefinitions;
 	public Dictionary<CursorTool, ItemList> cursorToolCosts;
+	// the cursor tools the build menu's Tools category lists
+	public List<CursorTool> cursorTools;
 	public Dictionary<FarmingAction, ItemList> farmingActionCosts;
 	public Dictionary<RecipeType, List<ItemList>> upgradeLevels;
 

@@ -118,6 +118,25 @@ public class NewGameTests
         Assert.Empty(GameStart.errors);
     }
 
+    // Resources > the preset drop-down: each of its five presets loads the configuration it names,
+    // and the mineral focus puts ore on the map.
+    [Fact]
+    public void TheResourcesCategoryOpensAndEachPresetLoadsTheConfigurationItNames()
+    {
+        CreateGameMenu menu = OpenRandomMapSettings();
+        Item(menu.categoryItems, CreateGameProperty.Resources).OnClick();
+        string[] presets = { "ResourcesDefault", "ResourcesSparse", "ResourcesPlentiful", "ResourcesConcentrated", "ResourcesMineralFocus" };
+        foreach (string preset in presets)
+        {
+            menu.listItems.OfType<ListButton>().First().OnClick();
+            Menu.Instance.popupMenu.listItems.OfType<LabelButton>().First(b => b.label.text == TextDisplay.Text(preset)).OnClick();
+            Assert.Equal(TextDisplay.Text(preset), menu.listItems.OfType<ListButton>().First().buttonText.text);
+        }
+        PlayerLoopRunner.RunFrames(120);
+        Assert.Contains("IronOre", Layout());
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void AMapPresetChosenFromTheLoadListRemakesTheMap()
     {
