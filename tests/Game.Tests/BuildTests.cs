@@ -111,6 +111,28 @@ public class BuildTests
         Assert.Empty(GameStart.errors);
     }
 
+    // The action bar's Tools button opens the build menu's Tools list; the raise tool picked there
+    // lifts the ground under the cursor and is paid for.
+    [Fact]
+    public void TheToolsButtonListsTheCursorToolsAndAPickedToolWorks()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Stone, 5);
+        PlayerLoopRunner.RunFrames(1);
+        int height = BlockManager.GetTerrainPos(-8, 4).y;
+
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Tools);
+        var listed = Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().Select(b => b.loadedEntityId).ToList();
+        Assert.Contains(EntityId.FromCursorTool(CursorTool.Move), listed);
+        Assert.Contains(EntityId.FromCursorTool(CursorTool.RemoveResource), listed);
+        Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().First(b => b.loadedEntityId.Equals(EntityId.FromCursorTool(CursorTool.BlockUp))).OnClick();
+        Click(-8, 4);
+
+        Assert.Equal(height + 1, BlockManager.GetTerrainPos(-8, 4).y);
+        Assert.True(Stock(ItemType.Stone) < 5);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void PlacementIsRefusedOnOccupiedGroundOrWithoutTheCostAndNothingIsPaid()
     {

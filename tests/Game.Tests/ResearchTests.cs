@@ -8,7 +8,7 @@ public class ResearchTests
 {
 
     // The research button of the action bar opens the panel; a row is clicked as the player does.
-    static void ClickResearch(RecipeType research)
+    internal static void ClickResearch(RecipeType research)
     {
         if (!Menu.Instance.researchPanel.IsVisible())
         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static GameStart;
@@ -184,14 +185,21 @@ public class TownTests
         Structure first = bm.GetBlock(belt[0].position).pathStructure;
         Assert.NotNull(first);
 
+        // The worker brings wood to the belt's head, and the belt runs it to its far end.
+        Assert.Contains(belt[belt.Count - 1].position, WoodDroppedOnBeltEndsAt(townCenter, first));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A worker takes wood from the base to the belt piece; after 20 seconds, where the belt's wood is.
+    static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
+    {
         var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
-        worker.AddDropoffBehavior(new TargetData(first), null, CustomCursor.Instance.transferItemTypes);
+        worker.AddDropoffBehavior(new TargetData(belt), null, CustomCursor.Instance.transferItemTypes);
         worker.FinalizeBehaviorAssignment();
 
-        // The worker brings wood to the belt's head, and the belt runs it to its far end.
         PlayerLoopRunner.RunFrames(60 * 20);
         var ends = new List<GridPos>();
         foreach (AutoMover mover in AgentManager.Instance.inUseAutoMovers)
@@ -199,7 +207,31 @@ public class TownTests
             Assert.Equal(1, mover.inventory.Count(ItemType.Wood));
             ends.Add(mover.occupiedNode.position);
         }
-        Assert.Contains(belt[belt.Count - 1].position, ends);
+        return ends;
+    }
+
+    // A splitter, researched and picked from the build menu, set on a belt where a branch leaves
+    // it to the left: its first outlet is the left one, so the wood turns off into the branch.
+    [Fact]
+    public void ASplitterBuiltOnABeltSendsWoodIntoTheBranch()
+    {
+        Base townCenter = StartDefaultGame();
+        GameManager.Instance.AddToShared(ItemType.Plank, 20);
+        ResearchTests.ClickResearch(RecipeType.ResearchLogicBasic);
+        Menu.Instance.researchPanel.Hide();
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.ConveyorBeltWooden));
+        Drag(2, -6, 8, -6);
+        Drag(5, -5, 5, -3);
+
+        Menu.Instance.buildActionPanel.OnBuildPressed();
+        Menu.Instance.buildMenu.SelectCategory(BuildCategoryType.BlockLogistic);
+        Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().First(b => b.loadedEntityId.Equals(EntityId.FromStructure(StructureType.Splitter))).OnClick();
+        CustomCursor.Instance.derivedPlacementDir = 1;
+        Click(5, -6);
+        Assert.IsType<Splitter>(bm.GetBlock(BlockManager.GetTerrainPos(5, -6)).overlayStructure);
+
+        Structure head = bm.GetBlock(BlockManager.GetTerrainPos(2, -6)).pathStructure;
+        Assert.Contains(BlockManager.GetTerrainPos(5, -3), WoodDroppedOnBeltEndsAt(townCenter, head));
         Assert.Empty(GameStart.errors);
     }
 
