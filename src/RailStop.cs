@@ -67,14 +67,12 @@ public class RailStop : LogicBlockEntity
     }
 
     /// <summary>
-    /// A stop built from the cursor starts with the settings of its kind and links to the
-    /// building beside it.
+    /// A stop built from the cursor starts with the settings of its kind.
     /// </summary>
     protected override void OnCreatedFromCursor(StructureType typeToAssign)
     {
         base.OnCreatedFromCursor(typeToAssign);
         ConsolidateRailStopFromPreset(typeToAssign);
-        ScanConnections();
     }
 
     public override void RemoveFromGame(bool updateMetadata)

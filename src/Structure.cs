@@ -473,8 +473,10 @@ public class Structure : WorldEntity, ITargetable
     public void PerformCreateFromCursor(StructureType typeToAssign)
     {
         OnCreatedFromCursor(typeToAssign);
-        // Order matters here: link positions are queued, terrain effects are applied, and only
-        // then is the display updated.
+        // Order matters here: the structure links to its neighbours (as a load does for every
+        // overlay), link positions are queued, terrain effects are applied, and only then is the
+        // display updated.
+        ScanConnections();
         QueueLinkablePositions();
         OnWorldPositionChanged();
         UpdateDisplay();

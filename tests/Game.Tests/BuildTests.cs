@@ -133,6 +133,24 @@ public class BuildTests
         Assert.Empty(GameStart.errors);
     }
 
+    // A water connector built from the cursor on top of a crate links to the crate under it.
+    [Fact]
+    public void AConnectorBuiltOnABuildingLinksToIt()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Wood, 5);
+        GameManager.Instance.AddToShared(ItemType.Plank, 5);
+        PlayerLoopRunner.RunFrames(1);
+        PickFromBuildMenu(BuildCategoryType.Building, EntityId.FromBuilding(BuildingType.Crate));
+        Click(-6, -6);
+
+        PickFromBuildMenu(BuildCategoryType.BlockLogistic, EntityId.FromStructure(StructureType.WaterConnector));
+        Click(-6, -6, 1);
+        var connector = (PipeTransmitterStructure)Assert.Single(BuildingManager.Instance.structures.GetList(StructureType.WaterConnector));
+        Assert.Same(At(-6, -6).building, connector.linkedBuilding);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void PlacementIsRefusedOnOccupiedGroundOrWithoutTheCostAndNothingIsPaid()
     {

@@ -75,17 +75,17 @@ public static class GameStart
     // The input stand-in has no device, so the cursor is put where a controller would put it: block
     // cursor mode with CustomCursor.controllerCursorGridPos on the terrain cell of a column. Each
     // frame CustomCursor finds the hovered target there itself, and the press handlers' calls confirm
-    // the primary action.
-    public static void Hover(int x, int z)
+    // the primary action. A height puts the cursor that many blocks above the terrain cell.
+    public static void Hover(int x, int z, int height = 0)
     {
         CustomCursor.Instance.userInput.worldCursorMode = WorldCursorMode.BlockCursorSelect;
-        CustomCursor.Instance.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z);
+        CustomCursor.Instance.controllerCursorGridPos = BlockManager.GetTerrainPos(x, z).Offset(new GridPos(0, height, 0));
         PlayerLoopRunner.RunFrames(1);
     }
 
-    public static void Click(int x, int z)
+    public static void Click(int x, int z, int height = 0)
     {
-        Hover(x, z);
+        Hover(x, z, height);
         CustomCursor.Instance.OnPrimaryActionDown();
         PlayerLoopRunner.RunFrames(1);
         CustomCursor.Instance.OnPrimaryActionRelease();

@@ -279,6 +279,20 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
+    // A well on the pond's shore links the water beside it and draws water by its recipe.
+    [Fact]
+    public void AWellOnTheShoreDrawsWater()
+    {
+        StartDefaultGame();
+        DigPond();
+        Building well = Place(BuildingType.Well, -4, 6);
+        Assert.True(well.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
+
+        PlayerLoopRunner.RunFrames(60 * 10);
+        Assert.True(well.inventory.Count(ItemType.Water) >= 1);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void APumpStandingFirstLinksThePipeLaidToItAfterwards()
     {
