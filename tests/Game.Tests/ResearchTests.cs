@@ -65,6 +65,35 @@ public class ResearchTests
         Assert.Empty(GameStart.errors);
     }
 
+    // The logic research from the panel unlocks the logic blocks; a counter built then counts what a
+    // timer linked to it sends.
+    [Fact]
+    public void TheLogicResearchUnlocksLogicBlocksThatWorkTogether()
+    {
+        StartDefaultGame();
+        GameManager.Instance.AddToShared(ItemType.Plank, 5);
+        var counterId = EntityId.FromStructure(StructureType.LogicFunctionCounter);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(counterId));
+
+        ClickResearch(RecipeType.ResearchLogicBasic);
+        ClickResearch(RecipeType.ResearchLogic);
+        Menu.Instance.researchPanel.Hide();
+        Assert.All(new[] { StructureType.InventorySensor, StructureType.WaterSensor, StructureType.PlayerToggleSensor, StructureType.LogicGate, StructureType.LogicFunctionTimer, StructureType.LogicFunctionCounter },
+            t => Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(t))));
+
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.LogicFunctionTimer));
+        Click(4, 6);
+        CustomCursor.Instance.AssignPrimaryActionFromObject(counterId);
+        Click(6, 6);
+        LogicStructure timer = BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(4, 6)).structure.GetLogicStructure();
+        LogicStructure counter = BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(6, 6)).structure.GetLogicStructure();
+        Assert.Equal(LogicMessageType.Increment, timer.LinkStructure(counter).messageType);
+        ((LogicProcessorTimer)timer).StartTimer();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.True(counter.floatValue.value >= 1f);
+        Assert.Empty(GameStart.errors);
+    }
+
     // A school hands in research points: they add up to the research's count, complete it once, and
     // points past completion are not kept.
     [Fact]
