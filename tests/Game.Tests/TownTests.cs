@@ -260,6 +260,30 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
+    // Airships, researched from the panel: an airship built with the cursor takes a dock's wood to
+    // the other dock.
+    [Fact]
+    public void AnAirshipCarriesWoodFromDockToDock()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 20);
+        ResearchTests.ClickResearch(RecipeType.ResearchAirship);
+        ResearchTests.ClickResearch(RecipeType.ResearchAirshipDock);
+        Menu.Instance.researchPanel.Hide();
+        Building from = Place(BuildingType.AirshipDock, -6, 0);
+        Building to = Place(BuildingType.AirshipDock, 5, -12);
+        from.inventory.AddItem(ItemType.Wood, 5);
+
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromItemConveyor(ItemType.Airship));
+        Click(-12, -7);
+        OrderCarry(Assert.Single(AgentManager.Instance.airships), from, to);
+        PlayerLoopRunner.RunFrames(60 * 20);
+
+        Assert.Equal(0, from.inventory.Count(ItemType.Wood));
+        Assert.Equal(5, to.inventory.Count(ItemType.Wood));
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void APumpDrawsWaterFromAPondThroughAPipe()
     {
