@@ -190,7 +190,8 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    // A worker takes wood from the base to the belt piece; after 20 seconds, where the belt's wood is.
+    // A worker takes wood from the base to the belt or chute piece; after 20 seconds, where the wood
+    // on it is.
     static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
     {
         var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
@@ -208,6 +209,23 @@ public class TownTests
             ends.Add(mover.occupiedNode.position);
         }
         return ends;
+    }
+
+    // Wood is rollable: dropped on a chute laid east to west, it rolls to the chute's end.
+    [Fact]
+    public void AWorkerDropsWoodIntoAChuteThatRollsItToTheEnd()
+    {
+        Base townCenter = StartDefaultGame();
+        var chute = new List<PathPlannerItem>();
+        for (int x = 2; x <= 8; x++)
+        {
+            chute.Add(new PathPlannerItem { type = StructureType.Chute, position = BlockManager.GetTerrainPos(x, -6), layerResult = StructureLayerResult.Replace, includedPaths = 0b1010, facingDir = 1 });
+        }
+        bm.CreateStructurePathFromCursor(chute);
+        Structure first = bm.GetBlock(chute[0].position).pathStructure;
+
+        Assert.Contains(chute[chute.Count - 1].position, WoodDroppedOnBeltEndsAt(townCenter, first));
+        Assert.Empty(GameStart.errors);
     }
 
     // A splitter, researched and picked from the build menu, set on a belt where a branch leaves
