@@ -111,6 +111,46 @@ public class BuildTests
         Assert.Empty(GameStart.errors);
     }
 
+    // The action bar's Tools button opens the build menu's Tools list; the raise tool picked there
+    // lifts the ground under the cursor and is paid for.
+    [Fact]
+    public void TheToolsButtonListsTheCursorToolsAndAPickedToolWorks()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Stone, 5);
+        PlayerLoopRunner.RunFrames(1);
+        int height = BlockManager.GetTerrainPos(-8, 4).y;
+
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Tools);
+        var listed = Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().Select(b => b.loadedEntityId).ToList();
+        Assert.Contains(EntityId.FromCursorTool(CursorTool.Move), listed);
+        Assert.Contains(EntityId.FromCursorTool(CursorTool.RemoveResource), listed);
+        Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().First(b => b.loadedEntityId.Equals(EntityId.FromCursorTool(CursorTool.BlockUp))).OnClick();
+        Click(-8, 4);
+
+        Assert.Equal(height + 1, BlockManager.GetTerrainPos(-8, 4).y);
+        Assert.True(Stock(ItemType.Stone) < 5);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A water connector built from the cursor on top of a crate links to the crate under it.
+    [Fact]
+    public void AConnectorBuiltOnABuildingLinksToIt()
+    {
+        StartGame();
+        GameManager.Instance.AddToShared(ItemType.Wood, 5);
+        GameManager.Instance.AddToShared(ItemType.Plank, 5);
+        PlayerLoopRunner.RunFrames(1);
+        PickFromBuildMenu(BuildCategoryType.Building, EntityId.FromBuilding(BuildingType.Crate));
+        Click(-6, -6);
+
+        PickFromBuildMenu(BuildCategoryType.BlockLogistic, EntityId.FromStructure(StructureType.WaterConnector));
+        Click(-6, -6, 1);
+        var connector = (PipeTransmitterStructure)Assert.Single(BuildingManager.Instance.structures.GetList(StructureType.WaterConnector));
+        Assert.Same(At(-6, -6).building, connector.linkedBuilding);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void APipeDraggedWithTheCursorRunsFromEachPieceIntoTheNext()
     {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static GameStart;
@@ -202,11 +203,20 @@ public class TownTests
         Structure first = bm.GetBlock(belt[0].position).pathStructure;
         Assert.NotNull(first);
 
+        // The worker brings wood to the belt's head, and the belt runs it to its far end.
+        Assert.Contains(belt[belt.Count - 1].position, WoodDroppedOnBeltEndsAt(townCenter, first));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A worker takes wood from the base to the belt or chute piece; after 20 seconds, where the wood
+    // on it is.
+    static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
+    {
         var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
-        worker.AddDropoffBehavior(new TargetData(first), null, CustomCursor.Instance.transferItemTypes);
+        worker.AddDropoffBehavior(new TargetData(belt), null, CustomCursor.Instance.transferItemTypes);
         worker.FinalizeBehaviorAssignment();
         return belt;
     }
@@ -217,7 +227,6 @@ public class TownTests
         Base townCenter = StartDefaultGame();
         List<PathPlannerItem> belt = LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBeltWooden);
 
-        // The worker brings wood to the belt's head, and the belt runs it to its far end.
         PlayerLoopRunner.RunFrames(60 * 20);
         var ends = new List<GridPos>();
         foreach (AutoMover mover in AgentManager.Instance.inUseAutoMovers)
@@ -225,7 +234,48 @@ public class TownTests
             Assert.Equal(1, mover.inventory.Count(ItemType.Wood));
             ends.Add(mover.occupiedNode.position);
         }
-        Assert.Contains(belt[belt.Count - 1].position, ends);
+        return ends;
+    }
+
+    // Wood is rollable: dropped on a chute laid east to west, it rolls to the chute's end.
+    [Fact]
+    public void AWorkerDropsWoodIntoAChuteThatRollsItToTheEnd()
+    {
+        Base townCenter = StartDefaultGame();
+        var chute = new List<PathPlannerItem>();
+        for (int x = 2; x <= 8; x++)
+        {
+            chute.Add(new PathPlannerItem { type = StructureType.Chute, position = BlockManager.GetTerrainPos(x, -6), layerResult = StructureLayerResult.Replace, includedPaths = 0b1010, facingDir = 1 });
+        }
+        bm.CreateStructurePathFromCursor(chute);
+        Structure first = bm.GetBlock(chute[0].position).pathStructure;
+
+        Assert.Contains(chute[chute.Count - 1].position, WoodDroppedOnBeltEndsAt(townCenter, first));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A splitter, researched and picked from the build menu, set on a belt where a branch leaves
+    // it to the left: its first outlet is the left one, so the wood turns off into the branch.
+    [Fact]
+    public void ASplitterBuiltOnABeltSendsWoodIntoTheBranch()
+    {
+        Base townCenter = StartDefaultGame();
+        GameManager.Instance.AddToShared(ItemType.Plank, 20);
+        ResearchTests.ClickResearch(RecipeType.ResearchLogicBasic);
+        Menu.Instance.researchPanel.Hide();
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.ConveyorBeltWooden));
+        Drag(2, -6, 8, -6);
+        Drag(5, -5, 5, -3);
+
+        Menu.Instance.buildActionPanel.OnBuildPressed();
+        Menu.Instance.buildMenu.SelectCategory(BuildCategoryType.BlockLogistic);
+        Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().First(b => b.loadedEntityId.Equals(EntityId.FromStructure(StructureType.Splitter))).OnClick();
+        CustomCursor.Instance.derivedPlacementDir = 1;
+        Click(5, -6);
+        Assert.IsType<Splitter>(bm.GetBlock(BlockManager.GetTerrainPos(5, -6)).overlayStructure);
+
+        Structure head = bm.GetBlock(BlockManager.GetTerrainPos(2, -6)).pathStructure;
+        Assert.Contains(BlockManager.GetTerrainPos(5, -3), WoodDroppedOnBeltEndsAt(townCenter, head));
         Assert.Empty(GameStart.errors);
     }
 
@@ -283,6 +333,30 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
+    // Airships, researched from the panel: an airship built with the cursor takes a dock's wood to
+    // the other dock.
+    [Fact]
+    public void AnAirshipCarriesWoodFromDockToDock()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 20);
+        ResearchTests.ClickResearch(RecipeType.ResearchAirship);
+        ResearchTests.ClickResearch(RecipeType.ResearchAirshipDock);
+        Menu.Instance.researchPanel.Hide();
+        Building from = Place(BuildingType.AirshipDock, -6, 0);
+        Building to = Place(BuildingType.AirshipDock, 5, -12);
+        from.inventory.AddItem(ItemType.Wood, 5);
+
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromItemConveyor(ItemType.Airship));
+        Click(-12, -7);
+        OrderCarry(Assert.Single(AgentManager.Instance.airships), from, to);
+        PlayerLoopRunner.RunFrames(60 * 20);
+
+        Assert.Equal(0, from.inventory.Count(ItemType.Wood));
+        Assert.Equal(5, to.inventory.Count(ItemType.Wood));
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void APumpDrawsWaterFromAPondThroughAPipe()
     {
@@ -299,6 +373,20 @@ public class TownTests
         PlayerLoopRunner.RunFrames(60 * 5);
         Assert.True(pump.inventory.Count(ItemType.Water) >= 1);
         Assert.Equal(ProductionState.Producing, pump.currentlyAssignedRecipes[0].productionState);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A well on the pond's shore links the water beside it and draws water by its recipe.
+    [Fact]
+    public void AWellOnTheShoreDrawsWater()
+    {
+        StartDefaultGame();
+        DigPond();
+        Building well = Place(BuildingType.Well, -4, 6);
+        Assert.True(well.linkedResources.Count(ItemType.UtilityNearbyWater) > 0);
+
+        PlayerLoopRunner.RunFrames(60 * 10);
+        Assert.True(well.inventory.Count(ItemType.Water) >= 1);
         Assert.Empty(GameStart.errors);
     }
 
