@@ -191,8 +191,8 @@ public class TownTests
     }
 
     // A belt laid through the build cursor's call along the row z -6, from x 1 to 7, running east;
-    // a worker carries wood from the base to its head.
-    static List<PathPlannerItem> LayBeltAndDropWoodOnIt(Base townCenter, StructureType beltType)
+    // its head piece.
+    static Structure LayBelt(StructureType beltType)
     {
         var belt = new List<PathPlannerItem>();
         for (int x = 1; x <= 7; x++)
@@ -202,15 +202,11 @@ public class TownTests
         bm.CreateStructurePathFromCursor(belt);
         Structure first = bm.GetBlock(belt[0].position).pathStructure;
         Assert.NotNull(first);
-
-        // The worker brings wood to the belt's head, and the belt runs it to its far end.
-        Assert.Contains(belt[belt.Count - 1].position, WoodDroppedOnBeltEndsAt(townCenter, first));
-        Assert.Empty(GameStart.errors);
+        return first;
     }
 
-    // A worker takes wood from the base to the belt or chute piece; after 20 seconds, where the wood
-    // on it is.
-    static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
+    // A worker takes wood from the base to the belt or chute piece.
+    static void DropWoodOn(Base townCenter, Structure belt)
     {
         var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
         CustomCursor.Instance.transferItemTypes.Clear();
@@ -218,15 +214,12 @@ public class TownTests
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
         worker.AddDropoffBehavior(new TargetData(belt), null, CustomCursor.Instance.transferItemTypes);
         worker.FinalizeBehaviorAssignment();
-        return belt;
     }
 
-    [Fact]
-    public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
+    // Wood dropped on the belt or chute piece; after 20 seconds, where the wood on it is.
+    static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
     {
-        Base townCenter = StartDefaultGame();
-        List<PathPlannerItem> belt = LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBeltWooden);
-
+        DropWoodOn(townCenter, belt);
         PlayerLoopRunner.RunFrames(60 * 20);
         var ends = new List<GridPos>();
         foreach (AutoMover mover in AgentManager.Instance.inUseAutoMovers)
@@ -235,6 +228,17 @@ public class TownTests
             ends.Add(mover.occupiedNode.position);
         }
         return ends;
+    }
+
+    [Fact]
+    public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
+    {
+        Base townCenter = StartDefaultGame();
+        Structure head = LayBelt(StructureType.ConveyorBeltWooden);
+
+        // The worker brings wood to the belt's head, and the belt runs it to its far end.
+        Assert.Contains(BlockManager.GetTerrainPos(7, -6), WoodDroppedOnBeltEndsAt(townCenter, head));
+        Assert.Empty(GameStart.errors);
     }
 
     // Wood is rollable: dropped on a chute laid east to west, it rolls to the chute's end.
@@ -283,7 +287,7 @@ public class TownTests
     public void AMetalBeltCarriesWoodAtItsOwnSpeed()
     {
         Base townCenter = StartDefaultGame();
-        LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBelt);
+        DropWoodOn(townCenter, LayBelt(StructureType.ConveyorBelt));
 
         // Half a second after the wood is put down it runs at the metal belt's speed, not the
         // wooden one's.
@@ -300,7 +304,7 @@ public class TownTests
         // The crate turned to face west has its door on the belt's last cell.
         Building crate = Place(BuildingType.Crate, 8, -6, 1);
         Assert.Equal(BlockManager.GetTerrainPos(7, -6), crate.accessPoints[0].accessNode.position);
-        LayBeltAndDropWoodOnIt(townCenter, StructureType.ConveyorBeltWooden);
+        DropWoodOn(townCenter, LayBelt(StructureType.ConveyorBeltWooden));
 
         PlayerLoopRunner.RunFrames(60 * 25);
         Assert.True(crate.inventory.Count(ItemType.Wood) >= 1);
