@@ -51,6 +51,10 @@ public static class Program
         { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
         { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
         { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
+        { "Menu.keyValueItemPrefab", "KeyValueItem" },
+        { "SelectionPanel.chargeProgressItemPrefab", "ChargeProgressItem" },
+        { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
+        { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>

@@ -708,6 +708,36 @@ public partial class Building
 
     #region MENU DETAILS
 
+    /// <summary>
+    /// Production shows where recipes run or workers are taken, Recipes where one can be picked,
+    /// Research at a school, Status for towns and houses, Upgrades where an upgrade recipe exists.
+    /// </summary>
+    public override bool ShouldShowTab(ActionTabType tabType)
+    {
+        switch (tabType)
+        {
+            case ActionTabType.Production:
+                return NumCraftableRecipes() > 0 || canSupportWorkers;
+            case ActionTabType.Recipes:
+                return ShouldShowRecipeSelect();
+            case ActionTabType.Research:
+                return type == BuildingType.School;
+            case ActionTabType.Status:
+                return this is Base || this is House;
+            case ActionTabType.Upgrades:
+                foreach (RecipeType t in Crafting.PotentialRecipeTypesForBuilding(type))
+                {
+                    if (Crafting.GetRecipe(t).category == RecipeCategory.Upgrade)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            default:
+                return base.ShouldShowTab(tabType);
+        }
+    }
+
     public void UpdateHappinessDetails(KeyValueItem item)
     {
         item.valueLabel.text = TextDisplay.BoostString(productionModifierHappiness, true);

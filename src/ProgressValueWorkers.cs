@@ -10,7 +10,7 @@ public class ProgressValueWorkers : ProgressValueAdjustableBooster
 
     public ProgressValueWorkers(int maxBoosts, float baselineProductionRate)
     {
-        progressType = ItemType.UtilityBoostWorker;
+        progressType = ItemType.Worker;
         this.maxBoosts = maxBoosts;
         this.baselineProductionRate = baselineProductionRate;
         _currentValue = 1f;

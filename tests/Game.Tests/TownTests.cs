@@ -141,6 +141,41 @@ public class TownTests
         Assert.Equal(1, mill.workersAssigned);
     }
 
+    static bool TabShown(ActionTabType tab)
+    {
+        return Menu.Instance.actionButtonPanel.menuTabItem.TryGetTab(tab, out MenuTabButton button) && button.gameObject.activeSelf;
+    }
+
+    [Fact]
+    public void ASelectedBuildingsPanelShowsItsTabsAndItsPlusButtonAssignsAWorker()
+    {
+        Base townCenter = StartDefaultGame();
+        Building mill = Place(BuildingType.LumberMill, 6, 0);
+        House lodge = (House)Place(BuildingType.Lodge, -6, 0);
+        Building school = Place(BuildingType.School, 6, -8);
+        ActionButtonPanel panel = Menu.Instance.actionButtonPanel;
+
+        // A mill opens on its production tab, whose worker row's plus button assigns a worker.
+        Click(6, 0);
+        Assert.Same(mill, panel.target);
+        Assert.Equal(ActionTabType.Production, panel.menuTabItem.displayedTabType);
+        Assert.True(TabShown(ActionTabType.Recipes));
+        panel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
+        Assert.Equal(1, mill.workersAssigned);
+
+        // Houses and the town show their status and upgrades; a school its research.
+        Click(-6, 0);
+        Assert.Same(lodge, panel.target);
+        Assert.True(TabShown(ActionTabType.Status) && TabShown(ActionTabType.Upgrades));
+        Assert.False(TabShown(ActionTabType.Production));
+        Click(townCenter.block.Position.x, townCenter.block.Position.z);
+        Assert.True(TabShown(ActionTabType.Status) && TabShown(ActionTabType.Upgrades));
+        Click(6, -8);
+        Assert.Same(school, panel.target);
+        Assert.True(TabShown(ActionTabType.Research) && TabShown(ActionTabType.Production));
+        Assert.Empty(GameStart.errors);
+    }
+
     static Structure PlaceStructure(StructureType type, int x, int z)
     {
         var item = new PathPlannerItem { type = type, position = BlockManager.GetTerrainPos(x, z), layerResult = StructureLayerResult.Replace };
