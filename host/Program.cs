@@ -55,6 +55,7 @@ public static class Program
         { "SelectionPanel.chargeProgressItemPrefab", "ChargeProgressItem" },
         { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
         { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
+        { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
@@ -134,7 +135,7 @@ public static class Program
 
     static Component AddByName(GameObject target, Assembly game, string typeName)
     {
-        Type type = game.GetType(typeName);
+        Type type = game.GetType(typeName) ?? typeof(Component).Assembly.GetType(typeName);
         if (type == null)
         {
             Debug.LogWarning("Scene: no class " + typeName + " in the build; " + target.name + " goes without it");

@@ -133,8 +133,10 @@ public class Menu : MonoBehaviour
     // State
     [NonSerialized]
     public bool isReady;
-    [NonSerialized]
-    public bool isAltMenuVisible;
+    /// <summary>
+    /// The data overlay panel is the alt menu: while it is open, entities show their data.
+    /// </summary>
+    public bool isAltMenuVisible => dataOverlayPanel.IsVisible();
     [NonSerialized]
     public bool hideHotbarOnDragEnd;
     /// <summary>
@@ -671,7 +673,10 @@ public class Menu : MonoBehaviour
         {
             targetInventoryPanel.Hide();
         }
-        isAltMenuVisible = false;
+        if (dataOverlayPanel.IsVisible())
+        {
+            dataOverlayPanel.Hide();
+        }
     }
 
     /// <summary>
@@ -708,6 +713,20 @@ public class Menu : MonoBehaviour
                 UpdateOverlayStructureVisibility(state.layer, state.currentVisibilityState);
             }
         }
+        TileHighlightManager.Instance.UpdateInterface();
+        if (buildActionPanel.isLayoutStale)
+        {
+            buildActionPanel.UpdateLayout();
+        }
+        if (buildActionPanel.isHighlightStale)
+        {
+            buildActionPanel.UpdateHighlights();
+        }
+        if (buildActionPanel.isHiddenStateStale)
+        {
+            buildActionPanel.UpdateHiddenState();
+        }
+        buildActionPanel.UpdateNotificationDisplay();
         if (isDefaultButtonSelectQueued)
         {
             isDefaultButtonSelectQueued = false;
@@ -927,7 +946,7 @@ public class Menu : MonoBehaviour
 
     public bool IsShowingData(DataOverlayAttribute attribute)
     {
-        return displayedOverlayAttributes.Contains(attribute);
+        return isAltMenuVisible && displayedOverlayAttributes.Contains(attribute);
     }
 
     #endregion
@@ -983,19 +1002,27 @@ public class Menu : MonoBehaviour
     }
 
     /// <summary>
-    /// Every entity with a panel, and the selected and highlighted ones, work out again whether they
-    /// need one.
+    /// Every entity with a panel, the selected ones, and every building and labelled structure (which
+    /// the open data overlay gives a panel) work out again whether they need one.
     /// </summary>
     public void CalcEntityMenuDisplayStates()
     {
-        List<WorldEntity> entities = new List<WorldEntity>(entityHighlightPanels.Keys);
+        HashSet<WorldEntity> entities = new HashSet<WorldEntity>(entityHighlightPanels.Keys);
         if (null != c)
         {
-            foreach (WorldEntity e in c.selectedWorldEntities.worldEntities)
+            entities.UnionWith(c.selectedWorldEntities.worldEntities);
+        }
+        foreach (HashSet<Building> buildings in BuildingManager.Instance.buildings.dictionary.Values)
+        {
+            entities.UnionWith(buildings);
+        }
+        foreach (HashSet<Structure> structures in BuildingManager.Instance.structures.dictionary.Values)
+        {
+            foreach (Structure s in structures)
             {
-                if (!entities.Contains(e))
+                if (s is ILabelStructure)
                 {
-                    entities.Add(e);
+                    entities.Add(s);
                 }
             }
         }

@@ -83,6 +83,35 @@ public class EconomyTests
     }
 
     [Fact]
+    public void TheDataOverlayLabelsBuildingsWithTheirDataAndFlagsOreTiles()
+    {
+        StartDefaultGame();
+        Menu menu = Menu.Instance;
+        Building mill = TownTests.Place(BuildingType.LumberMill, 6, 0);
+        TownTests.Place(BuildingType.Lodge, -6, 0);
+        mill.ModifyAssignedWorkers(2);
+
+        // The workers overlay labels the mill with its worker count while the panel is open.
+        menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
+        DataOverlayListItem Row(DataOverlayAttribute attribute) => menu.dataOverlayPanel.listItems.Cast<DataOverlayListItem>().First(item => item.attribute == attribute);
+        Row(DataOverlayAttribute.Workers).OnClick();
+        Assert.True(menu.entityHighlightPanels.TryGetValue(mill, out EntityHighlightPanel label) && label.isBeingShown);
+        Assert.Contains("2", label.GetComponentsInChildren<ItemLabelButton>().Select(item => item.label.text));
+
+        // The ore overlay flags the ore tiles in the next frame.
+        Row(DataOverlayAttribute.Ore).OnClick();
+        PlayerLoopRunner.RunFrames(1);
+        Assert.NotEmpty(TileHighlightManager.Instance.GetComponentsInChildren<PreviewTile>());
+
+        // Closing the panel (its key) takes the labels and tiles away.
+        menu.dataOverlayPanel.Toggle();
+        PlayerLoopRunner.RunFrames(1);
+        Assert.False(label.isBeingShown);
+        Assert.Empty(TileHighlightManager.Instance.GetComponentsInChildren<PreviewTile>());
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
     public void TheChartShowsNoChangeForGoodsTheSnapshotsDoNotTrack()
     {
         Base townCenter = StartDefaultGame();

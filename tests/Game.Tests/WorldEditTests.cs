@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static GameStart;
@@ -66,6 +67,30 @@ public class WorldEditTests
         ActionBar.PerformAction(PlayerActionMode.RemoveResource);
         Click(6, -6);
         Assert.Null(ResourceAt(6, -6));
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void TheActionBarOffersThePaintTexturesAndTheBrushSizeButtons()
+    {
+        StartGame(true);
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.PaintTerrain));
+        PlayerLoopRunner.RunFrames(1);
+
+        // The alternate buttons are the four textures; pressing one puts it on the cursor.
+        Assert.True(ActionBar.altButtonGrid.gameObject.activeSelf);
+        Assert.Equal(new[] { TerrainType.Grass, TerrainType.Sand, TerrainType.DarkGrass, TerrainType.Rock }.Select(EntityId.FromTerrain), ActionBar.altActionButtons.Select(b => b.loadedEntity));
+        ActionBar.altActionButtons[1].OnClick();
+        Assert.True(Cursor.IsActiveOnCursor(EntityId.FromTerrain(TerrainType.Sand)));
+
+        // The raise tool's size buttons grow its brush.
+        Assert.False(ActionBar.additionalButtonGrid.gameObject.activeSelf);
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.BlockUp));
+        PlayerLoopRunner.RunFrames(1);
+        Assert.True(ActionBar.additionalButtonGrid.gameObject.activeSelf);
+        int radius = Cursor.cursorToolRadius;
+        ActionBar.additionalButtonGrid.GetComponentsInChildren<ActionCategoryButton>()[0].OnClick();
+        Assert.Equal(radius + 1, Cursor.cursorToolRadius);
         Assert.Empty(GameStart.errors);
     }
 
