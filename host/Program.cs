@@ -56,6 +56,7 @@ public static class Program
         { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
         { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
         { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
+        { "Menu.statusGroupPrefab", "UnityEngine.UI.VerticalLayoutGroup" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
