@@ -1116,6 +1116,7 @@ public class BlockManager
                 continue;
             }
             CreateStructureFromCursor(item);
+            GameManager.Instance.tutorialManager.OnCreatedStructure(item.type);
         }
         ProcessMetadataQueue();
         ProcessAgentMappingQueue();

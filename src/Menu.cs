@@ -847,6 +847,10 @@ public class Menu : MonoBehaviour
         {
             instance.milestonePanel.UpdateAllConditionProgressDisplays();
         }
+        if (instance.tutorialPanel.IsVisible())
+        {
+            instance.tutorialPanel.UpdateDisplayForConditions();
+        }
         instance.victoryConditionsPanel.isLayoutStale = true;
     }
 
@@ -857,10 +861,7 @@ public class Menu : MonoBehaviour
             return;
         }
         instance.milestonePanel.RebuildTutorialConditions();
-        if (instance.tutorialPanel.IsVisible())
-        {
-            instance.tutorialPanel.UpdateDisplayForConditions();
-        }
+        instance.tutorialPanel.RebuildVictoryConditions();
     }
 
     #endregion

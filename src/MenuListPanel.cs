@@ -14,7 +14,8 @@ public class MenuListPanel : MenuPanel
     public GameObject listItemPrefab;
 
     /// <summary>
-    /// Null until the first element is made, so subclasses can tell an unfilled list apart.
+    /// Null until the first element is made or the list is cleared, so subclasses can tell an
+    /// unfilled list apart.
     /// </summary>
     [System.NonSerialized]
     public List<InteractiveMenuElement> listItems;
@@ -34,15 +35,6 @@ public class MenuListPanel : MenuPanel
                 }
             }
             return cachedListSelectionManager;
-        }
-    }
-
-    protected override void Awake()
-    {
-        base.Awake();
-        if (null == listItems)
-        {
-            listItems = new List<InteractiveMenuElement>();
         }
     }
 
@@ -263,6 +255,10 @@ public class MenuListPanel : MenuPanel
         if (null != listItems)
         {
             listItems.Clear();
+        }
+        else
+        {
+            listItems = new List<InteractiveMenuElement>();
         }
         if (null != listItemGrid)
         {

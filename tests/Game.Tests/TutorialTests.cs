@@ -89,6 +89,25 @@ public class TutorialTests
         Assert.Empty(GameStart.errors);
     }
 
+    // The tutorial panel's goal row shows the step's goal, and footpaths dragged with the build
+    // cursor count for the path step, before it is reached too.
+    [Fact]
+    public void TheGoalRowShowsTheStepAndDraggedFootpathsCount()
+    {
+        StartFirstCampaign();
+        ConfirmStep();
+        VictoryConditionListButton goal = tutorialPanel.victoryConditionListItem;
+        Assert.True(goal.gameObject.activeSelf);
+        Assert.Equal(TextDisplay.HeaderLabelForTutorialState(TutorialState.MoveCamera), goal.mainLabel.text);
+
+        GridPos origin = BlockManager.Instance.baseOrigin;
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.FootPath));
+        Drag(origin.x - 2, origin.z + 5, origin.x + 2, origin.z + 5);
+        Assert.Equal(5, tutorial.numFootPathsCreated);
+        Assert.True(tutorial.hasBuiltFootpath);
+        Assert.Empty(GameStart.errors);
+    }
+
     // A tutorial map chosen in the guide loads as a map of its own, with no campaign steps.
     [Fact]
     public void ATutorialMapLoadsFromTheGuide()
@@ -109,6 +128,24 @@ public class TutorialTests
         Assert.Equal(1, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.Base));
         // The map carries the base's starting workers.
         Assert.Equal(4, AgentManager.NumAgentsOfType(ItemType.Worker));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // The campaign menu shows a button for each chapter; only an open one can be confirmed.
+    [Fact]
+    public void TheCampaignMenuShowsEachChapterAndConfirmsOnlyAnOpenOne()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateCampaign);
+        PlayerLoopRunner.RunFrames(2);
+        CampaignSelectPanel panel = Menu.Instance.campaignSelectPanel;
+        var chapters = panel.listItems.Cast<ListButton>().Select(b => (CampaignDef)b.loadedObject).ToList();
+        Assert.Equal(CampaignData.campaignDefinitions.list, chapters);
+
+        panel.listItems[1].OnClick();
+        Assert.False(panel.confirmButton.interactable);
+        panel.listItems[0].OnClick();
+        Assert.True(panel.confirmButton.interactable);
         Assert.Empty(GameStart.errors);
     }
 
