@@ -389,8 +389,8 @@ public class EditVictoryConditionsMenu : NestedGameConfigMenu
    }
 
    /// <summary>
-   /// Any edit marks the conditions as custom, refreshes the category labels, and flags the victory
-   /// panel layout for rebuilding when that panel exists.
+   /// Any edit marks the conditions as custom, refreshes the category labels, flags the victory
+   /// panel layout for rebuilding when that panel exists, and rebuilds the milestone panel's goals.
    /// </summary>
    private void OnModifiedVictoryConditionItem()
    {
@@ -400,6 +400,7 @@ public class EditVictoryConditionsMenu : NestedGameConfigMenu
       if (null != Menu.Instance.victoryConditionsPanel) {
          Menu.Instance.victoryConditionsPanel.isLayoutStale = true;
       }
+      Menu.Instance.milestonePanel.RebuildVictoryConditions();
    }
 
    /// <summary>

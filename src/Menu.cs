@@ -517,9 +517,12 @@ public class Menu : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Back from the in-game rule and victory editors: the game menu's editor functions.
+    /// </summary>
     public void ShowEditorFunctions()
     {
-        basicMenu.ShowMenu(MenuFunction.MapEditorBase);
+        basicMenu.ShowMenu(MenuFunction.Editor);
     }
 
     public void ShowCampaignSelect()

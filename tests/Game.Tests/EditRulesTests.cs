@@ -70,6 +70,24 @@ public class EditRulesTests
         Assert.Empty(GameStart.errors);
     }
 
+    // Back at the root of either in-game editor returns to the game menu's editor functions; the
+    // game goes on.
+    [Fact]
+    public void BackFromTheEditorsRootShowsTheEditorMenuAndTheGameGoesOn()
+    {
+        StartAndOpenCrateProperty(CreateGameProperty.ObjectPropertyCost).BackFromRoot();
+        BasicMenu basicMenu = Menu.Instance.basicMenu;
+        Assert.Equal(MenuFunction.Editor, basicMenu.currentDisplayedMenu);
+
+        basicMenu.ExecuteFunction(MenuFunction.EditVictoryConditions);
+        Menu.Instance.editVictoryConditionsMenu.BackFromRoot();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.Equal(MenuFunction.Editor, basicMenu.currentDisplayedMenu);
+        Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+        Assert.Equal(1, BuildingManager.Instance.NumPlayerCompletedBuildingsOfType(BuildingType.Base));
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void ResetFromTheRowPopupBringsBackTheDefaultAndRemovingEveryCostRowMakesItFree()
     {

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static GameStart;
@@ -64,6 +65,28 @@ public class VictoryTests
         gm.TryConfirmVictory();
         Assert.False(gm.hasAchievedVictory);
         Assert.False(Menu.Instance.victoryPanel.IsVisible());
+        Assert.Empty(GameStart.errors);
+    }
+
+    // Goals lowered in the in-game victory editor are what the milestone panel shows and confirms.
+    [Fact]
+    public void TheMilestonePanelConfirmsTheGoalsTheVictoryEditorSets()
+    {
+        StartDefaultGame();
+        Assert.True(milestones.victoryConditionsGroup.confirmUpgradeButton.isDisabled);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.EditVictoryConditions);
+        EditVictoryConditionsMenu editor = Menu.Instance.editVictoryConditionsMenu;
+        ((ListButton)editor.categoryItems.First(e => e is ListButton b && CreateGameProperty.VictoryConditionTechLevel.Equals(b.loadedObject))).OnClick();
+        TextElement level = (TextElement)editor.listItems.Single();
+        level.inputField.text = "1";
+        level.inputField.onEndEdit.Invoke("1");
+        editor.BackFromRoot();
+        Menu.Instance.basicMenu.Hide();
+
+        Produce(ItemType.Wood, 20);
+        Confirm(milestones.techLevelGroup);
+        Confirm(milestones.victoryConditionsGroup);
+        Assert.True(gm.hasAchievedVictory);
         Assert.Empty(GameStart.errors);
     }
 
