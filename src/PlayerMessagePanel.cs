@@ -13,11 +13,15 @@ public class PlayerMessagePanel : MenuPanel
     float remainingTime;
 
     /// <summary>
-    /// Null or empty hides the message.
+    /// Null or empty hides the message. A timed message stays for its time: until then this is
+    /// ignored.
     /// </summary>
     public void ShowMessage(string message)
     {
-        remainingTime = 0f;
+        if (remainingTime > 0f)
+        {
+            return;
+        }
         if (string.IsNullOrEmpty(message))
         {
             if (IsVisible())
@@ -32,6 +36,7 @@ public class PlayerMessagePanel : MenuPanel
 
     public void ShowTimedMessage(string message)
     {
+        remainingTime = 0f;
         ShowMessage(message);
         remainingTime = timedMessageDuration;
     }

@@ -29,6 +29,30 @@ public class DebugCommandTests
         return GameManager.Instance.sharedInventory.Count(ItemType.Gold);
     }
 
+    // A console answer and a refused tool stay on screen for their time (three seconds), though
+    // the cursor's own refreshes and its return to select ask for no message meanwhile.
+    [Fact]
+    public void TimedMessagesStayForTheirTime()
+    {
+        StartGame();
+        PlayerMessagePanel panel = Menu.Instance.playerMessagePanel;
+        Submit("admin");
+        Submit("admin off");
+        PlayerLoopRunner.RunFrames(60);
+        Assert.True(panel.IsVisible());
+        Assert.Equal("Admin Mode Off", panel.messageLabel.text);
+        PlayerLoopRunner.RunFrames(60 * 3);
+        Assert.False(panel.IsVisible());
+
+        EntityId locked = System.Enum.GetValues<BuildingType>().Select(EntityId.FromBuilding)
+            .First(id => UnlockManager.GetAvailability(id) == BuildObjectAvailability.LockedByRequirements);
+        CustomCursor.Instance.TrySetCursor(locked);
+        PlayerLoopRunner.RunFrames(60);
+        Assert.Equal(TextDisplay.Text("MessageNotUnlockedYet"), panel.messageLabel.text);
+        Assert.True(panel.IsVisible());
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void ConsoleGivesGoldAndTurnsOnAdminModeInWhichTheAdminToolPlacesATreeForFree()
     {
