@@ -57,6 +57,7 @@ public static class Program
         { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
         { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
         { "Menu.statusGroupPrefab", "UnityEngine.UI.VerticalLayoutGroup" },
+        { "DebugPanel.textPrefab", "UnityEngine.UI.Text" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>

@@ -34,6 +34,7 @@ public class Menu : MonoBehaviour
     public CreditsPanel creditsPanel;
     public CursorDisplay cursorDisplay;
     public DataOverlayPanel dataOverlayPanel;
+    public DebugPanel debugPanel;
     public EconomyPanel economyPanel;
     public EditRulesMenu editRulesMenu;
     public EditVictoryConditionsMenu editVictoryConditionsMenu;
@@ -241,6 +242,11 @@ public class Menu : MonoBehaviour
         {
             panel.gameObject.SetActive(false);
         }
+        // The admin panel (the ADMIN launch argument) stays open from the start.
+        if (Preferences.shouldShowAdminPanel)
+        {
+            debugPanel.Show();
+        }
     }
 
     void OnDestroy()
@@ -260,7 +266,7 @@ public class Menu : MonoBehaviour
         {
             actionButtonPanel, audioControlsPanel, backgroundStatusPanel, basicMenu, blackout, buildActionPanel,
             buildMenu, campaignSelectPanel, contextInventoryPanel, contextTipMenu, controlsMenu, createGameMenu,
-            creditsPanel, dataOverlayPanel, economyPanel, editRulesMenu, editVictoryConditionsMenu, exportMenu,
+            creditsPanel, dataOverlayPanel, debugPanel, economyPanel, editRulesMenu, editVictoryConditionsMenu, exportMenu,
             fileMenu, filterConfigPanel, floatingCursorTooltipPanel, gameStatusPanel, goodsSupplyPanel, guideMenu,
             happinessBoostPanel, homePanel, hotbarPanel, houseHappinessPanel, inventoryPanel, itemFilterPanel,
             itemHelpPanel, itemSlotDetailPanel, itemTooltipPanel, linkedResourcePanel, logicConnectionsPanel,
@@ -730,10 +736,33 @@ public class Menu : MonoBehaviour
             buildActionPanel.UpdateHiddenState();
         }
         buildActionPanel.UpdateNotificationDisplay();
+        if (debugPanel.IsVisible())
+        {
+            UpdateDebugPanel();
+        }
         if (isDefaultButtonSelectQueued)
         {
             isDefaultButtonSelectQueued = false;
             SelectDefaultButton();
+        }
+    }
+
+    /// <summary>
+    /// The admin panel lists what the selected agent's behaviours tell of themselves.
+    /// </summary>
+    void UpdateDebugPanel()
+    {
+        debugPanel.ClearPanel();
+        if (c.selectedWorldEntities.SingleSelectedEntity() is ItemAgent agent)
+        {
+            foreach (Behavior b in agent.defaultBehaviors)
+            {
+                debugPanel.AddDebugText(b.DebugText());
+            }
+            foreach (Behavior b in agent.commandBehaviors)
+            {
+                debugPanel.AddDebugText(b.DebugText());
+            }
         }
     }
 

@@ -29,6 +29,36 @@ public class DebugCommandTests
         return GameManager.Instance.sharedInventory.Count(ItemType.Gold);
     }
 
+    // Launched with ADMIN, the game shows the admin panel, which lists the selected worker's tasks
+    // as they describe themselves.
+    [Fact]
+    public void TheAdminLaunchArgumentShowsThePanelWithTheSelectedWorkersTasks()
+    {
+        Preferences.shouldShowAdminPanel = true;
+        try
+        {
+            StartGame();
+            DebugPanel panel = Menu.Instance.debugPanel;
+            Assert.True(panel.IsVisible());
+
+            ItemAgent worker = AgentManager.Instance.agents.First();
+            BuildingManager.TryGetAnyBase(out Base townCenter);
+            CustomCursor.Instance.transferItemTypes.Clear();
+            CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+            worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
+            worker.FinalizeBehaviorAssignment();
+            CustomCursor.Instance.SetSelection(worker);
+            PlayerLoopRunner.RunFrames(1);
+            var rows = panel.layoutGroup.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text);
+            Assert.Contains(ItemType.Wood.ToString(), rows);
+            Assert.Empty(GameStart.errors);
+        }
+        finally
+        {
+            Preferences.shouldShowAdminPanel = false;
+        }
+    }
+
     // A console answer and a refused tool stay on screen for their time (three seconds), though
     // the cursor's own refreshes and its return to select ask for no message meanwhile.
     [Fact]
