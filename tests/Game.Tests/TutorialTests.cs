@@ -13,13 +13,19 @@ public class TutorialTests
     static TutorialManager tutorial => TutorialManager.Instance;
     static TutorialPanel tutorialPanel => Menu.Instance.tutorialPanel;
 
-    static void StartFirstCampaign()
+    static CampaignSelectPanel OpenCampaignMenu()
     {
         GameStart.Run(10);
         Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateCampaign);
         PlayerLoopRunner.RunFrames(2);
-        Assert.True(Menu.Instance.campaignSelectPanel.confirmButton.interactable);
-        Menu.Instance.campaignSelectPanel.OnConfirmPressed();
+        return Menu.Instance.campaignSelectPanel;
+    }
+
+    static void StartFirstCampaign()
+    {
+        CampaignSelectPanel panel = OpenCampaignMenu();
+        Assert.True(panel.confirmButton.interactable);
+        panel.OnConfirmPressed();
         RunUntil(() => gm.gameState == GameState.InGame && tutorialPanel.IsVisible());
     }
 
@@ -135,10 +141,7 @@ public class TutorialTests
     [Fact]
     public void TheCampaignMenuShowsEachChapterAndConfirmsOnlyAnOpenOne()
     {
-        GameStart.Run(10);
-        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateCampaign);
-        PlayerLoopRunner.RunFrames(2);
-        CampaignSelectPanel panel = Menu.Instance.campaignSelectPanel;
+        CampaignSelectPanel panel = OpenCampaignMenu();
         var chapters = panel.listItems.Cast<ListButton>().Select(b => (CampaignDef)b.loadedObject).ToList();
         Assert.Equal(CampaignData.campaignDefinitions.list, chapters);
 
