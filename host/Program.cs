@@ -51,6 +51,13 @@ public static class Program
         { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
         { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
         { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
+        { "Menu.keyValueItemPrefab", "KeyValueItem" },
+        { "SelectionPanel.chargeProgressItemPrefab", "ChargeProgressItem" },
+        { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
+        { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
+        { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
+        { "Menu.statusGroupPrefab", "UnityEngine.UI.VerticalLayoutGroup" },
+        { "DebugPanel.textPrefab", "UnityEngine.UI.Text" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
@@ -130,7 +137,7 @@ public static class Program
 
     static Component AddByName(GameObject target, Assembly game, string typeName)
     {
-        Type type = game.GetType(typeName);
+        Type type = game.GetType(typeName) ?? typeof(Component).Assembly.GetType(typeName);
         if (type == null)
         {
             Debug.LogWarning("Scene: no class " + typeName + " in the build; " + target.name + " goes without it");

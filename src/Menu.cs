@@ -34,6 +34,7 @@ public class Menu : MonoBehaviour
     public CreditsPanel creditsPanel;
     public CursorDisplay cursorDisplay;
     public DataOverlayPanel dataOverlayPanel;
+    public DebugPanel debugPanel;
     public EconomyPanel economyPanel;
     public EditRulesMenu editRulesMenu;
     public EditVictoryConditionsMenu editVictoryConditionsMenu;
@@ -133,8 +134,10 @@ public class Menu : MonoBehaviour
     // State
     [NonSerialized]
     public bool isReady;
-    [NonSerialized]
-    public bool isAltMenuVisible;
+    /// <summary>
+    /// The data overlay panel is the alt menu: while it is open, entities show their data.
+    /// </summary>
+    public bool isAltMenuVisible => dataOverlayPanel.IsVisible();
     [NonSerialized]
     public bool hideHotbarOnDragEnd;
     /// <summary>
@@ -239,6 +242,11 @@ public class Menu : MonoBehaviour
         {
             panel.gameObject.SetActive(false);
         }
+        // The admin panel (the ADMIN launch argument) stays open from the start.
+        if (Preferences.shouldShowAdminPanel)
+        {
+            debugPanel.Show();
+        }
     }
 
     void OnDestroy()
@@ -258,7 +266,7 @@ public class Menu : MonoBehaviour
         {
             actionButtonPanel, audioControlsPanel, backgroundStatusPanel, basicMenu, blackout, buildActionPanel,
             buildMenu, campaignSelectPanel, contextInventoryPanel, contextTipMenu, controlsMenu, createGameMenu,
-            creditsPanel, dataOverlayPanel, economyPanel, editRulesMenu, editVictoryConditionsMenu, exportMenu,
+            creditsPanel, dataOverlayPanel, debugPanel, economyPanel, editRulesMenu, editVictoryConditionsMenu, exportMenu,
             fileMenu, filterConfigPanel, floatingCursorTooltipPanel, gameStatusPanel, goodsSupplyPanel, guideMenu,
             happinessBoostPanel, homePanel, hotbarPanel, houseHappinessPanel, inventoryPanel, itemFilterPanel,
             itemHelpPanel, itemSlotDetailPanel, itemTooltipPanel, linkedResourcePanel, logicConnectionsPanel,
@@ -515,9 +523,12 @@ public class Menu : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Back from the in-game rule and victory editors: the game menu's editor functions.
+    /// </summary>
     public void ShowEditorFunctions()
     {
-        basicMenu.ShowMenu(MenuFunction.MapEditorBase);
+        basicMenu.ShowMenu(MenuFunction.Editor);
     }
 
     public void ShowCampaignSelect()
@@ -671,7 +682,10 @@ public class Menu : MonoBehaviour
         {
             targetInventoryPanel.Hide();
         }
-        isAltMenuVisible = false;
+        if (dataOverlayPanel.IsVisible())
+        {
+            dataOverlayPanel.Hide();
+        }
     }
 
     /// <summary>
@@ -708,10 +722,47 @@ public class Menu : MonoBehaviour
                 UpdateOverlayStructureVisibility(state.layer, state.currentVisibilityState);
             }
         }
+        TileHighlightManager.Instance.UpdateInterface();
+        if (buildActionPanel.isLayoutStale)
+        {
+            buildActionPanel.UpdateLayout();
+        }
+        if (buildActionPanel.isHighlightStale)
+        {
+            buildActionPanel.UpdateHighlights();
+        }
+        if (buildActionPanel.isHiddenStateStale)
+        {
+            buildActionPanel.UpdateHiddenState();
+        }
+        buildActionPanel.UpdateNotificationDisplay();
+        if (debugPanel.IsVisible())
+        {
+            UpdateDebugPanel();
+        }
         if (isDefaultButtonSelectQueued)
         {
             isDefaultButtonSelectQueued = false;
             SelectDefaultButton();
+        }
+    }
+
+    /// <summary>
+    /// The admin panel lists what the selected agent's behaviours tell of themselves.
+    /// </summary>
+    void UpdateDebugPanel()
+    {
+        debugPanel.ClearPanel();
+        if (c.selectedWorldEntities.SingleSelectedEntity() is ItemAgent agent)
+        {
+            foreach (Behavior b in agent.defaultBehaviors)
+            {
+                debugPanel.AddDebugText(b.DebugText());
+            }
+            foreach (Behavior b in agent.commandBehaviors)
+            {
+                debugPanel.AddDebugText(b.DebugText());
+            }
         }
     }
 
@@ -828,6 +879,10 @@ public class Menu : MonoBehaviour
         {
             instance.milestonePanel.UpdateAllConditionProgressDisplays();
         }
+        if (instance.tutorialPanel.IsVisible())
+        {
+            instance.tutorialPanel.UpdateDisplayForConditions();
+        }
         instance.victoryConditionsPanel.isLayoutStale = true;
     }
 
@@ -838,10 +893,7 @@ public class Menu : MonoBehaviour
             return;
         }
         instance.milestonePanel.RebuildTutorialConditions();
-        if (instance.tutorialPanel.IsVisible())
-        {
-            instance.tutorialPanel.UpdateDisplayForConditions();
-        }
+        instance.tutorialPanel.RebuildVictoryConditions();
     }
 
     #endregion
@@ -927,7 +979,7 @@ public class Menu : MonoBehaviour
 
     public bool IsShowingData(DataOverlayAttribute attribute)
     {
-        return displayedOverlayAttributes.Contains(attribute);
+        return isAltMenuVisible && displayedOverlayAttributes.Contains(attribute);
     }
 
     #endregion
@@ -983,19 +1035,27 @@ public class Menu : MonoBehaviour
     }
 
     /// <summary>
-    /// Every entity with a panel, and the selected and highlighted ones, work out again whether they
-    /// need one.
+    /// Every entity with a panel, the selected ones, and every building and labelled structure (which
+    /// the open data overlay gives a panel) work out again whether they need one.
     /// </summary>
     public void CalcEntityMenuDisplayStates()
     {
-        List<WorldEntity> entities = new List<WorldEntity>(entityHighlightPanels.Keys);
+        HashSet<WorldEntity> entities = new HashSet<WorldEntity>(entityHighlightPanels.Keys);
         if (null != c)
         {
-            foreach (WorldEntity e in c.selectedWorldEntities.worldEntities)
+            entities.UnionWith(c.selectedWorldEntities.worldEntities);
+        }
+        foreach (HashSet<Building> buildings in BuildingManager.Instance.buildings.dictionary.Values)
+        {
+            entities.UnionWith(buildings);
+        }
+        foreach (HashSet<Structure> structures in BuildingManager.Instance.structures.dictionary.Values)
+        {
+            foreach (Structure s in structures)
             {
-                if (!entities.Contains(e))
+                if (s is ILabelStructure)
                 {
-                    entities.Add(e);
+                    entities.Add(s);
                 }
             }
         }

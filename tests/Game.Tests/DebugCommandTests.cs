@@ -29,6 +29,60 @@ public class DebugCommandTests
         return GameManager.Instance.sharedInventory.Count(ItemType.Gold);
     }
 
+    // Launched with ADMIN, the game shows the admin panel, which lists the selected worker's tasks
+    // as they describe themselves.
+    [Fact]
+    public void TheAdminLaunchArgumentShowsThePanelWithTheSelectedWorkersTasks()
+    {
+        Preferences.shouldShowAdminPanel = true;
+        try
+        {
+            StartGame();
+            DebugPanel panel = Menu.Instance.debugPanel;
+            Assert.True(panel.IsVisible());
+
+            ItemAgent worker = AgentManager.Instance.agents.First();
+            BuildingManager.TryGetAnyBase(out Base townCenter);
+            CustomCursor.Instance.transferItemTypes.Clear();
+            CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+            worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
+            worker.FinalizeBehaviorAssignment();
+            CustomCursor.Instance.SetSelection(worker);
+            PlayerLoopRunner.RunFrames(1);
+            var rows = panel.layoutGroup.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text);
+            Assert.Contains(ItemType.Wood.ToString(), rows);
+            Assert.Empty(GameStart.errors);
+        }
+        finally
+        {
+            Preferences.shouldShowAdminPanel = false;
+        }
+    }
+
+    // A console answer and a refused tool stay on screen for their time (three seconds), though
+    // the cursor's own refreshes and its return to select ask for no message meanwhile.
+    [Fact]
+    public void TimedMessagesStayForTheirTime()
+    {
+        StartGame();
+        PlayerMessagePanel panel = Menu.Instance.playerMessagePanel;
+        Submit("admin");
+        Submit("admin off");
+        PlayerLoopRunner.RunFrames(60);
+        Assert.True(panel.IsVisible());
+        Assert.Equal("Admin Mode Off", panel.messageLabel.text);
+        PlayerLoopRunner.RunFrames(60 * 3);
+        Assert.False(panel.IsVisible());
+
+        EntityId locked = System.Enum.GetValues<BuildingType>().Select(EntityId.FromBuilding)
+            .First(id => UnlockManager.GetAvailability(id) == BuildObjectAvailability.LockedByRequirements);
+        CustomCursor.Instance.TrySetCursor(locked);
+        PlayerLoopRunner.RunFrames(60);
+        Assert.Equal(TextDisplay.Text("MessageNotUnlockedYet"), panel.messageLabel.text);
+        Assert.True(panel.IsVisible());
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void ConsoleGivesGoldAndTurnsOnAdminModeInWhichTheAdminToolPlacesATreeForFree()
     {
