@@ -67,7 +67,7 @@ public class PreferencesTests
         ChooseOption(Preferences.LanguageKey, "fr");
         Assert.Equal(UserLanguage.French, LocalizationManager.Instance.currentLanguage);
         // The language's own name, shown in parentheses in the option list, is left out here.
-        Assert.Contains("French", Category(Preferences.LanguageKey).preferenceValueLabel.text);
+        Assert.Contains("Français", Category(Preferences.LanguageKey).preferenceValueLabel.text);
         Assert.DoesNotContain("(", Category(Preferences.LanguageKey).preferenceValueLabel.text);
         Menu.Instance.videoPreferencesMenu.OnBackButtonPressed();
         Choose(MenuFunction.Interface);
@@ -88,6 +88,8 @@ public class PreferencesTests
         Assert.Equal(0.4f, Preferences.musicVolume, 3);
         Assert.Equal(30, Application.targetFrameRate);
         Assert.Equal(UserLanguage.French, LocalizationManager.Instance.currentLanguage);
+        // The welcome menu speaks French.
+        Assert.Equal("Nouvelle partie", Menu.Instance.basicMenu.listItems.Cast<BasicMenuListItem>().First(i => i.linkedFunction == MenuFunction.CreateGameTopLevel).label.text);
         Assert.Equal(new KeyBindingSource(Key.F6), KeyboardSet.QuickSave.Bindings.Single());
         Choose(MenuFunction.Options);
         Choose(MenuFunction.Audio);
