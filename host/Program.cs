@@ -37,21 +37,116 @@ public static class Program
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
     // Parts the scene's prefabs set up beyond a blank placeholder, where the code relies on it: the
-    // component a prefab field's asset carries when the code asks it only for a base class, and a
+    // components a prefab or part field's object carries (several parted by spaces, the engine's by
+    // their full name; a component the code probes for and can do without is left out), and a
     // slider's range and the method of its owner that its changes call.
     static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
     {
+        { "ActionButtonPanel.craftButtonPrefab", "CraftButton" },
+        { "ActionButtonPanel.genericButtonPrefab", "ListButton" },
+        { "ActionButtonPanel.progressDisplayPrefab", "ProgressDisplay" },
+        { "ActionButtonPanel.upgradeButtonPrefab", "UpgradeButton" },
+        { "BackgroundStatusPanel.playerInventoryHeaderPrefab", "PlayerInventoryHeaderItem" },
+        { "BasicMenu.headerPrefab", "BasicHeader" },
+        { "BasicMenu.labelPrefab", "UnityEngine.UI.Text" },
+        { "BasicMenu.listItemPrefab", "BasicMenuListItem" },
+        { "BuildActionPanel.playerActionButtonPrefab", "ActionCategoryButton" },
         { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
+        { "BuildMenu.listItemPrefab", "BuildButton" },
         { "BuildMenu.spacerPrefab", "SpacerLabel" },
         { "CampaignSelectPanel.listItemPrefab", "CampaignSelectButton" },
         { "ContextTipMenu.listItemPrefab", "ContextMenuItem" },
+        { "ControlsMenu.listItemPrefab", "ControlsListItem" },
+        { "CreateGameMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "CreateGameMenu.headerButtonRegion", "LayoutGroupContainer" },
+        { "CreateGameMenu.listItemPrefab", "ListButton" },
+        { "CreateGameMenu.resourceSliderPrefab", "ListSliderResourceConfig" },
+        { "CursorPreview.blockCubePrefab", "UnityEngine.MeshFilter" },
+        { "DataOverlayPanel.listItemPrefab", "DataOverlayListItem" },
+        { "DebugPanel.textPrefab", "UnityEngine.UI.Text" },
         { "EconomyPanel.listItemPrefab", "EconomyListItem" },
+        { "EditRulesMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "EditRulesMenu.listItemPrefab", "ListButton" },
+        { "EditVictoryConditionsMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "EntityHighlightPanel.headerLabelPrefab", "ItemLabelButton" },
+        { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
+        { "EntityHighlightPanel.numberedIconPrefab", "ItemLabelButton" },
+        { "FileMenu.listItemPrefab", "ListButton" },
+        { "GuideMenu.tutorialMapButtonPrefab", "ListButton" },
+        { "HappinessBoostPanel.boostSummaryPrefab", "BoostSummaryItem" },
+        { "HappinessBoostPanel.listItemPrefab", "BoostDetailsItem" },
+        { "HotbarPanel.listItemPrefab", "HotbarGridItem" },
+        { "HouseHappinessPanel.categorySelectionButtonPrefab", "SatisfactionCategorySelectButton" },
         { "HouseHappinessPanel.listItemPrefab", "ConsumptionStatusItem" },
-        { "ResearchPanel.listItemPrefab", "ResearchListItem" },
-        { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
-        { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
+        { "ItemTooltipPanel.gridItemPrefab", "ItemTooltipListItem" },
+        { "ItemTooltipPanel.headerPrefab", "ItemTooltipListItem" },
+        { "ItemTooltipPanel.listItemPrefab", "ItemTooltipListItem" },
+        { "Menu.blankImagePrefab", "UnityEngine.UI.Image" },
+        { "Menu.buttonAlertPrefab", "ButtonAlert" },
+        { "Menu.checkboxItemPrefab", "CheckboxListItem" },
+        { "Menu.costIconPrefab", "CostIcon" },
+        { "Menu.cursorTooltipListItemPrefab", "CursorTooltipListItem" },
+        { "Menu.dynamicItemIconPrefab", "DynamicItemIcon" },
+        { "Menu.entityAlertPrefab", "EntityAlert" },
+        { "Menu.entityHighlightIconPrefab", "EntityHighlightIcon" },
+        { "Menu.entityHighlightPanelPrefab", "EntityHighlightPanel" },
+        { "Menu.expandButtonPrefab", "ExpandButton" },
+        { "Menu.goodsSupplyListItemConsumption", "GoodsSupplyItem" },
+        { "Menu.happinessAlertPrefab", "HappinessAlert" },
         { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
+        { "Menu.itemIconPrefab", "ItemIcon" },
+        { "Menu.labelListItemPrefab", "LabelListItem" },
+        { "Menu.listButtonIconPrefab", "ListButton" },
+        { "Menu.listButtonPrefab", "LabelButton" },
+        { "Menu.listSliderPrefab", "ListSlider" },
+        { "Menu.listSpacerButtonPrefab", "SpacerButton" },
+        { "Menu.listSpacerPrefab", "SpacerLabel" },
+        { "Menu.lockedIconPrefab", "LockedIcon" },
+        { "Menu.playerInventoryGridItemPrefab", "PlayerInventoryGridItem" },
+        { "Menu.statusGroupPrefab", "StatusGroup" },
+        { "Menu.temporaryAlertPrefab", "TemporaryAlert" },
+        { "Menu.textInputIconPrefab", "TextElement" },
+        { "Menu.textInputPrefab", "TextElement" },
+        { "Menu.toggleButtonPrefab", "ToggleButton" },
+        { "MenuTabItem.tabButtonPrefab", "MenuTabButton" },
+        { "MilestonePanel.milestonePrefab", "VictoryConditionListButton" },
+        { "PrefabManager.areaOfEffectCubePrefab", "AreaOfEffect" },
+        { "PrefabManager.areaOfEffectPrefab", "AreaOfEffect" },
+        { "PrefabManager.buildTerrainPreview", "PreviewTile UnityEngine.MeshFilter" },
+        { "PrefabManager.columnSelectionCube", "GroupSelectionCube" },
+        { "PrefabManager.groupSelectionCube", "GroupSelectionCube UnityEngine.MeshRenderer" },
+        { "PrefabManager.horizontalSelectionGridPrefab", "SelectionGrid" },
+        { "PrefabManager.itemCoal", "PhysicalItemRender" },
+        { "PrefabManager.itemGoldOre", "PhysicalItemRender" },
+        { "PrefabManager.itemGrain", "PhysicalItemRender" },
+        { "PrefabManager.itemIronOre", "PhysicalItemRender" },
+        { "PrefabManager.itemPackage", "PhysicalItemRender" },
+        { "PrefabManager.itemPlank", "PhysicalItemRender" },
+        { "PrefabManager.itemStone", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneAqua", "PhysicalItemRender" },
+        { "PrefabManager.itemStonePurple", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneRed", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneSlab", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneYellow", "PhysicalItemRender" },
+        { "PrefabManager.itemWood", "PhysicalItemRender" },
+        { "PrefabManager.logicTransmissionEffect", "LogicTransmissionEffect" },
+        { "PrefabManager.manaPipeItem", "PipeItemComponent" },
+        { "PrefabManager.physicalItemMover", "PhysicalItemRender" },
+        { "PrefabManager.previewLinePrefab", "PreviewLine" },
+        { "PrefabManager.previewTileVertexLit", "DynamicMesh" },
+        { "PrefabManager.speedBoostTrail", "PooledParticleSystem" },
+        { "PrefabManager.tempOutlinePrefab", "TempOutline" },
+        { "PrefabManager.verticalSelectionGridPrefab", "SelectionGrid" },
+        { "ProductionChartPanel.rowPrefab", "KeyValueItem" },
+        { "RecipeSelectPanel.listItemPrefab", "RecipeSelectItem" },
+        { "ResearchPanel.listItemPrefab", "ResearchListItem" },
+        { "ResearchPanel.researchPointItemPrefab", "PlayerInventoryItem" },
+        { "TargetInventoryPanel.targetItemIconPrefab", "TargetItemIcon" },
+        { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
+        { "VideoPreferencesMenu.listItemPrefab", "ListButton" },
+        { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
+        { "WorkerTasksPanel.listItemPrefab", "WorkerTaskListItem" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
     {
@@ -82,11 +177,7 @@ public static class Program
     public static GameObject LoadScene()
     {
         Assembly game = Assembly.Load("Game");
-        PlayerLoopRunner.onPlaceholderComponent = component =>
-        {
-            FillPlaceholders(component.gameObject, game, 1);
-            FillFields(component, component.gameObject, typeof(Component).Assembly, 1);
-        };
+        PlayerLoopRunner.onPlaceholderComponent = component => FillComponent(component, game);
         PlayerLoopRunner.onScriptableObjectCreated = asset => FillAssetReferences(asset, game);
         GameObject cameraObject = new GameObject("Main Camera");
         cameraObject.SetActive(false);
@@ -130,7 +221,7 @@ public static class Program
 
     static Component AddByName(GameObject target, Assembly game, string typeName)
     {
-        Type type = game.GetType(typeName);
+        Type type = game.GetType(typeName) ?? typeof(Component).Assembly.GetType(typeName);
         if (type == null)
         {
             Debug.LogWarning("Scene: no class " + typeName + " in the build; " + target.name + " goes without it");
@@ -171,10 +262,12 @@ public static class Program
                 {
                     field.SetValue(target, value);
                     string part = target.GetType().Name + "." + field.Name;
-                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string component))
+                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string components))
                     {
-                        AddByName(prefab, game, component);
-                        FillPlaceholders(prefab, game, 1);
+                        foreach (string component in components.Split(' '))
+                        {
+                            FillComponent(AddByName(prefab, game, component), game);
+                        }
                     }
                     if (value is UnityEngine.UI.Slider slider && Sliders.TryGetValue(part, out var setup))
                     {
@@ -184,6 +277,13 @@ public static class Program
                 }
             }
         }
+    }
+
+    /// <summary>A component a placeholder carries: its own references and its object's other parts are filled.</summary>
+    static void FillComponent(Component component, Assembly game)
+    {
+        FillPlaceholders(component.gameObject, game, 1);
+        FillFields(component, component.gameObject, typeof(Component).Assembly, 1);
     }
 
     /// <summary>

@@ -65,6 +65,19 @@ public class ResearchTests
         Assert.Empty(GameStart.errors);
     }
 
+    // After a research is bought the panel looks along its list for the next row to focus: the
+    // completed-research header above the bought row is passed over, not turned into a research row.
+    [Fact]
+    public void BuyingResearchLeavesTheListHeadersAsTheyAre()
+    {
+        StartDefaultGame();
+
+        ClickResearch(RecipeType.ResearchWoodworking);
+
+        Assert.DoesNotContain(Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true), row => row.loadedResearch == RecipeType.None);
+        Assert.Empty(GameStart.errors);
+    }
+
     // A school hands in research points: they add up to the research's count, complete it once, and
     // points past completion are not kept.
     [Fact]

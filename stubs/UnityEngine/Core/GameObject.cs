@@ -80,23 +80,25 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>The first component of the kind, or null when the object has none, as in Unity.</summary>
         public T GetComponent<T>()
         {
             foreach (Component c in components)
                 if (c is T t) return t;
-            return (T)(object)PlaceholderComponent(typeof(T));
+            return default;
         }
 
         public Component GetComponent(Type type)
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c)) return c;
-            return PlaceholderComponent(type);
+            return null;
         }
 
         /// <summary>
-        /// A placeholder stands in for a prefab whose asset is not here, so it carries whatever concrete
-        /// component the code asks it for: the component is added blank, handed to
+        /// A placeholder stands in for a prefab whose asset is not here. What the prefab carries is
+        /// added by the host; where the code looks for a part anywhere down the hierarchy and finds
+        /// none, the placeholder takes it on: the component is added blank, handed to
         /// PlayerLoopRunner.onPlaceholderComponent, then woken as AddComponent would.
         /// </summary>
         Component PlaceholderComponent(Type type)

@@ -116,7 +116,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// An object standing in for one whose asset is not here: it carries any component asked of it.
+        /// An object standing in for one whose asset is not here: it carries what the host adds to it.
         /// With no parent it is a prefab; with one, a child in the parent's hierarchy.
         /// </summary>
         public static GameObject NewPlaceholder(string name, Transform parent)
