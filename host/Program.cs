@@ -42,6 +42,7 @@ public static class Program
     // slider's range and the method of its owner that its changes call.
     static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
     {
+        { "ActionButtonPanel.buttonGroupPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
         { "ActionButtonPanel.craftButtonPrefab", "CraftButton" },
         { "ActionButtonPanel.genericButtonPrefab", "ListButton" },
         { "ActionButtonPanel.progressDisplayPrefab", "ProgressDisplay" },
@@ -108,6 +109,7 @@ public static class Program
         { "Menu.textInputIconPrefab", "TextElement" },
         { "Menu.textInputPrefab", "TextElement" },
         { "Menu.toggleButtonPrefab", "ToggleButton" },
+        { "Menu.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
         { "MenuTabItem.tabButtonPrefab", "MenuTabButton" },
         { "MilestonePanel.milestonePrefab", "VictoryConditionListButton" },
         { "PrefabManager.areaOfEffectCubePrefab", "AreaOfEffect" },
@@ -139,6 +141,8 @@ public static class Program
         { "PrefabManager.verticalSelectionGridPrefab", "SelectionGrid" },
         { "ProductionChartPanel.rowPrefab", "KeyValueItem" },
         { "RecipeSelectPanel.listItemPrefab", "RecipeSelectItem" },
+        { "SelectionPanel.configurableLabelGridItemPrefab", "TriggerTypeGridItem" },
+        { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
         { "ResearchPanel.listItemPrefab", "ResearchListItem" },
         { "ResearchPanel.researchPointItemPrefab", "PlayerInventoryItem" },
         { "TargetInventoryPanel.targetItemIconPrefab", "TargetItemIcon" },
@@ -148,6 +152,9 @@ public static class Program
         { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
         { "WorkerTasksPanel.listItemPrefab", "WorkerTaskListItem" },
     };
+    // The menu elements whose prefabs are not clickable: labels, headers and icons that only show
+    // something. Every other menu element the scene's prefabs make is clickable.
+    static readonly string[] Unclickable = { "CostIcon", "ItemIcon", "KeyValueItem", "LabelListItem", "LayoutGroupContainer", "LockedIcon", "PlayerInventoryHeaderItem", "PlayerInventoryItem", "SpacerLabel", "StatusGroup" };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
     {
         { "BasicSlider.slider", (100f, "OnSliderChanged") },
@@ -279,11 +286,20 @@ public static class Program
         }
     }
 
-    /// <summary>A component a placeholder carries: its own references and its object's other parts are filled.</summary>
+    /// <summary>A component a placeholder carries: its own references and its object's other parts are filled, and a menu element is clickable as its prefab is.</summary>
     static void FillComponent(Component component, Assembly game)
     {
         FillPlaceholders(component.gameObject, game, 1);
         FillFields(component, component.gameObject, typeof(Component).Assembly, 1);
+        SetClickable(component);
+    }
+
+    static void SetClickable(Component component)
+    {
+        if (component is InteractiveMenuElement element)
+        {
+            element.isClickable = !Unclickable.Contains(element.GetType().Name);
+        }
     }
 
     /// <summary>
@@ -346,6 +362,7 @@ public static class Program
             // An engine or UI component's own references (an input field's text, a scroll view's
             // content) are set in the scene too.
             FillFields(added, child, typeof(Component).Assembly, depth + 1);
+            SetClickable(added);
             return added;
         }
         if (type == typeof(Shader))

@@ -112,4 +112,20 @@ public class EconomyTests
         var listed = Menu.Instance.workerOverviewPanel.listItems.Select(item => item.GetComponent<WorkerOverviewItem>().loadedAgent);
         Assert.Equal(new[] { worker }, listed);
     }
+
+    // The selection panel of a building, then of a worker: each draws its rows, the worker's with
+    // the grid items of its settings, and nothing throws.
+    [Fact]
+    public void SelectingAWorkerAfterABuildingShowsItsPanel()
+    {
+        Base townCenter = StartDefaultGame();
+        CustomCursor.Instance.SetSelection(townCenter);
+        PlayerLoopRunner.RunFrames(2);
+
+        CustomCursor.Instance.SetSelection(AgentManager.Instance.agents.First());
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.NotEmpty(Menu.Instance.actionButtonPanel.layoutGroup.GetComponentsInChildren<TriggerTypeGridItem>());
+        Assert.Empty(GameStart.errors);
+    }
 }

@@ -7,7 +7,8 @@ using static GameStart;
 public class ResearchTests
 {
 
-    // The research button of the action bar opens the panel; a row is clicked as the player does.
+    // The research button of the action bar opens the panel; a row is pressed and released under
+    // the cursor as the player does.
     static void ClickResearch(RecipeType research)
     {
         if (!Menu.Instance.researchPanel.IsVisible())
@@ -17,7 +18,8 @@ public class ResearchTests
         }
         ResearchListItem row = Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true)
             .First(item => item.loadedResearch == research && item.gameObject.activeSelf);
-        row.OnClick();
+        row.OnCursorPress();
+        row.OnCursorRelease();
         PlayerLoopRunner.RunFrames(2);
     }
 

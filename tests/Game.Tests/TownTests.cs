@@ -171,6 +171,28 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
+    // The timer's panel has a row of buttons for its triggers; pressing Start starts it.
+    [Fact]
+    public void TheTimersPanelStartsIt()
+    {
+        StartDefaultGame();
+        Structure timer = PlaceStructure(StructureType.LogicFunctionTimer, 4, 6);
+        var processor = (LogicProcessorTimer)timer.GetLogicStructure();
+        processor.maxTime.ChangeValue(1f);
+        CustomCursor.Instance.SetSelection(timer);
+        PlayerLoopRunner.RunFrames(2);
+
+        var buttons = Menu.Instance.actionButtonPanel.layoutGroup.GetComponentsInChildren<ListButton>();
+        ListButton start = System.Array.Find(buttons, button => button.loadedObject is LogicMessageType.StartTimer);
+        Assert.Contains(buttons, button => button.loadedObject is LogicMessageType.StopTimer);
+        start.OnCursorPress();
+        start.OnCursorRelease();
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.True(processor.isRunning.value);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void AWorkerDropsWoodOnABeltThatCarriesItAlong()
     {
