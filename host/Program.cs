@@ -155,6 +155,27 @@ public static class Program
     // The menu elements whose prefabs are not clickable: labels, headers and icons that only show
     // something. Every other menu element the scene's prefabs make is clickable.
     static readonly string[] Unclickable = { "CostIcon", "ItemIcon", "KeyValueItem", "LabelListItem", "LayoutGroupContainer", "LockedIcon", "PlayerInventoryHeaderItem", "PlayerInventoryItem", "SpacerLabel", "StatusGroup" };
+    // The method of its owner that a button's click, or an input field's edit, calls as the scene wires it.
+    static readonly Dictionary<string, string> Handlers = new Dictionary<string, string>
+    {
+        { "AudioControlsPanel.confirmButton", "OnBackButtonPressed" },
+        { "CampaignSelectPanel.backButton", "OnBackPressed" },
+        { "CampaignSelectPanel.confirmButton", "OnConfirmPressed" },
+        { "CreateGameMenu.confirmButton", "OnConfirmButtonPressed" },
+        { "CreateGameMenu.editButton", "OnEditButtonPressed" },
+        { "CreateGameMenu.loadButton", "OnLoadButtonPressed" },
+        { "ExportMenu.fileIdButton", "OnFileIdPressed" },
+        { "ExportMenu.fileTypeButton", "OnFileTypePressed" },
+        { "ExportMenu.viewButton", "OnViewFilePressed" },
+        { "FileMenu.actionButton", "OnActionButtonPressed" },
+        { "FileMenu.cancelButton", "OnCancelButtonPressed" },
+        { "FileMenu.deleteButton", "OnDeleteButtonPressed" },
+        { "FileMenu.exportButton", "OnExportPressed" },
+        { "FileMenu.fileTypeButton", "OnFileTypeButtonPressed" },
+        { "FileMenu.sortButton", "OnSortButtonPressed" },
+        { "FileMenu.sourceButton", "OnSourceButtonPressed" },
+        { "SearchFilterInput.searchInputField", "OnSearchTextChanged" },
+    };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
     {
         { "BasicSlider.slider", (100f, "OnSliderChanged") },
@@ -275,6 +296,11 @@ public static class Program
                         {
                             FillComponent(AddByName(prefab, game, component), game);
                         }
+                    }
+                    if (Handlers.TryGetValue(part, out string handler))
+                    {
+                        UnityEngine.Events.UnityEventBase wired = value is UnityEngine.UI.Button button ? button.onClick : ((TMPro.TMP_InputField)value).onValueChanged;
+                        wired.AddPersistentListener((UnityEngine.Object)target, handler);
                     }
                     if (value is UnityEngine.UI.Slider slider && Sliders.TryGetValue(part, out var setup))
                     {

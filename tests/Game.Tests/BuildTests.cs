@@ -189,4 +189,21 @@ public class BuildTests
         Click(-6, 0);
         Assert.Single(BuildingManager.Instance.buildings.GetList(BuildingType.Base));
     }
+
+    // Typing in the build menu's search field lists what matches, from every category.
+    [Fact]
+    public void TheBuildMenusSearchFieldFiltersItsList()
+    {
+        StartGame();
+        Menu.Instance.buildActionPanel.OnBuildPressed();
+        SearchFilterInput search = Menu.Instance.buildMenu.searchFilterInput;
+
+        search.searchInputField.text = TextDisplay.GetLabel(EntityId.FromBuilding(BuildingType.Lodge));
+        PlayerLoopRunner.RunFrames(1);
+
+        var listed = Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>().Select(b => b.loadedEntityId).ToList();
+        Assert.Contains(EntityId.FromBuilding(BuildingType.Lodge), listed);
+        Assert.All(listed, id => Assert.True(search.Matches(TextDisplay.GetLabel(id), out _)));
+        Assert.Empty(GameStart.errors);
+    }
 }

@@ -11,6 +11,12 @@ public class NewGameTests
         return items.OfType<ListButton>().First(b => loaded.Equals(b.loadedObject));
     }
 
+    // A click on one of the menu's buttons, which the scene wires to the menu's handlers.
+    static void Click(UnityEngine.UI.Button button)
+    {
+        button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+    }
+
     // Welcome > New Game > Advanced, then Starting map > Edit, the way the player gets there.
     static CreateGameMenu OpenRandomMapSettings()
     {
@@ -22,7 +28,7 @@ public class NewGameTests
         PlayerLoopRunner.RunFrames(5);
         CreateGameMenu menu = Menu.Instance.createGameMenu;
         Item(menu.categoryItems, CreateGameProperty.StartingMap).OnClick();
-        menu.OnEditButtonPressed();
+        Click(menu.editButton);
         return menu;
     }
 
@@ -45,7 +51,7 @@ public class NewGameTests
         Choose(menu, CreateGameProperty.MapSize, MapSizeType.Small);
         PlayerLoopRunner.RunFrames(120);
 
-        menu.OnConfirmButtonPressed();
+        Click(menu.confirmButton);
         PlayerLoopRunner.RunFrames(60);
 
         Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
