@@ -5,12 +5,14 @@ using System.IO;
 using System.Threading.Tasks;
 using InControl;
 using Steamworks;
+using Steamworks.Data;
 using UnityEngine;
 
 /// <summary>
 /// Steam-backed Platform. Init fails when no Steam client is running, and StartupManager then
-/// falls back to the standalone platform. Workshop work needs the client: without it each
-/// request ends through its failure path, so callers never wait.
+/// falls back to the standalone platform. Achievements and stats go to the user's Steam stats
+/// while the client runs. Workshop work needs the client: without it each request ends through
+/// its failure path, so callers never wait.
 /// </summary>
 public class PlatformSteam : Platform
 {
@@ -73,6 +75,57 @@ public class PlatformSteam : Platform
 	public void OpenGamePageURL(string url)
 	{
 		Application.OpenURL(url);
+	}
+
+	// ---------------------------------------------------------------- achievements and stats
+
+	/// <summary>
+	/// With the client running, achievements are unlocked and stored in the user's Steam stats;
+	/// otherwise they stay in the local preferences.
+	/// </summary>
+	public override void EarnAchievement(AchievementType type)
+	{
+		string achievementKey = IdentifierForAchievement(type);
+		if (!SteamClient.IsValid || achievementKey == null)
+		{
+			base.EarnAchievement(type);
+			return;
+		}
+		new Achievement(achievementKey).Trigger();
+	}
+
+	public override void SetStat(StatType statType, int setValue)
+	{
+		string statKey = CachedStatIdentifier(statType);
+		if (!SteamClient.IsValid || statKey == null)
+		{
+			base.SetStat(statType, setValue);
+			return;
+		}
+		SteamUserStats.SetStat(statKey, setValue);
+	}
+
+	public override void AddStat(StatType statType, int incrementValue)
+	{
+		string statKey = CachedStatIdentifier(statType);
+		if (!SteamClient.IsValid || statKey == null)
+		{
+			base.AddStat(statType, incrementValue);
+			return;
+		}
+		SteamUserStats.AddStat(statKey, incrementValue);
+	}
+
+	/// <summary>
+	/// Stats changed since the last store are sent to Steam when a game is closed.
+	/// </summary>
+	public override void PerformFinalUploads()
+	{
+		if (SteamClient.IsValid)
+		{
+			SteamUserStats.StoreStats();
+		}
+		base.PerformFinalUploads();
 	}
 
 	// ---------------------------------------------------------------- workshop
