@@ -37,28 +37,162 @@ public static class Program
     static readonly string[] SceneManagers = { "RenderManager", "NavManager", "AgentManager", "GameManager", "CustomCursor" };
 
     // Parts the scene's prefabs set up beyond a blank placeholder, where the code relies on it: the
-    // component a prefab field's asset carries when the code asks it only for a base class, and a
+    // components a prefab or part field's object carries (several parted by spaces, the engine's by
+    // their full name; a component the code probes for and can do without is left out), and a
     // slider's range and the method of its owner that its changes call.
     static readonly Dictionary<string, string> PrefabFieldComponents = new Dictionary<string, string>
     {
+        { "ActionButtonPanel.buttonGroupPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
+        { "ActionButtonPanel.craftButtonPrefab", "CraftButton" },
+        { "ActionButtonPanel.genericButtonPrefab", "ListButton" },
+        { "ActionButtonPanel.logicConnectionSummaryButtonPrefab", "LogicConnectionGroupListItem" },
+        { "ActionButtonPanel.productionModifierRowPrefab", "ProductionModifierRow" },
+        { "ActionButtonPanel.progressDisplayPrefab", "ProgressDisplay" },
+        { "ActionButtonPanel.railsControlPrefab", "RailControlsButton" },
+        { "ActionButtonPanel.switchControlPrefab", "SwitchControlsButton" },
+        { "ActionButtonPanel.upgradeButtonPrefab", "UpgradeButton" },
+        { "ActionButtonPanel.workerAssignmentButtonPrefab", "WorkerAssignmentButton" },
+        { "BackgroundStatusPanel.playerInventoryHeaderPrefab", "PlayerInventoryHeaderItem" },
+        { "BasicMenu.headerPrefab", "BasicHeader" },
+        { "BasicMenu.labelPrefab", "UnityEngine.UI.Text" },
+        { "BasicMenu.listItemPrefab", "BasicMenuListItem" },
+        { "BuildActionPanel.playerActionButtonPrefab", "ActionCategoryButton" },
         { "BuildMenu.categoryItemPrefab", "BuildMenuCategoryItem" },
+        { "BuildMenu.listItemPrefab", "BuildButton" },
         { "BuildMenu.spacerPrefab", "SpacerLabel" },
+        { "CameraOverride.followNodePrefab", "CameraTransformNode" },
+        { "CameraOverride.targetNodePrefab", "CameraTransformNode" },
         { "CampaignSelectPanel.listItemPrefab", "CampaignSelectButton" },
         { "ContextTipMenu.listItemPrefab", "ContextMenuItem" },
-        { "EconomyPanel.listItemPrefab", "EconomyListItem" },
-        { "HouseHappinessPanel.listItemPrefab", "ConsumptionStatusItem" },
-        { "ResearchPanel.listItemPrefab", "ResearchListItem" },
-        { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
-        { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
-        { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
-        { "Menu.keyValueItemPrefab", "KeyValueItem" },
-        { "SelectionPanel.chargeProgressItemPrefab", "ChargeProgressItem" },
-        { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
-        { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
-        { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
-        { "Menu.statusGroupPrefab", "UnityEngine.UI.VerticalLayoutGroup" },
+        { "ControlsMenu.listItemPrefab", "ControlsListItem" },
+        { "CreateGameMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "CreateGameMenu.headerButtonRegion", "LayoutGroupContainer" },
+        { "CreateGameMenu.listItemPrefab", "ListButton" },
+        { "CreateGameMenu.resourceSliderPrefab", "ListSliderResourceConfig" },
+        { "CursorPreview.blockCubePrefab", "UnityEngine.MeshFilter" },
+        { "DataOverlayPanel.listItemPrefab", "DataOverlayListItem" },
         { "DebugPanel.textPrefab", "UnityEngine.UI.Text" },
+        { "EconomyPanel.listItemPrefab", "EconomyListItem" },
+        { "EditRulesMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "EditRulesMenu.listItemPrefab", "ListButton" },
+        { "EditVictoryConditionsMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "EditVictoryConditionsMenu.listItemPrefab", "ListButton" },
+        { "EntityHighlightPanel.headerLabelPrefab", "ItemLabelButton" },
+        { "EntityHighlightPanel.iconRowPrefab", "UnityEngine.UI.HorizontalLayoutGroup" },
+        { "EntityHighlightPanel.numberedIconPrefab", "ItemLabelButton" },
+        { "FileMenu.listItemPrefab", "ListButton" },
+        { "GuideMenu.tutorialMapButtonPrefab", "ListButton" },
+        { "HappinessBoostPanel.boostSummaryPrefab", "BoostSummaryItem" },
+        { "HappinessBoostPanel.listItemPrefab", "BoostDetailsItem" },
+        { "HotbarPanel.listItemPrefab", "HotbarGridItem" },
+        { "HouseHappinessPanel.categorySelectionButtonPrefab", "SatisfactionCategorySelectButton" },
+        { "HouseHappinessPanel.listItemPrefab", "ConsumptionStatusItem" },
+        { "ItemFilterPanel.listItemPrefab", "ItemFilterListItem" },
+        { "ItemTooltipPanel.gridItemPrefab", "ItemTooltipListItem UnityEngine.UI.GridLayoutGroup" },
+        { "ItemTooltipPanel.headerPrefab", "ItemTooltipListItem" },
+        { "ItemTooltipPanel.listItemPrefab", "ItemTooltipListItem" },
+        { "LogicConnectionGroupListItem.linkItemPrefab", "LogicConnectionListItem" },
+        { "LogicConnectionsPanel.genericButtonPrefab", "ListButton" },
+        { "LogicConnectionsPanel.listItemPrefab", "LogicConnectionGroupListItem" },
+        { "Menu.blankImagePrefab", "UnityEngine.UI.Image" },
+        { "Menu.buttonAlertPrefab", "ButtonAlert" },
+        { "Menu.checkboxItemPrefab", "CheckboxListItem" },
+        { "Menu.costIconPrefab", "CostIcon" },
+        { "Menu.cursorTooltipListItemPrefab", "CursorTooltipListItem" },
+        { "Menu.dynamicItemIconPrefab", "DynamicItemIcon" },
+        { "Menu.entityAlertPrefab", "EntityAlert" },
+        { "Menu.entityHighlightIconPrefab", "EntityHighlightIcon" },
+        { "Menu.entityHighlightPanelPrefab", "EntityHighlightPanel" },
+        { "Menu.expandButtonPrefab", "ExpandButton" },
+        { "Menu.goodsSupplyListItemConsumption", "GoodsSupplyItem" },
+        { "Menu.happinessAlertPrefab", "HappinessAlert" },
+        { "Menu.inventorySlotItemPrefab", "InventoryGridItem" },
+        { "Menu.itemIconPrefab", "ItemIcon" },
+        { "Menu.keyValueItemPrefab", "KeyValueItem" },
+        { "Menu.labelListItemPrefab", "LabelListItem" },
+        { "Menu.listButtonIconPrefab", "ListButton" },
+        { "Menu.listButtonPrefab", "LabelButton" },
+        { "Menu.listSliderPrefab", "ListSlider" },
+        { "Menu.listSpacerButtonPrefab", "SpacerButton" },
+        { "Menu.listSpacerPrefab", "SpacerLabel" },
+        { "Menu.lockedIconPrefab", "LockedIcon" },
+        { "Menu.playerInventoryGridItemPrefab", "PlayerInventoryGridItem" },
+        { "Menu.statusGroupPrefab", "StatusGroup UnityEngine.UI.VerticalLayoutGroup" },
+        { "Menu.temporaryAlertPrefab", "TemporaryAlert" },
+        { "Menu.textInputIconPrefab", "TextElement" },
+        { "Menu.textInputPrefab", "TextElement" },
+        { "Menu.toggleButtonPrefab", "ToggleButton" },
+        { "Menu.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
+        { "MenuTabItem.tabButtonPrefab", "MenuTabButton" },
+        { "MilestonePanel.milestonePrefab", "VictoryConditionListButton" },
+        { "PrefabManager.areaOfEffectCubePrefab", "AreaOfEffect" },
+        { "PrefabManager.areaOfEffectPrefab", "AreaOfEffect" },
+        { "PrefabManager.buildTerrainPreview", "PreviewTile UnityEngine.MeshFilter" },
+        { "PrefabManager.columnSelectionCube", "GroupSelectionCube" },
+        { "PrefabManager.groupSelectionCube", "GroupSelectionCube UnityEngine.MeshRenderer" },
+        { "PrefabManager.horizontalSelectionGridPrefab", "SelectionGrid" },
+        { "PrefabManager.itemCoal", "PhysicalItemRender" },
+        { "PrefabManager.itemGoldOre", "PhysicalItemRender" },
+        { "PrefabManager.itemGrain", "PhysicalItemRender" },
+        { "PrefabManager.itemIronOre", "PhysicalItemRender" },
+        { "PrefabManager.itemPackage", "PhysicalItemRender" },
+        { "PrefabManager.itemPlank", "PhysicalItemRender" },
+        { "PrefabManager.itemStone", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneAqua", "PhysicalItemRender" },
+        { "PrefabManager.itemStonePurple", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneRed", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneSlab", "PhysicalItemRender" },
+        { "PrefabManager.itemStoneYellow", "PhysicalItemRender" },
+        { "PrefabManager.itemWood", "PhysicalItemRender" },
+        { "PrefabManager.logicTransmissionEffect", "LogicTransmissionEffect" },
+        { "PrefabManager.manaPipeItem", "PipeItemComponent" },
+        { "PrefabManager.physicalItemMover", "PhysicalItemRender" },
+        { "PrefabManager.previewLinePrefab", "PreviewLine" },
+        { "PrefabManager.previewTileVertexLit", "DynamicMesh" },
+        { "PrefabManager.speedBoostTrail", "PooledParticleSystem" },
+        { "PrefabManager.tempOutlinePrefab", "TempOutline" },
+        { "PrefabManager.verticalSelectionGridPrefab", "SelectionGrid" },
+        { "ProductionChartPanel.rowPrefab", "KeyValueItem" },
+        { "RecipeSelectPanel.listItemPrefab", "RecipeSelectItem" },
+        { "ResearchPanel.listItemPrefab", "ResearchListItem" },
+        { "ResearchPanel.researchPointItemPrefab", "PlayerInventoryItem" },
+        { "SelectionPanel.basicButtonPrefab", "GridItem" },
+        { "SelectionPanel.chargeProgressItemPrefab", "ChargeProgressItem" },
+        { "SelectionPanel.configurableLabelGridItemPrefab", "TriggerTypeGridItem" },
+        { "SelectionPanel.happinessSummaryItemPrefab", "HappinessSummaryItem" },
+        { "SelectionPanel.labelGridItemPrefab", "GridItem" },
+        { "SelectionPanel.triggerTypeGridItemPrefab", "TriggerTypeGridItem" },
+        { "TargetInventoryPanel.targetItemIconPrefab", "TargetItemIcon" },
+        { "VictoryConditionsPanel.listItemPrefab", "VictoryConditionListButton" },
         { "VideoPreferencesMenu.categoryItemPrefab", "PreferenceCategoryItem" },
+        { "VideoPreferencesMenu.listItemPrefab", "ListButton" },
+        { "WorkerCustomizationPanel.listItemPrefab", "ListButton" },
+        { "WorkerOverviewPanel.listItemPrefab", "WorkerOverviewItem" },
+        { "WorkerTasksPanel.listItemPrefab", "WorkerTaskListItem" },
+    };
+    // The menu elements whose prefabs are not clickable: labels, headers and icons that only show
+    // something. Every other menu element the scene's prefabs make is clickable.
+    static readonly string[] Unclickable = { "CostIcon", "ItemIcon", "KeyValueItem", "LabelListItem", "LayoutGroupContainer", "LockedIcon", "PlayerInventoryHeaderItem", "PlayerInventoryItem", "SpacerLabel", "StatusGroup" };
+    // The method of its owner that a button's click, or an input field's edit, calls as the scene wires it.
+    static readonly Dictionary<string, string> Handlers = new Dictionary<string, string>
+    {
+        { "AudioControlsPanel.confirmButton", "OnBackButtonPressed" },
+        { "CampaignSelectPanel.backButton", "OnBackPressed" },
+        { "CampaignSelectPanel.confirmButton", "OnConfirmPressed" },
+        { "CreateGameMenu.confirmButton", "OnConfirmButtonPressed" },
+        { "CreateGameMenu.editButton", "OnEditButtonPressed" },
+        { "CreateGameMenu.loadButton", "OnLoadButtonPressed" },
+        { "ExportMenu.fileIdButton", "OnFileIdPressed" },
+        { "ExportMenu.fileTypeButton", "OnFileTypePressed" },
+        { "ExportMenu.viewButton", "OnViewFilePressed" },
+        { "FileMenu.actionButton", "OnActionButtonPressed" },
+        { "FileMenu.cancelButton", "OnCancelButtonPressed" },
+        { "FileMenu.deleteButton", "OnDeleteButtonPressed" },
+        { "FileMenu.exportButton", "OnExportPressed" },
+        { "FileMenu.fileTypeButton", "OnFileTypeButtonPressed" },
+        { "FileMenu.sortButton", "OnSortButtonPressed" },
+        { "FileMenu.sourceButton", "OnSourceButtonPressed" },
+        { "SearchFilterInput.searchInputField", "OnSearchTextChanged" },
     };
     static readonly Dictionary<string, (float maxValue, string onChanged)> Sliders = new Dictionary<string, (float, string)>
     {
@@ -89,11 +223,7 @@ public static class Program
     public static GameObject LoadScene()
     {
         Assembly game = Assembly.Load("Game");
-        PlayerLoopRunner.onPlaceholderComponent = component =>
-        {
-            FillPlaceholders(component.gameObject, game, 1);
-            FillFields(component, component.gameObject, typeof(Component).Assembly, 1);
-        };
+        PlayerLoopRunner.onPlaceholderComponent = component => FillComponent(component, game);
         PlayerLoopRunner.onScriptableObjectCreated = asset => FillAssetReferences(asset, game);
         GameObject cameraObject = new GameObject("Main Camera");
         cameraObject.SetActive(false);
@@ -178,10 +308,17 @@ public static class Program
                 {
                     field.SetValue(target, value);
                     string part = target.GetType().Name + "." + field.Name;
-                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string component))
+                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string components))
                     {
-                        AddByName(prefab, game, component);
-                        FillPlaceholders(prefab, game, 1);
+                        foreach (string component in components.Split(' '))
+                        {
+                            FillComponent(AddByName(prefab, game, component), game);
+                        }
+                    }
+                    if (Handlers.TryGetValue(part, out string handler))
+                    {
+                        UnityEngine.Events.UnityEventBase wired = value is UnityEngine.UI.Button button ? button.onClick : ((TMPro.TMP_InputField)value).onValueChanged;
+                        wired.AddPersistentListener((UnityEngine.Object)target, handler);
                     }
                     if (value is UnityEngine.UI.Slider slider && Sliders.TryGetValue(part, out var setup))
                     {
@@ -190,6 +327,22 @@ public static class Program
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>A component a placeholder carries: its own references and its object's other parts are filled, and a menu element is clickable as its prefab is.</summary>
+    static void FillComponent(Component component, Assembly game)
+    {
+        FillPlaceholders(component.gameObject, game, 1);
+        FillFields(component, component.gameObject, typeof(Component).Assembly, 1);
+        SetClickable(component);
+    }
+
+    static void SetClickable(Component component)
+    {
+        if (component is InteractiveMenuElement element)
+        {
+            element.isClickable = !Unclickable.Contains(element.GetType().Name);
         }
     }
 
@@ -253,6 +406,7 @@ public static class Program
             // An engine or UI component's own references (an input field's text, a scroll view's
             // content) are set in the scene too.
             FillFields(added, child, typeof(Component).Assembly, depth + 1);
+            SetClickable(added);
             return added;
         }
         if (type == typeof(Shader))

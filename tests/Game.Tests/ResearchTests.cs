@@ -7,7 +7,8 @@ using static GameStart;
 public class ResearchTests
 {
 
-    // The research button of the action bar opens the panel; a row is clicked as the player does.
+    // The research button of the action bar opens the panel; a row is pressed and released under
+    // the cursor as the player does.
     internal static void ClickResearch(RecipeType research)
     {
         if (!Menu.Instance.researchPanel.IsVisible())
@@ -17,7 +18,8 @@ public class ResearchTests
         }
         ResearchListItem row = Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true)
             .First(item => item.loadedResearch == research && item.gameObject.activeSelf);
-        row.OnClick();
+        row.OnCursorPress();
+        row.OnCursorRelease();
         PlayerLoopRunner.RunFrames(2);
     }
 
@@ -91,6 +93,19 @@ public class ResearchTests
         ((LogicProcessorTimer)timer).StartTimer();
         PlayerLoopRunner.RunFrames(2);
         Assert.True(counter.floatValue.value >= 1f);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // After a research is bought the panel looks along its list for the next row to focus: the
+    // completed-research header above the bought row is passed over, not turned into a research row.
+    [Fact]
+    public void BuyingResearchLeavesTheListHeadersAsTheyAre()
+    {
+        StartDefaultGame();
+
+        ClickResearch(RecipeType.ResearchWoodworking);
+
+        Assert.DoesNotContain(Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true), row => row.loadedResearch == RecipeType.None);
         Assert.Empty(GameStart.errors);
     }
 
