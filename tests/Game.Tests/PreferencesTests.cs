@@ -89,7 +89,7 @@ public class PreferencesTests
         Assert.Equal(30, Application.targetFrameRate);
         Assert.Equal(UserLanguage.French, LocalizationManager.Instance.currentLanguage);
         // The welcome menu speaks French.
-        Assert.Equal("Nouvelle partie", Menu.Instance.basicMenu.listItems.Cast<BasicMenuListItem>().First(i => i.linkedFunction == MenuFunction.CreateGameTopLevel).label.text);
+        Assert.Equal("Nouvelle partie", Menu.Instance.basicMenu.listItems.Cast<BasicMenuListItem>().First(i => i.linkedFunction == MenuFunction.NewGame).label.text);
         Assert.Equal(new KeyBindingSource(Key.F6), KeyboardSet.QuickSave.Bindings.Single());
         Choose(MenuFunction.Options);
         Choose(MenuFunction.Audio);
