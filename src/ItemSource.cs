@@ -50,6 +50,8 @@ public class ItemSource : BehaviorTarget, ITargetable
     public override void AwakeEntity()
     {
         base.AwakeEntity();
+        // A grown tree stands in the way, so it is harvested from beside it.
+        isAdjacentTransferAllowed = Item.IsUnwalkableWhenGrown(item);
         if (Item.HasCropAffinity(item))
         {
             localEarthManaAmount = new ProgressValue(ItemType.UtilityRegenerateResources);
