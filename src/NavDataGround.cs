@@ -24,6 +24,43 @@ public class NavDataGround : NavData
         CalcSubNodeNeighbors();
     }
 
+    /// <summary>
+    /// Terrain rises and falls across a block, so a node on the terrain takes its edges from the
+    /// terrain's sides.
+    /// </summary>
+    public override void CalcLocalMetadataNavHeights()
+    {
+        base.CalcLocalMetadataNavHeights();
+        if (!BlockManager.IsTerrainPos(position))
+            return;
+
+        for (int i = 0; i < 4; i++)
+        {
+            navMetadata.SetGlobalNavEdge(i, TerrainManager.GlobalEdgeHeight(position.x, position.z, i));
+        }
+    }
+
+    /// <summary>
+    /// Beside a side with no node at the same height, the node a height step up or down is the
+    /// neighbour when its facing edge meets this node's edge.
+    /// </summary>
+    public override NavData CalcAgentPathNeighbor(int dirInt)
+    {
+        var n = base.CalcAgentPathNeighbor(dirInt);
+        if (n != null || dirInt >= 4)
+            return n;
+
+        var side = position.Offset(dirInt);
+        for (int dy = 1; dy >= -1; dy -= 2)
+        {
+            var step = NavManager.GetNode(new GridPos(side.x, side.y + dy, side.z));
+            if (step != null && IsNavigableHeightDifference(GetOrCreateLocalMetadata().GetGlobalNavEdge(dirInt), step.GetOrCreateLocalMetadata().GetGlobalNavEdge(GridData.Inverse(dirInt))))
+                return step;
+        }
+
+        return null;
+    }
+
     protected virtual void CalcSubNodeNeighbors()
     {
         if (!(navMetadata is NavMetadataGround g) || g.subNodeNeighbors == null)

@@ -41,11 +41,12 @@ public class TownTests
         bm.CreateStructurePathFromCursor(pipe);
     }
 
-    // The cursor's pick-up-then-drop-off order for a worker, with Wood as the chosen item.
-    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to)
+    // The cursor's pick-up-then-drop-off order for a worker, with the chosen item (Wood unless
+    // another is given).
+    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
-        CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+        CustomCursor.Instance.transferItemTypes.Add(item);
         worker.ClearCommandBehavior();
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(from) { isSpecified = true });
         worker.AddDropoffBehavior(new TargetData(to) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
@@ -281,6 +282,56 @@ public class TownTests
         Assert.Equal(0, pump.linkedResources.Count(ItemType.UtilityNearbyWater));
         PlayerLoopRunner.RunFrames(60 * 5);
         Assert.Equal(0, pump.inventory.Count(ItemType.Water));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // The cursor's harvest order for a worker: the source's item, brought to the base.
+    static void OrderHarvest(ItemAgent worker, ItemSource source, Base townCenter)
+    {
+        CustomCursor.Instance.transferItemTypes.Clear();
+        CustomCursor.Instance.transferItemTypes.Add(source.item);
+        worker.ClearCommandBehavior();
+        worker.AssignBehavior(PreviewType.Harvest, new TargetData(source) { specifiedItem = source.item, isSpecified = true });
+        worker.AddDropoffBehavior(new TargetData(townCenter) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
+        worker.FinalizeBehaviorAssignment();
+    }
+
+    static ItemAgent SpawnWorker(int x, int z)
+    {
+        return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
+    }
+
+    [Fact]
+    public void AWorkerHarvestsATreeFromBesideIt()
+    {
+        Base townCenter = StartDefaultGame();
+        // The nearest tree of the new map, just below the plateau's north-west edge.
+        ItemSource tree = bm.GetBlock(BlockManager.GetTerrainPos(-9, 12)).itemSource;
+        Assert.Equal(ItemType.Wood, tree.item);
+        int stock = tree.inventory.Count(ItemType.Wood);
+
+        OrderHarvest(SpawnWorker(3, -4), tree, townCenter);
+        PlayerLoopRunner.RunFrames(60 * 50);
+
+        Assert.True(tree.inventory.Count(ItemType.Wood) < stock);
+        Assert.True(townCenter.inventory.Count(ItemType.Wood) > 20);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AWorkerWalksDownTheStepsOffThePlateauToHarvestGrain()
+    {
+        Base townCenter = StartDefaultGame();
+        // The plateau (height 2) is ringed by one-step slopes down to height 1, then to height 0.
+        GridPos grainPos = BlockManager.GetTerrainPos(10, 20);
+        Assert.Equal(0, grainPos.y);
+        ItemSource grain = bm.GetBlock(grainPos).itemSource;
+        Assert.Equal(ItemType.Grain, grain.item);
+
+        OrderHarvest(SpawnWorker(3, -4), grain, townCenter);
+        PlayerLoopRunner.RunFrames(60 * 65);
+
+        Assert.True(townCenter.inventory.Count(ItemType.Grain) >= 1);
         Assert.Empty(GameStart.errors);
     }
 }
