@@ -481,6 +481,10 @@ public class BlockManager
             {
                 NavManager.Instance.UpdateLocalNavDataAtPosition(p);
             }
+            foreach (GridPos p in metadataProcessList)
+            {
+                RecalcNavNeighborsAround(p);
+            }
             metadataRelinkBuildings.Clear();
             foreach (GridPos p in metadataProcessList)
             {
@@ -509,6 +513,27 @@ public class BlockManager
         }
         ProcessNavUpdateQueue();
         ProcessStaleNetworks();
+    }
+
+    /// <summary>
+    /// A node made anew at a position (a path built on the ground) is linked by the nodes beside
+    /// it, those above and below it and those a height step away, instead of the node it replaced.
+    /// </summary>
+    void RecalcNavNeighborsAround(GridPos p)
+    {
+        NavData node = NavManager.GetNode(p);
+        node?.CalcOrCreateMatchingNeighborsIfNecessary();
+        foreach (int dir in GridData.faceDirections)
+        {
+            NavManager.GetNode(p.Offset(dir))?.CalcOrCreateMatchingNeighborsIfNecessary();
+        }
+        if (node?.navMetadata?.navNeighbors != null)
+        {
+            foreach (NavData neighbor in node.navMetadata.navNeighbors)
+            {
+                neighbor?.CalcOrCreateMatchingNeighborsIfNecessary();
+            }
+        }
     }
 
     /// <summary>

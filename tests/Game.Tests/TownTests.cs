@@ -334,4 +334,24 @@ public class TownTests
         Assert.True(townCenter.inventory.Count(ItemType.Grain) >= 1);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AFootpathCarriesTheMarketsReachToAHouse()
+    {
+        StartDefaultGame();
+        Market market = (Market)Place(BuildingType.Market, -4, 6);
+        // Eleven footpath cells south from the market; the lodge stands beside the last three.
+        var path = new List<PathPlannerItem>();
+        for (int z = 4; z >= -6; z--)
+        {
+            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(-4, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(path);
+        House lodge = (House)Place(BuildingType.Lodge, -2, -5);
+        bm.ProcessMetadataQueue();
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.Contains(lodge, market.linkedHouses);
+        Assert.Empty(GameStart.errors);
+    }
 }
