@@ -354,4 +354,25 @@ public class TownTests
         Assert.Contains(lodge, market.linkedHouses);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AWorkerSuppliesAMarketWithFlourThatFeedsTheHouse()
+    {
+        Base townCenter = StartDefaultGame();
+        Market market = (Market)Place(BuildingType.Market, 6, 0);
+        House lodge = (House)Place(BuildingType.Lodge, 6, -4);
+        PlaceStructure(StructureType.Road, 6, -2);
+        bm.ProcessMetadataQueue();
+        Assert.Equal(5, townCenter.inventory.AddItem(ItemType.Flour, 5));
+
+        OrderCarry(SpawnWorker(3, -4), townCenter, market, ItemType.Flour);
+        PlayerLoopRunner.RunFrames(60 * 20);
+
+        // The market takes the flour its food filter stands for and sells it to the house, whose
+        // basic food (the house happiness panel's first category) the market supplies.
+        Assert.True(townCenter.inventory.Count(ItemType.Flour) < 5);
+        Assert.True(Data.IsCategorySuppliedByMarketType(ItemType.FilterCategoryBasicFood, BuildingType.Market));
+        Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(ItemType.FilterCategoryBasicFood).current > 0);
+        Assert.Empty(GameStart.errors);
+    }
 }
