@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Opened over a building while assigning a worker task with the block cursor: one icon for each
-/// item waiting in its outputs to pick up, and one to drop off into it.
+/// item waiting in its outputs or storage to pick up, and one to drop off into it.
 /// </summary>
 public class TargetInventoryPanel : MenuPanel
 {
@@ -36,7 +36,7 @@ public class TargetInventoryPanel : MenuPanel
         {
             foreach (ItemSlot slot in slotInventory.itemSlotList.itemSlots)
             {
-                if (slot.baseSlotType == SlotType.Output && slot.itemCount > 0 && slot.filledItemType != ItemType.None)
+                if ((slot.baseSlotType == SlotType.Output || slot.baseSlotType == SlotType.Storage) && slot.itemCount > 0 && slot.filledItemType != ItemType.None)
                 {
                     AddIcon(slot.filledItemType, TargetAction.PickUpOutputs);
                 }

@@ -375,4 +375,20 @@ public class TownTests
         Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(ItemType.FilterCategoryBasicFood).current > 0);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void TheTargetPanelOfTheBaseOffersItsStoredItemsToPickUp()
+    {
+        Base townCenter = StartDefaultGame();
+        ItemAgent worker = SpawnWorker(3, -4);
+
+        // With a worker selected, the block cursor's confirm on the base opens its target panel.
+        CustomCursor.Instance.SetSelection(worker);
+        Click(0, 0);
+        TargetInventoryPanel panel = Menu.Instance.targetInventoryPanel;
+        Assert.True(panel.IsVisible());
+        Assert.Same(townCenter, panel.displayedTarget);
+        Assert.Contains(panel.GetComponentsInChildren<TargetItemIcon>(true), icon => icon.itemType == ItemType.Wood && icon.targetAction == TargetAction.PickUpOutputs);
+        Assert.Empty(GameStart.errors);
+    }
 }
