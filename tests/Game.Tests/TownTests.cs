@@ -204,16 +204,22 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    [Fact]
-    public void AMarketOnARoadBesideAHouseSellsItBreadAndMakesItHappy()
+    static Market PlaceMarketAndLodgeOnARoad(out House lodge)
     {
-        StartDefaultGame();
         Market market = (Market)Place(BuildingType.Market, 6, 0);
-        House lodge = (House)Place(BuildingType.Lodge, 6, -4);
+        lodge = (House)Place(BuildingType.Lodge, 6, -4);
         // One road cell between them: it touches the market's reach and one side of the house.
         PlaceStructure(StructureType.Road, 6, -2);
         bm.ProcessMetadataQueue();
         PlayerLoopRunner.RunFrames(2);
+        return market;
+    }
+
+    [Fact]
+    public void AMarketOnARoadBesideAHouseSellsItBreadAndMakesItHappy()
+    {
+        StartDefaultGame();
+        Market market = PlaceMarketAndLodgeOnARoad(out House lodge);
         Assert.Contains(lodge, market.linkedHouses);
 
         int gold = gm.sharedInventory.Count(ItemType.Gold);
@@ -359,10 +365,7 @@ public class TownTests
     public void AWorkerSuppliesAMarketWithFlourThatFeedsTheHouse()
     {
         Base townCenter = StartDefaultGame();
-        Market market = (Market)Place(BuildingType.Market, 6, 0);
-        House lodge = (House)Place(BuildingType.Lodge, 6, -4);
-        PlaceStructure(StructureType.Road, 6, -2);
-        bm.ProcessMetadataQueue();
+        Market market = PlaceMarketAndLodgeOnARoad(out House lodge);
         Assert.Equal(5, townCenter.inventory.AddItem(ItemType.Flour, 5));
 
         OrderCarry(SpawnWorker(3, -4), townCenter, market, ItemType.Flour);
@@ -389,6 +392,22 @@ public class TownTests
         Assert.True(panel.IsVisible());
         Assert.Same(townCenter, panel.displayedTarget);
         Assert.Contains(panel.GetComponentsInChildren<TargetItemIcon>(true), icon => icon.itemType == ItemType.Wood && icon.targetAction == TargetAction.PickUpOutputs);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AHouseLevelsUpFromTheXpOfTheGoodsItBuys()
+    {
+        StartDefaultGame();
+        Market market = PlaceMarketAndLodgeOnARoad(out House lodge);
+        int capacity = lodge.CalcCapacity();
+        market.inventory.AddItem(ItemType.Bread, 10);
+        market.OnInventoryChanged(InventoryChangeMode.Add);
+
+        // Each loaf sold gives the house xp; the first level's xp upgrades it and it houses more.
+        PlayerLoopRunner.RunFrames(60 * 100);
+        Assert.Equal(1, lodge.primaryUpgradeCount);
+        Assert.True(lodge.CalcCapacity() > capacity);
         Assert.Empty(GameStart.errors);
     }
 }
