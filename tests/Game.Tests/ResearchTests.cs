@@ -89,4 +89,38 @@ public class ResearchTests
         Assert.Equal(1, Research.LevelOfKnowledge(ItemType.KnowledgeFarming));
         Assert.Empty(GameStart.errors);
     }
+
+    // Farming leads to grain processing and that to baking: the grain mill and the bakery they
+    // unlock grind flour and bake bread.
+    [Fact]
+    public void GrainProcessingAndBakeryResearchUnlockTheMillAndBakeryThatMakeFlourAndBread()
+    {
+        StartDefaultGame();
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.GrainMill)));
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Bakery)));
+
+        ClickResearch(RecipeType.ResearchFarming);
+        ClickResearch(RecipeType.ResearchGrainProcessing);
+        ClickResearch(RecipeType.ResearchBakery);
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.GrainMill)));
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Bakery)));
+
+        Menu.Instance.researchPanel.Hide();
+
+        // A lodge gives the population for the two buildings' workers.
+        TownTests.Place(BuildingType.Lodge, 0, 6);
+        Building mill = TownTests.Place(BuildingType.GrainMill, 6, 0);
+        Building bakery = TownTests.Place(BuildingType.Bakery, -6, 0);
+        mill.inventory.AddItem(ItemType.Grain, 2);
+        mill.OnInventoryChanged(InventoryChangeMode.Add);
+        bakery.inventory.AddItem(ItemType.Flour, 2);
+        bakery.OnInventoryChanged(InventoryChangeMode.Add);
+        mill.ModifyAssignedWorkers(1);
+        bakery.ModifyAssignedWorkers(1);
+        PlayerLoopRunner.RunFrames(60 * 10);
+
+        Assert.True(mill.inventory.Count(ItemType.Flour) >= 1);
+        Assert.True(bakery.inventory.Count(ItemType.Bread) >= 1);
+        Assert.Empty(GameStart.errors);
+    }
 }

@@ -10,7 +10,7 @@ public class TownTests
     static BlockManager bm => BlockManager.Instance;
     static GameManager gm => GameManager.Instance;
 
-    static Building Place(BuildingType type, int x, int z)
+    internal static Building Place(BuildingType type, int x, int z)
     {
         GridPos p = BlockManager.GetTerrainPos(x, z);
         Assert.Equal(InvalidReason.None, BlockValidator.CalcValidityBuilding(type, p, 0));
