@@ -41,6 +41,12 @@ public class TownTests
         bm.CreateStructurePathFromCursor(pipe);
     }
 
+    // A worker placed as the place-worker cursor action places it, on a column's terrain node.
+    static ItemAgent SpawnWorker(int x, int z)
+    {
+        return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
+    }
+
     // The cursor's pick-up-then-drop-off order for a worker, with the chosen item (Wood unless
     // another is given).
     static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
@@ -71,8 +77,7 @@ public class TownTests
         mill.ModifyAssignedWorkers(1);
         Assert.Equal(1, mill.workersAssigned);
 
-        NavData spawn = NavManager.GetNode(BlockManager.GetTerrainPos(3, -4));
-        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, spawn, null);
+        var worker = SpawnWorker(3, -4);
         OrderCarry(worker, townCenter, mill);
 
         PlayerLoopRunner.RunFrames(60 * 25);
@@ -185,7 +190,7 @@ public class TownTests
         Structure first = bm.GetBlock(belt[0].position).pathStructure;
         Assert.NotNull(first);
 
-        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
+        var worker = SpawnWorker(1, -4);
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
@@ -300,11 +305,6 @@ public class TownTests
         worker.AssignBehavior(PreviewType.Harvest, new TargetData(source) { specifiedItem = source.item, isSpecified = true });
         worker.AddDropoffBehavior(new TargetData(townCenter) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
         worker.FinalizeBehaviorAssignment();
-    }
-
-    static ItemAgent SpawnWorker(int x, int z)
-    {
-        return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
     }
 
     [Fact]
