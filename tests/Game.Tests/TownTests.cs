@@ -11,7 +11,7 @@ public class TownTests
     static BlockManager bm => BlockManager.Instance;
     static GameManager gm => GameManager.Instance;
 
-    public static Building Place(BuildingType type, int x, int z, int facingDir = 0)
+    internal static Building Place(BuildingType type, int x, int z, int facingDir = 0)
     {
         GridPos p = BlockManager.GetTerrainPos(x, z);
         Assert.Equal(InvalidReason.None, BlockValidator.CalcValidityBuilding(type, p, facingDir));
@@ -42,11 +42,18 @@ public class TownTests
         bm.CreateStructurePathFromCursor(pipe);
     }
 
-    // The cursor's pick-up-then-drop-off order for a worker, with Wood as the chosen item.
-    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to)
+    // A worker placed as the place-worker cursor action places it, on a column's terrain node.
+    static ItemAgent SpawnWorker(int x, int z)
+    {
+        return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
+    }
+
+    // The cursor's pick-up-then-drop-off order for a worker, with the chosen item (Wood unless
+    // another is given).
+    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
-        CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
+        CustomCursor.Instance.transferItemTypes.Add(item);
         worker.ClearCommandBehavior();
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(from) { isSpecified = true });
         worker.AddDropoffBehavior(new TargetData(to) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
@@ -71,8 +78,7 @@ public class TownTests
         mill.ModifyAssignedWorkers(1);
         Assert.Equal(1, mill.workersAssigned);
 
-        NavData spawn = NavManager.GetNode(BlockManager.GetTerrainPos(3, -4));
-        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, spawn, null);
+        var worker = SpawnWorker(3, -4);
         OrderCarry(worker, townCenter, mill);
 
         PlayerLoopRunner.RunFrames(60 * 25);
@@ -239,7 +245,7 @@ public class TownTests
         Assert.False(lamp.GetLogicStructure().DisplayedState());
 
         // A worker sent across the trigger's cell sets the lamp on its way.
-        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(3, -4)), null);
+        var worker = SpawnWorker(3, -4);
         worker.AssignBehavior(PreviewType.Move, new TargetData(NavManager.GetNode(BlockManager.GetTerrainPos(3, -8))));
         PlayerLoopRunner.RunFrames(60 * 5);
         Assert.Equal(BlockManager.GetTerrainPos(3, -8), worker.occupiedNode.position);
@@ -265,7 +271,7 @@ public class TownTests
     // A worker takes wood from the base to the belt or chute piece.
     static void DropWoodOn(Base townCenter, Structure belt)
     {
-        var worker = (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(1, -4)), null);
+        var worker = SpawnWorker(1, -4);
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(ItemType.Wood);
         worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(townCenter) { isSpecified = true });
@@ -369,16 +375,22 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    [Fact]
-    public void AMarketOnARoadBesideAHouseSellsItBreadAndMakesItHappy()
+    static Market PlaceMarketAndLodgeOnARoad(out House lodge)
     {
-        StartDefaultGame();
         Market market = (Market)Place(BuildingType.Market, 6, 0);
-        House lodge = (House)Place(BuildingType.Lodge, 6, -4);
+        lodge = (House)Place(BuildingType.Lodge, 6, -4);
         // One road cell between them: it touches the market's reach and one side of the house.
         PlaceStructure(StructureType.Road, 6, -2);
         bm.ProcessMetadataQueue();
         PlayerLoopRunner.RunFrames(2);
+        return market;
+    }
+
+    [Fact]
+    public void AMarketOnARoadBesideAHouseSellsItBreadAndMakesItHappy()
+    {
+        StartDefaultGame();
+        Market market = PlaceMarketAndLodgeOnARoad(out House lodge);
         Assert.Contains(lodge, market.linkedHouses);
 
         int gold = gm.sharedInventory.Count(ItemType.Gold);
@@ -485,6 +497,121 @@ public class TownTests
         Assert.Equal(0, pump.linkedResources.Count(ItemType.UtilityNearbyWater));
         PlayerLoopRunner.RunFrames(60 * 5);
         Assert.Equal(0, pump.inventory.Count(ItemType.Water));
+        Assert.Empty(GameStart.errors);
+    }
+
+    // The cursor's harvest order for a worker: the source's item, brought to the base.
+    static void OrderHarvest(ItemAgent worker, ItemSource source, Base townCenter)
+    {
+        CustomCursor.Instance.transferItemTypes.Clear();
+        CustomCursor.Instance.transferItemTypes.Add(source.item);
+        worker.ClearCommandBehavior();
+        worker.AssignBehavior(PreviewType.Harvest, new TargetData(source) { specifiedItem = source.item, isSpecified = true });
+        worker.AddDropoffBehavior(new TargetData(townCenter) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
+        worker.FinalizeBehaviorAssignment();
+    }
+
+    [Fact]
+    public void AWorkerHarvestsATreeFromBesideIt()
+    {
+        Base townCenter = StartDefaultGame();
+        // The nearest tree of the new map, just below the plateau's north-west edge.
+        ItemSource tree = bm.GetBlock(BlockManager.GetTerrainPos(-9, 12)).itemSource;
+        Assert.Equal(ItemType.Wood, tree.item);
+        int stock = tree.inventory.Count(ItemType.Wood);
+
+        OrderHarvest(SpawnWorker(3, -4), tree, townCenter);
+        PlayerLoopRunner.RunFrames(60 * 50);
+
+        Assert.True(tree.inventory.Count(ItemType.Wood) < stock);
+        Assert.True(townCenter.inventory.Count(ItemType.Wood) > 20);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AWorkerWalksDownTheStepsOffThePlateauToHarvestGrain()
+    {
+        Base townCenter = StartDefaultGame();
+        // The plateau (height 2) is ringed by one-step slopes down to height 1, then to height 0.
+        GridPos grainPos = BlockManager.GetTerrainPos(10, 20);
+        Assert.Equal(0, grainPos.y);
+        ItemSource grain = bm.GetBlock(grainPos).itemSource;
+        Assert.Equal(ItemType.Grain, grain.item);
+
+        OrderHarvest(SpawnWorker(3, -4), grain, townCenter);
+        PlayerLoopRunner.RunFrames(60 * 65);
+
+        Assert.True(townCenter.inventory.Count(ItemType.Grain) >= 1);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AFootpathCarriesTheMarketsReachToAHouse()
+    {
+        StartDefaultGame();
+        Market market = (Market)Place(BuildingType.Market, -4, 6);
+        // Eleven footpath cells south from the market; the lodge stands beside the last three.
+        var path = new List<PathPlannerItem>();
+        for (int z = 4; z >= -6; z--)
+        {
+            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(-4, z), layerResult = StructureLayerResult.Replace });
+        }
+        bm.CreateStructurePathFromCursor(path);
+        House lodge = (House)Place(BuildingType.Lodge, -2, -5);
+        bm.ProcessMetadataQueue();
+        PlayerLoopRunner.RunFrames(2);
+
+        Assert.Contains(lodge, market.linkedHouses);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AWorkerSuppliesAMarketWithFlourThatFeedsTheHouse()
+    {
+        Base townCenter = StartDefaultGame();
+        Market market = PlaceMarketAndLodgeOnARoad(out House lodge);
+        Assert.Equal(5, townCenter.inventory.AddItem(ItemType.Flour, 5));
+
+        OrderCarry(SpawnWorker(3, -4), townCenter, market, ItemType.Flour);
+        PlayerLoopRunner.RunFrames(60 * 20);
+
+        // The market takes the flour its food filter stands for and sells it to the house, whose
+        // basic food (the house happiness panel's first category) the market supplies.
+        Assert.True(townCenter.inventory.Count(ItemType.Flour) < 5);
+        Assert.True(Data.IsCategorySuppliedByMarketType(ItemType.FilterCategoryBasicFood, BuildingType.Market));
+        Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(ItemType.FilterCategoryBasicFood).current > 0);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void TheTargetPanelOfTheBaseOffersItsStoredItemsToPickUp()
+    {
+        Base townCenter = StartDefaultGame();
+        ItemAgent worker = SpawnWorker(3, -4);
+
+        // With a worker selected, the block cursor's confirm on the base opens its target panel.
+        CustomCursor.Instance.SetSelection(worker);
+        Click(0, 0);
+        TargetInventoryPanel panel = Menu.Instance.targetInventoryPanel;
+        Assert.True(panel.IsVisible());
+        Assert.Same(townCenter, panel.displayedTarget);
+        Assert.Contains(panel.GetComponentsInChildren<TargetItemIcon>(true), icon => icon.itemType == ItemType.Wood && icon.targetAction == TargetAction.PickUpOutputs);
+        Assert.Empty(GameStart.errors);
+    }
+
+    [Fact]
+    public void AHouseLevelsUpFromTheXpOfTheGoodsItBuys()
+    {
+        StartDefaultGame();
+        Market market = PlaceMarketAndLodgeOnARoad(out House lodge);
+        int capacity = lodge.CalcCapacity();
+        market.inventory.AddItem(ItemType.Bread, 10);
+        market.OnInventoryChanged(InventoryChangeMode.Add);
+
+        // Each loaf sold gives the house xp; the first level's xp upgrades it and it houses more.
+        PlayerLoopRunner.RunFrames(60 * 100);
+        Assert.Equal(1, lodge.primaryUpgradeCount);
+        Assert.True(lodge.CalcCapacity() > capacity);
         Assert.Empty(GameStart.errors);
     }
 }
