@@ -511,13 +511,28 @@ public class TownTests
         worker.FinalizeBehaviorAssignment();
     }
 
+    // The new map's natural source of the item nearest the base whose ground lies at least the
+    // given number of steps below the base's.
+    static ItemSource NearestSource(ItemType item, int stepsDown)
+    {
+        foreach (Coord c in GameUtility.ExpandingCoordList(0, 40))
+        {
+            GridPos p = BlockManager.GetTerrainPos(c.x, c.z);
+            ItemSource source = bm.GetBlock(p)?.itemSource;
+            if (source != null && source.item == item && bm.baseOrigin.y - p.y >= stepsDown)
+            {
+                return source;
+            }
+        }
+        Assert.Fail("no " + item + " " + stepsDown + " steps below the base");
+        return null;
+    }
+
     [Fact]
     public void AWorkerHarvestsATreeFromBesideIt()
     {
         Base townCenter = StartDefaultGame();
-        // The nearest tree of the new map, just below the plateau's north-west edge.
-        ItemSource tree = bm.GetBlock(BlockManager.GetTerrainPos(-9, 12)).itemSource;
-        Assert.Equal(ItemType.Wood, tree.item);
+        ItemSource tree = NearestSource(ItemType.Wood, 0);
         int stock = tree.inventory.Count(ItemType.Wood);
 
         OrderHarvest(SpawnWorker(3, -4), tree, townCenter);
@@ -532,11 +547,8 @@ public class TownTests
     public void AWorkerWalksDownTheStepsOffThePlateauToHarvestGrain()
     {
         Base townCenter = StartDefaultGame();
-        // The plateau (height 2) is ringed by one-step slopes down to height 1, then to height 0.
-        GridPos grainPos = BlockManager.GetTerrainPos(10, 20);
-        Assert.Equal(0, grainPos.y);
-        ItemSource grain = bm.GetBlock(grainPos).itemSource;
-        Assert.Equal(ItemType.Grain, grain.item);
+        // The plateau is ringed by one-step slopes: grain two steps below it.
+        ItemSource grain = NearestSource(ItemType.Grain, 2);
 
         OrderHarvest(SpawnWorker(3, -4), grain, townCenter);
         PlayerLoopRunner.RunFrames(60 * 65);
