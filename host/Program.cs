@@ -66,6 +66,7 @@ public static class Program
         { "ContextTipMenu.listItemPrefab", "ContextMenuItem" },
         { "ControlsMenu.listItemPrefab", "ControlsListItem" },
         { "CreateGameMenu.categoryItemPrefab", "CreateGameCategoryItem" },
+        { "CreateGameMenu.dropDownPrefab", "ListButton" },
         { "CreateGameMenu.headerButtonRegion", "LayoutGroupContainer" },
         { "CreateGameMenu.listItemPrefab", "ListButton" },
         { "CreateGameMenu.resourceSliderPrefab", "ListSliderResourceConfig" },
