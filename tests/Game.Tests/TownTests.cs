@@ -535,8 +535,10 @@ public class TownTests
         ItemSource tree = NearestSource(ItemType.Wood, 0);
         int stock = tree.inventory.Count(ItemType.Wood);
 
+        // The nearest tree is two steps below, some 25 cells' walk away: the first wood is back
+        // after about 52 seconds.
         OrderHarvest(SpawnWorker(3, -4), tree, townCenter);
-        PlayerLoopRunner.RunFrames(60 * 50);
+        PlayerLoopRunner.RunFrames(60 * 60);
 
         Assert.True(tree.inventory.Count(ItemType.Wood) < stock);
         Assert.True(townCenter.inventory.Count(ItemType.Wood) > 20);
@@ -547,11 +549,12 @@ public class TownTests
     public void AWorkerWalksDownTheStepsOffThePlateauToHarvestGrain()
     {
         Base townCenter = StartDefaultGame();
-        // The plateau is ringed by one-step slopes: grain two steps below it.
+        // The plateau is ringed by one-step slopes: grain two steps below it, the nearest some 48
+        // cells' walk away, so the first grain is back after about 102 seconds.
         ItemSource grain = NearestSource(ItemType.Grain, 2);
 
         OrderHarvest(SpawnWorker(3, -4), grain, townCenter);
-        PlayerLoopRunner.RunFrames(60 * 65);
+        PlayerLoopRunner.RunFrames(60 * 110);
 
         Assert.True(townCenter.inventory.Count(ItemType.Grain) >= 1);
         Assert.Empty(GameStart.errors);
