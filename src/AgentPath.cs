@@ -127,7 +127,7 @@ public class AgentPath : Structure {
 				break;
 
 			case StructureCategory.Pipe:
-				return other.structure != null && other.structure.type == type;
+				return other.pathStructure != null && other.pathStructure.type == type;
 		}
 
 		return false;

@@ -706,12 +706,12 @@ public class Block
 
     public Structure GetStructure(StructureCategory c)
     {
-        // Any category other than overlay or path maps to the default structure.
+        // Any category other than overlay, path or pipe maps to the default structure.
         if (c == StructureCategory.Overlay)
         {
             return overlayStructure;
         }
-        else if (c == StructureCategory.Path)
+        else if (c == StructureCategory.Path || c == StructureCategory.Pipe)
         {
             return pathStructure;
         }

@@ -479,7 +479,19 @@ public class BlockManager
             }
             foreach (GridPos p in metadataProcessList)
             {
+                NavData replaced = NavManager.Instance.GetData(p);
                 NavManager.Instance.UpdateLocalNavDataAtPosition(p);
+                NavData node = NavManager.Instance.GetData(p);
+                node?.CalcOrCreateMatchingNeighborsIfNecessary();
+                // A node made or made anew (a pipe laid or taken away) is linked from its
+                // neighbours only once they find their neighbours again.
+                if (node != replaced)
+                {
+                    for (int i = 0; i < 4; i++)
+                    {
+                        TryQueueMetadata(p.Offset(i));
+                    }
+                }
             }
             metadataRelinkBuildings.Clear();
             foreach (GridPos p in metadataProcessList)
@@ -894,7 +906,7 @@ public class BlockManager
             case StructureCategory.Overlay:
                 block.overlayStructure = structure;
                 break;
-            case StructureCategory.Path when structure is AgentPath path:
+            case StructureCategory.Path or StructureCategory.Pipe when structure is AgentPath path:
                 block.pathStructure = path;
                 break;
             default:
@@ -1155,7 +1167,7 @@ public class BlockManager
         {
             newBlock.overlayStructure = s;
         }
-        else if (category == StructureCategory.Path && s is AgentPath path)
+        else if ((category == StructureCategory.Path || category == StructureCategory.Pipe) && s is AgentPath path)
         {
             newBlock.pathStructure = path;
         }

@@ -1,5 +1,5 @@
 /// <summary>
-/// Finds water sources joined to the origin: the search runs through water ducts and open water,
+/// Finds water sources joined to the origin: the search runs through water pipes and open water,
 /// and every water node it meets is a result.
 /// </summary>
 public class NavSearchConditionConnectedWater : NavSearchCondition
@@ -24,9 +24,20 @@ public class NavSearchConditionConnectedWater : NavSearchCondition
         if (rangeResult != WalkabilityResultType.Walkable)
             return rangeResult;
 
-        if (n.navPathType == NavPathType.WaterDuct || IsOcean(n))
+        if (n.navPathType == NavPathType.WaterPower || IsOcean(n))
             return WalkabilityResultType.Walkable;
 
         return WalkabilityResultType.UnwalkablePathType;
+    }
+
+    // Water is drawn through a water pipe whichever way its pieces run.
+    public override bool IsNavigableDirectionOut(NavData n, MoveDir moveDir)
+    {
+        return n.navPathType == NavPathType.WaterPower || base.IsNavigableDirectionOut(n, moveDir);
+    }
+
+    public override bool IsNavigableDirectionIn(NavData n, MoveDir moveDir)
+    {
+        return n.navPathType == NavPathType.WaterPower || base.IsNavigableDirectionIn(n, moveDir);
     }
 }

@@ -553,7 +553,7 @@ public class Structure : WorldEntity, ITargetable
         {
             block.overlayStructure = null;
         }
-        else if (IsPath(type))
+        else if (IsPath(type) || IsPipe(type))
         {
             block.pathStructure = null;
         }

@@ -82,8 +82,8 @@ public class BuildTests
         Cursor.RevertToSelect();
         Menu.Instance.hotbarPanel.ActivateHotbarNum(1);
         Drag(-4, -6, -3, -6);
-        Assert.Equal(StructureType.WaterPipe, At(-4, -6).structure.type);
-        Assert.Equal(StructureType.WaterPipe, At(-3, -6).structure.type);
+        Assert.Equal(StructureType.WaterPipe, At(-4, -6).pathStructure.type);
+        Assert.Equal(StructureType.WaterPipe, At(-3, -6).pathStructure.type);
         Assert.Equal(20 - 5 - 3 - 2, Stock(ItemType.Plank));
 
         // Remove (the action bar's button) takes a rail piece back and refunds it.
@@ -162,7 +162,7 @@ public class BuildTests
 
         // Each piece has an outlet east into the next and an inlet from the west out of the one
         // before; the ends join only their one neighbour.
-        var pipe = Enumerable.Range(-4, 5).Select(x => (PipePath)At(x, -6).structure).ToList();
+        var pipe = Enumerable.Range(-4, 5).Select(x => (PipePath)At(x, -6).pathStructure).ToList();
         Assert.Equal(new[] { 1, 2, 2, 2, 1 }, pipe.Select(p => p.numConnectedNeighbors));
         Assert.All(pipe.Take(4), p => Assert.True(p.HasPathOutletFacing(MoveDir.E)));
         Assert.All(pipe.Skip(1), p => Assert.True(p.HasPathInletFacing(MoveDir.W)));

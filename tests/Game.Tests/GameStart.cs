@@ -95,12 +95,12 @@ public static class GameStart
     /// <summary>
     /// Press at the first cell, hold while the cursor moves to the second, release there.
     /// </summary>
-    public static void Drag(int x0, int z0, int x1, int z1)
+    public static void Drag(int x0, int z0, int x1, int z1, int height = 0)
     {
-        Hover(x0, z0);
+        Hover(x0, z0, height);
         CustomCursor.Instance.OnPrimaryActionDown();
         PlayerLoopRunner.RunFrames(1);
-        Hover(x1, z1);
+        Hover(x1, z1, height);
         CustomCursor.Instance.OnPrimaryActionHold();
         PlayerLoopRunner.RunFrames(1);
         CustomCursor.Instance.OnPrimaryActionRelease();

@@ -468,6 +468,40 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
+    // A pump on the pond's shore sends its water along a pipe laid with the cursor over the roofs
+    // to a pump away from the water, whose recipe takes water in.
+    [Fact]
+    public void APumpsWaterFlowsAlongALaidPipeIntoAPumpAwayFromTheWater()
+    {
+        StartDefaultGame();
+        DigPond();
+        Building pump = Place(BuildingType.WaterPump, -4, 6);
+        Building dry = Place(BuildingType.WaterPump, -10, 12);
+        Assert.Equal(0, dry.linkedResources.Count(ItemType.UtilityNearbyWater));
+
+        // A connector on each roof, and the pipe dragged from the one to the other.
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.WaterConnector));
+        Click(-4, 6, 1);
+        Click(-10, 12, 1);
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.WaterPipe));
+        Drag(-4, 6, -10, 12, 1);
+
+        // The shore pump's connector is set in its panel to send out.
+        Structure outlet = bm.GetBlock(pump.block.Position.Up).overlayStructure;
+        CustomCursor.Instance.SetSelection(outlet);
+        PlayerLoopRunner.RunFrames(2);
+        Menu.Instance.GetComponentsInChildren<TriggerTypeGridItem>().Single(item => item.configurableProperty is ConfigurableAccess).OnClick();
+        ListButton send = Menu.Instance.filterConfigPanel.GetComponentsInChildren<ListButton>().First(button => button.loadedObject is AccessType.Out);
+        send.OnCursorPress();
+        send.OnCursorRelease();
+
+        // Pumped water fills the shore pump's input first; once that is full it runs along the pipe.
+        PlayerLoopRunner.RunFrames(60 * 30);
+        Assert.True(dry.inventory.Count(ItemType.Water) >= 1);
+        Assert.Equal(0, dry.linkedResources.Count(ItemType.UtilityNearbyWater));
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void RemovingAPipePieceMidLineCutsThePumpsWater()
     {
@@ -481,7 +515,7 @@ public class TownTests
         Hover(0, 0);
         Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Remove);
         Click(-10, 9);
-        Assert.Null(BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(-10, 9))?.structure);
+        Assert.Null(BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(-10, 9))?.pathStructure);
         Assert.Equal(0, pump.linkedResources.Count(ItemType.UtilityNearbyWater));
         PlayerLoopRunner.RunFrames(60 * 5);
         Assert.Equal(0, pump.inventory.Count(ItemType.Water));
