@@ -479,7 +479,19 @@ public class BlockManager
             }
             foreach (GridPos p in metadataProcessList)
             {
+                NavData replaced = NavManager.Instance.GetData(p);
                 NavManager.Instance.UpdateLocalNavDataAtPosition(p);
+                NavData node = NavManager.Instance.GetData(p);
+                node?.CalcOrCreateMatchingNeighborsIfNecessary();
+                // A node made or made anew (a pipe laid or taken away) is linked from its
+                // neighbours only once they find their neighbours again.
+                if (node != replaced)
+                {
+                    for (int i = 0; i < 4; i++)
+                    {
+                        TryQueueMetadata(p.Offset(i));
+                    }
+                }
             }
             foreach (GridPos p in metadataProcessList)
             {
@@ -919,7 +931,7 @@ public class BlockManager
             case StructureCategory.Overlay:
                 block.overlayStructure = structure;
                 break;
-            case StructureCategory.Path when structure is AgentPath path:
+            case StructureCategory.Path or StructureCategory.Pipe when structure is AgentPath path:
                 block.pathStructure = path;
                 break;
             default:
@@ -1180,7 +1192,7 @@ public class BlockManager
         {
             newBlock.overlayStructure = s;
         }
-        else if (category == StructureCategory.Path && s is AgentPath path)
+        else if ((category == StructureCategory.Path || category == StructureCategory.Pipe) && s is AgentPath path)
         {
             newBlock.pathStructure = path;
         }
