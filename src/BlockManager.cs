@@ -479,19 +479,7 @@ public class BlockManager
             }
             foreach (GridPos p in metadataProcessList)
             {
-                NavData replaced = NavManager.Instance.GetData(p);
                 NavManager.Instance.UpdateLocalNavDataAtPosition(p);
-                NavData node = NavManager.Instance.GetData(p);
-                node?.CalcOrCreateMatchingNeighborsIfNecessary();
-                // A node made or made anew (a pipe laid or taken away) is linked from its
-                // neighbours only once they find their neighbours again.
-                if (node != replaced)
-                {
-                    for (int i = 0; i < 4; i++)
-                    {
-                        TryQueueMetadata(p.Offset(i));
-                    }
-                }
             }
             foreach (GridPos p in metadataProcessList)
             {
