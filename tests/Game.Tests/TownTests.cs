@@ -304,11 +304,15 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    // Wood is rollable: dropped on a chute laid east to west, it rolls to the chute's end.
+    // The chute, researched from the panel; wood is rollable: dropped on a chute laid east to west,
+    // it rolls to the chute's end.
     [Fact]
     public void AWorkerDropsWoodIntoAChuteThatRollsItToTheEnd()
     {
         Base townCenter = StartDefaultGame();
+        ResearchTests.ClickResearch(RecipeType.ResearchChute);
+        Menu.Instance.researchPanel.Hide();
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Chute)));
         var chute = new List<PathPlannerItem>();
         for (int x = 2; x <= 8; x++)
         {
