@@ -27,7 +27,7 @@ public class BuildTests
         PlayerLoopRunner.RunFrames(1);
     }
 
-    static void PickFromBuildMenu(BuildCategoryType category, EntityId id)
+    internal static void PickFromBuildMenu(BuildCategoryType category, EntityId id)
     {
         Menu.Instance.buildActionPanel.OnBuildPressed();
         Menu.Instance.buildMenu.SelectCategory(category);

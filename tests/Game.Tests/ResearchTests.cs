@@ -167,4 +167,53 @@ public class ResearchTests
         Assert.True(bakery.inventory.Count(ItemType.Bread) >= 1);
         Assert.Empty(GameStart.errors);
     }
+
+    // The wooden belt, the wooden rail and the water pipe are researched from the panel and then
+    // built from the build menu. (Owning what one costs unlocks it as well, for the rest of the
+    // session: UnlockManager's hasEverOwned flags, so the planks come after the research.)
+    [Fact]
+    public void BeltRailAndPipeResearchedFromThePanelAreBuiltFromTheBuildMenu()
+    {
+        StartDefaultGame();
+        int gold = Gold;
+        var kinds = new[] {
+            (RecipeType.ResearchConveyorBeltWooden, BuildCategoryType.BlockLogistic, StructureType.ConveyorBeltWooden, -4),
+            (RecipeType.ResearchRailwayWooden, BuildCategoryType.Path, StructureType.RailWooden, 7),
+            (RecipeType.ResearchFluidPipe, BuildCategoryType.BlockLogistic, StructureType.WaterPipe, -6) };
+        foreach (var (research, _, structure, _) in kinds)
+        {
+            ClickResearch(research);
+            Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(structure)));
+        }
+        Menu.Instance.researchPanel.Hide();
+        Assert.Equal(gold - 30, Gold);
+
+        GameManager.Instance.AddToShared(ItemType.Plank, 10);
+        PlayerLoopRunner.RunFrames(1);
+        foreach (var (_, category, structure, z) in kinds)
+        {
+            BuildTests.PickFromBuildMenu(category, EntityId.FromStructure(structure));
+            Drag(-4, z, -2, z);
+            Assert.All(Enumerable.Range(-4, 3), x => Assert.Equal(structure, BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z)).pathStructure.type));
+        }
+        Assert.Empty(GameStart.errors);
+    }
+
+    // Each knowledge that a kind in the content (structure, building, cart or recipe, research
+    // included) requires is given by a research in the content, so none stays locked for good.
+    [Fact]
+    public void EveryKnowledgeTheContentRequiresIsGivenByAResearch()
+    {
+        StartDefaultGame();
+        Data data = Data.Instance;
+        var kinds = data.defaultStructureDefinitions.Keys.Select(EntityId.FromStructure)
+            .Concat(data.defaultBuildingDefs.Keys.Select(EntityId.FromBuilding))
+            .Concat(data.defaultAgentDefs.Keys.Select(EntityId.FromItemConveyor))
+            .Concat(data.defaultRecipeDefs.Keys.Select(EntityId.FromRecipe));
+        var ungiven = kinds.SelectMany(id => Research.RequirementsForEntity(id).OfType<RequiredResearch>()
+            .Where(r => Research.ResearchTypeForKnowledgeItem(r.requiredResearch) == RecipeType.None)
+            .Select(r => id + " needs " + r.requiredResearch));
+        Assert.Empty(ungiven);
+        Assert.Empty(GameStart.errors);
+    }
 }
