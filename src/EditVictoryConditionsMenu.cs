@@ -390,7 +390,7 @@ public class EditVictoryConditionsMenu : NestedGameConfigMenu
 
    /// <summary>
    /// Any edit marks the conditions as custom, refreshes the category labels, flags the victory
-   /// panel layout for rebuilding when that panel exists, and rebuilds the milestone panel's goals.
+   /// panel layout for rebuilding when that panel exists, and rebuilds the milestone panel's goals in game.
    /// </summary>
    private void OnModifiedVictoryConditionItem()
    {
@@ -400,7 +400,9 @@ public class EditVictoryConditionsMenu : NestedGameConfigMenu
       if (null != Menu.Instance.victoryConditionsPanel) {
          Menu.Instance.victoryConditionsPanel.isLayoutStale = true;
       }
-      Menu.Instance.milestonePanel.RebuildVictoryConditions();
+      if (MenuPanel.gm.gameState == GameState.InGame) {
+         Menu.Instance.milestonePanel.RebuildVictoryConditions();
+      }
    }
 
    /// <summary>

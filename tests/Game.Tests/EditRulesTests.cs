@@ -130,6 +130,31 @@ public class EditRulesTests
         Assert.Empty(GameStart.errors);
     }
 
+    // New Game > Custom > Victory conditions > Edit: a goal typed before the game starts is the
+    // game's goal.
+    [Fact]
+    public void AVictoryGoalSetInTheCreateMenuIsTheNewGamesGoal()
+    {
+        GameStart.Run(10);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.NewGame);
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateAdvanced);
+        PlayerLoopRunner.RunFrames(5);
+        CreateGameMenu createMenu = Menu.Instance.createGameMenu;
+        Row(createMenu.categoryItems, CreateGameProperty.VictoryConditions).OnClick();
+        createMenu.editButton.onClick.Invoke();
+        EditVictoryConditionsMenu menu = Menu.Instance.editVictoryConditionsMenu;
+        Row(menu.categoryItems, CreateGameProperty.VictoryConditionBaseLevel).OnClick();
+        Type((TextElement)menu.listItems.Single(), "3");
+        menu.BackFromRoot();
+        PlayerLoopRunner.RunFrames(120);
+        createMenu.confirmButton.onClick.Invoke();
+        PlayerLoopRunner.RunFrames(60);
+
+        Assert.Equal(GameState.InGame, GameManager.Instance.gameState);
+        Assert.Equal(3, GameManager.Instance.victoryConditions.minBaseLevels.requiredLevel);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void RecipeTimeGlobalMultiplierAndABuildingsTickedRecipesReachTheGame()
     {
