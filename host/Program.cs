@@ -62,6 +62,7 @@ public static class Program
         { "BuildMenu.spacerPrefab", "SpacerLabel" },
         { "CameraOverride.followNodePrefab", "CameraTransformNode" },
         { "CameraOverride.targetNodePrefab", "CameraTransformNode" },
+        { "CampaignSelectButton.scaleAnimator", "UnityEngine.UI.Image" },
         { "CampaignSelectPanel.listItemPrefab", "CampaignSelectButton" },
         { "ContextTipMenu.listItemPrefab", "ContextMenuItem" },
         { "ControlsMenu.listItemPrefab", "ControlsListItem" },
@@ -309,11 +310,12 @@ public static class Program
                 {
                     field.SetValue(target, value);
                     string part = target.GetType().Name + "." + field.Name;
-                    if (value is GameObject prefab && PrefabFieldComponents.TryGetValue(part, out string components))
+                    GameObject carrier = value as GameObject ?? (value as Component)?.gameObject;
+                    if (carrier != null && PrefabFieldComponents.TryGetValue(part, out string components))
                     {
                         foreach (string component in components.Split(' '))
                         {
-                            FillComponent(AddByName(prefab, game, component), game);
+                            FillComponent(AddByName(carrier, game, component), game);
                         }
                     }
                     if (Handlers.TryGetValue(part, out string handler))
@@ -382,6 +384,11 @@ public static class Program
         {
             // An abstract component field holds one of its kinds; any concrete one will do.
             type = Array.Find(type.Assembly.GetTypes().OrderBy(t => t.Name).ToArray(), t => !t.IsAbstract && type.IsAssignableFrom(t)) ?? type;
+        }
+        if (type == typeof(AnimationCurve))
+        {
+            // A scene's serialized curve is never null: the serializer gives an empty one.
+            return new AnimationCurve();
         }
         if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || type.IsAbstract || depth >= PlaceholderDepth)
         {

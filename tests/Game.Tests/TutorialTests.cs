@@ -183,6 +183,18 @@ public class TutorialTests
         Assert.Empty(GameStart.errors);
     }
 
+    // A picked chapter's button grows while it stays picked, frame after frame.
+    [Fact]
+    public void APickedChapterButtonAnimatesWithoutErrors()
+    {
+        CampaignSelectPanel panel = OpenCampaignMenu();
+        panel.listItems[0].OnClick();
+        PlayerLoopRunner.RunFrames(30);
+
+        Assert.True(((CampaignSelectButton)panel.listItems[0]).scaleAnimator.targetState);
+        Assert.Empty(GameStart.errors);
+    }
+
     // A campaign chapter is locked until the one before it is won; winning marks it complete, and the
     // next chapter then loads its own map, with its base and its goals shown.
     [Fact]
