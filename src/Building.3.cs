@@ -1009,7 +1009,7 @@ public partial class Building : BehaviorTarget, ITargetable
             {
                 foreach(ItemType reservedType in fixedInputItems)
                 {
-                    itemFilterCache.acceptedItems.Add(reservedType);
+                    EntityFilterList.LoadRelevantPackedAndUnpackedVersions(itemFilterCache.acceptedItems, reservedType, FilterPackageSetting.OnlyAllowUnpacked);
                 }
             }
         }

@@ -636,6 +636,26 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
+    // A market moved with the Move tool works its accepted goods out again: the food its
+    // categories stand for.
+    [Fact]
+    public void AMovedMarketStillTakesTheFlourAWorkerBrings()
+    {
+        Base townCenter = StartDefaultGame();
+        Place(BuildingType.Market, 5, -5);
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Move);
+        Click(5, -5);
+        Click(5, 1);
+        Market market = (Market)bm.GetBlock(BlockManager.GetTerrainPos(5, 1)).building;
+        Assert.Equal(5, townCenter.inventory.AddItem(ItemType.Flour, 5));
+
+        OrderCarry(SpawnWorker(3, -4), townCenter, market, ItemType.Flour);
+        PlayerLoopRunner.RunFrames(60 * 20);
+
+        Assert.True(market.inventory.Count(ItemType.Flour) > 0);
+        Assert.Empty(GameStart.errors);
+    }
+
     [Fact]
     public void TheTargetPanelOfTheBaseOffersItsStoredItemsToPickUp()
     {
