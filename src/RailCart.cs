@@ -127,6 +127,14 @@ public class RailCart : AutoMover, ITargetable
         return assignedName;
     }
 
+    /// <summary>
+    /// The Configuration tab holds the cart's rail controls, inventory and signal tag.
+    /// </summary>
+    public override bool ShouldShowTab(ActionTabType tabType)
+    {
+        return tabType == ActionTabType.Configuration || base.ShouldShowTab(tabType);
+    }
+
     void OnSignalTagChanged()
     {
         UpdateSignalTagCache();

@@ -30,13 +30,19 @@ public class RailTests
         Click(x, z);
     }
 
-    static RailCart PlaceCartAndGo(int x, int z)
+    static RailCart PlaceCart(int x, int z)
     {
         Cursor.AssignPrimaryActionFromObject(EntityId.FromItemConveyor(ItemType.RailCartWooden));
         Cursor.derivedPlacementDir = 1;
         Click(x, z);
         RailCart cart = Assert.Single(AgentManager.Instance.railCarts);
         Assert.Equal(BlockManager.GetTerrainPos(x, z), cart.occupiedNode.position);
+        return cart;
+    }
+
+    static RailCart PlaceCartAndGo(int x, int z)
+    {
+        RailCart cart = PlaceCart(x, z);
         cart.OnGoButtonPressed();
         return cart;
     }
@@ -86,6 +92,29 @@ public class RailTests
         Build(EntityId.FromBuilding(BuildingType.Crate), 4, -7);
         Build(EntityId.FromStructure(StructureType.RailStop), 4, -6);
         Assert.Same(At(4, -7).building, ((RailStop)At(4, -6).overlayStructure).loadTargetBuilding);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // A selected cart's panel has a Configuration tab whose rail controls set it going.
+    [Fact]
+    public void ASelectedCartsForwardButtonSetsItGoing()
+    {
+        StartGame();
+        LayRail(2, 8, -6);
+        RailCart cart = PlaceCart(3, -6);
+        Cursor.SetSelection(cart);
+        PlayerLoopRunner.RunFrames(1);
+        ActionButtonPanel panel = Menu.Instance.actionButtonPanel;
+        Assert.Same(cart, panel.target);
+
+        Assert.True(panel.menuTabItem.TryGetTab(ActionTabType.Configuration, out MenuTabButton tab) && tab.gameObject.activeSelf);
+        tab.OnClick();
+        InteractiveMenuElement forward = panel.layoutGroup.GetComponentInChildren<RailControlsButton>().forwardButton;
+        forward.OnCursorPress();
+        forward.OnCursorRelease();
+        PlayerLoopRunner.RunFrames(60);
+
+        Assert.True(cart.occupiedNode.position.x > 3);
         Assert.Empty(GameStart.errors);
     }
 }
