@@ -1298,6 +1298,8 @@ public class BlockManager
         if (item == ItemType.Fish)
         {
             source = new ItemSourceFish(item);
+            // Fish refill each frame through BuildingManager, which drops them again on removal.
+            BuildingManager.Instance.fishItemSources.Add((ItemSourceFish)source);
         }
         else if (p.isOverlay)
         {

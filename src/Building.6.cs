@@ -585,6 +585,15 @@ public partial class Building
 
     void OnLinkedItemSourceModified(ItemSource modifiedChild, bool nextState)
     {
+        // The source keeps its buildings too, to wake them when its stock comes back.
+        if (nextState)
+        {
+            modifiedChild.linkedBuildings.AddChild(this);
+        }
+        else
+        {
+            modifiedChild.linkedBuildings.RemoveChild(this, true);
+        }
         reassessLinkableCountdown = 0.5f;
     }
 

@@ -91,7 +91,9 @@ public class ItemSource : BehaviorTarget, ITargetable
     }
 
     /// <summary>
-    /// The stock a source of this item holds by default, from its resource generation record.
+    /// The stock a source of this item holds by default, from its resource generation record: the
+    /// map's, or the content's for an item the map's resources leave out (such as fish placed by
+    /// hand).
     /// </summary>
     public static int GetDefaultYield(ItemType t)
     {
@@ -100,7 +102,8 @@ public class ItemSource : BehaviorTarget, ITargetable
         {
             return config.yield;
         }
-        return 0;
+        ResourceGenDef def = Data.Instance.DefaultResourceDef(t);
+        return def != null ? def.yield : 0;
     }
 
     /// <summary>
@@ -134,6 +137,11 @@ public class ItemSource : BehaviorTarget, ITargetable
         {
             base.ProcessInventoryChange(pendingInventoryChange);
             CalcGrowthState();
+            // New stock (grown, or fish refilled) can restart the buildings waiting on it.
+            if (pendingInventoryChange == InventoryChangeMode.Add || pendingInventoryChange == InventoryChangeMode.AddAndRemove)
+            {
+                CheckLinkedBuildingsForRecipeActivation();
+            }
         }
     }
 
@@ -236,7 +244,6 @@ public class ItemSource : BehaviorTarget, ITargetable
 
         CreateRandomRender();
         OnInventoryChanged(InventoryChangeMode.Add);
-        CheckLinkedBuildingsForRecipeActivation();
     }
 
     //
