@@ -255,7 +255,7 @@ public class TownTests
 
     // A belt laid through the build cursor's call along the row z -6, from x 1 to 7, running east;
     // its head piece.
-    static Structure LayBelt(StructureType beltType)
+    internal static Structure LayBelt(StructureType beltType)
     {
         var belt = new List<PathPlannerItem>();
         for (int x = 1; x <= 7; x++)
@@ -280,7 +280,7 @@ public class TownTests
     }
 
     // Wood dropped on the belt or chute piece; after 20 seconds, where the wood on it is.
-    static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
+    internal static List<GridPos> WoodDroppedOnBeltEndsAt(Base townCenter, Structure belt)
     {
         DropWoodOn(townCenter, belt);
         PlayerLoopRunner.RunFrames(60 * 20);
