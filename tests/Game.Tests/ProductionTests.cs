@@ -40,7 +40,7 @@ public class ProductionTests
 
     // Forestry, after woodwork, unlocks the forester and the tree planter, which the build menu then
     // lists: the forester beside the trees cuts wood with a worker and links the planter set beside
-    // it, and the lumber mill saws its wood into planks.
+    // it, where a tree is planted; the lumber mill saws the forester's wood into planks.
     [Fact]
     public void TheForesterCutsWoodThatTheLumberMillSaws()
     {
@@ -57,6 +57,9 @@ public class ProductionTests
         Click(beside.x, beside.z);
         Structure planter = BlockManager.Instance.GetBlock(beside).structure;
         Assert.Equal(StructureType.TreePlanter, planter.type);
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromFarmingAction(FarmingAction.PlaceWood));
+        Click(beside.x, beside.z);
+        Assert.Equal(ItemType.Wood, BlockManager.Instance.GetBlock(beside).itemSource.item);
         BlockManager.Instance.ProcessMetadataQueue();
         Assert.Contains(planter, forester.linkedStructures.childEntities);
         Building mill = Build(2, 1, BuildingType.LumberMill);
