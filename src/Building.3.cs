@@ -875,6 +875,8 @@ public partial class Building : BehaviorTarget, ITargetable
 
             BuildingManager.Instance.RemoveBuilding(this);
             GameManager.Instance.OnPlayerRemovedBuilding(this);
+            // Its sources forget it, so their new stock no longer wakes it.
+            linkedItemSources.Clear(true);
 
             foreach (AccessPoint access in accessPoints)
             {

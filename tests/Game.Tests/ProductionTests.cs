@@ -75,6 +75,23 @@ public class ProductionTests
         Assert.Empty(GameStart.errors);
     }
 
+    // The trees a lumber mill reaches keep it among their buildings, and forget it once it is
+    // removed.
+    [Fact]
+    public void ARemovedBuildingIsDroppedFromItsSourcesLinks()
+    {
+        StartDefaultGame();
+        Building mill = Build(2, 1, BuildingType.LumberMill, (x, z) => InReach(x, z, ItemType.Wood));
+        ItemSource tree = mill.linkedItemSources.childEntities.First();
+        Assert.Contains(mill, tree.linkedBuildings.childEntities);
+
+        // The delete key's call on a selected building.
+        mill.DeleteFromCursor();
+        Assert.Null(mill.block.building);
+        Assert.Empty(tree.linkedBuildings.childEntities);
+        Assert.Empty(GameStart.errors);
+    }
+
     // New Game > Advanced with the mineral focus resources, whose map holds iron ore and coal.
     static void StartMineralGame()
     {
