@@ -43,14 +43,14 @@ public class TownTests
     }
 
     // A worker placed as the place-worker cursor action places it, on a column's terrain node.
-    static ItemAgent SpawnWorker(int x, int z)
+    internal static ItemAgent SpawnWorker(int x, int z)
     {
         return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
     }
 
     // The cursor's pick-up-then-drop-off order for a worker, with the chosen item (Wood unless
     // another is given).
-    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
+    internal static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(item);
