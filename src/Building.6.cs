@@ -329,8 +329,8 @@ public partial class Building
 
     protected void OnActiveRecipeChanged()
     {
-        ReconfigureSlotsFromCurrentRecipes();
         CalcCombinedInputsAndOutputs();
+        ReconfigureSlotsFromCurrentRecipes();
         isStaticProductionModifierStale = true;
         if (!isIncrementingProduction)
         {

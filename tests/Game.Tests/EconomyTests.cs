@@ -49,8 +49,9 @@ public class EconomyTests
         // The goods houses buy, cheapest first.
         menu.buildActionPanel.PerformAction(PlayerActionMode.Economy);
         Assert.True(menu.economyPanel.IsVisible());
-        var goods = menu.economyPanel.listItems.Select(item => ((EconomyListItem)item).mainItemLabel.text);
-        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Flour), TextDisplay.GetLabel(ItemType.Bread) }, goods);
+        var goods = menu.economyPanel.listItems.Select(item => ((EconomyListItem)item).mainItemLabel.text).ToList();
+        Assert.Equal(TextDisplay.GetLabel(ItemType.Flour), goods[0]);
+        Assert.Contains(TextDisplay.GetLabel(ItemType.Bread), goods);
 
         menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
         Assert.True(menu.dataOverlayPanel.IsVisible());

@@ -37,10 +37,46 @@ public class GoodsTests
         return BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z)).building;
     }
 
-    static void Stock(Building b, ItemType item, int count)
+    // The building's recipe picked in its panel makes the output from two of the input handed to
+    // it.
+    static void Produce(Building b, RecipeType recipe, ItemType input, ItemType output)
     {
-        b.inventory.AddItem(item, count);
+        PickRecipe(b, recipe);
+        PlayerLoopRunner.RunFrames(1);
+        Assert.Equal(2, b.inventory.AddItem(input, 2));
         b.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 15);
+        Assert.True(b.inventory.Count(output) >= 1);
+    }
+
+    // The first tech level's goal met and confirmed in the milestone panel.
+    static void GainTechLevel()
+    {
+        gm.AddProductionCount(ItemType.Wood, 20);
+        PlayerLoopRunner.RunFrames(2);
+        Menu.Instance.milestonePanel.techLevelGroup.confirmUpgradeButton.OnClick();
+        PlayerLoopRunner.RunFrames(2);
+    }
+
+    // A store from its slot of the second hotbar row, a lodge and the footpath between them; a
+    // worker carries the producer's item to the store, which sells it to the house as the category.
+    static void TheStoreSellsItToAHouse(int slot, BuildingType storeType, Building producer, ItemType item, ItemType category)
+    {
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(storeType)));
+        Market store = (Market)BuildFromHotbar(2, slot, 6, 0);
+        Assert.Equal(storeType, store.type);
+        House lodge = (House)BuildFromHotbar(1, 11, 6, -4);
+        BuildFromHotbar(1, 2, 6, -2);
+        PlayerLoopRunner.RunFrames(2);
+        Assert.Contains(lodge, store.linkedHouses);
+        int gold = gm.sharedInventory.Count(ItemType.Gold);
+
+        TownTests.OrderCarry(TownTests.SpawnWorker(3, -4), producer, store, item);
+        PlayerLoopRunner.RunFrames(60 * 20);
+
+        Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(category).current > 0);
+        Assert.True(gm.sharedInventory.Count(ItemType.Gold) > gold);
+        Assert.Equal(1, gm.itemSaleCounts.Count(item));
     }
 
     [Fact]
@@ -50,51 +86,101 @@ public class GoodsTests
         gm.AddToShared(ItemType.Stone, 5);
         Building mill = BuildFromHotbar(2, 1, 6, -8);
         Assert.Equal(BuildingType.LumberMill, mill.type);
-        PickRecipe(mill, RecipeType.MakePaper);
-        Stock(mill, ItemType.Wood, 2);
-
-        PlayerLoopRunner.RunFrames(60 * 15);
-        Assert.True(mill.inventory.Count(ItemType.Paper) >= 1);
+        Produce(mill, RecipeType.MakePaper, ItemType.Wood, ItemType.Paper);
         Assert.True(gm.itemProductionCounts.Count(ItemType.Paper) >= 1);
         Assert.Empty(GameStart.errors);
     }
 
-    // The General Store opens with the first tech level, as the food market does; a worker brings
-    // it the lumber mill's wood wheels, which it sells to the house beside its road as hardware.
+    // The General Store opens with the first tech level, as the food market does, and sells the
+    // lumber mill's wood wheels as hardware.
     [Fact]
     public void TheGeneralStoreSellsTheLumberMillsWoodWheelsToAHouse()
     {
-        Base townCenter = StartDefaultGame();
+        StartDefaultGame();
         gm.AddToShared(ItemType.Stone, 5);
         gm.AddToShared(ItemType.Plank, 20);
         Building mill = BuildFromHotbar(2, 1, 6, -8);
-        PickRecipe(mill, RecipeType.MakeWoodWheel);
-        Stock(mill, ItemType.Plank, 2);
-        PlayerLoopRunner.RunFrames(60 * 15);
-        Assert.True(mill.inventory.Count(ItemType.WoodWheel) >= 1);
+        Produce(mill, RecipeType.MakeWoodWheel, ItemType.Plank, ItemType.WoodWheel);
 
-        EntityId store = EntityId.FromBuilding(BuildingType.GeneralGoods);
-        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(store));
-        gm.AddProductionCount(ItemType.Wood, 20);
-        PlayerLoopRunner.RunFrames(2);
-        Menu.Instance.milestonePanel.techLevelGroup.confirmUpgradeButton.OnClick();
-        PlayerLoopRunner.RunFrames(2);
-        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(store));
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.GeneralGoods)));
+        GainTechLevel();
+        TheStoreSellsItToAHouse(13, BuildingType.GeneralGoods, mill, ItemType.WoodWheel, ItemType.FilterCategoryGeneralHardware);
+        Assert.Empty(GameStart.errors);
+    }
 
-        Market market = (Market)BuildFromHotbar(2, 13, 6, 0);
-        Assert.Equal(BuildingType.GeneralGoods, market.type);
-        House lodge = (House)TownTests.Place(BuildingType.Lodge, 6, -4);
-        BuildFromHotbar(1, 2, 6, -2);
-        PlayerLoopRunner.RunFrames(2);
-        Assert.Contains(lodge, market.linkedHouses);
-        int gold = gm.sharedInventory.Count(ItemType.Gold);
+    // Woodworking research unlocks the Workshop, whose wood axes the General Store sells as tools.
+    [Fact]
+    public void TheWorkshopMakesWoodAxesThatTheGeneralStoreSells()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 20);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Workshop)));
+        ResearchTests.ClickResearch(RecipeType.ResearchWoodworking);
+        Menu.Instance.researchPanel.Hide();
+        Building workshop = BuildFromHotbar(2, 3, 6, -8);
+        Assert.Equal(BuildingType.Workshop, workshop.type);
+        Produce(workshop, RecipeType.MakeWoodAxe, ItemType.Plank, ItemType.WoodAxe);
 
-        TownTests.OrderCarry(TownTests.SpawnWorker(3, -4), mill, market, ItemType.WoodWheel);
-        PlayerLoopRunner.RunFrames(60 * 20);
+        GainTechLevel();
+        TheStoreSellsItToAHouse(13, BuildingType.GeneralGoods, workshop, ItemType.WoodAxe, ItemType.FilterCategoryGeneralTools);
+        Assert.Empty(GameStart.errors);
+    }
 
-        Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(ItemType.FilterCategoryGeneralHardware).current > 0);
-        Assert.True(gm.sharedInventory.Count(ItemType.Gold) > gold);
-        Assert.Equal(1, gm.itemSaleCounts.Count(ItemType.WoodWheel));
+    // The bakery research unlocks the Fancy Food store beside the bakery, whose cakes it sells as
+    // gourmet food.
+    [Fact]
+    public void TheBakerysCakesSellAtTheFancyFoodStore()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 20);
+        gm.AddToShared(ItemType.Stone, 10);
+        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
+        ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.FancyFoods)));
+        ResearchTests.ClickResearch(RecipeType.ResearchBakery);
+        Menu.Instance.researchPanel.Hide();
+        Building bakery = BuildFromHotbar(2, 9, 6, -8);
+        Produce(bakery, RecipeType.MakeCake, ItemType.Flour, ItemType.Cake);
+
+        TheStoreSellsItToAHouse(14, BuildingType.FancyFoods, bakery, ItemType.Cake, ItemType.FilterCategorySpecialtyGourmet);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // Basic medicine research unlocks the Medicine Hut and the Hospital; the hut's poultices sell
+    // there as basic medicine.
+    [Fact]
+    public void TheMedicineHutsPoulticesSellAtTheHospital()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 20);
+        gm.AddToShared(ItemType.Stone, 5);
+        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.MedicineHut)));
+        ResearchTests.ClickResearch(RecipeType.ResearchMedicineBasic);
+        Menu.Instance.researchPanel.Hide();
+        Building hut = BuildFromHotbar(4, 3, 6, -8);
+        Assert.Equal(BuildingType.MedicineHut, hut.type);
+        Produce(hut, RecipeType.MakePoultice, ItemType.Grain, ItemType.Poultice);
+
+        TheStoreSellsItToAHouse(15, BuildingType.Hospital, hut, ItemType.Poultice, ItemType.FilterCategoryMedicineBasic);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // Mana research unlocks the Specialty Store, which sells the Workshop's books.
+    [Fact]
+    public void TheWorkshopsBooksSellAtTheSpecialtyStore()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 20);
+        ResearchTests.ClickResearch(RecipeType.ResearchWoodworking);
+        Menu.Instance.researchPanel.Hide();
+        Building workshop = BuildFromHotbar(2, 3, 6, -8);
+        Produce(workshop, RecipeType.MakeBook, ItemType.Paper, ItemType.Book);
+
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.SpecialtyGoods)));
+        ResearchTests.ClickResearch(RecipeType.ResearchMana);
+        Menu.Instance.researchPanel.Hide();
+        TheStoreSellsItToAHouse(16, BuildingType.SpecialtyGoods, workshop, ItemType.Book, ItemType.FilterCategoryBook);
         Assert.Empty(GameStart.errors);
     }
 }
