@@ -605,6 +605,31 @@ public partial class Building : BehaviorTarget, ITargetable
         TestDefaultRecipeReassess();
     }
 
+    /// <summary>
+    /// Turns the packaging recipe's filters into the first stored item that fills its input: an
+    /// unpacked item becomes its package, or a package its item.
+    /// </summary>
+    bool TryLoadPackagingItems(RecipeInstance r)
+    {
+        ItemCount input = r.recipeTemplate.cachedInput[0];
+        ItemCount output = r.recipeTemplate.cachedOutput[0];
+        foreach (KeyValuePair<ItemType, int> stored in inventory.ToItemList().items)
+        {
+            ItemType t = stored.Key;
+            if (Item.MatchesFilterCache(t, input.itemType) && stored.Value >= input.count)
+            {
+                ItemList inputs = new ItemList();
+                inputs.AddItem(t, input.count);
+                ItemList outputs = new ItemList();
+                outputs.AddItem(r.type == RecipeType.Package ? Item.PackedItem(t) : Item.UnpackedItem(t), output.count);
+                r.LoadDynamicInput(inputs);
+                r.LoadDynamicOutput(outputs);
+                return true;
+            }
+        }
+        return false;
+    }
+
     public virtual void TryBeginProduction(RecipeInstance r)
     {
         isBeginningProduction = true;
@@ -619,6 +644,13 @@ public partial class Building : BehaviorTarget, ITargetable
                 int level = Research.LevelOfKnowledge(r.recipeTemplate.cachedOutput[0].itemType) + 1;
                 r.LoadDynamicInput( Research.CostForLeveledResearch(r.type, level));
             }
+        }
+
+        // Packing and unpacking work on whichever item the packager holds enough of.
+        if ((r.type == RecipeType.Package || r.type == RecipeType.Unpackage) && !TryLoadPackagingItems(r))
+        {
+            r.productionState = ProductionState.InputStarved;
+            return;
         }
 
         foreach (ItemCount requiredResource in r.inputs)

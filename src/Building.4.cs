@@ -619,6 +619,7 @@ public partial class Building : BehaviorTarget, ITargetable
 		case BuildingType.RailStation:
 		case BuildingType.AirshipDock:
 		case BuildingType.FancyFoods:
+		case BuildingType.Packager:
 			return false;
 		case BuildingType.Pasture:
 		case BuildingType.Forester:

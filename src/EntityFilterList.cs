@@ -313,7 +313,14 @@ public class EntityFilterList {
 
         public static void LoadRelevantPackedAndUnpackedVersions(HashSet<ItemType> targetList, ItemType itemType, FilterPackageSetting filterPackageSetting) {
                 // This gathers the concrete item types one entry accepts, with the package setting
-                // choosing between the unpacked set, the packed set, or both.
+                // choosing between the unpacked set, the packed set, or both. FilterPackable and
+                // FilterPackage stand for every physical item and every package of one.
+                if (itemType == ItemType.FilterPackable || itemType == ItemType.FilterPackage) {
+                        foreach (ItemType physicalType in Crafting.physicalItemTypes) {
+                                targetList.Add(itemType == ItemType.FilterPackable ? physicalType : Item.PackedItem(physicalType));
+                        }
+                        return;
+                }
                 bool isFilter = Item.IsFilter(itemType);
                 if (filterPackageSetting != FilterPackageSetting.OnlyAllowPacked) {
                         if (isFilter) {

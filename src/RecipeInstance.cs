@@ -245,8 +245,14 @@ public class RecipeInstance : ScriptableObject
         }
     }
 
-    public void LoadDynamicOutput()
+    // Replaces all current outputs with the given list, as LoadDynamicInput does the inputs.
+    public void LoadDynamicOutput(ItemList list)
     {
+        outputs.Clear();
+        foreach(KeyValuePair<ItemType, int> kvp in list.items)
+        {
+            outputs.Add(new ItemCount(kvp.Key, kvp.Value));
+        }
     }
 
     public void ConvertFiltersToFixedValues()

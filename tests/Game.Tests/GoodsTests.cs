@@ -11,15 +11,15 @@ public class GoodsTests
     static ActionButtonPanel panel => Menu.Instance.actionButtonPanel;
 
     // The cursor comes back onto the building and selects it; its recipes tab lists what it makes
-    // and a row picked there becomes its recipe. A worker is assigned with its production tab's
-    // plus button.
+    // and a row picked there becomes its recipe. A building that employs workers gets one with its
+    // production tab's plus button.
     static void PickRecipe(Building b, RecipeType recipe)
     {
         CustomCursor.Instance.RevertToSelect();
         Hover(b.block.Position.x, b.block.Position.z + 4);
         Click(b.block.Position.x, b.block.Position.z);
         Assert.Same(b, panel.target);
-        panel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
+        panel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>()?.addButton.OnClick();
         Assert.True(panel.menuTabItem.TryGetTab(ActionTabType.Recipes, out MenuTabButton tab));
         tab.OnClick();
         panel.layoutGroup.GetComponentsInChildren<RecipeSelectItem>().First(row => row.recipe.type == recipe).OnClick();
@@ -181,6 +181,32 @@ public class GoodsTests
         ResearchTests.ClickResearch(RecipeType.ResearchMana);
         Menu.Instance.researchPanel.Hide();
         TheStoreSellsItToAHouse(16, BuildingType.SpecialtyGoods, workshop, ItemType.Book, ItemType.FilterCategoryBook);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // The packager (its machinery research comes with the machine shop, and is completed here)
+    // packs ten wood into a package of wood, and with its unpack recipe picked opens it again.
+    [Fact]
+    public void ThePackagerPacksTenWoodIntoAPackageAndUnpacksIt()
+    {
+        StartDefaultGame();
+        gm.AddToShared(ItemType.Plank, 10);
+        gm.AddToShared(ItemType.Stone, 10);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Packager)));
+        Research.SetCompleted(ItemType.KnowledgeMachinery);
+        Building packager = BuildFromHotbar(2, 19, 6, -8);
+        Assert.Equal(BuildingType.Packager, packager.type);
+
+        Assert.Equal(10, packager.inventory.AddItem(ItemType.Wood, 10));
+        packager.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 10);
+        Assert.Equal(1, packager.inventory.Count(Item.PackedItem(ItemType.Wood)));
+        Assert.Equal(0, packager.inventory.Count(ItemType.Wood));
+
+        PickRecipe(packager, RecipeType.Unpackage);
+        PlayerLoopRunner.RunFrames(60 * 10);
+        Assert.Equal(0, packager.inventory.Count(Item.PackedItem(ItemType.Wood)));
+        Assert.Equal(10, packager.inventory.Count(ItemType.Wood));
         Assert.Empty(GameStart.errors);
     }
 }
