@@ -185,7 +185,8 @@ public class GoodsTests
     }
 
     // The packager (its machinery research comes with the machine shop, and is completed here)
-    // packs ten wood into a package of wood, and with its unpack recipe picked opens it again.
+    // packs ten wood, and no fewer, into a package of wood, and with its unpack recipe picked opens
+    // it again.
     [Fact]
     public void ThePackagerPacksTenWoodIntoAPackageAndUnpacksIt()
     {
@@ -197,7 +198,12 @@ public class GoodsTests
         Building packager = BuildFromHotbar(2, 19, 6, -8);
         Assert.Equal(BuildingType.Packager, packager.type);
 
-        Assert.Equal(10, packager.inventory.AddItem(ItemType.Wood, 10));
+        // Nine wood wait for the tenth.
+        Assert.Equal(9, packager.inventory.AddItem(ItemType.Wood, 9));
+        packager.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 10);
+        Assert.Equal(0, packager.inventory.Count(Item.PackedItem(ItemType.Wood)));
+        packager.inventory.AddItem(ItemType.Wood, 1);
         packager.OnInventoryChanged(InventoryChangeMode.Add);
         PlayerLoopRunner.RunFrames(60 * 10);
         Assert.Equal(1, packager.inventory.Count(Item.PackedItem(ItemType.Wood)));
