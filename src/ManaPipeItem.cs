@@ -76,8 +76,8 @@ public class ManaPipeItem : AutoMover
     }
 
     /// <summary>
-    /// An item standing on a connector that feeds a building is handed into that building. Returns
-    /// true once it has been, which ends the item's trip.
+    /// An item standing on a connector that feeds a building is handed into the slots the connector
+    /// delivers to. Returns true once it has been, which ends the item's trip.
     /// </summary>
     public bool TryInterruptFromOverlay()
     {
@@ -86,7 +86,7 @@ public class ManaPipeItem : AutoMover
         {
             return false;
         }
-        return TryDepositInto(transmitter.destinationBuilding, SlotFilter.Deposit);
+        return TryDepositInto(transmitter.destinationBuilding, transmitter.DepositFilter());
     }
 
     /// <summary>

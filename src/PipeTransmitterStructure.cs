@@ -125,6 +125,19 @@ public class PipeTransmitterStructure : Structure
         return transfersOutFromInput.value || transfersOutFromStorage.value || transfersOutFromOutput.value;
     }
 
+    /// <summary>
+    /// The slots of the building a pipe item may be handed into, as the transfer toggles say.
+    /// </summary>
+    public SlotFilter DepositFilter()
+    {
+        return SlotFilter.WorkerTransport
+            | (transfersIntoInput.value ? SlotFilter.InputOnly : SlotFilter.None)
+            | (transfersIntoStorage.value ? SlotFilter.StorageOnly : SlotFilter.None)
+            | (transfersIntoBoost.value ? SlotFilter.BoosterOnly : SlotFilter.None)
+            | (transfersIntoFuel.value ? SlotFilter.FuelOnly : SlotFilter.None)
+            | (transfersIntoOutput.value ? SlotFilter.OutputOnly : SlotFilter.None);
+    }
+
     #region PIPE CONNECTIONS
 
     /// <summary>

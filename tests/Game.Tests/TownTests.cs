@@ -503,19 +503,24 @@ public class TownTests
         Drag(-4, 6, -10, 12, 1);
 
         // The shore pump's connector is set in its panel to send out.
-        Structure outlet = bm.GetBlock(pump.block.Position.Up).overlayStructure;
-        CustomCursor.Instance.SetSelection(outlet);
-        PlayerLoopRunner.RunFrames(2);
-        Menu.Instance.GetComponentsInChildren<TriggerTypeGridItem>().Single(item => item.configurableProperty is ConfigurableAccess).OnClick();
-        ListButton send = Menu.Instance.filterConfigPanel.GetComponentsInChildren<ListButton>().First(button => button.loadedObject is AccessType.Out);
-        send.OnCursorPress();
-        send.OnCursorRelease();
+        SetToSend(bm.GetBlock(pump.block.Position.Up).overlayStructure);
 
         // Pumped water fills the shore pump's input first; once that is full it runs along the pipe.
         PlayerLoopRunner.RunFrames(60 * 30);
         Assert.True(dry.inventory.Count(ItemType.Water) >= 1);
         Assert.Equal(0, dry.linkedResources.Count(ItemType.UtilityNearbyWater));
         Assert.Empty(GameStart.errors);
+    }
+
+    // A connector's panel: its access set to send out.
+    internal static void SetToSend(Structure connector)
+    {
+        CustomCursor.Instance.SetSelection(connector);
+        PlayerLoopRunner.RunFrames(2);
+        Menu.Instance.GetComponentsInChildren<TriggerTypeGridItem>().Single(item => item.configurableProperty is ConfigurableAccess).OnClick();
+        ListButton send = Menu.Instance.filterConfigPanel.GetComponentsInChildren<ListButton>().First(button => button.loadedObject is AccessType.Out);
+        send.OnCursorPress();
+        send.OnCursorRelease();
     }
 
     [Fact]

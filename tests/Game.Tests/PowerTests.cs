@@ -1,0 +1,73 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static GameStart;
+
+// Job 4, power: a steam power plant's steam through connectors and a steam pipe into a building's
+// steam booster. Knowledge that only other research entries grant (steam power) is given directly.
+public class PowerTests
+{
+    static CustomCursor Cursor => CustomCursor.Instance;
+    static GameManager gm => GameManager.Instance;
+
+    static Building Build(BuildingType type, int x, int z)
+    {
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromBuilding(type));
+        Click(x, z);
+        return BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z)).building;
+    }
+
+    [Fact]
+    public void AFedSteamPowerPlantsSteamRunsAlongAPipeIntoABakerysSteamBooster()
+    {
+        StartDefaultGame();
+        Research.SetCompleted(ItemType.KnowledgeSteamPower);
+        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
+        ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
+        ResearchTests.ClickResearch(RecipeType.ResearchBakery);
+        Menu.Instance.researchPanel.Hide();
+        gm.AddToShared(ItemType.Plank, 40);
+        gm.AddToShared(ItemType.Stone, 40);
+        gm.AddToShared(ItemType.IronPlate, 20);
+
+        Build(BuildingType.Lodge, -6, 0);
+        Building plant = Build(BuildingType.SteamPowerPlant, 6, 0);
+        Building bakery = Build(BuildingType.Bakery, 6, -6);
+        Assert.Equal(BuildingType.SteamPowerPlant, plant.type);
+        Assert.Equal(BuildingType.Bakery, bakery.type);
+        bakery.ModifyAssignedWorkers(1);
+        plant.ModifyAssignedWorkers(1);
+        bakery.inventory.AddItem(ItemType.Flour, 10);
+        bakery.OnInventoryChanged(InventoryChangeMode.Add);
+
+        // The bakery's steam booster, bought from its panel.
+        Cursor.SetSelection(bakery);
+        PlayerLoopRunner.RunFrames(2);
+        UpgradeButton booster = Menu.Instance.GetComponentsInChildren<UpgradeButton>().Single(b => b.UpgradeRecipeType() == RecipeType.UpgradeAddSteamBooster);
+        booster.OnCursorPress();
+        booster.OnCursorRelease();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.NotNull(bakery.progressValueSteamBooster);
+        float unboosted = bakery.productionMultiplier;
+
+        // A connector on each roof, the pipe dragged from the plant to the bakery, and the plant's
+        // connector set in its panel to send out.
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.SteamConnector));
+        Click(6, 0, 2);
+        Click(6, -6, 2);
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.SteamPipe));
+        Drag(6, 0, 6, -6, 2);
+        TownTests.SetToSend(BlockManager.Instance.GetBlock(plant.block.Position.Up.Up).overlayStructure);
+
+        plant.inventory.AddItem(ItemType.Wood, 5);
+        plant.inventory.AddItem(ItemType.Water, 5);
+        plant.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 30);
+
+        // The wood burnt, and the steam that came through fills the booster, which speeds the bakery.
+        Assert.True(plant.inventory.Count(ItemType.Wood) < 5);
+        Assert.True(bakery.productionModifierSteam > 0);
+        Assert.True(bakery.productionMultiplier > unboosted);
+        Assert.Empty(GameStart.errors);
+    }
+}
