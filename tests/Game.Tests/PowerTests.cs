@@ -3,8 +3,9 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 4, power: a steam power plant's steam through connectors and a steam pipe into a building's
-// steam booster. Knowledge that only other research entries grant (steam power) is given directly.
+// Job 4, power, trains and water: a steam power plant's steam through connectors and a steam pipe
+// into a building's steam booster, and water as a house need. Knowledge that only other research
+// entries grant (steam power) is given directly.
 public class PowerTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
@@ -68,6 +69,25 @@ public class PowerTests
         Assert.True(plant.inventory.Count(ItemType.Wood) < 5);
         Assert.True(bakery.productionModifierSteam > 0);
         Assert.True(bakery.productionMultiplier > unboosted);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // Water drawn at a well on a pond's shore, carried by a worker to a market, is sold to the
+    // house beside it, whose water need (the house liquids category) it fills.
+    [Fact]
+    public void WaterDrawnAtAWellIsSoldByAMarketToAHouseThatNeedsIt()
+    {
+        StartDefaultGame();
+        TownTests.DigPond();
+        Building well = TownTests.Place(BuildingType.Well, -4, 6);
+        Market market = TownTests.PlaceMarketAndLodgeOnARoad(out House lodge);
+        Assert.True(Data.IsCategorySuppliedByMarketType(ItemType.FilterCategoryHouseLiquids, BuildingType.Market));
+        PlayerLoopRunner.RunFrames(60 * 10);
+
+        TownTests.OrderCarry(TownTests.SpawnWorker(0, 4), well, market, ItemType.Water);
+        PlayerLoopRunner.RunFrames(60 * 60);
+
+        Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(ItemType.FilterCategoryHouseLiquids).current > 0);
         Assert.Empty(GameStart.errors);
     }
 }

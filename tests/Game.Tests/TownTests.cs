@@ -21,7 +21,7 @@ public class TownTests
     }
 
     // The world editor's lower tool levels the ground and digs a pond in it.
-    static void DigPond()
+    internal static void DigPond()
     {
         DebugCommands.ExecuteCommand("admin");
         PlayerLoopRunner.RunFrames(1);
@@ -43,14 +43,14 @@ public class TownTests
     }
 
     // A worker placed as the place-worker cursor action places it, on a column's terrain node.
-    static ItemAgent SpawnWorker(int x, int z)
+    internal static ItemAgent SpawnWorker(int x, int z)
     {
         return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
     }
 
     // The cursor's pick-up-then-drop-off order for a worker, with the chosen item (Wood unless
     // another is given).
-    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
+    internal static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(item);
@@ -379,7 +379,7 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    static Market PlaceMarketAndLodgeOnARoad(out House lodge)
+    internal static Market PlaceMarketAndLodgeOnARoad(out House lodge)
     {
         Market market = (Market)Place(BuildingType.Market, 6, 0);
         lodge = (House)Place(BuildingType.Lodge, 6, -4);
