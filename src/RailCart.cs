@@ -196,6 +196,14 @@ public class RailCart : AutoMover, ITargetable
             // Cars follow their engine and are never started on their own.
             return;
         }
+        // A unit started on a stop that serves it, and not already waiting there, is served first
+        // (an engine placed at a fuel loader fills its tanks there); one waiting at a stop leaves.
+        RailStop stop = occupiedNode?.overlayStructure as RailStop;
+        if (currentRailStop == null && stop != null && ShouldStopAt(stop))
+        {
+            OnFullyArrivedAtOccupiedNode();
+            return;
+        }
         currentRailStop = null;
         if (currentMoveSpeed < ManualPushSpeed && !IsTrainEngine(type))
         {

@@ -4,8 +4,9 @@ using Xunit;
 using static GameStart;
 
 // Job 4, power, trains and water: a steam power plant's steam through connectors and a steam pipe
-// into a building's steam booster, and water as a house need. Knowledge that only other research
-// entries grant (steam power) is given directly.
+// into a building's steam booster, a steam train engine fed at a rail station, and water as a house
+// need. Knowledge that only other research entries grant (steam power, wooden railway) is given
+// directly.
 public class PowerTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
@@ -88,6 +89,47 @@ public class PowerTests
         PlayerLoopRunner.RunFrames(60 * 60);
 
         Assert.True(lodge.CurrentAndMaxHappinessForSatisfactionCategory(ItemType.FilterCategoryHouseLiquids).current > 0);
+        Assert.Empty(GameStart.errors);
+    }
+
+    // The steam train engine research unlocks the rail station and the engine. An engine built on
+    // the rail at the station's fuel loader fills its water and fuel there, then runs on them.
+    [Fact]
+    public void ASteamTrainEngineBuiltAtARailStationRunsOnItsWaterAndFuel()
+    {
+        StartDefaultGame();
+        Research.SetCompleted(ItemType.KnowledgeRailwayWooden);
+        var engineId = EntityId.FromItemConveyor(ItemType.SteamTrainEngine);
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(engineId));
+        ResearchTests.ClickResearch(RecipeType.ResearchSteamTrainEngine);
+        Menu.Instance.researchPanel.Hide();
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(engineId));
+        gm.AddToShared(ItemType.Plank, 40);
+        gm.AddToShared(ItemType.Stone, 20);
+
+        // A rail on the flat row z = -6, the station beside it holding water and wood, and a fuel
+        // loader on the rail in front of the station.
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.RailWooden));
+        Drag(2, -6, 8, -6);
+        Building station = Build(BuildingType.RailStation, 5, -8);
+        Assert.Equal(BuildingType.RailStation, station.type);
+        station.inventory.AddItem(ItemType.Water, 10);
+        station.inventory.AddItem(ItemType.Wood, 10);
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.FuelLoader));
+        Click(5, -6);
+
+        Cursor.AssignPrimaryActionFromObject(engineId);
+        Cursor.derivedPlacementDir = 1;
+        Click(5, -6);
+        RailCart engine = Assert.Single(AgentManager.Instance.railCarts);
+        engine.OnGoButtonPressed();
+        PlayerLoopRunner.RunFrames(60 * 3);
+
+        Assert.True(station.inventory.Count(ItemType.Water) < 10);
+        Assert.True(station.inventory.Count(ItemType.Wood) < 10);
+        Assert.True(engine.occupiedNode.position.x > 6);
+        Assert.True(engine.fuelProgressValues[ItemType.Water].currentValue > 0);
+        Assert.True(engine.fuelProgressValues[ItemType.FilterFuel].currentValue > 0);
         Assert.Empty(GameStart.errors);
     }
 }
