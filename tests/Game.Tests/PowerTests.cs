@@ -100,10 +100,13 @@ public class PowerTests
         StartDefaultGame();
         Research.SetCompleted(ItemType.KnowledgeRailwayWooden);
         var engineId = EntityId.FromItemConveyor(ItemType.SteamTrainEngine);
+        var stationId = EntityId.FromBuilding(BuildingType.RailStation);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(engineId));
+        Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(stationId));
         ResearchTests.ClickResearch(RecipeType.ResearchSteamTrainEngine);
         Menu.Instance.researchPanel.Hide();
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(engineId));
+        Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(stationId));
         gm.AddToShared(ItemType.Plank, 40);
         gm.AddToShared(ItemType.Stone, 20);
 
