@@ -50,7 +50,7 @@ public class EconomyTests
         menu.buildActionPanel.PerformAction(PlayerActionMode.Economy);
         Assert.True(menu.economyPanel.IsVisible());
         var goods = menu.economyPanel.listItems.Select(item => ((EconomyListItem)item).mainItemLabel.text).ToList();
-        Assert.Equal(TextDisplay.GetLabel(ItemType.Flour), goods[0]);
+        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Water), TextDisplay.GetLabel(ItemType.Flour) }, goods.Take(2));
         Assert.Contains(TextDisplay.GetLabel(ItemType.Bread), goods);
 
         menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
