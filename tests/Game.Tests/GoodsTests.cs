@@ -184,8 +184,7 @@ public class GoodsTests
         Assert.Empty(GameStart.errors);
     }
 
-    // The packager (its machinery research comes with the machine shop, and is completed here)
-    // packs ten wood, and no fewer, into a package of wood, and with its unpack recipe picked opens
+    // The packager, after machinery (bought with stonework and mining before it), packs ten wood, and no fewer, into a package of wood, and with its unpack recipe picked opens
     // it again.
     [Fact]
     public void ThePackagerPacksTenWoodIntoAPackageAndUnpacksIt()
@@ -194,7 +193,11 @@ public class GoodsTests
         gm.AddToShared(ItemType.Plank, 10);
         gm.AddToShared(ItemType.Stone, 10);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Packager)));
-        Research.SetCompleted(ItemType.KnowledgeMachinery);
+        foreach (RecipeType r in new[] { RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMachinery })
+        {
+            ResearchTests.ClickResearch(r);
+        }
+        Menu.Instance.researchPanel.Hide();
         Building packager = BuildFromHotbar(2, 19, 6, -8);
         Assert.Equal(BuildingType.Packager, packager.type);
 

@@ -5,8 +5,7 @@ using static GameStart;
 
 // Job 4, power, trains and water: a steam power plant's steam through connectors and a steam pipe
 // into a building's steam booster, a steam train engine fed at a rail station, and water as a house
-// need. Knowledge that only other research entries grant (steam power, wooden railway) is given
-// directly.
+// need.
 public class PowerTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
@@ -23,7 +22,9 @@ public class PowerTests
     public void AFedSteamPowerPlantsSteamRunsAlongAPipeIntoABakerysSteamBooster()
     {
         StartDefaultGame();
-        Research.SetCompleted(ItemType.KnowledgeSteamPower);
+        gm.AddToShared(ItemType.Gold, 10);
+        ResearchTests.ClickResearch(RecipeType.ResearchFluidPipe);
+        ResearchTests.ClickResearch(RecipeType.ResearchSteamPower);
         ResearchTests.ClickResearch(RecipeType.ResearchFarming);
         ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
         ResearchTests.ClickResearch(RecipeType.ResearchBakery);
@@ -98,7 +99,7 @@ public class PowerTests
     public void ASteamTrainEngineBuiltAtARailStationRunsOnItsWaterAndFuel()
     {
         StartDefaultGame();
-        Research.SetCompleted(ItemType.KnowledgeRailwayWooden);
+        ResearchTests.ClickResearch(RecipeType.ResearchRailwayWooden);
         var engineId = EntityId.FromItemConveyor(ItemType.SteamTrainEngine);
         var stationId = EntityId.FromBuilding(BuildingType.RailStation);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(engineId));

@@ -145,16 +145,15 @@ public class ProductionTests
         return false;
     }
 
-    // Mining, after stonework, unlocks the mine; with metalwork (no research grants it yet) the
-    // forge, and machinery the machine shop. Mines set where they reach iron ore and coal dig
+    // Mining, after stonework, unlocks the mine; metalwork the forge, and machinery the machine
+    // shop. Mines set where they reach iron ore and coal dig
     // them, the forge smelts them into an iron plate and the machine shop makes nails of it.
     [Fact]
     public void TheMineDigsOreThatTheForgeSmeltsAndTheMachineShopWorks()
     {
         StartMineralGame();
-        Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining);
-        Research.SetCompleted(ItemType.KnowledgeMetalwork);
-        Learn(RecipeType.ResearchMachinery);
+        gm.AddToShared(ItemType.Gold, 10);
+        Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMetal, RecipeType.ResearchMachinery);
 
         // Lodges give the population for the four buildings' workers.
         Build(1, 11, BuildingType.Lodge);
