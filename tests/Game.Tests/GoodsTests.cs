@@ -37,6 +37,16 @@ public class GoodsTests
         return BlockManager.Instance.GetBlock(BlockManager.GetTerrainPos(x, z)).building;
     }
 
+    // Woodworking research, then the Workshop from its slot of the second hotbar row.
+    static Building BuildWorkshop()
+    {
+        gm.AddToShared(ItemType.Plank, 20);
+        ResearchTests.Learn(RecipeType.ResearchWoodworking);
+        Building workshop = BuildFromHotbar(2, 3, 6, -8);
+        Assert.Equal(BuildingType.Workshop, workshop.type);
+        return workshop;
+    }
+
     // The building's recipe picked in its panel makes the output from two of the input handed to
     // it.
     static void Produce(Building b, RecipeType recipe, ItemType input, ItemType output)
@@ -113,12 +123,8 @@ public class GoodsTests
     public void TheWorkshopMakesWoodAxesThatTheGeneralStoreSells()
     {
         StartDefaultGame();
-        gm.AddToShared(ItemType.Plank, 20);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Workshop)));
-        ResearchTests.ClickResearch(RecipeType.ResearchWoodworking);
-        Menu.Instance.researchPanel.Hide();
-        Building workshop = BuildFromHotbar(2, 3, 6, -8);
-        Assert.Equal(BuildingType.Workshop, workshop.type);
+        Building workshop = BuildWorkshop();
         Produce(workshop, RecipeType.MakeWoodAxe, ItemType.Plank, ItemType.WoodAxe);
 
         GainTechLevel();
@@ -134,11 +140,9 @@ public class GoodsTests
         StartDefaultGame();
         gm.AddToShared(ItemType.Plank, 20);
         gm.AddToShared(ItemType.Stone, 10);
-        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
-        ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
+        ResearchTests.Learn(RecipeType.ResearchFarming, RecipeType.ResearchGrainProcessing);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.FancyFoods)));
-        ResearchTests.ClickResearch(RecipeType.ResearchBakery);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchBakery);
         Building bakery = BuildFromHotbar(2, 9, 6, -8);
         Produce(bakery, RecipeType.MakeCake, ItemType.Flour, ItemType.Cake);
 
@@ -154,10 +158,9 @@ public class GoodsTests
         StartDefaultGame();
         gm.AddToShared(ItemType.Plank, 20);
         gm.AddToShared(ItemType.Stone, 5);
-        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
+        ResearchTests.Learn(RecipeType.ResearchFarming);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.MedicineHut)));
-        ResearchTests.ClickResearch(RecipeType.ResearchMedicineBasic);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchMedicineBasic);
         Building hut = BuildFromHotbar(4, 3, 6, -8);
         Assert.Equal(BuildingType.MedicineHut, hut.type);
         Produce(hut, RecipeType.MakePoultice, ItemType.Grain, ItemType.Poultice);
@@ -171,21 +174,17 @@ public class GoodsTests
     public void TheWorkshopsBooksSellAtTheSpecialtyStore()
     {
         StartDefaultGame();
-        gm.AddToShared(ItemType.Plank, 20);
-        ResearchTests.ClickResearch(RecipeType.ResearchWoodworking);
-        Menu.Instance.researchPanel.Hide();
-        Building workshop = BuildFromHotbar(2, 3, 6, -8);
+        Building workshop = BuildWorkshop();
         Produce(workshop, RecipeType.MakeBook, ItemType.Paper, ItemType.Book);
 
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.SpecialtyGoods)));
-        ResearchTests.ClickResearch(RecipeType.ResearchMana);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchMana);
         TheStoreSellsItToAHouse(16, BuildingType.SpecialtyGoods, workshop, ItemType.Book, ItemType.FilterCategoryBook);
         Assert.Empty(GameStart.errors);
     }
 
-    // The packager, after machinery (bought with stonework and mining before it), packs ten wood, and no fewer, into a package of wood, and with its unpack recipe picked opens
-    // it again.
+    // The packager, after machinery (bought with stonework and mining before it), packs ten wood,
+    // and no fewer, into a package of wood, and with its unpack recipe picked opens it again.
     [Fact]
     public void ThePackagerPacksTenWoodIntoAPackageAndUnpacksIt()
     {
@@ -193,11 +192,7 @@ public class GoodsTests
         gm.AddToShared(ItemType.Plank, 10);
         gm.AddToShared(ItemType.Stone, 10);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Packager)));
-        foreach (RecipeType r in new[] { RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMachinery })
-        {
-            ResearchTests.ClickResearch(r);
-        }
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMachinery);
         Building packager = BuildFromHotbar(2, 19, 6, -8);
         Assert.Equal(BuildingType.Packager, packager.type);
 

@@ -16,16 +16,6 @@ public class MagicTests
         gm.AddToShared(ItemType.Stone, 40);
     }
 
-    // Research bought from the panel, which is closed again.
-    static void Research(params RecipeType[] research)
-    {
-        foreach (RecipeType r in research)
-        {
-            ResearchTests.ClickResearch(r);
-        }
-        Menu.Instance.researchPanel.Hide();
-    }
-
     // The fourth default hotbar row's slot of the building, then a click on the cell.
     static Building BuildFromHotbar(BuildingType type, int x, int z)
     {
@@ -59,7 +49,7 @@ public class MagicTests
         StartGame();
         Assert.All(new[] { BuildingType.Crusher, BuildingType.EnchantedForge, BuildingType.Enchanter },
             t => Assert.Equal(BuildObjectAvailability.LockedByRequirements, Availability(t)));
-        Research(RecipeType.ResearchMana, RecipeType.ResearchElementalism, RecipeType.ResearchManaPower);
+        ResearchTests.Learn(RecipeType.ResearchMana, RecipeType.ResearchElementalism, RecipeType.ResearchManaPower);
 
         TownTests.Place(BuildingType.Lodge, 0, 6);
         Building crusher = BuildFromHotbar(BuildingType.Crusher, 6, 0);
@@ -96,9 +86,9 @@ public class MagicTests
     {
         StartGame();
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, Availability(BuildingType.Recharger));
-        Research(RecipeType.ResearchMana, RecipeType.ResearchManaPower);
+        ResearchTests.Learn(RecipeType.ResearchMana, RecipeType.ResearchManaPower);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, Availability(BuildingType.MegaRecharger));
-        Research(RecipeType.ResearchMegaRecharger);
+        ResearchTests.Learn(RecipeType.ResearchMegaRecharger);
 
         Building recharger = BuildFromHotbar(BuildingType.Recharger, 6, 0);
         Building mega = BuildFromHotbar(BuildingType.MegaRecharger, -6, 0);
@@ -116,9 +106,9 @@ public class MagicTests
     public void TheTeleporterJoinsTheFourPurifiedCrystalsIntoAnOmnistone()
     {
         StartGame();
-        Research(RecipeType.ResearchMana, RecipeType.ResearchElementalism);
+        ResearchTests.Learn(RecipeType.ResearchMana, RecipeType.ResearchElementalism);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, Availability(BuildingType.Teleporter));
-        Research(RecipeType.ResearchElementalismAdvanced);
+        ResearchTests.Learn(RecipeType.ResearchElementalismAdvanced);
 
         TownTests.Place(BuildingType.Lodge, 0, 6);
         Building teleporter = BuildFromHotbar(BuildingType.Teleporter, 6, 0);

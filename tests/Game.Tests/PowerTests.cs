@@ -23,12 +23,8 @@ public class PowerTests
     {
         StartDefaultGame();
         gm.AddToShared(ItemType.Gold, 10);
-        ResearchTests.ClickResearch(RecipeType.ResearchFluidPipe);
-        ResearchTests.ClickResearch(RecipeType.ResearchSteamPower);
-        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
-        ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
-        ResearchTests.ClickResearch(RecipeType.ResearchBakery);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchFluidPipe, RecipeType.ResearchSteamPower, RecipeType.ResearchFarming,
+            RecipeType.ResearchGrainProcessing, RecipeType.ResearchBakery);
         gm.AddToShared(ItemType.Plank, 40);
         gm.AddToShared(ItemType.Stone, 40);
         gm.AddToShared(ItemType.IronPlate, 20);
@@ -104,8 +100,7 @@ public class PowerTests
         var stationId = EntityId.FromBuilding(BuildingType.RailStation);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(engineId));
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(stationId));
-        ResearchTests.ClickResearch(RecipeType.ResearchSteamTrainEngine);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchSteamTrainEngine);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(engineId));
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(stationId));
         gm.AddToShared(ItemType.Plank, 40);

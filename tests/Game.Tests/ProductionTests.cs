@@ -29,13 +29,12 @@ public class ProductionTests
         to.OnInventoryChanged(InventoryChangeMode.Add);
     }
 
-    static void Learn(params RecipeType[] research)
+    // One item carried to a building, which makes one of its output of it within ten seconds.
+    static void CarryAndMake(Building from, Building to, ItemType item, ItemType output)
     {
-        foreach (RecipeType r in research)
-        {
-            ResearchTests.ClickResearch(r);
-        }
-        Menu.Instance.researchPanel.Hide();
+        Carry(from, to, item);
+        PlayerLoopRunner.RunFrames(60 * 10);
+        Assert.Equal(1, to.inventory.Count(output));
     }
 
     // Forestry, after woodwork, unlocks the forester and the tree planter, which the build menu then
@@ -45,7 +44,7 @@ public class ProductionTests
     public void TheForesterCutsWoodThatTheLumberMillSaws()
     {
         StartDefaultGame();
-        Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchForestry);
+        ResearchTests.Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchForestry);
         Menu.Instance.buildActionPanel.OnBuildPressed();
         Menu.Instance.buildMenu.SelectCategory(BuildCategoryType.Building);
         Assert.Contains(Menu.Instance.buildMenu.GetComponentsInChildren<BuildButton>(), b => b.loadedEntityId.Equals(EntityId.FromBuilding(BuildingType.Forester)));
@@ -69,9 +68,7 @@ public class ProductionTests
         mill.ModifyAssignedWorkers(1);
 
         PlayerLoopRunner.RunFrames(60 * 15);
-        Carry(forester, mill, ItemType.Wood);
-        PlayerLoopRunner.RunFrames(60 * 10);
-        Assert.Equal(1, mill.inventory.Count(ItemType.Plank));
+        CarryAndMake(forester, mill, ItemType.Wood, ItemType.Plank);
         Assert.Empty(GameStart.errors);
     }
 
@@ -153,7 +150,7 @@ public class ProductionTests
     {
         StartMineralGame();
         gm.AddToShared(ItemType.Gold, 10);
-        Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMetal, RecipeType.ResearchMachinery);
+        ResearchTests.Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMetal, RecipeType.ResearchMachinery);
 
         // Lodges give the population for the four buildings' workers.
         Build(1, 11, BuildingType.Lodge);
@@ -170,13 +167,8 @@ public class ProductionTests
         Assert.True(ironMine.inventory.Count(ItemType.IronOre) >= 1);
         Assert.True(coalMine.inventory.Count(ItemType.Coal) >= 1);
         Carry(ironMine, forge, ItemType.IronOre);
-        Carry(coalMine, forge, ItemType.Coal);
-        PlayerLoopRunner.RunFrames(60 * 10);
-        Assert.Equal(1, forge.inventory.Count(ItemType.IronPlate));
-
-        Carry(forge, shop, ItemType.IronPlate);
-        PlayerLoopRunner.RunFrames(60 * 10);
-        Assert.Equal(1, shop.inventory.Count(ItemType.Nails));
+        CarryAndMake(coalMine, forge, ItemType.Coal, ItemType.IronPlate);
+        CarryAndMake(forge, shop, ItemType.IronPlate, ItemType.Nails);
         Assert.Empty(GameStart.errors);
     }
 
@@ -186,7 +178,7 @@ public class ProductionTests
     public void GrainFromTheFarmFeedsThePastureThatMakesWool()
     {
         StartDefaultGame();
-        Learn(RecipeType.ResearchFarming, RecipeType.ResearchPasture);
+        ResearchTests.Learn(RecipeType.ResearchFarming, RecipeType.ResearchPasture);
         Build(1, 11, BuildingType.Lodge);
         Building farm = Build(2, 4, BuildingType.Farm, (x, z) => InReach(x, z, ItemType.Grain));
         Building pasture = Build(2, 6, BuildingType.Pasture);
@@ -194,9 +186,7 @@ public class ProductionTests
         pasture.ModifyAssignedWorkers(1);
 
         PlayerLoopRunner.RunFrames(60 * 15);
-        Carry(farm, pasture, ItemType.Grain);
-        PlayerLoopRunner.RunFrames(60 * 10);
-        Assert.Equal(1, pasture.inventory.Count(ItemType.Wool));
+        CarryAndMake(farm, pasture, ItemType.Grain, ItemType.Wool);
         Assert.Empty(GameStart.errors);
     }
 
@@ -208,7 +198,7 @@ public class ProductionTests
     public void TheFisheryHarvestsTheFishPlacedInThePondBesideIt()
     {
         StartDefaultGame();
-        Learn(RecipeType.ResearchFishery);
+        ResearchTests.Learn(RecipeType.ResearchFishery);
         Building fishery = Build(2, 7, BuildingType.Fishery, (x, z) => !IsWater(x, z) && IsWater(x, z + 2));
         GridPos shore = fishery.block.Position;
         CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromFarmingAction(FarmingAction.PlaceFish));
@@ -230,7 +220,7 @@ public class ProductionTests
     {
         Base townCenter = StartDefaultGame();
         gm.AddToShared(ItemType.Gold, 20);
-        Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchTechLab, RecipeType.ResearchMagicLab);
+        ResearchTests.Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchTechLab, RecipeType.ResearchMagicLab);
         Build(1, 11, BuildingType.Lodge);
         Building techLab = Build(4, 1, BuildingType.TechLab);
         Building magicLab = Build(4, 4, BuildingType.MagicLab);

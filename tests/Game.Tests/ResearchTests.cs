@@ -23,6 +23,16 @@ public class ResearchTests
         PlayerLoopRunner.RunFrames(2);
     }
 
+    // Research bought from the panel, which is closed again.
+    internal static void Learn(params RecipeType[] research)
+    {
+        foreach (RecipeType r in research)
+        {
+            ClickResearch(r);
+        }
+        Menu.Instance.researchPanel.Hide();
+    }
+
     static int Gold => GameManager.Instance._playerInventory.Count(ItemType.Gold);
 
     [Fact]
