@@ -62,8 +62,7 @@ public class ProductionTests
         BlockManager.Instance.ProcessMetadataQueue();
         Assert.Contains(planter, forester.linkedStructures.childEntities);
         Building mill = Build(2, 1, BuildingType.LumberMill);
-        mill.SetActiveRecipe(RecipeType.ProduceWood, false);
-        mill.SetActiveRecipe(RecipeType.SawPlank, true);
+        mill.SetActiveRecipe(RecipeType.SawPlank);
         forester.ModifyAssignedWorkers(1);
         mill.ModifyAssignedWorkers(1);
 
