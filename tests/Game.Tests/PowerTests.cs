@@ -5,8 +5,7 @@ using static GameStart;
 
 // Job 4, power, trains and water: a steam power plant's steam through connectors and a steam pipe
 // into a building's steam booster, a steam train engine fed at a rail station, and water as a house
-// need. Knowledge that only other research entries grant (steam power, wooden railway) is given
-// directly.
+// need.
 public class PowerTests
 {
     static CustomCursor Cursor => CustomCursor.Instance;
@@ -23,11 +22,9 @@ public class PowerTests
     public void AFedSteamPowerPlantsSteamRunsAlongAPipeIntoABakerysSteamBooster()
     {
         StartDefaultGame();
-        Research.SetCompleted(ItemType.KnowledgeSteamPower);
-        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
-        ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
-        ResearchTests.ClickResearch(RecipeType.ResearchBakery);
-        Menu.Instance.researchPanel.Hide();
+        gm.AddToShared(ItemType.Gold, 10);
+        ResearchTests.Learn(RecipeType.ResearchFluidPipe, RecipeType.ResearchSteamPower, RecipeType.ResearchFarming,
+            RecipeType.ResearchGrainProcessing, RecipeType.ResearchBakery);
         gm.AddToShared(ItemType.Plank, 40);
         gm.AddToShared(ItemType.Stone, 40);
         gm.AddToShared(ItemType.IronPlate, 20);
@@ -98,13 +95,12 @@ public class PowerTests
     public void ASteamTrainEngineBuiltAtARailStationRunsOnItsWaterAndFuel()
     {
         StartDefaultGame();
-        Research.SetCompleted(ItemType.KnowledgeRailwayWooden);
+        ResearchTests.ClickResearch(RecipeType.ResearchRailwayWooden);
         var engineId = EntityId.FromItemConveyor(ItemType.SteamTrainEngine);
         var stationId = EntityId.FromBuilding(BuildingType.RailStation);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(engineId));
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(stationId));
-        ResearchTests.ClickResearch(RecipeType.ResearchSteamTrainEngine);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchSteamTrainEngine);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(engineId));
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(stationId));
         gm.AddToShared(ItemType.Plank, 40);
