@@ -998,8 +998,8 @@ public partial class Building : BehaviorTarget, ITargetable
     {
         itemFilterCache.Clear();
 
-        // A Market with no filter accepts only its fixed input items.
-        if (this is Market)
+        // A Market or House with no filter accepts only its fixed input items.
+        if (this is Market || this is House)
         {
             if (itemFilter != null)
             {
@@ -1009,13 +1009,10 @@ public partial class Building : BehaviorTarget, ITargetable
             {
                 foreach(ItemType reservedType in fixedInputItems)
                 {
-                    itemFilterCache.acceptedItems.Add(reservedType);
+                    EntityFilterList.LoadRelevantPackedAndUnpackedVersions(
+                        itemFilterCache.acceptedItems, reservedType, FilterPackageSetting.OnlyAllowUnpacked);
                 }
             }
-        }
-        else if (this is House)
-        {
-            itemFilter?.LoadAllMatchingItems(itemFilterCache.acceptedItems, FilterLogicSetting.Include);
         }
         else if (inventory.isStorage)
         {

@@ -86,6 +86,13 @@ public class BuildingDef
             b.fixedInputItems.Clear();
             b.fixedInputItems.AddRange(categories);
         }
+        // A house's reserved inputs are the food workers bring it and what its upgrade takes.
+        else if (b is House)
+        {
+            b.fixedInputItems.Clear();
+            b.fixedInputItems.Add(ItemType.FilterHouseFood);
+            b.fixedInputItems.AddRange(Crafting.GetRecipe(RecipeType.UpgradeHouse).uniqueInputs);
+        }
     }
 
     /// <summary>

@@ -58,11 +58,12 @@ public class House : Building
     }
 
     /// <summary>
-    /// Each house level has its own model.
+    /// Each house level has its own model. The goods it takes are those of its reserved slots.
     /// </summary>
     public override void CalcLocalMetadata()
     {
         base.CalcLocalMetadata();
+        CalcInventoryMetadata();
         UpdateDisplayForLevel();
         isLevelDisplayStale = true;
         isPopulationDisplayStale = true;
@@ -80,6 +81,56 @@ public class House : Building
     void OnConsumerStateChanged(ProgressValueHappiness happinessProgressValue)
     {
         CalcHappinessProvided();
+        UseStockedItems();
+    }
+
+    public override void ProcessInventoryChange(InventoryChangeMode pendingInventoryChange)
+    {
+        base.ProcessInventoryChange(pendingInventoryChange);
+        UseStockedItems();
+    }
+
+    /// <summary>
+    /// Goods a worker brought are used from the house's stock as their supply runs out, and paid for
+    /// as a market's sale is. With the inputs of its upgrade recipe in stock, the house upgrades.
+    /// </summary>
+    void UseStockedItems()
+    {
+        bool used = false;
+        foreach (ItemType itemType in new List<ItemType>(ItemsInStorage()))
+        {
+            HouseSellData sellData;
+            if (Crafting.houseSellData.TryGetValue(itemType, out sellData) && sellData.isSellable && NeedsItem(itemType))
+            {
+                inventory.RemoveItem(itemType, 1);
+                ConsumeDeliveredItem(itemType);
+                Market.SellItem(this, sellData);
+                used = true;
+            }
+        }
+
+        ItemList upgradeInputs = Crafting.GetRecipe(RecipeType.UpgradeHouse).inputs;
+        bool hasUpgradeInputs = XpForNextLevel() > 0;
+        foreach (KeyValuePair<ItemType, int> input in upgradeInputs.items)
+        {
+            hasUpgradeInputs &= inventory.Count(input.Key) >= input.Value;
+        }
+        if (hasUpgradeInputs)
+        {
+            foreach (KeyValuePair<ItemType, int> input in upgradeInputs.items)
+            {
+                inventory.RemoveItem(input.Key, input.Value);
+            }
+            SetUpgradeFromCursor(RecipeType.UpgradeHouse, primaryUpgradeCount + 1);
+            isLevelDisplayStale = true;
+            isPopulationDisplayStale = true;
+            used = true;
+        }
+
+        if (used)
+        {
+            QueueInventoryChange(InventoryChangeMode.Remove);
+        }
     }
 
     /// <summary>
@@ -279,18 +330,20 @@ public class House : Building
     #region NEIGHBORS AND BORDERS
 
     /// <summary>
-    /// The other houses served by the same markets, found again only after the network changed.
+    /// The house and the other houses served by the same markets, where a worker's delivery to it
+    /// may go; found again only after the network changed.
     /// </summary>
     public List<House> GetNeighbors()
     {
         if (isNeighborHouseNetworkStale)
         {
             cachedNeighbors.Clear();
+            cachedNeighbors.Add(this);
             foreach (Market market in linkedMarkets)
             {
                 foreach (House h in market.linkedHouses)
                 {
-                    if (h != this && !cachedNeighbors.Contains(h))
+                    if (!cachedNeighbors.Contains(h))
                     {
                         cachedNeighbors.Add(h);
                     }

@@ -85,7 +85,7 @@ public class Market : Building
 
                 inventory.RemoveItem(itemType, 1);
                 h.ConsumeDeliveredItem(itemType);
-                SellItem(sellData);
+                SellItem(this, sellData);
                 soldAny = true;
             }
         }
@@ -105,12 +105,15 @@ public class Market : Building
         return soldAny;
     }
 
-    void SellItem(HouseSellData sellData)
+    /// <summary>
+    /// A sale to a house, by a market or by the house from its own stock: its coins and its count.
+    /// </summary>
+    public static void SellItem(BehaviorTarget seller, HouseSellData sellData)
     {
         if (sellData.goldValue > 0 && sellData.coinType != ItemType.None)
         {
             GameManager.Instance.AddToShared(sellData.coinType, sellData.goldValue);
-            ShowCurrencyGainAlert(sellData.coinType, sellData.goldValue);
+            seller.ShowCurrencyGainAlert(sellData.coinType, sellData.goldValue);
         }
         GameManager.Instance.AddSellCount(sellData.itemType, 1);
     }

@@ -50,7 +50,7 @@ public class EconomyTests
         menu.buildActionPanel.PerformAction(PlayerActionMode.Economy);
         Assert.True(menu.economyPanel.IsVisible());
         var goods = menu.economyPanel.listItems.Select(item => ((EconomyListItem)item).mainItemLabel.text);
-        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Flour), TextDisplay.GetLabel(ItemType.Bread) }, goods);
+        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Grain), TextDisplay.GetLabel(ItemType.Flour), TextDisplay.GetLabel(ItemType.Bread) }, goods);
 
         menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
         Assert.True(menu.dataOverlayPanel.IsVisible());

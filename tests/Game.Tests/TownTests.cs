@@ -43,14 +43,14 @@ public class TownTests
     }
 
     // A worker placed as the place-worker cursor action places it, on a column's terrain node.
-    static ItemAgent SpawnWorker(int x, int z)
+    internal static ItemAgent SpawnWorker(int x, int z)
     {
         return (ItemAgent)CursorActionPlaceWorker.PerformCreateWorker(ItemType.Worker, NavManager.GetNode(BlockManager.GetTerrainPos(x, z)), null);
     }
 
     // The cursor's pick-up-then-drop-off order for a worker, with the chosen item (Wood unless
     // another is given).
-    static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
+    internal static void OrderCarry(ItemAgent worker, BehaviorTarget from, BehaviorTarget to, ItemType item = ItemType.Wood)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(item);
@@ -538,8 +538,9 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    // The cursor's harvest order for a worker: the source's item, brought to the base.
-    static void OrderHarvest(ItemAgent worker, ItemSource source, Base townCenter)
+    // The cursor's harvest order for a worker: the source's item, brought to the base (or another
+    // building).
+    internal static void OrderHarvest(ItemAgent worker, ItemSource source, BehaviorTarget townCenter)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(source.item);
@@ -551,7 +552,7 @@ public class TownTests
 
     // The new map's natural source of the item nearest the base whose ground lies at least the
     // given number of steps below the base's.
-    static ItemSource NearestSource(ItemType item, int stepsDown)
+    internal static ItemSource NearestSource(ItemType item, int stepsDown)
     {
         foreach (Coord c in GameUtility.ExpandingCoordList(0, 40))
         {

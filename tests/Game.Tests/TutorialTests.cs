@@ -37,21 +37,34 @@ public class TutorialTests
         PlayerLoopRunner.RunFrames(2);
     }
 
-    static void BuildHouse()
+    static void BuildHouse() => Build(BuildingType.Lodge);
+
+    static Building Build(BuildingType type)
     {
         GridPos origin = BlockManager.Instance.baseOrigin;
         foreach (Coord offset in GameUtility.ExpandingCoordList(4, 20))
         {
             GridPos p = BlockManager.GetTerrainPos(origin.x + offset.x, origin.z + offset.z);
-            if (BlockValidator.CalcValidityBuilding(BuildingType.Lodge, p, 0) == InvalidReason.None)
+            if (BlockValidator.CalcValidityBuilding(type, p, 0) == InvalidReason.None)
             {
-                BlockManager.Instance.CreateBuildingFromCursor(BuildingType.Lodge, p, 0);
+                Building b = BlockManager.Instance.CreateBuildingFromCursor(type, p, 0);
                 BlockManager.Instance.ProcessMetadataQueue();
                 PlayerLoopRunner.RunFrames(2);
-                return;
+                return b;
             }
         }
-        Assert.Fail("no place for a house");
+        Assert.Fail("no place for a " + type);
+        return null;
+    }
+
+    static ItemAgent[] Workers => AgentManager.Instance.agents.Where(a => a.type == ItemType.Worker).ToArray();
+
+    // Frames run until the step shown is done; the player confirms it and the next step shows.
+    static void Advance(TutorialState next)
+    {
+        RunUntil(() => tutorialPanel.isReadyToAdvance);
+        ConfirmStep();
+        Assert.Equal(next, tutorial.currentState);
     }
 
     // The worker tool from the action bar, clicked beside the base, as the step asks.
@@ -102,6 +115,29 @@ public class TutorialTests
         Assert.Equal(TutorialState.GatherWood, tutorial.currentState);
         Assert.Equal(0, tutorial.numWoodGathered);
         Assert.False(tutorialPanel.isReadyToAdvance);
+        BuildingManager.TryGetAnyBase(out Base townCenter);
+        ItemAgent[] workers = Workers;
+        foreach (ItemAgent worker in workers.Take(3))
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Wood, 0), townCenter);
+        }
+        Advance(TutorialState.BuildPath);
+
+        GridPos origin = BlockManager.Instance.baseOrigin;
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.FootPath));
+        Drag(origin.x - 2, origin.z + 5, origin.x + 2, origin.z + 5);
+        Advance(TutorialState.PauseGame);
+        TimeManager.TogglePause();
+        TimeManager.TogglePause();
+        Advance(TutorialState.SupplyHouse);
+
+        // Grain harvested and brought to the house, which pays for each one it eats.
+        House house = (House)BuildingManager.Instance.buildings.GetList(BuildingType.Lodge).First();
+        foreach (ItemAgent worker in workers.Skip(3).Take(2))
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Grain, 0), house);
+        }
+        Advance(TutorialState.BuildLumberMill);
         Assert.Empty(GameStart.errors);
     }
 
