@@ -388,6 +388,7 @@ public partial class Building : BehaviorTarget, ITargetable
 
         parentShrines = new HashSet<Building>();
 
+        linkedSoloHouses = new EntityLinkSet<Building, House>(this);
     }
 
     public override void OnHighlightStateChanged()

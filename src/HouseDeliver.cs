@@ -267,6 +267,7 @@ public class HouseDeliver : DropOffItem
             }
         }
 
-        return null;
+        // Other items a house takes, such as its upgrade's, go to the house the player chose.
+        return base.CalcTarget();
     }
 }

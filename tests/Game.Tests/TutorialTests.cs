@@ -57,6 +57,13 @@ public class TutorialTests
         return null;
     }
 
+    // The building's panel, opened with a click on it: its worker row's plus button.
+    static void AddWorker(Building b)
+    {
+        Click(b.block.Position.x, b.block.Position.z);
+        Menu.Instance.actionButtonPanel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
+    }
+
     static ItemAgent[] Workers => AgentManager.Instance.agents.Where(a => a.type == ItemType.Worker).ToArray();
 
     // Frames run until the step shown is done; the player confirms it and the next step shows.
@@ -126,6 +133,7 @@ public class TutorialTests
         GridPos origin = BlockManager.Instance.baseOrigin;
         CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.FootPath));
         Drag(origin.x - 2, origin.z + 5, origin.x + 2, origin.z + 5);
+        CustomCursor.Instance.RevertToSelect();
         Advance(TutorialState.PauseGame);
         TimeManager.TogglePause();
         TimeManager.TogglePause();
@@ -138,6 +146,28 @@ public class TutorialTests
             TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Grain, 0), house);
         }
         Advance(TutorialState.BuildLumberMill);
+
+        // Stone for the mill, harvested as the wood was, by the grain carriers too.
+        foreach (ItemAgent worker in workers.Skip(3))
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Stone, 0), townCenter);
+        }
+        RunUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.LumberMill)));
+        Building mill = Build(BuildingType.LumberMill);
+        // The mill's default recipes include planks, so the recipe step is passed over.
+        Advance(TutorialState.BringWoodToLumberMill);
+        // Every citizen is a worker already: a second house makes room for the mill's.
+        BuildHouse();
+        AddWorker(mill);
+        Assert.Equal(1, mill.workersAssigned);
+        TownTests.OrderCarry(workers[0], townCenter, mill);
+        Advance(TutorialState.CollectPlanks);
+        TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
+        Advance(TutorialState.UpgradeHouse);
+        TownTests.OrderCarry(workers[1], mill, house, ItemType.Plank);
+        // Five planks in the house upgrade it; its worker was added at the mill already.
+        Advance(TutorialState.UpgradeTechLevel);
+        Assert.Equal(1, house.primaryUpgradeCount);
         Assert.Empty(GameStart.errors);
     }
 
