@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -39,10 +40,11 @@ public class TutorialTests
 
     static void BuildHouse() => Build(BuildingType.Lodge);
 
-    static Building Build(BuildingType type)
+    // Placed where it fits, nearest the base (or another place) first.
+    static Building Build(BuildingType type, GridPos? near = null)
     {
-        GridPos origin = BlockManager.Instance.baseOrigin;
-        foreach (Coord offset in GameUtility.ExpandingCoordList(4, 20))
+        GridPos origin = near ?? BlockManager.Instance.baseOrigin;
+        foreach (Coord offset in GameUtility.ExpandingCoordList(near == null ? 4 : 2, 20))
         {
             GridPos p = BlockManager.GetTerrainPos(origin.x + offset.x, origin.z + offset.z);
             if (BlockValidator.CalcValidityBuilding(type, p, 0) == InvalidReason.None)
@@ -66,10 +68,20 @@ public class TutorialTests
 
     static ItemAgent[] Workers => AgentManager.Instance.agents.Where(a => a.type == ItemType.Worker).ToArray();
 
-    // Frames run until the step shown is done; the player confirms it and the next step shows.
+    // Game time runs, up to ten minutes, until the condition holds.
+    static void RunGameUntil(Func<bool> condition)
+    {
+        for (int second = 0; second < 600 && !condition(); second++)
+        {
+            PlayerLoopRunner.RunFrames(60);
+        }
+        Assert.True(condition(), tutorial.currentState + "\n" + string.Join("\n", errors));
+    }
+
+    // Game time runs until the step shown is done; the player confirms it and the next step shows.
     static void Advance(TutorialState next)
     {
-        RunUntil(() => tutorialPanel.isReadyToAdvance);
+        RunGameUntil(() => tutorialPanel.isReadyToAdvance);
         ConfirmStep();
         Assert.Equal(next, tutorial.currentState);
     }
@@ -152,8 +164,9 @@ public class TutorialTests
         {
             TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Stone, 0), townCenter);
         }
-        RunUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.LumberMill)));
-        Building mill = Build(BuildingType.LumberMill);
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.LumberMill)));
+        // Beside trees, which its own wood recipe cuts.
+        Building mill = Build(BuildingType.LumberMill, TownTests.NearestSource(ItemType.Wood, 0).block.Position);
         // The mill's default recipes include planks, so the recipe step is passed over.
         Advance(TutorialState.BringWoodToLumberMill);
         // Every citizen is a worker already: a second house makes room for the mill's.
@@ -168,6 +181,35 @@ public class TutorialTests
         // Five planks in the house upgrade it; its worker was added at the mill already.
         Advance(TutorialState.UpgradeTechLevel);
         Assert.Equal(1, house.primaryUpgradeCount);
+
+        // The milestones' buttons, once the wood, then the happiness they ask for is there.
+        MilestonePanel milestones = Menu.Instance.milestonePanel;
+        RunGameUntil(() => !milestones.techLevelGroup.confirmUpgradeButton.isDisabled);
+        VictoryTests.Confirm(milestones.techLevelGroup);
+        Advance(TutorialState.UpgradePopulationLevel);
+        House secondHouse = (House)BuildingManager.Instance.buildings.GetList(BuildingType.Lodge).First(h => h != house);
+        TownTests.OrderHarvest(workers[3], TownTests.NearestSource(ItemType.Grain, 0), house);
+        TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), secondHouse);
+        RunGameUntil(() => !milestones.populationLevelGroup.confirmUpgradeButton.isDisabled);
+        VictoryTests.Confirm(milestones.populationLevelGroup);
+        Advance(TutorialState.BuildMarket);
+
+        // A footpath from the market's door to the house's side carries its reach there (the
+        // market stands straight north of the house on this map).
+        Market market = (Market)Build(BuildingType.Market);
+        GridPos from = market.block.Position, to = house.block.Position;
+        var path = new List<PathPlannerItem>();
+        for (int z = from.z - 2; z >= to.z + 2; z--)
+        {
+            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(from.x, z), layerResult = StructureLayerResult.Replace });
+        }
+        BlockManager.Instance.CreateStructurePathFromCursor(path);
+        BlockManager.Instance.ProcessMetadataQueue();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.Contains(house, market.linkedHouses);
+        Advance(TutorialState.SupplyMarket);
+        TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), market);
+        Advance(TutorialState.BuildGeneralGoods);
         Assert.Empty(GameStart.errors);
     }
 

@@ -10,7 +10,7 @@ public class VictoryTests
     static MilestonePanel milestones => Menu.Instance.milestonePanel;
 
     // A milestone's confirm button, pressed as the player does: a disabled one takes no click.
-    static void Confirm(MilestoneGroup group)
+    internal static void Confirm(MilestoneGroup group)
     {
         Assert.True(group.gameObject.activeInHierarchy);
         Assert.False(group.confirmUpgradeButton.isDisabled);
