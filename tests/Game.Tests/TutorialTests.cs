@@ -66,6 +66,18 @@ public class TutorialTests
         Menu.Instance.actionButtonPanel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
     }
 
+    // In the shown building's recipes tab, each recipe's checkbox clicked turns it on or off.
+    static void ToggleRecipes(params RecipeType[] recipes)
+    {
+        ActionButtonPanel panel = Menu.Instance.actionButtonPanel;
+        Assert.True(panel.menuTabItem.TryGetTab(ActionTabType.Recipes, out MenuTabButton tab));
+        tab.OnClick();
+        foreach (RecipeType recipe in recipes)
+        {
+            panel.layoutGroup.GetComponentsInChildren<RecipeSelectItem>().First(row => row.recipe.type == recipe).toggle.OnClick();
+        }
+    }
+
     static ItemAgent[] Workers => AgentManager.Instance.agents.Where(a => a.type == ItemType.Worker).ToArray();
 
     // Game time runs, up to ten minutes, until the condition holds.
@@ -173,6 +185,9 @@ public class TutorialTests
         BuildHouse();
         AddWorker(mill);
         Assert.Equal(1, mill.workersAssigned);
+        // Its paper and wheels are turned off, so its wood goes into planks that stay planks.
+        ToggleRecipes(RecipeType.MakePaper, RecipeType.MakeWoodWheel);
+        Assert.False(mill.IsRecipeTypeAssigned(RecipeType.MakeWoodWheel));
         TownTests.OrderCarry(workers[0], townCenter, mill);
         Advance(TutorialState.CollectPlanks);
         TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
