@@ -225,6 +225,17 @@ public class TutorialTests
         Advance(TutorialState.SupplyMarket);
         TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), market);
         Advance(TutorialState.BuildGeneralGoods);
+
+        // Planks to the base pay for the store.
+        TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.GeneralGoods)));
+        Building store = Build(BuildingType.GeneralGoods);
+        Advance(TutorialState.SupplyGeneralGoods);
+        // The mill's wheels, turned on again, carried to the store.
+        Click(mill.block.Position.x, mill.block.Position.z);
+        ToggleRecipes(RecipeType.MakeWoodWheel);
+        TownTests.OrderCarry(workers[2], mill, store, ItemType.WoodWheel);
+        Advance(TutorialState.UpgradeBase);
         Assert.Empty(GameStart.errors);
     }
 
