@@ -1000,8 +1000,8 @@ public partial class Building : BehaviorTarget, ITargetable
     {
         itemFilterCache.Clear();
 
-        // A Market with no filter accepts only its fixed input items.
-        if (this is Market)
+        // A Market or House with no filter accepts only its fixed input items.
+        if (this is Market || this is House)
         {
             if (itemFilter != null)
             {
@@ -1014,10 +1014,6 @@ public partial class Building : BehaviorTarget, ITargetable
                     EntityFilterList.LoadRelevantPackedAndUnpackedVersions(itemFilterCache.acceptedItems, reservedType, FilterPackageSetting.OnlyAllowUnpacked);
                 }
             }
-        }
-        else if (this is House)
-        {
-            itemFilter?.LoadAllMatchingItems(itemFilterCache.acceptedItems, FilterLogicSetting.Include);
         }
         else if (inventory.isStorage)
         {

@@ -50,7 +50,8 @@ public class EconomyTests
         menu.buildActionPanel.PerformAction(PlayerActionMode.Economy);
         Assert.True(menu.economyPanel.IsVisible());
         var goods = menu.economyPanel.listItems.Select(item => ((EconomyListItem)item).mainItemLabel.text).ToList();
-        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Water), TextDisplay.GetLabel(ItemType.Flour) }, goods.Take(2));
+        Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Water), TextDisplay.GetLabel(ItemType.Grain) }.OrderBy(l => l), goods.Take(2).OrderBy(l => l));
+        Assert.Equal(TextDisplay.GetLabel(ItemType.Flour), goods[2]);
         Assert.Contains(TextDisplay.GetLabel(ItemType.Bread), goods);
 
         menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);

@@ -543,8 +543,9 @@ public class TownTests
         Assert.Empty(GameStart.errors);
     }
 
-    // The cursor's harvest order for a worker: the source's item, brought to the base.
-    static void OrderHarvest(ItemAgent worker, ItemSource source, Base townCenter)
+    // The cursor's harvest order for a worker: the source's item, brought to the base (or another
+    // building).
+    internal static void OrderHarvest(ItemAgent worker, ItemSource source, BehaviorTarget townCenter)
     {
         CustomCursor.Instance.transferItemTypes.Clear();
         CustomCursor.Instance.transferItemTypes.Add(source.item);
@@ -556,7 +557,7 @@ public class TownTests
 
     // The new map's natural source of the item nearest the base whose ground lies at least the
     // given number of steps below the base's.
-    static ItemSource NearestSource(ItemType item, int stepsDown)
+    internal static ItemSource NearestSource(ItemType item, int stepsDown)
     {
         foreach (Coord c in GameUtility.ExpandingCoordList(0, 40))
         {

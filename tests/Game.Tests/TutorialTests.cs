@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -37,21 +38,64 @@ public class TutorialTests
         PlayerLoopRunner.RunFrames(2);
     }
 
-    static void BuildHouse()
+    static void BuildHouse() => Build(BuildingType.Lodge);
+
+    // Placed where it fits, nearest the base (or another place) first.
+    static Building Build(BuildingType type, GridPos? near = null)
     {
-        GridPos origin = BlockManager.Instance.baseOrigin;
-        foreach (Coord offset in GameUtility.ExpandingCoordList(4, 20))
+        GridPos origin = near ?? BlockManager.Instance.baseOrigin;
+        foreach (Coord offset in GameUtility.ExpandingCoordList(near == null ? 4 : 2, 20))
         {
             GridPos p = BlockManager.GetTerrainPos(origin.x + offset.x, origin.z + offset.z);
-            if (BlockValidator.CalcValidityBuilding(BuildingType.Lodge, p, 0) == InvalidReason.None)
+            if (BlockValidator.CalcValidityBuilding(type, p, 0) == InvalidReason.None)
             {
-                BlockManager.Instance.CreateBuildingFromCursor(BuildingType.Lodge, p, 0);
+                Building b = BlockManager.Instance.CreateBuildingFromCursor(type, p, 0);
                 BlockManager.Instance.ProcessMetadataQueue();
                 PlayerLoopRunner.RunFrames(2);
-                return;
+                return b;
             }
         }
-        Assert.Fail("no place for a house");
+        Assert.Fail("no place for a " + type);
+        return null;
+    }
+
+    // The building's panel, opened with a click on it: its worker row's plus button.
+    static void AddWorker(Building b)
+    {
+        Click(b.block.Position.x, b.block.Position.z);
+        Menu.Instance.actionButtonPanel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
+    }
+
+    // In the shown building's recipes tab, each recipe's checkbox clicked turns it on or off.
+    static void ToggleRecipes(params RecipeType[] recipes)
+    {
+        ActionButtonPanel panel = Menu.Instance.actionButtonPanel;
+        Assert.True(panel.menuTabItem.TryGetTab(ActionTabType.Recipes, out MenuTabButton tab));
+        tab.OnClick();
+        foreach (RecipeType recipe in recipes)
+        {
+            panel.layoutGroup.GetComponentsInChildren<RecipeSelectItem>().First(row => row.recipe.type == recipe).toggle.OnClick();
+        }
+    }
+
+    static ItemAgent[] Workers => AgentManager.Instance.agents.Where(a => a.type == ItemType.Worker).ToArray();
+
+    // Game time runs, up to ten minutes, until the condition holds.
+    static void RunGameUntil(Func<bool> condition)
+    {
+        for (int second = 0; second < 600 && !condition(); second++)
+        {
+            PlayerLoopRunner.RunFrames(60);
+        }
+        Assert.True(condition(), tutorial.currentState + "\n" + string.Join("\n", errors));
+    }
+
+    // Game time runs until the step shown is done; the player confirms it and the next step shows.
+    static void Advance(TutorialState next)
+    {
+        RunGameUntil(() => tutorialPanel.isReadyToAdvance);
+        ConfirmStep();
+        Assert.Equal(next, tutorial.currentState);
     }
 
     // The worker tool from the action bar, clicked beside the base, as the step asks.
@@ -102,6 +146,96 @@ public class TutorialTests
         Assert.Equal(TutorialState.GatherWood, tutorial.currentState);
         Assert.Equal(0, tutorial.numWoodGathered);
         Assert.False(tutorialPanel.isReadyToAdvance);
+        BuildingManager.TryGetAnyBase(out Base townCenter);
+        ItemAgent[] workers = Workers;
+        foreach (ItemAgent worker in workers.Take(3))
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Wood, 0), townCenter);
+        }
+        Advance(TutorialState.BuildPath);
+
+        GridPos origin = BlockManager.Instance.baseOrigin;
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.FootPath));
+        Drag(origin.x - 2, origin.z + 5, origin.x + 2, origin.z + 5);
+        CustomCursor.Instance.RevertToSelect();
+        Advance(TutorialState.PauseGame);
+        TimeManager.TogglePause();
+        TimeManager.TogglePause();
+        Advance(TutorialState.SupplyHouse);
+
+        // Grain harvested and brought to the house, which pays for each one it eats.
+        House house = (House)BuildingManager.Instance.buildings.GetList(BuildingType.Lodge).First();
+        foreach (ItemAgent worker in workers.Skip(3).Take(2))
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Grain, 0), house);
+        }
+        Advance(TutorialState.BuildLumberMill);
+
+        // Stone for the mill, harvested as the wood was, by the grain carriers too.
+        foreach (ItemAgent worker in workers.Skip(3))
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Stone, 0), townCenter);
+        }
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.LumberMill)));
+        // Beside trees, which its own wood recipe cuts.
+        Building mill = Build(BuildingType.LumberMill, TownTests.NearestSource(ItemType.Wood, 0).block.Position);
+        // The mill's default recipes include planks, so the recipe step is passed over.
+        Advance(TutorialState.BringWoodToLumberMill);
+        // Every citizen is a worker already: a second house makes room for the mill's.
+        BuildHouse();
+        AddWorker(mill);
+        Assert.Equal(1, mill.workersAssigned);
+        // Its paper and wheels are turned off, so its wood goes into planks that stay planks.
+        ToggleRecipes(RecipeType.MakePaper, RecipeType.MakeWoodWheel);
+        Assert.False(mill.IsRecipeTypeAssigned(RecipeType.MakeWoodWheel));
+        TownTests.OrderCarry(workers[0], townCenter, mill);
+        Advance(TutorialState.CollectPlanks);
+        TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
+        Advance(TutorialState.UpgradeHouse);
+        TownTests.OrderCarry(workers[1], mill, house, ItemType.Plank);
+        // Five planks in the house upgrade it; its worker was added at the mill already.
+        Advance(TutorialState.UpgradeTechLevel);
+        Assert.Equal(1, house.primaryUpgradeCount);
+
+        // The milestones' buttons, once the wood, then the happiness they ask for is there.
+        MilestonePanel milestones = Menu.Instance.milestonePanel;
+        RunGameUntil(() => !milestones.techLevelGroup.confirmUpgradeButton.isDisabled);
+        VictoryTests.Confirm(milestones.techLevelGroup);
+        Advance(TutorialState.UpgradePopulationLevel);
+        House secondHouse = (House)BuildingManager.Instance.buildings.GetList(BuildingType.Lodge).First(h => h != house);
+        TownTests.OrderHarvest(workers[3], TownTests.NearestSource(ItemType.Grain, 0), house);
+        TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), secondHouse);
+        RunGameUntil(() => !milestones.populationLevelGroup.confirmUpgradeButton.isDisabled);
+        VictoryTests.Confirm(milestones.populationLevelGroup);
+        Advance(TutorialState.BuildMarket);
+
+        // A footpath from the market's door to the house's side carries its reach there (the
+        // market stands straight north of the house on this map).
+        Market market = (Market)Build(BuildingType.Market);
+        GridPos from = market.block.Position, to = house.block.Position;
+        var path = new List<PathPlannerItem>();
+        for (int z = from.z - 2; z >= to.z + 2; z--)
+        {
+            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(from.x, z), layerResult = StructureLayerResult.Replace });
+        }
+        BlockManager.Instance.CreateStructurePathFromCursor(path);
+        BlockManager.Instance.ProcessMetadataQueue();
+        PlayerLoopRunner.RunFrames(2);
+        Assert.Contains(house, market.linkedHouses);
+        Advance(TutorialState.SupplyMarket);
+        TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), market);
+        Advance(TutorialState.BuildGeneralGoods);
+
+        // Planks to the base pay for the store.
+        TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.GeneralGoods)));
+        Building store = Build(BuildingType.GeneralGoods);
+        Advance(TutorialState.SupplyGeneralGoods);
+        // The mill's wheels, turned on again, carried to the store.
+        Click(mill.block.Position.x, mill.block.Position.z);
+        ToggleRecipes(RecipeType.MakeWoodWheel);
+        TownTests.OrderCarry(workers[2], mill, store, ItemType.WoodWheel);
+        Advance(TutorialState.UpgradeBase);
         Assert.Empty(GameStart.errors);
     }
 
