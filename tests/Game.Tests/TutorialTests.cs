@@ -66,12 +66,19 @@ public class TutorialTests
         Menu.Instance.actionButtonPanel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
     }
 
+    // A tab of the shown building's panel, clicked.
+    static ActionButtonPanel OpenTab(ActionTabType type)
+    {
+        ActionButtonPanel panel = Menu.Instance.actionButtonPanel;
+        Assert.True(panel.menuTabItem.TryGetTab(type, out MenuTabButton tab));
+        tab.OnClick();
+        return panel;
+    }
+
     // In the shown building's recipes tab, each recipe's checkbox clicked turns it on or off.
     static void ToggleRecipes(params RecipeType[] recipes)
     {
-        ActionButtonPanel panel = Menu.Instance.actionButtonPanel;
-        Assert.True(panel.menuTabItem.TryGetTab(ActionTabType.Recipes, out MenuTabButton tab));
-        tab.OnClick();
+        ActionButtonPanel panel = OpenTab(ActionTabType.Recipes);
         foreach (RecipeType recipe in recipes)
         {
             panel.layoutGroup.GetComponentsInChildren<RecipeSelectItem>().First(row => row.recipe.type == recipe).toggle.OnClick();
@@ -236,6 +243,18 @@ public class TutorialTests
         ToggleRecipes(RecipeType.MakeWoodWheel);
         TownTests.OrderCarry(workers[2], mill, store, ItemType.WoodWheel);
         Advance(TutorialState.UpgradeBase);
+
+        // The second house, by the base's door, is in its town: raised a level, the town holds the
+        // two house levels the base asks, beside the planks brought to it.
+        TownTests.OrderCarry(workers[1], mill, secondHouse, ItemType.Plank);
+        TownTests.OrderCarry(workers[0], mill, townCenter, ItemType.Plank);
+        RunGameUntil(() => townCenter.linkedHouseLevels >= 2 && gm.sharedInventory.Count(ItemType.Plank) >= 20);
+        Click(townCenter.block.Position.x, townCenter.block.Position.z);
+        UpgradeButton upgrade = OpenTab(ActionTabType.Upgrades).layoutGroup.GetComponentInChildren<UpgradeButton>();
+        upgrade.OnCursorPress();
+        upgrade.OnCursorRelease();
+        Advance(TutorialState.CraftPaper);
+        Assert.Equal(2, gm.baseLevel);
         Assert.Empty(GameStart.errors);
     }
 
