@@ -255,6 +255,13 @@ public class TutorialTests
         upgrade.OnCursorRelease();
         Advance(TutorialState.CraftPaper);
         Assert.Equal(2, gm.baseLevel);
+        // The mill's paper, turned on again; planks and stone at the base pay for the school.
+        Click(mill.block.Position.x, mill.block.Position.z);
+        ToggleRecipes(RecipeType.MakePaper);
+        Advance(TutorialState.BuildSchool);
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.School)));
+        Building school = Build(BuildingType.School);
+        Advance(TutorialState.EarnResearchPoint);
         Assert.Empty(GameStart.errors);
     }
 
