@@ -1570,17 +1570,6 @@ public class GameManager : MonoBehaviour
         {
             CostSource costSource = r.GetCostSource(c.itemType);
 
-            // The house levels a base upgrade asks are the target base's own, not the player's stock.
-            if (c.itemType == ItemType.UtilityLinkedHouseUpgrades && b != null)
-            {
-                if (b.CanAfford(c.itemType, c.count))
-                {
-                    continue;
-                }
-
-                return CraftResult.NotEnoughHouses;
-            }
-
             // When b is null, every input is checked against the player, so the natural-resource
             // and target branches below never dereference a null b.
             if (costSource == CostSource.FromPlayer || costSource == CostSource.FromMetadata || b == null)

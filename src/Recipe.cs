@@ -217,7 +217,7 @@ public class Recipe
 
     /// <summary>
     /// Coins come from the player; utility counts (population, happiness) are checked but not
-    /// spent; nearby resources come from the land; research, upgrades and new units are paid by
+    /// spent, a base's linked house levels on the base itself; nearby resources come from the land; research, upgrades and new units are paid by
     /// the player; everything else comes out of the building making the recipe.
     /// </summary>
     public CostSource GetCostSource(ItemType t)
@@ -225,6 +225,10 @@ public class Recipe
         if (Item.IsCurrency(t))
         {
             return CostSource.FromPlayer;
+        }
+        if (t == ItemType.UtilityLinkedHouseUpgrades)
+        {
+            return CostSource.FromTarget;
         }
         if (Item.IsUtility(t))
         {
