@@ -121,9 +121,7 @@ public class House : Building
             {
                 inventory.RemoveItem(input.Key, input.Value);
             }
-            SetUpgradeFromCursor(RecipeType.UpgradeHouse, primaryUpgradeCount + 1);
-            isLevelDisplayStale = true;
-            isPopulationDisplayStale = true;
+            ApplyUpgrade(RecipeType.UpgradeHouse);
             used = true;
         }
 
