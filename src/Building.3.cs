@@ -670,6 +670,10 @@ public partial class Building : BehaviorTarget, ITargetable
                 theInventory.AddSlot(new ItemSlot(SlotType.Output, ItemType.Water, 10));
                 break;
 
+            case BuildingType.School:
+                theInventory.AddSlot(new ItemSlot(SlotType.Input, ItemType.Paper, 200));
+                break;
+
             case BuildingType.Silo:
                 theInventory.CreateStorageSlots(1, 100);
                 break;

@@ -915,6 +915,7 @@ public class Menu : MonoBehaviour
         if (layer != StructureOverlayLayer.None)
         {
             lastOverlayView = layer;
+            TutorialManager.TryViewPipes();
         }
         if (layer == targetOverlayLayer)
         {

@@ -92,16 +92,6 @@ public class AchievementTests
         Assert.False(Platform.Instance.HasEarnedAchievement(AchievementType.Campaign1));
     }
 
-    // The research panel's row for a research, clicked as the player does.
-    static void ClickResearch(RecipeType research)
-    {
-        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Research);
-        PlayerLoopRunner.RunFrames(2);
-        Menu.Instance.researchPanel.GetComponentsInChildren<ResearchListItem>(true)
-            .First(item => item.loadedResearch == research && item.gameObject.activeSelf).OnClick();
-        PlayerLoopRunner.RunFrames(2);
-    }
-
     // Research completed in play is counted in the platform's stats; loading a game with research
     // already done counts none of it again.
     [Fact]
@@ -112,7 +102,7 @@ public class AchievementTests
         PlayerLoopRunner.RunFrames(60);
         Assert.Equal(0, Platform.Instance.GetStat(StatType.ResearchCompleted));
 
-        ClickResearch(RecipeType.ResearchFarming);
+        ResearchTests.Learn(RecipeType.ResearchFarming);
         Assert.Equal(BuildObjectAvailability.Completed, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
         Assert.Equal(1, Platform.Instance.GetStat(StatType.ResearchCompleted));
 

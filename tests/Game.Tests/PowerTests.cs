@@ -22,7 +22,6 @@ public class PowerTests
     public void AFedSteamPowerPlantsSteamRunsAlongAPipeIntoABakerysSteamBooster()
     {
         StartDefaultGame();
-        gm.AddToShared(ItemType.Gold, 10);
         ResearchTests.Learn(RecipeType.ResearchFluidPipe, RecipeType.ResearchSteamPower, RecipeType.ResearchFarming,
             RecipeType.ResearchGrainProcessing, RecipeType.ResearchBakery);
         gm.AddToShared(ItemType.Plank, 40);
@@ -95,7 +94,7 @@ public class PowerTests
     public void ASteamTrainEngineBuiltAtARailStationRunsOnItsWaterAndFuel()
     {
         StartDefaultGame();
-        ResearchTests.ClickResearch(RecipeType.ResearchRailwayWooden);
+        ResearchTests.Learn(RecipeType.ResearchRailwayWooden);
         var engineId = EntityId.FromItemConveyor(ItemType.SteamTrainEngine);
         var stationId = EntityId.FromBuilding(BuildingType.RailStation);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(engineId));

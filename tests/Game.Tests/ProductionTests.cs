@@ -148,7 +148,6 @@ public class ProductionTests
     public void TheMineDigsOreThatTheForgeSmeltsAndTheMachineShopWorks()
     {
         StartMineralGame();
-        gm.AddToShared(ItemType.Gold, 10);
         ResearchTests.Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchStone, RecipeType.ResearchMining, RecipeType.ResearchMetal, RecipeType.ResearchMachinery);
 
         // Lodges give the population for the four buildings' workers.
@@ -218,7 +217,6 @@ public class ProductionTests
     public void TheLabsMakeResearchPoints()
     {
         Base townCenter = StartDefaultGame();
-        gm.AddToShared(ItemType.Gold, 20);
         ResearchTests.Learn(RecipeType.ResearchWoodworking, RecipeType.ResearchTechLab, RecipeType.ResearchMagicLab);
         Build(1, 11, BuildingType.Lodge);
         Building techLab = Build(4, 1, BuildingType.TechLab);

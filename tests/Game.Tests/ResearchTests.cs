@@ -23,28 +23,39 @@ public class ResearchTests
         PlayerLoopRunner.RunFrames(2);
     }
 
-    // Research bought from the panel, which is closed again.
+    // Research bought from the panel, which is closed again; the points it costs are given first,
+    // as a school would earn them.
     internal static void Learn(params RecipeType[] research)
     {
         foreach (RecipeType r in research)
         {
+            GameManager.Instance.AddToShared(Crafting.GetDynamicCost(EntityId.FromRecipe(r)));
             ClickResearch(r);
         }
         Menu.Instance.researchPanel.Hide();
     }
 
-    static int Gold => GameManager.Instance._playerInventory.Count(ItemType.Gold);
+    static int Points => GameManager.Instance._playerInventory.Count(ItemType.ResearchPointsGeneral);
 
+    static void EarnPoints(int count) => GameManager.Instance.ModifyPlayerResource(0, ItemType.ResearchPointsGeneral, count);
+
+    // A school turns the paper brought to it into research points, which pay for research bought
+    // from the panel.
     [Fact]
-    public void ResearchBoughtFromThePanelIsPaidAndUnlocksWhatNeedsIt()
+    public void ASchoolsResearchPointsBuyResearchThatUnlocksWhatNeedsIt()
     {
         StartDefaultGame();
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
-        int gold = Gold;
+        Building school = TownTests.Place(BuildingType.School, 6, 0);
+        school.inventory.AddItem(ItemType.Paper, 10);
+        school.OnInventoryChanged(InventoryChangeMode.Add);
+        PlayerLoopRunner.RunFrames(60 * 60);
+        Assert.Equal(10, Points);
+        Assert.Equal(0, school.inventory.Count(ItemType.Paper));
 
         ClickResearch(RecipeType.ResearchFarming);
 
-        Assert.Equal(gold - 10, Gold);
+        Assert.Equal(0, Points);
         Assert.Equal(BuildObjectAvailability.Completed, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Farm)));
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetRecipeAvailability(RecipeType.BakeBread));
@@ -57,22 +68,22 @@ public class ResearchTests
     public void LockedOrUnaffordableResearchIsNotBoughtAndPrerequisitesUnlockTheNext()
     {
         StartDefaultGame();
-        int gold = Gold;
+        EarnPoints(30);
 
         ClickResearch(RecipeType.ResearchStone);
-        Assert.Equal(gold, Gold);
+        Assert.Equal(30, Points);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetRecipeAvailability(RecipeType.ResearchStone));
 
         ClickResearch(RecipeType.ResearchWoodworking);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetRecipeAvailability(RecipeType.ResearchStone));
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Road)));
         ClickResearch(RecipeType.ResearchStone);
-        Assert.Equal(gold - 20, Gold);
+        Assert.Equal(10, Points);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Road)));
 
-        GameManager.Instance.ModifyPlayerResource(0, ItemType.Gold, 5 - Gold);
+        EarnPoints(-5);
         ClickResearch(RecipeType.ResearchFarming);
-        Assert.Equal(5, Gold);
+        Assert.Equal(5, Points);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetRecipeAvailability(RecipeType.ResearchFarming));
         Assert.Empty(GameStart.errors);
     }
@@ -87,9 +98,7 @@ public class ResearchTests
         var counterId = EntityId.FromStructure(StructureType.LogicFunctionCounter);
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(counterId));
 
-        ClickResearch(RecipeType.ResearchLogicBasic);
-        ClickResearch(RecipeType.ResearchLogic);
-        Menu.Instance.researchPanel.Hide();
+        Learn(RecipeType.ResearchLogicBasic, RecipeType.ResearchLogic);
         Assert.All(new[] { StructureType.InventorySensor, StructureType.WaterSensor, StructureType.PlayerToggleSensor, StructureType.LogicGate, StructureType.LogicFunctionTimer, StructureType.LogicFunctionCounter },
             t => Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(t))));
 
@@ -112,6 +121,7 @@ public class ResearchTests
     public void BuyingResearchLeavesTheListHeadersAsTheyAre()
     {
         StartDefaultGame();
+        EarnPoints(10);
 
         ClickResearch(RecipeType.ResearchWoodworking);
 
@@ -153,13 +163,9 @@ public class ResearchTests
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.GrainMill)));
         Assert.Equal(BuildObjectAvailability.LockedByRequirements, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Bakery)));
 
-        ClickResearch(RecipeType.ResearchFarming);
-        ClickResearch(RecipeType.ResearchGrainProcessing);
-        ClickResearch(RecipeType.ResearchBakery);
+        Learn(RecipeType.ResearchFarming, RecipeType.ResearchGrainProcessing, RecipeType.ResearchBakery);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.GrainMill)));
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromBuilding(BuildingType.Bakery)));
-
-        Menu.Instance.researchPanel.Hide();
 
         // A lodge gives the population for the two buildings' workers.
         TownTests.Place(BuildingType.Lodge, 0, 6);
@@ -185,7 +191,7 @@ public class ResearchTests
     public void BeltRailAndPipeResearchedFromThePanelAreBuiltFromTheBuildMenu()
     {
         StartDefaultGame();
-        int gold = Gold;
+        EarnPoints(30);
         var kinds = new[] {
             (RecipeType.ResearchConveyorBeltWooden, BuildCategoryType.BlockLogistic, StructureType.ConveyorBeltWooden, -4),
             (RecipeType.ResearchRailwayWooden, BuildCategoryType.Path, StructureType.RailWooden, 7),
@@ -196,7 +202,7 @@ public class ResearchTests
             Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(structure)));
         }
         Menu.Instance.researchPanel.Hide();
-        Assert.Equal(gold - 30, Gold);
+        Assert.Equal(0, Points);
 
         GameManager.Instance.AddToShared(ItemType.Plank, 10);
         PlayerLoopRunner.RunFrames(1);

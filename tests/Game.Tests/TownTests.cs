@@ -310,8 +310,7 @@ public class TownTests
     public void AWorkerDropsWoodIntoAChuteThatRollsItToTheEnd()
     {
         Base townCenter = StartDefaultGame();
-        ResearchTests.ClickResearch(RecipeType.ResearchChute);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchChute);
         Assert.Equal(BuildObjectAvailability.Available, UnlockManager.GetAvailability(EntityId.FromStructure(StructureType.Chute)));
         var chute = new List<PathPlannerItem>();
         for (int x = 2; x <= 8; x++)
@@ -332,8 +331,7 @@ public class TownTests
     {
         Base townCenter = StartDefaultGame();
         GameManager.Instance.AddToShared(ItemType.Plank, 20);
-        ResearchTests.ClickResearch(RecipeType.ResearchLogicBasic);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchLogicBasic);
         CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.ConveyorBeltWooden));
         Drag(2, -6, 8, -6);
         Drag(5, -5, 5, -3);
@@ -417,9 +415,7 @@ public class TownTests
     {
         StartDefaultGame();
         gm.AddToShared(ItemType.Plank, 20);
-        ResearchTests.ClickResearch(RecipeType.ResearchAirship);
-        ResearchTests.ClickResearch(RecipeType.ResearchAirshipDock);
-        Menu.Instance.researchPanel.Hide();
+        ResearchTests.Learn(RecipeType.ResearchAirship, RecipeType.ResearchAirshipDock);
         Building from = Place(BuildingType.AirshipDock, -6, 0);
         Building to = Place(BuildingType.AirshipDock, 5, -12);
         from.inventory.AddItem(ItemType.Wood, 5);

@@ -59,11 +59,11 @@ public class TutorialTests
         return null;
     }
 
-    // The building's panel, opened with a click on it: its worker row's plus button.
+    // The building's panel, opened with a click on it: its production tab's worker row's plus button.
     static void AddWorker(Building b)
     {
         Click(b.block.Position.x, b.block.Position.z);
-        Menu.Instance.actionButtonPanel.layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
+        OpenTab(ActionTabType.Production).layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
     }
 
     // A tab of the shown building's panel, clicked.
@@ -82,6 +82,14 @@ public class TutorialTests
         foreach (RecipeType recipe in recipes)
         {
             panel.layoutGroup.GetComponentsInChildren<RecipeSelectItem>().First(row => row.recipe.type == recipe).toggle.OnClick();
+        }
+    }
+
+    static void OrderHarvest(IEnumerable<ItemAgent> workers, ItemType item, BehaviorTarget to)
+    {
+        foreach (ItemAgent worker in workers)
+        {
+            TownTests.OrderHarvest(worker, TownTests.NearestSource(item, 0), to);
         }
     }
 
@@ -155,10 +163,7 @@ public class TutorialTests
         Assert.False(tutorialPanel.isReadyToAdvance);
         BuildingManager.TryGetAnyBase(out Base townCenter);
         ItemAgent[] workers = Workers;
-        foreach (ItemAgent worker in workers.Take(3))
-        {
-            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Wood, 0), townCenter);
-        }
+        OrderHarvest(workers.Take(3), ItemType.Wood, townCenter);
         Advance(TutorialState.BuildPath);
 
         GridPos origin = BlockManager.Instance.baseOrigin;
@@ -172,18 +177,15 @@ public class TutorialTests
 
         // Grain harvested and brought to the house, which pays for each one it eats.
         House house = (House)BuildingManager.Instance.buildings.GetList(BuildingType.Lodge).First();
-        foreach (ItemAgent worker in workers.Skip(3).Take(2))
-        {
-            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Grain, 0), house);
-        }
+        OrderHarvest(workers.Skip(3), ItemType.Grain, house);
         Advance(TutorialState.BuildLumberMill);
 
-        // Stone for the mill, harvested as the wood was, by the grain carriers too.
-        foreach (ItemAgent worker in workers.Skip(3))
-        {
-            TownTests.OrderHarvest(worker, TownTests.NearestSource(ItemType.Stone, 0), townCenter);
-        }
+        // Stone for the mill, harvested as the wood was, by the grain carriers too, who then go back
+        // to the house's grain: stone is fetched when a cost asks it, and the base keeps a free slot
+        // for the belts the tutorial gives later.
+        OrderHarvest(workers.Skip(3), ItemType.Stone, townCenter);
         RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.LumberMill)));
+        OrderHarvest(workers.Skip(3), ItemType.Grain, house);
         // Beside trees, which its own wood recipe cuts.
         Building mill = Build(BuildingType.LumberMill, TownTests.NearestSource(ItemType.Wood, 0).block.Position);
         // The mill's default recipes include planks, so the recipe step is passed over.
@@ -216,19 +218,21 @@ public class TutorialTests
         VictoryTests.Confirm(milestones.populationLevelGroup);
         Advance(TutorialState.BuildMarket);
 
-        // A footpath from the market's door to the house's side carries its reach there (the
-        // market stands straight north of the house on this map).
+        // Footpaths join the market and the houses to the base, whose town they make (on this map
+        // the market and the first house stand south of the base, the second house west of it): a
+        // row along the base's south side and a column along its west side.
         Market market = (Market)Build(BuildingType.Market);
-        GridPos from = market.block.Position, to = house.block.Position;
+        GridPos at = townCenter.block.Position;
         var path = new List<PathPlannerItem>();
-        for (int z = from.z - 2; z >= to.z + 2; z--)
+        foreach (Coord c in Enumerable.Range(-4, 5).Select(x => new Coord(x, -2)).Concat(Enumerable.Range(-1, 4).Select(z => new Coord(-2, z))))
         {
-            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(from.x, z), layerResult = StructureLayerResult.Replace });
+            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(at.x + c.x, at.z + c.z), layerResult = StructureLayerResult.Replace });
         }
         BlockManager.Instance.CreateStructurePathFromCursor(path);
         BlockManager.Instance.ProcessMetadataQueue();
         PlayerLoopRunner.RunFrames(2);
         Assert.Contains(house, market.linkedHouses);
+        Assert.Contains(secondHouse, townCenter.townNetwork.houses);
         Advance(TutorialState.SupplyMarket);
         TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), market);
         Advance(TutorialState.BuildGeneralGoods);
@@ -259,9 +263,59 @@ public class TutorialTests
         Click(mill.block.Position.x, mill.block.Position.z);
         ToggleRecipes(RecipeType.MakePaper);
         Advance(TutorialState.BuildSchool);
+        OrderHarvest(workers.Skip(3), ItemType.Stone, townCenter);
         RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.School)));
         Building school = Build(BuildingType.School);
+        // One stays on stone, for the grain mill.
+        OrderHarvest(workers.Skip(4), ItemType.Grain, house);
         Advance(TutorialState.EarnResearchPoint);
+
+        // The mill's paper carried to the school, which turns each sheet into a research point.
+        foreach (ItemAgent worker in workers.Take(3))
+        {
+            TownTests.OrderCarry(worker, mill, school, ItemType.Paper);
+        }
+        Advance(TutorialState.OpenResearchPanel);
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.Research);
+        Menu.Instance.researchPanel.Hide();
+        Advance(TutorialState.CompleteResearch);
+        // Grain processing comes after farming: both are bought from the panel with the points.
+        RunGameUntil(() => gm.sharedInventory.Count(ItemType.ResearchPointsGeneral) >= 20);
+        ResearchTests.ClickResearch(RecipeType.ResearchFarming);
+        ResearchTests.ClickResearch(RecipeType.ResearchGrainProcessing);
+        Menu.Instance.researchPanel.Hide();
+        Advance(TutorialState.BuildGrainMill);
+
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.GrainMill)));
+        Building grainMill = Build(BuildingType.GrainMill);
+        Advance(TutorialState.SellFlour);
+        // Grain harvested for the grain mill, its flour carried to the market, which sells it to the
+        // house it reaches.
+        AddWorker(grainMill);
+        Assert.Equal(1, grainMill.workersAssigned);
+        TownTests.OrderHarvest(workers[3], TownTests.NearestSource(ItemType.Grain, 0), grainMill);
+        TownTests.OrderCarry(workers[4], grainMill, market, ItemType.Flour);
+        Advance(TutorialState.BuildConveyorBelt);
+
+        // Five of the gifted wooden belts, dragged out with the build cursor.
+        Assert.Equal(25, gm.sharedInventory.Count(ItemType.ConveyorBeltWooden));
+        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.ConveyorBeltWooden));
+        Drag(origin.x - 2, origin.z + 7, origin.x + 2, origin.z + 7);
+        CustomCursor.Instance.RevertToSelect();
+        Advance(TutorialState.ViewPipes);
+        // The water pipes' view opened from the action bar, and left with the grid view's button.
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.ViewWater);
+        Assert.Equal(StructureOverlayLayer.Water, Menu.Instance.OverlayState());
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.ToggleGridView);
+        Assert.False(Menu.Instance.IsInOverlayState());
+        Advance(TutorialState.OpenVictoryConditions);
+        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.VictoryConditions);
+        Menu.Instance.victoryConditionsPanel.Hide();
+        Advance(TutorialState.FinishTutorial);
+        ConfirmStep();
+        Assert.Equal(TutorialState.Completed, tutorial.currentState);
+        Assert.False(TutorialManager.IsRunningTutorial);
+
         Assert.Empty(GameStart.errors);
     }
 
