@@ -40,18 +40,24 @@ public class TutorialTests
 
     static void BuildHouse() => Build(BuildingType.Lodge);
 
-    // Placed where it fits, nearest the base (or another place) first.
+    // Picked from the build menu once its cost is in stock, and placed with a click where it fits,
+    // nearest the base (or another place) first.
     static Building Build(BuildingType type, GridPos? near = null)
     {
+        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(type)));
         GridPos origin = near ?? BlockManager.Instance.baseOrigin;
         foreach (Coord offset in GameUtility.ExpandingCoordList(near == null ? 4 : 2, 20))
         {
             GridPos p = BlockManager.GetTerrainPos(origin.x + offset.x, origin.z + offset.z);
             if (BlockValidator.CalcValidityBuilding(type, p, 0) == InvalidReason.None)
             {
-                Building b = BlockManager.Instance.CreateBuildingFromCursor(type, p, 0);
-                BlockManager.Instance.ProcessMetadataQueue();
+                var before = BuildingManager.Instance.buildings.GetList(type)?.ToList() ?? new List<Building>();
+                BuildTests.PickFromBuildMenu(BuildCategoryType.Building, EntityId.FromBuilding(type));
+                Click(p.x, p.z);
+                CustomCursor.Instance.RevertToSelect();
                 PlayerLoopRunner.RunFrames(2);
+                Building b = BuildingManager.Instance.buildings.GetList(type)?.FirstOrDefault(x => !before.Contains(x));
+                Assert.True(b != null, type + " not placed at " + p + ": " + CustomCursor.Instance.cursorTool);
                 return b;
             }
         }
@@ -59,9 +65,12 @@ public class TutorialTests
         return null;
     }
 
-    // The building's panel, opened with a click on it: its production tab's worker row's plus button.
+    // The building's panel, opened with a click on it (the cursor moved off first: the spot a building
+    // was just placed on ignores the cursor until it leaves): its production tab's worker row's plus
+    // button.
     static void AddWorker(Building b)
     {
+        Hover(b.block.Position.x + 3, b.block.Position.z + 3);
         Click(b.block.Position.x, b.block.Position.z);
         OpenTab(ActionTabType.Production).layoutGroup.GetComponentInChildren<WorkerAssignmentButton>().addButton.OnClick();
     }
@@ -221,6 +230,8 @@ public class TutorialTests
         // Footpaths join the market and the houses to the base, whose town they make (on this map
         // the market and the first house stand south of the base, the second house west of it): a
         // row along the base's south side and a column along its west side.
+        // Planks to the base pay for the market.
+        TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
         Market market = (Market)Build(BuildingType.Market);
         GridPos at = townCenter.block.Position;
         var path = new List<PathPlannerItem>();
@@ -237,9 +248,7 @@ public class TutorialTests
         TownTests.OrderHarvest(workers[4], TownTests.NearestSource(ItemType.Grain, 0), market);
         Advance(TutorialState.BuildGeneralGoods);
 
-        // Planks to the base pay for the store.
-        TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
-        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.GeneralGoods)));
+        // And for the store.
         Building store = Build(BuildingType.GeneralGoods);
         Advance(TutorialState.SupplyGeneralGoods);
         // The mill's wheels, turned on again, carried to the store.
@@ -264,7 +273,6 @@ public class TutorialTests
         ToggleRecipes(RecipeType.MakePaper);
         Advance(TutorialState.BuildSchool);
         OrderHarvest(workers.Skip(3), ItemType.Stone, townCenter);
-        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.School)));
         Building school = Build(BuildingType.School);
         // One stays on stone, for the grain mill.
         OrderHarvest(workers.Skip(4), ItemType.Grain, house);
@@ -286,7 +294,6 @@ public class TutorialTests
         Menu.Instance.researchPanel.Hide();
         Advance(TutorialState.BuildGrainMill);
 
-        RunGameUntil(() => GameManager.CanPlayerAfford(Crafting.GetCachedBuildingCost(BuildingType.GrainMill)));
         Building grainMill = Build(BuildingType.GrainMill);
         Advance(TutorialState.SellFlour);
         // Grain harvested for the grain mill, its flour carried to the market, which sells it to the
@@ -297,8 +304,11 @@ public class TutorialTests
         TownTests.OrderCarry(workers[4], grainMill, market, ItemType.Flour);
         Advance(TutorialState.BuildConveyorBelt);
 
-        // Five of the gifted wooden belts, dragged out with the build cursor.
+        // Five of the gifted wooden belts, dragged out with the build cursor once the grain mill's
+        // panel is closed (a controller's cursor stays on the menus while one of its buttons is
+        // picked).
         Assert.Equal(25, gm.sharedInventory.Count(ItemType.ConveyorBeltWooden));
+        Menu.Instance.actionButtonPanel.Hide();
         CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.ConveyorBeltWooden));
         Drag(origin.x - 2, origin.z + 7, origin.x + 2, origin.z + 7);
         CustomCursor.Instance.RevertToSelect();
