@@ -412,7 +412,7 @@ public partial class Building
     /// Whether the physical inputs of the recipe are in stock; coins and utilities are checked
     /// when production starts.
     /// </summary>
-    bool HasInputsForRecipe(Recipe recipe)
+    protected bool HasInputsForRecipe(Recipe recipe)
     {
         foreach (ItemCount input in recipe.cachedInput)
         {

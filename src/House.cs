@@ -109,15 +109,10 @@ public class House : Building
             }
         }
 
-        ItemList upgradeInputs = Crafting.GetRecipe(RecipeType.UpgradeHouse).inputs;
-        bool hasUpgradeInputs = XpForNextLevel() > 0;
-        foreach (KeyValuePair<ItemType, int> input in upgradeInputs.items)
+        Recipe upgrade = Crafting.GetRecipe(RecipeType.UpgradeHouse);
+        if (XpForNextLevel() > 0 && HasInputsForRecipe(upgrade))
         {
-            hasUpgradeInputs &= inventory.Count(input.Key) >= input.Value;
-        }
-        if (hasUpgradeInputs)
-        {
-            foreach (KeyValuePair<ItemType, int> input in upgradeInputs.items)
+            foreach (KeyValuePair<ItemType, int> input in upgrade.inputs.items)
             {
                 inventory.RemoveItem(input.Key, input.Value);
             }

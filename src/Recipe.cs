@@ -217,8 +217,9 @@ public class Recipe
 
     /// <summary>
     /// Coins come from the player; utility counts (population, happiness) are checked but not
-    /// spent, a base's linked house levels on the base itself; nearby resources come from the land; research, upgrades and new units are paid by
-    /// the player; everything else comes out of the building making the recipe.
+    /// spent, a base's linked house levels on the base itself; nearby resources come from the land;
+    /// research, upgrades and new units are paid by the player; everything else comes out of the
+    /// building making the recipe.
     /// </summary>
     public CostSource GetCostSource(ItemType t)
     {
