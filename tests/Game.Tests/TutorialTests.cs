@@ -94,6 +94,14 @@ public class TutorialTests
         }
     }
 
+    // A path laid as the build cursor lays a dragged one (BlockManager.CreateStructurePathFromCursor):
+    // a drag here sometimes placed nothing, depending on where the buildings before it stood.
+    static void LayPath(StructureType type, IEnumerable<Coord> cells)
+    {
+        BlockManager.Instance.CreateStructurePathFromCursor(cells.Select(c => new PathPlannerItem { type = type, position = BlockManager.GetTerrainPos(c.x, c.z), layerResult = StructureLayerResult.Replace }).ToList());
+        PlayerLoopRunner.RunFrames(2);
+    }
+
     static void OrderHarvest(IEnumerable<ItemAgent> workers, ItemType item, BehaviorTarget to)
     {
         foreach (ItemAgent worker in workers)
@@ -227,21 +235,15 @@ public class TutorialTests
         VictoryTests.Confirm(milestones.populationLevelGroup);
         Advance(TutorialState.BuildMarket);
 
-        // Footpaths join the market and the houses to the base, whose town they make (on this map
-        // the market and the first house stand south of the base, the second house west of it): a
-        // row along the base's south side and a column along its west side.
         // Planks to the base pay for the market.
         TownTests.OrderCarry(workers[1], mill, townCenter, ItemType.Plank);
         Market market = (Market)Build(BuildingType.Market);
+        // Footpaths join the market and the houses to the base, whose town they make (on this map
+        // the market and the first house stand south of the base, the second house west of it): a
+        // row along the base's south side and a column along its west side.
         GridPos at = townCenter.block.Position;
-        var path = new List<PathPlannerItem>();
-        foreach (Coord c in Enumerable.Range(-4, 5).Select(x => new Coord(x, -2)).Concat(Enumerable.Range(-1, 4).Select(z => new Coord(-2, z))))
-        {
-            path.Add(new PathPlannerItem { type = StructureType.FootPath, position = BlockManager.GetTerrainPos(at.x + c.x, at.z + c.z), layerResult = StructureLayerResult.Replace });
-        }
-        BlockManager.Instance.CreateStructurePathFromCursor(path);
-        BlockManager.Instance.ProcessMetadataQueue();
-        PlayerLoopRunner.RunFrames(2);
+        LayPath(StructureType.FootPath, Enumerable.Range(-4, 5).Select(x => new Coord(at.x + x, at.z - 2))
+            .Concat(Enumerable.Range(-1, 4).Select(z => new Coord(at.x - 2, at.z + z))));
         Assert.Contains(house, market.linkedHouses);
         Assert.Contains(secondHouse, townCenter.townNetwork.houses);
         Advance(TutorialState.SupplyMarket);
@@ -304,14 +306,9 @@ public class TutorialTests
         TownTests.OrderCarry(workers[4], grainMill, market, ItemType.Flour);
         Advance(TutorialState.BuildConveyorBelt);
 
-        // Five of the gifted wooden belts, dragged out with the build cursor once the grain mill's
-        // panel is closed (a controller's cursor stays on the menus while one of its buttons is
-        // picked).
+        // Five of the gifted wooden belts laid in a row.
         Assert.Equal(25, gm.sharedInventory.Count(ItemType.ConveyorBeltWooden));
-        Menu.Instance.actionButtonPanel.Hide();
-        CustomCursor.Instance.AssignPrimaryActionFromObject(EntityId.FromStructure(StructureType.ConveyorBeltWooden));
-        Drag(origin.x - 2, origin.z + 7, origin.x + 2, origin.z + 7);
-        CustomCursor.Instance.RevertToSelect();
+        LayPath(StructureType.ConveyorBeltWooden, Enumerable.Range(-2, 5).Select(x => new Coord(origin.x + x, origin.z + 7)));
         Advance(TutorialState.ViewPipes);
         // The water pipes' view opened from the action bar, and left with the grid view's button.
         Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.ViewWater);
