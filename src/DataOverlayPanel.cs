@@ -159,4 +159,9 @@ public class DataOverlayPanel : MenuListPanel
 		Menu.Instance.CalcEntityMenuDisplayStates();
 		RefreshDisplay();
 	}
+
+	public override MenuClassification IsModal()
+	{
+		return MenuClassification.ModalOverlay;
+	}
 }

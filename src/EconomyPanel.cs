@@ -158,4 +158,9 @@ public class EconomyPanel : MenuListPanel
         currentSortMethod = EconomySortMethod.Happiness;
         SortAndDisplay();
     }
+
+    public override MenuClassification IsModal()
+    {
+        return MenuClassification.ModalOverlay;
+    }
 }

@@ -345,4 +345,9 @@ public class VictoryConditionsPanel : MenuListPanel
         }
         return true;
     }
+
+    public override MenuClassification IsModal()
+    {
+        return MenuClassification.ModalOverlay;
+    }
 }

@@ -159,4 +159,31 @@ public class EconomyTests
         Assert.NotEmpty(Menu.Instance.actionButtonPanel.layoutGroup.GetComponentsInChildren<TriggerTypeGridItem>());
         Assert.Empty(GameStart.errors);
     }
+
+    // The goals, economy and world data buttons close their panels on a second press, Escape
+    // closes them too, and the next press opens them again.
+    [Fact]
+    public void TheGoalsEconomyAndWorldDataButtonsCloseTheirPanels()
+    {
+        StartDefaultGame();
+        Menu menu = Menu.Instance;
+        var panels = new (PlayerActionMode, MenuPanel)[]
+        {
+            (PlayerActionMode.VictoryConditions, menu.victoryConditionsPanel),
+            (PlayerActionMode.Economy, menu.economyPanel),
+            (PlayerActionMode.WorldData, menu.dataOverlayPanel),
+        };
+        foreach ((PlayerActionMode mode, MenuPanel panel) in panels)
+        {
+            menu.buildActionPanel.PerformAction(mode);
+            Assert.True(panel.IsVisible());
+            menu.buildActionPanel.PerformAction(mode);
+            Assert.False(panel.IsVisible());
+            menu.buildActionPanel.PerformAction(mode);
+            Assert.True(panel.IsVisible());
+            Assert.True(CustomCursor.Instance.Escape());
+            Assert.False(panel.IsVisible());
+        }
+        Assert.Empty(GameStart.errors);
+    }
 }

@@ -40,6 +40,8 @@ public class TutorialTests
 
     static void BuildHouse() => Build(BuildingType.Lodge);
 
+    static void ToggleGoals() => Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.VictoryConditions);
+
     // Picked from the build menu once its cost is in stock, and placed with a click where it fits,
     // nearest the base (or another place) first.
     static Building Build(BuildingType type, GridPos? near = null)
@@ -156,6 +158,10 @@ public class TutorialTests
         // The chapter starts with the 5 workers and 10 wood the tutorial's steps count from.
         Assert.Equal(5, AgentManager.NumAgentsOfType(ItemType.Worker));
         Assert.Equal(10, gm.sharedInventory.Count(ItemType.Wood));
+        // The goals looked at early, and closed with their button.
+        ToggleGoals();
+        ToggleGoals();
+        Assert.False(Menu.Instance.victoryConditionsPanel.IsVisible());
 
         ConfirmStep();
         Assert.Equal(TutorialState.MoveCamera, tutorial.currentState);
@@ -316,8 +322,8 @@ public class TutorialTests
         Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.ToggleGridView);
         Assert.False(Menu.Instance.IsInOverlayState());
         Advance(TutorialState.OpenVictoryConditions);
-        Menu.Instance.buildActionPanel.PerformAction(PlayerActionMode.VictoryConditions);
-        Menu.Instance.victoryConditionsPanel.Hide();
+        ToggleGoals();
+        ToggleGoals();
         Advance(TutorialState.FinishTutorial);
         ConfirmStep();
         Assert.Equal(TutorialState.Completed, tutorial.currentState);
