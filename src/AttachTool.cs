@@ -191,7 +191,7 @@ public static class AttachTool
                 
                 // Partway between nodes, the rear half occupies the previous node, and its own
                 // rear neighbor is found along the direction from previous to occupied.
-                if (progress > 0)
+                if (progress > 0 && data.previousNode != null)
                 {
                     NavData previousNode = data.previousNode;
 
