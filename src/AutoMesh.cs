@@ -104,6 +104,7 @@ public class MeshInstancer
         areRenderParamsStale = true;
         
         instanceMaterial = material;
+        defaultWindAmount = material != null ? material.GetFloat("_Wind") : 0f;
         argsBuffer = new ComputeBuffer(1, args.Length * sizeof(uint), ComputeBufferType.IndirectArguments);
         numInstances = 0;
         instanceHandles = new List<InstanceHandle>(DefaultArraySize);
@@ -146,7 +147,7 @@ public class MeshInstancer
 
     public void SetWindMultiplier(float multiplier)
     {
-        // This scales defaultWindAmount, which is never assigned here, so it stays 0.
+        // This scales defaultWindAmount, the material's wind value read when the instancer was created.
         instanceMaterial.SetFloat("_Wind", defaultWindAmount * multiplier);
         areRenderParamsStale = true;
     }

@@ -657,12 +657,13 @@ public class RenderManager : MonoBehaviour
         float wind = meshDef.wind;
         instancedMaterial.SetFloat("_Metallic", meshDef.metallic);
         instancedMaterial.SetFloat("_Glossiness", meshDef.smoothness);
-        instancedMaterial.SetFloat("_Wind", wind * Preferences.windMultiplier);
+        instancedMaterial.SetFloat("_Wind", wind);
         MeshInstancer instancer = new MeshInstancer(
             meshDef.mesh,
              instancedMaterial,
              true
         );
+        instancer.SetWindMultiplier(Preferences.windMultiplier);
         resourceDetailInstancers.Add(itemType, instancer);
     }
 
@@ -674,10 +675,11 @@ public class RenderManager : MonoBehaviour
         float wind = meshDef.wind;
         instancedMaterial.SetFloat("_Metallic", meshDef.metallic);
         instancedMaterial.SetFloat("_Glossiness", meshDef.smoothness);
-        instancedMaterial.SetFloat("_Wind", wind * Preferences.windMultiplier);
+        instancedMaterial.SetFloat("_Wind", wind);
         MeshInstancer instancer = new MeshInstancer(
             meshDef.mesh, instancedMaterial, true
         ); 
+        instancer.SetWindMultiplier(Preferences.windMultiplier);
         resourceInstancers.Add(itemType, instancer);
     }
 
