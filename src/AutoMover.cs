@@ -208,7 +208,7 @@ public class AutoMover : ItemConveyor, IDirectRenderSource
 		terrainSlope = 0f;
 		terrainMinSpeedFlat = float.MinValue;
 		terrainMaxSpeed = float.MaxValue;
-		terrainSpeedDeltaFlat = float.MinValue;
+		terrainSpeedDeltaFlat = 0f;
 
 		if (terrainNode != null)
 		{
