@@ -228,6 +228,7 @@ public class Base : Building {
 		if (data.TryGetInt("ts", out int ts)) {
 			townSpecialty.InitializeValue((TownSpecialty)ts);
 		}
+		townIndex = data.GetInt("townIndex");
 		hasConfirmedSpecialty = data.GetBool("hasConfirmedSpecialty");
 		isPrimaryStorage = data.GetBool("isPrimaryStorage");
 	}
