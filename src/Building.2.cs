@@ -1148,7 +1148,7 @@ public partial class Building : BehaviorTarget, ITargetable
                 continue;
             }
             //If capacity is null and amount is not, that means we have an item not explained by the building inventory, let's add that in.
-            if (!Item.IsUtility(remainingItem.Key) && !Item.IsPhysicalUtility(remainingItem.Key))
+            if (!Item.IsUtility(remainingItem.Key) || Item.IsPhysicalUtility(remainingItem.Key))
             {
                 ItemSlot additionalOutputSlot = new ItemSlot(SlotType.Storage, remainingItem.Key, remainingItem.Value);
                 slotInventory.AddSlot(additionalOutputSlot);
