@@ -66,6 +66,12 @@ public class CameraTransformPath : MonoBehaviour
             {
                 node.prevNode = cameraTransformNodes[i - 1];
             }
+
+            // While capturing the auto trailer each node is timed at secondsPerNode after the last.
+            if (DebugCommands.isCapturingAutoTrailer)
+            {
+                node.cumulativeTime = i * secondsPerNode;
+            }
         }
     }
 
@@ -115,8 +121,8 @@ public class CameraTransformPath : MonoBehaviour
         var node0 = AnchorNodeForTime(timePosition);
         var node1 = node0.nextNode;
 
-        // This returns the node's own position, not its look target, at the end of the path.
-        if (null == node1) return node0.transform.position;
+        // At the end of the path the last node's look target is held, or its own position if it has none.
+        if (null == node1) return null != node0.lookTarget ? node0.lookTarget.transform.position : node0.transform.position;
 
         float node0_time = node0.cumulativeTime;
         float node1_time = node1.cumulativeTime;
