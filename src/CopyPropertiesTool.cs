@@ -11,6 +11,7 @@ public class CopyPropertiesTool
     static CustomCursor cursor { get {return CustomCursor.Instance;}}
 
     bool copiedActiveState;
+    bool hasCopiedActiveState;
 
     // building
     BuildingType copiedBuildingType;
@@ -210,6 +211,7 @@ public class CopyPropertiesTool
                 if (p2.activeState != null)
                 {
                     copiedActiveState = p2.activeState.value;
+                    hasCopiedActiveState = true;
                 }
             }
             PipeTransmitterStructure t = singleEntity as PipeTransmitterStructure;
@@ -371,9 +373,11 @@ public class CopyPropertiesTool
                         }
                     }
                 }
-                // The active state is always pasted, even when the source had none, which gives
-                // false after Clear.
-                structure.logicStructure?.activeState?.ChangeValue(copiedActiveState);
+                // The active state is pasted only when the source had one.
+                if (hasCopiedActiveState)
+                {
+                    structure.logicStructure?.activeState?.ChangeValue(copiedActiveState);
+                }
                 PipeTransmitterStructure t = singleEntity as PipeTransmitterStructure;
                 if (t != null)
                 {
@@ -392,7 +396,7 @@ public class CopyPropertiesTool
                 {
                     BlockManager.Instance.PlayTargetingParticles(itemConveyor);
                     SlotInventory inv = itemConveyor.inventory as SlotInventory;
-                    if (inv != null)
+                    if (inv != null && itemConveyor.type == copiedWorkerType)
                     {
                         for (int i = 0; i < copiedItemSlots.Count; i++)
                         {
@@ -411,7 +415,7 @@ public class CopyPropertiesTool
                     else
                     {
                         SingleItemInventory singleInv = itemConveyor.inventory as SingleItemInventory;
-                        if (singleInv != null && copiedItemSlots.Count > 0)
+                        if (singleInv != null && copiedItemSlots.Count > 0 && itemConveyor.type == copiedWorkerType)
                         {
                             ItemSlot sourceSlot = copiedItemSlots[0];
                             ItemSlot targetSlot = singleInv.singleItemSlot;
@@ -442,6 +446,7 @@ public class CopyPropertiesTool
         copiedItemSlots.Clear();
         copiedBuildingType = BuildingType.None;
         copiedActiveState = false;
+        hasCopiedActiveState = false;
         copiedItemFilter = null;
         copiedRecipeList.Clear();
         copiedStructureData.Clear();
