@@ -267,7 +267,11 @@ public class CostGrid : MonoBehaviour {
             this.lockedIcon.loadedObject = this.loadedEntity;
         }
         else {
-            this.SetExistingIconsVisible(true);
+            // Only the icons of the loaded cost that have a positive count are shown again, as
+            // LoadItemList shows them.
+            foreach (CostIcon i in this.ConfirmedDynamicIcons()) {
+                i.gameObject.SetActive(this.ConfirmedDisplayedCost().Count(i.loadedItem) > 0);
+            }
             if (null != this.lockedIcon) {
                 this.lockedIcon.gameObject.SetActive(false);
             }
