@@ -247,6 +247,11 @@ public class CursorActionPlaceGroup : CursorAction
         // world.
         ProcessQueue.Process();
 
+        var reverseTargetIdMap = new Dictionary<int, int>();
+        foreach (var pair in targetIdMigrationMap)
+        {
+            reverseTargetIdMap[pair.Value] = pair.Key;
+        }
         foreach (var item in entityClipboard.groupData)
         {
             if (item.copiedData is AgentData copiedAgentData)
@@ -254,10 +259,14 @@ public class CursorActionPlaceGroup : CursorAction
                 foreach (var copiedBehaviorData in copiedAgentData.behaviors)
                 {
                     // Behavior targets are rewritten to the new ids. This changes the clipboard's
-                    // copied data itself, so a later paste starts from already-swapped ids.
+                    // copied data itself, so they are swapped back after loading.
                     copiedBehaviorData.SwapTargets(targetIdMigrationMap);
                 }
                 copiedAgentData.LoadBehavior();
+                foreach (var copiedBehaviorData in copiedAgentData.behaviors)
+                {
+                    copiedBehaviorData.SwapTargets(reverseTargetIdMap);
+                }
             }
         }
     }
