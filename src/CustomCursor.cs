@@ -1755,6 +1755,7 @@ public class CustomCursor : MonoBehaviour
 		// The override action is recomputed every time. While Alt is held with a structure type on
 		// the cursor, the primary getter returns the remove tool in place of the structure action.
 		overrideAction?.Unassign();
+		overrideAction = null;
 		if (cursorStructureType != StructureType.None && userInput.isAltButtonDown)
 		{
 			overrideAction = CachedPrimaryAction(EntityId.FromCursorTool(CursorTool.RemoveBlockFilter));
@@ -2890,9 +2891,8 @@ public class CustomCursor : MonoBehaviour
 			} else
 			{
 				overrideTargetNode = highlightedTarget.TargetNode();
-				// This reads potentialResourceItem before the null check below, so a null node
-				// throws here and never reaches the logged error.
-				targetItemType = overrideTargetNode.potentialResourceItem;
+				// A null node yields no item here and is reported by the null check below.
+				targetItemType = overrideTargetNode != null ? overrideTargetNode.potentialResourceItem : ItemType.None;
 			}
 			
 			if (overrideTargetNode == null)
