@@ -195,7 +195,9 @@ public class DynamicPool<T> where T : MonoBehaviour
 
         foreach (var pend in pendingObjects)
         {
-            inUseObjects[pend.gameObject.GetInstanceID()] = pend;
+            int pendId = pend.gameObject.GetInstanceID();
+            if (availableObjects.ContainsKey(pendId)) continue;
+            inUseObjects[pendId] = pend;
         }
         
         pendingObjects.Clear();
