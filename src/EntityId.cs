@@ -110,6 +110,7 @@ public readonly struct EntityId : IEquatable<EntityId> {
         if (obj is NaturalResource n) return FromNaturalResource(n);
         if (obj is TerrainType t) return FromTerrain(t);
         if (obj is PlayerActionMode p) return FromPlayerAction(p);
+        if (obj is TownSpecialty ts) return FromTownSpecialty(ts);
         if (obj is AccessType a) return FromAccessType(a);
         if (obj is WorkerShirt ws) return FromWorkerShirt(ws);
         if (obj is WorkerSkin wsk) return FromWorkerSkin(wsk);
