@@ -107,6 +107,7 @@ public class EntityOverride
 			break;
 		case CreateGameProperty.ObjectPropertyIcon:
 			sprite = null;
+			iconTextureBytes = null;
 			break;
 		case CreateGameProperty.ObjectPropertyEnabled:
 			enabled = null;
