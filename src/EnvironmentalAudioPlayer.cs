@@ -195,7 +195,7 @@ public class EnvironmentalAudioPlayer : MonoBehaviour
     {
         if(t == EnvironmentalAudioType.None)
         {
-            Pause();
+            audioSource.Stop();
             return;
         }
 
