@@ -323,6 +323,11 @@ public class FarmingActionTool
 				{
 					BlockManager.TryApplyFarmingAction(block.structure, currentAction);
 				}
+				else if (currentAction == FarmingAction.ApplyPickaxe && block?.itemSource is ItemSourceUnderground itemSourceUnderground)
+				{
+					itemSourceUnderground.ApplyPickaxe();
+					bm.TryQueueMetadata(loadedPosition);
+				}
 				continue;
 			}
 			ItemType itemType = Item.PlantedItemFromFarmingAction(currentAction);
