@@ -356,7 +356,7 @@ public static class FileManager
 		{
 			if (file.fileSource == FileSource.StreamingCampaign || file.fileSource == FileSource.StreamingTutorial || file.fileSource == FileSource.Utility)
 			{
-				Platform.Instance.TryLoadSaveFileFromPath(file, LoadFlags.Full);
+				loadResultStatus = Platform.Instance.TryLoadSaveFileFromPath(file, loadFlags);
 			}
 			else
 			{
@@ -382,10 +382,15 @@ public static class FileManager
 			if (platformSteam != null)
 			{
 				Menu.Instance.modalMessagePanel.ShowMessage(TextDisplay.Ellipsis("Downloading"));
-				// If the download reports failure, the method returns without calling
-				// resultDelegate and without hiding the modal message.
+				// If the download reports failure, the modal message is hidden and resultDelegate
+				// receives an error result.
 				if (!await platformSteam.SubscribeDownloadAsync(f, null, 60))
 				{
+					Menu.Instance.modalMessagePanel.Hide();
+					if (resultDelegate != null)
+					{
+						resultDelegate(new LoadResult(LoadResultStatus.Error, f.displayName, f.fileSource, f.fileType));
+					}
 					return;
 				}
 			}
@@ -599,7 +604,12 @@ public static class FileManager
 		// Save files, scenarios and starting maps all deserialize as GameSaveFileJson.
 		if (fileType == FileType.Scenario || fileType == FileType.StartingMap || fileType == FileType.SaveFile)
 		{
-			FileManager.serializer.TryDeserialize(fsData, typeof(GameSaveFileJson), ref obj);
+			fsResult saveResult = FileManager.serializer.TryDeserialize(fsData, typeof(GameSaveFileJson), ref obj);
+			if (saveResult.Failed || obj == null)
+			{
+				Debug.LogError("Load Exception: " + saveResult.FormattedMessages);
+				return LoadResultStatus.Error;
+			}
 			GameSaveFileJson gameSaveFileJson = (GameSaveFileJson)obj;
 			// Campaign rules are adjusted before the push, so the pushed rule set already includes
 			// them.
