@@ -105,7 +105,7 @@ public class FileMenu : MenuListPanel
 		this.currentFileType = fileType;
 		// Preset-style types open on the built-in list because they have ready-made entries in
 		// Data.Instance. Saves and other files open on local files.
-		if (fileType == FileType.StartState || fileType == FileType.RuleSet || fileType == FileType.Scenario || fileType == FileType.StartingMap || fileType == FileType.MapGenSettings || fileType == FileType.VictoryConditions)
+		if (fileType == FileType.StartState || fileType == FileType.RuleSet || fileType == FileType.Scenario || fileType == FileType.MapGenSettings || fileType == FileType.VictoryConditions)
 		{
 			this.currentFileSource = FileSource.BuiltIn;
 		}
@@ -127,7 +127,6 @@ public class FileMenu : MenuListPanel
 			Debug.LogWarning("Did not specify file type before showing save menu!");
 			fileType = FileType.SaveFile;
 		}
-		this.objectToSave = obj;
 		this.currentFileType = fileType;
 		this.currentFileSource = FileSource.LocalFiles;
 		this.backButtonDelegate = backFunction;
@@ -136,6 +135,7 @@ public class FileMenu : MenuListPanel
 		// that Windows forbids in file names cannot be typed into a save name.
 		inputField.onValidateInput = (TMP_InputField.OnValidateInput)Delegate.Combine(inputField.onValidateInput, (TMP_InputField.OnValidateInput)((string text, int charIndex, char addedChar) => MyValidated(addedChar)));
 		this.ConfigureForMode(FilePanelMode.Save);
+		this.objectToSave = obj;
 		this.Show();
 		// This runs after Show has built the list, so the matching entry exists to be marked. Only
 		// entries whose text exactly equals defaultName are selected.
@@ -156,8 +156,8 @@ public class FileMenu : MenuListPanel
 	private void ConfigureForMode(FilePanelMode mode)
 	{
 		this.currentMode = mode;
-		// This clears any object passed to ShowSave. ShowSave calls this after storing
-		// objectToSave.
+		// This clears any object passed to an earlier ShowSave. ShowSave stores objectToSave
+		// after calling this.
 		this.objectToSave = null;
 		if (mode == FilePanelMode.Load)
 		{
