@@ -38,6 +38,7 @@ public class IconModifier : MonoBehaviour
 
 	public void SetFilterPackage( FilterPackageSetting s )
 	{
+		filterPackageSetting = s;
 		// Unset Package
 		if( s == FilterPackageSetting.None )
 		{
@@ -61,6 +62,7 @@ public class IconModifier : MonoBehaviour
 
 	public void SetFilterLogic( FilterLogicSetting s )
 	{
+		filterLogicSetting = s;
 		// Include counts as no modifier, so it hides the overlay just like None.
 		if( s == FilterLogicSetting.Include || s == FilterLogicSetting.None )
 		{
