@@ -62,6 +62,8 @@ public class InventoryPanel : MenuPanel {
 			}
 			Menu.ClearGrid(inventoryGrid);
 			inventoryIcons.Clear();
+		} else {
+			inventoryIcons = new List<PlayerInventoryItem>();
 		}
 		CreateHotbarIcons();
 	}
