@@ -626,7 +626,7 @@ public class ItemConveyor : BehaviorTarget
 
 			NavManager.Instance.SetOccupied(occupiedNode, null);
 
-			if(secondaryOccupyingNode == null)
+			if(secondaryOccupyingNode == null || nextOccupiedNode == null)
 			{
 				//otherwise we better leave fired events in it as well
 				occupiedNode.OnAgentLeft(this);
@@ -881,6 +881,13 @@ public class ItemConveyor : BehaviorTarget
 	public void RemoveAndRefund()
 	{
 		inventory.TransferToPlayer();
+		if (parentMover == null)
+		{
+			for (var mover = childMover; mover != null; mover = mover.childMover)
+			{
+				mover.inventory.TransferToPlayer();
+			}
+		}
 		RemoveFromGame(updateMetadata: true);
 	}
 
@@ -1424,6 +1431,7 @@ public class ItemConveyor : BehaviorTarget
 
 		RefundRecursively();
         Menu.Instance.backgroundStatusPanel.isStale = true;
+		UnlinkParent();
         RemoveFromGame(updateMetadata: true);
 	}
 

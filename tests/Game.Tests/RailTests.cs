@@ -117,4 +117,29 @@ public class RailTests
         Assert.True(cart.occupiedNode.position.x > 3);
         Assert.Empty(GameStart.errors);
     }
+
+    // A cart placed on a cart is coupled behind it. Deleting the selected middle car of three takes
+    // the car behind it too, as both are refunded; the head stays.
+    [Fact]
+    public void DeletingTheMiddleCarOfATrainTakesTheCarsBehindIt()
+    {
+        StartGame();
+        LayRail(2, 8, -6);
+        RailCart head = PlaceCart(7, -6);
+        Build(EntityId.FromItemConveyor(ItemType.RailCartWooden), 7, -6);
+        ItemConveyor middle = head.childMover;
+        Assert.NotNull(middle);
+        Build(EntityId.FromItemConveyor(ItemType.RailCartWooden), 7, -6);
+        Assert.NotNull(middle.childMover);
+        Assert.Equal(3, AgentManager.Instance.railCarts.Count);
+        int planks = GameManager.Instance.sharedInventory.Count(ItemType.Plank);
+
+        Cursor.SetSelection(middle);
+        Cursor.OnDeletePressed();
+        PlayerLoopRunner.RunFrames(1);
+        Assert.Same(head, Assert.Single(AgentManager.Instance.railCarts));
+        Assert.Null(head.childMover);
+        Assert.Equal(planks + 2 * Crafting.GetCachedItemConveyorCost(ItemType.RailCartWooden).Count(ItemType.Plank), GameManager.Instance.sharedInventory.Count(ItemType.Plank));
+        Assert.Empty(GameStart.errors);
+    }
 }
