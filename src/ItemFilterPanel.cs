@@ -34,7 +34,8 @@ public class ItemFilterPanel : MenuListPanel
 		WorkerShirts,
 		WorkerSkins,
 		WorkerHairColors,
-		WorkerHairStyles
+		WorkerHairStyles,
+		RailTypes
 	}
 	/// <summary>
 	/// Each Load method picks a mode and then rebuilds entitiesToDisplay; Show turns that list into
@@ -84,6 +85,7 @@ public class ItemFilterPanel : MenuListPanel
 	}
 
 	void LoadRailTypes() {
+		ResetFilterMode(FilterDisplayMode.RailTypes);
 		entitiesToDisplay.Add(EntityId.FromItem(ItemType.FilterMinecarts));
 		entitiesToDisplay.Add(EntityId.FromItem(ItemType.FilterTrainEngines));
 	}
