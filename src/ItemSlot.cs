@@ -459,7 +459,7 @@ public class ItemSlot
                 int quantity = Item.ConvertedFilterValue(type, designatedItemType);
                 int capacity = rawCapacity - itemCount;
 
-                if (quantity > 0 && capacity > quantity) // return true only if capacity is greater than the amount added. i.e. (Oil has an item count of 2 for a filter, if the current capacity is only 1 more it will return false)
+                if (quantity > 0 && capacity >= quantity) // return true only if capacity is at least the amount added. i.e. (Oil has an item count of 2 for a filter, if the current capacity is only 1 more it will return false)
                     return true;
             }
             else if (remainingCapacity > 0)
