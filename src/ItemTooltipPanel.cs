@@ -64,6 +64,7 @@ public class ItemTooltipPanel : MenuPanel {
 
         itemIcon.SetOrHideSprite(IconManager.SpriteForItem(item));
         itemLabel.text = TextDisplay.LabelForItem(item);
+        itemDescription.enabled = true;
         itemDescription.text = TextDisplay.DescriptionForItem(item);
 
         if (Item.IsFilter(item)) {
