@@ -29,9 +29,10 @@ public class LogicBlockComponent : EntityComponent {
                         } else {
                                 stateMeshRenderer.sharedMaterial = displayedState ? MaterialManager.Instance.logicTransparentOn : MaterialManager.Instance.logicTransparentOff;
                         }
-                        // This moves the collider to layer 0 but does not enable it again after an
+                        // This moves the collider to layer 0 and enables it again after an
                         // overlay turned it off.
                         selectionCollider.gameObject.layer = 0;
+                        selectionCollider.enabled = true;
                 }
         }
 
