@@ -25,7 +25,7 @@ public class MapZone
     public void Add(Coord c, byte height)
     {
         includedCoords.Add(c);
-        if (height > maxHeight)
+        if (height > maxHeight || includedCoords.Count == 1)
         {
             maxHeight = height;
             origin = c;
