@@ -150,9 +150,9 @@ public class MoveItem : Behavior
         CalculateTransferDuration();
         CalcAdjacentTargeting();
         invalidReason = InvalidBehaviorReason.None;
-        // Resetting the version lets the next TestTargetState call reassess the target after any
-        // change to it.
-        lastTargetStateVersion = 0;
+        // Recording the target's current version lets TestTargetState reassess the target only
+        // after it changes.
+        lastTargetStateVersion = moveItemTarget.behaviorTarget != null ? moveItemTarget.behaviorTarget.stateVersion : 0;
         // An agent already on the node or already arrived skips pathfinding and counts as at the
         // target.
         if (itemAgent.occupiedNode == targetNode || itemAgent.moveState == MoveState.ReachedTarget)
