@@ -69,7 +69,7 @@ public static class NavigationUtility {
 			}
 			// use only selectable items
 			var sel = trans.GetComponent<Selectable>();
-			if(null == sel || !sel.IsInteractable()) {
+			if(null == sel || !sel.IsInteractable() || !AcceptsCursorNavigation(sel)) {
 				continue;
 			}
 			// exclusions
