@@ -87,7 +87,8 @@ public class OutlineManager
 
     /// <summary>
     /// A negative color hides the outlines: standalone ones go back to the pool and leave the list,
-    /// while components on the entity stay, disabled, for reuse.
+    /// while components on the entity stay, disabled, for reuse unless standalone ones were also
+    /// present, in which case everything is cleared so the next show rebuilds all of them.
     /// </summary>
     public static void SetToColor(WorldEntity e, int targetColor)
     {
@@ -106,7 +107,10 @@ public class OutlineManager
 
                 // Removal must come after the pooling loop, or the pooled objects would never be
                 // reached.
-                list.RemoveAll(x => x.isTempStandalone);
+                if (list.RemoveAll(x => x.isTempStandalone) > 0)
+                {
+                    ClearOutlines(e);
+                }
             }
         }
         else
