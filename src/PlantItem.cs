@@ -83,7 +83,7 @@ public class PlantItem : DropOffItem
     {
         moveItemTarget.Clear();
         moveItemTarget.Load(BuildingManager.ClosestPlantTargetNode(itemAgent, ItemToPlant(), itemAgent.occupiedNode, 20, true));
-        if (moveItemTarget != null)
+        if (TargetData.IsAssigned(moveItemTarget))
         {
             OnFoundAlternateTarget();
         }
