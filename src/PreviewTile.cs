@@ -233,7 +233,7 @@ public class PreviewTile : MonoBehaviour
             {
                 // Indices are rotated by -facingDir because the transform is rotated by facingDir
                 // below. This keeps each height on the same world corner.
-                heightCorners[GridData.Rotate(i, -facingDir)] = pointHeight + offset;
+                heightCorners[GridData.Rotate(i, -facingDir)] = offset;
             }
         }
         else
