@@ -310,9 +310,9 @@ public class ResearchPanel : MenuListPanel
             headers[headerKey] = spacer;
         }
         spacer.gameObject.SetActive(true);
-        // The key is localized twice here, and then TryRenameHeader overwrites the text for level
+        // The key is localized here, and then TryRenameHeader overwrites the text for level
         // headers.
-        spacer.textLabel.text = TextDisplay.Text(TextDisplay.Text(headerKey));
+        spacer.textLabel.text = TextDisplay.Text(headerKey);
         if (!append)
         {
             // In append mode the header keeps its place, so the locked-but-affordable rows join

@@ -601,7 +601,7 @@ public class TextDisplay
 		case CreateGameProperty.ObjectPropertyName:
 			return TextDisplay.Text("Name");
 		case CreateGameProperty.ObjectPropertyPotentialRecipes:
-			return TextDisplay.Text(TextDisplay.LabelForGuideCategory(GuideCategory.Recipes));
+			return TextDisplay.LabelForGuideCategory(GuideCategory.Recipes);
 		case CreateGameProperty.ObjectPropertyMaxCountPerTechLevel:
 			return TextDisplay.Text("BuildingLimit");
 		case CreateGameProperty.ObjectPropertyMaxCountPerHappinessLevel:
