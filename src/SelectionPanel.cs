@@ -60,7 +60,9 @@ public class SelectionPanel : MenuPanel {
                 Menu.ReturnPooledPlayerInventoryItem(inventoryItem);
             }
         }
-        foreach(Transform child in rootLayoutGroup.transform) {
+        for(int i = rootLayoutGroup.transform.childCount - 1; i >= 0; i--) {
+            Transform child = rootLayoutGroup.transform.GetChild(i);
+            child.SetParent(null, false);
             Destroy(child.gameObject);
         }
         gridItems.Clear();
