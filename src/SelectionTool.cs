@@ -230,6 +230,7 @@ public class SelectionTool
 			{
 				return;
 			}
+			c.highlightedWorldEntities.Clear();
 			for (int l = gridBounds.minX; l <= gridBounds.maxX; l++)
 			{
 				for (int m = gridBounds.minZ; m <= gridBounds.maxZ; m++)
