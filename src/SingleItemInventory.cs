@@ -54,9 +54,9 @@ public class SingleItemInventory : Inventory
 
     public override ItemType RandomItem(ItemType filter)
     {
-        // The filter is ignored: with one type there is nothing to choose from, so this may return
-        // a type that does not match it.
-        return AnyItem();
+        // With one type there is nothing to choose from, so this returns the held type only when
+        // it matches the filter.
+        return AnyItem(filter);
     }
 
     public override ItemType AnyItemInList(ICollection<ItemType> filter)
@@ -86,9 +86,13 @@ public class SingleItemInventory : Inventory
     // Counting an itemType 
     public override int Count(ItemType itemType)
     {
-        // The type is not compared, so this returns the full count for any type asked, including a
-        // type that is not held.
-        return totalItemCount;
+        // Only the held type is counted; a type that is not held gives zero.
+        if (itemType == singleItemType)
+        {
+            return totalItemCount;
+        }
+
+        return 0;
     }
 
     public override int Count(ItemType itemType, SlotFilter slotFilter)
@@ -276,9 +280,9 @@ public class SingleItemInventory : Inventory
             return;
         }
 
-        // Subtracts the requested count, not removalAmount, so after clamping (10 asked, 4
-        // removed) the total ends 6 lower than the slot; CalcItemListMetadata re-reads it.
-        totalItemCount -= count;
+        // Subtracts removalAmount, not the requested count, so after clamping (10 asked, 4
+        // removed) the total stays in step with the slot.
+        totalItemCount -= removalAmount;
     }
 
     public override void InitializeFromSlots(List<ItemSlot> slotList)
@@ -349,7 +353,7 @@ public class SingleItemInventory : Inventory
             return new InventoryTransferResult(ItemTransferResult.NotEnoughSpace);
         }
 
-        if (singleItemSlot.MatchesSlotFilter(slotFilter))
+        if (!singleItemSlot.MatchesSlotFilter(slotFilter))
         {
             return new InventoryTransferResult(ItemTransferResult.NoValidSlots);
         }

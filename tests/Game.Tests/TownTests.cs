@@ -301,6 +301,14 @@ public class TownTests
 
         // The worker brings wood to the belt's head, and the belt runs it to its far end.
         Assert.Contains(BlockManager.GetTerrainPos(7, -6), WoodDroppedOnBeltEndsAt(townCenter, head));
+
+        // Another worker, told to carry from the belt's end to the base, picks the wood up there.
+        var worker = SpawnWorker(7, -5);
+        worker.AssignBehavior(PreviewType.ItemPickup, new TargetData(bm.GetBlock(BlockManager.GetTerrainPos(7, -6)).pathStructure) { isSpecified = true });
+        worker.AddDropoffBehavior(new TargetData(townCenter) { isSpecified = true }, null, CustomCursor.Instance.transferItemTypes);
+        worker.FinalizeBehaviorAssignment();
+        PlayerLoopRunner.RunFrames(60 * 2);
+        Assert.Equal(1, worker.inventory.Count(ItemType.Wood));
         Assert.Empty(GameStart.errors);
     }
 
