@@ -489,10 +489,9 @@ public class SlotInventory : Inventory
                     // Make sure we break if we reached the max amount
                     if (maxAmount < int.MaxValue)
                     {
-                        // numTransfers is the running total over all slots, so each round
-                        // subtracts the total so far, not just this slot's transfers; int.MaxValue
+                        // Only this slot's transfers are subtracted; int.MaxValue
                         // means no limit, so nothing is subtracted.
-                        transferMax -= numTransfers;
+                        transferMax -= result.numTransfers;
                     }
 
                     if (transferMax <= 0)
@@ -662,10 +661,10 @@ public class SlotInventory : Inventory
         {
             if (itemSlot.designatedItemType != ItemType.None)
             {
-                // Percent of the free room, e.g. capacity 20, 5 held, 0.5 gives 8; the slot is set
-                // to 8 but the total and itemList go up by 8.
+                // Percent of the free room, e.g. capacity 20, 5 held, 0.5 gives 8; the slot goes
+                // to 13 and the total and itemList go up by 8.
                 var desiredAmount = Mathf.RoundToInt((itemSlot.itemCapacity - itemSlot.itemCount) * percent);
-                itemSlot.InitializeContents(itemSlot.designatedItemType, desiredAmount);
+                itemSlot.InitializeContents(itemSlot.designatedItemType, itemSlot.itemCount + desiredAmount);
                 totalItemCount += desiredAmount;
                 itemList.AddItem(itemSlot.designatedItemType, desiredAmount);
             }
