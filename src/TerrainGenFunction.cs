@@ -110,7 +110,7 @@ public class TerrainGenFunction
 						this.processResult.terrainGenPattern = input.terrainGenPattern;
 					}
 				}
-				else if (this.processResult.height <= 0f)
+				else if (this.processResult.height + input.height <= 0f)
 				{
 					this.processResult.terrainGenPattern = input.terrainGenPattern;
 				}
