@@ -516,14 +516,19 @@ public class TerrainModificationTool
 
 	public void SmoothUp(Coord center, int centerGridY, int innerRadius, int outerRadius, bool applyToMetadata)
 	{
-		// The local tool is always SmoothUp, so this pass only ever raises corners.
-		CursorTool cursorTool = CursorTool.SmoothUp;
 		int num = centerGridY;
 		for (int i = -outerRadius; i <= outerRadius; i++)
 		{
 			for (int j = -outerRadius; j <= outerRadius; j++)
 			{
 				Coord coord = new Coord(center.x + i, center.z + j);
+				// Like the cells of the edited square, a cell that is not owned or has something in
+				// its height range, or beside it, is left as it is.
+				if (IsClampRangeObstructed(coord) || IsNeighborClampRangeObstructed(coord.x, coord.z))
+				{
+					continue;
+				}
+				finalGridPosSet.Add(new GridPos(coord.x, TerrainManager.MinBlockYForGlobalCoord(coord.x, coord.z), coord.z));
 				for (int k = 0; k < 4; k++)
 				{
 					Coord coord2 = GridData.OffsetForCorner(k);
@@ -548,7 +553,7 @@ public class TerrainModificationTool
 						if (num4 <= num6)
 						{
 							int num7 = TerrainManager.GridHeightForCorner(coord, k);
-							if (cursorTool == CursorTool.SmoothUp && num7 < num)
+							if ((cursorTool == CursorTool.SmoothUp && num7 < num) || (cursorTool == CursorTool.SmoothDown && num7 > num))
 							{
 								TerrainManager.SetHeightmapForGlobalCorner(coord, k, num);
 								TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, num);
@@ -566,7 +571,7 @@ public class TerrainModificationTool
 						// the outer ring in the same direction.
 						int num10 = Mathf.RoundToInt(Mathf.SmoothStep(num, num9, t));
 						int num11 = TerrainManager.GridHeightForCorner(coord, k);
-						if (cursorTool == CursorTool.SmoothUp && num11 < num10)
+						if ((cursorTool == CursorTool.SmoothUp && num11 < num10) || (cursorTool == CursorTool.SmoothDown && num11 > num10))
 						{
 							TerrainManager.SetHeightmapForGlobalCorner(coord, k, num10);
 							TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, num10);

@@ -46,6 +46,11 @@ public class WorldEditTests
         Click(-5, -2);
         Assert.Equal(3, TerrainManager.MinBlockYForGlobalCoord(-5, -2));
 
+        // Smoothing down from the lower ground beside it flattens it again.
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.SmoothDown));
+        Click(-5, 0);
+        Assert.Equal(2, TerrainManager.MinBlockYForGlobalCoord(-5, -2));
+
         // Paint sand, and grass where a tree is then placed.
         Paint(TerrainType.Sand, -5, 4);
         Assert.Equal(TerrainType.Sand, TerrainManager.DerivedTerrainTypeForGlobalCoord(-5, 4));
@@ -129,15 +134,21 @@ public class WorldEditTests
     public void AWorkerInASmoothedAreaKeepsItsNode()
     {
         StartGame(true);
-        ItemAgent worker = System.Linq.Enumerable.First(AgentManager.Instance.agents);
-        GridPos at = worker.occupiedNode.position;
+        ItemAgent besideBase = AgentManager.Instance.agents.First();
+        GridPos at = besideBase.occupiedNode.position;
+        Cursor.AssignPrimaryActionFromObject(EntityId.FromItemConveyor(ItemType.Worker));
+        Click(at.x, at.z + 4);
+        ItemAgent worker = AgentManager.Instance.agents.First(a => a.occupiedNode.position.z == at.z + 4);
 
-        // Smoothing up beside the worker raises its cell a step, corner by corner; the worker is
-        // moved up onto the new surface.
+        // Smoothing up between the two workers raises the free cell a step, corner by corner, and
+        // its worker is moved up onto the new surface; the cell beside the base stays as it was.
         ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.SmoothUp));
         Click(at.x, at.z + 2);
-        Assert.Equal(TerrainManager.MinBlockYForGlobalCoord(at.x, at.z), worker.occupiedNode.position.y);
+        Assert.Equal(TerrainManager.MinBlockYForGlobalCoord(at.x, at.z + 4), worker.occupiedNode.position.y);
         Assert.True(worker.occupiedNode.position.y > at.y);
+        Assert.Equal(at, besideBase.occupiedNode.position);
+        Assert.Equal(at.y, TerrainManager.MinBlockYForGlobalCoord(at.x, at.z));
+
         Assert.Empty(GameStart.errors);
     }
 
