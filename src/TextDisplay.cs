@@ -427,7 +427,7 @@ public class TextDisplay
 			num = GameUtility.TruncateToSignificantDigits((double)value, 3);
 		}
 		string text;
-		if (TextDisplay.CachedFormattedInts.TryGetValue(num, out text))
+		if (compressed && TextDisplay.CachedFormattedInts.TryGetValue(num, out text))
 		{
 			return text;
 		}
@@ -1133,8 +1133,10 @@ public class TextDisplay
 
 	public static void SetFractionalIntWide(TextMeshProUGUI textMesh, int first, int second)
 	{
+		string firstText = TextDisplay.LocalizedNumber(first, true);
+		string secondText = TextDisplay.LocalizedNumber(second, true);
 		TextDisplay._stringBuilder.Clear();
-		TextDisplay._stringBuilder.AppendFormat("{0} / {1}", TextDisplay.LocalizedNumber(first, true), TextDisplay.LocalizedNumber(second, true));
+		TextDisplay._stringBuilder.AppendFormat("{0} / {1}", firstText, secondText);
 		textMesh.SetText(TextDisplay._stringBuilder);
 	}
 
