@@ -238,7 +238,7 @@ public static class UnlockManager
         {
             if (Item.IsCurrency(i))
             {
-                if (IsImpossibleCurrency(i))
+                if (i == ItemType.Star ? HasImpossibleRequirementRecursive(EntityId.FromBuilding(BuildingType.OmniTemple)) : IsImpossibleCurrency(i))
                 {
                     return true;
                 }
@@ -255,8 +255,8 @@ public static class UnlockManager
     {
         if (t == ItemType.Star)
         {
-            // This clears the shared visited set during an outer walk, which can make the outer
-            // walk re-check ids it already saw.
+            // This clears the shared visited set, so it must not be called during a requirement
+            // walk.
             return HasImpossibleRequirement(EntityId.FromBuilding(BuildingType.OmniTemple));
         }
 
