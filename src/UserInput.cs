@@ -1319,7 +1319,7 @@ public class UserInput : MonoBehaviour
         else if (actionSet.PipetteTool.WasPressed)
         {
             // first test if we need to override PIPETTE
-            if (cursor.primaryAction.TryPipetteOverride())
+            if (cursor.primaryAction != null && cursor.primaryAction.TryPipetteOverride())
             {
                 return true;
             }
