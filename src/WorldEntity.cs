@@ -343,7 +343,7 @@ public class WorldEntity
             needsComponentDestruction = false;
         }
         if (needsComponentDestruction) {
-            UnityEngine.Object.Destroy(this.entityComponent);
+            UnityEngine.Object.Destroy(this.entityComponent.gameObject);
         }
 
         // Remove from highlight/selected indices
