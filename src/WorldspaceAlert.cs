@@ -103,10 +103,9 @@ public class WorldspaceAlert : InteractiveMenuElement
         // rather than drawn mirrored.
         isOnScreen = screenPos.z > 0;
 
-        if(!isOnScreen || GameManager.Instance.gameState == GameState.Cutscene)
+        if((!isOnScreen || GameManager.Instance.gameState == GameState.Cutscene) && null != canvasGroup)
         {
-            // This line runs even when canvasGroup is null, unlike the null-checked assignment
-            // above.
+            // Like the assignment above, this only runs when canvasGroup is set.
             canvasGroup.alpha = 0;
         }
     }
