@@ -263,10 +263,10 @@ public class ZoneManager
                     highestCoord = neigborCoord;
                     higherNeighborFound = true;
                 }
-                else
+                else if (neighborNoiseValue < noiseValue)
                 {
-                    // Neighbours that are not higher can never be a peak reached from here, so
-                    // they are marked tested and CalcZones will not start a climb from them.
+                    // Neighbours lower than testCoord can never be a peak, so they are marked
+                    // tested and CalcZones will not start a climb from them.
                     TerrainManager.SetIsZoneTested(neigborCoord);
                 }
             }
