@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 14: achievements and stats reported through the platform; with no Steam or GOG client the
+// Achievements and stats reported through the platform; with no Steam or GOG client the
 // standalone platform records them in the player's preferences.
 public class AchievementTests
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 3: place buildings and structures, paths, rails, conveyors and pipes; remove, move, copy and
+// Place buildings and structures, paths, rails, conveyors and pipes; remove, move, copy and
 // paste, quick build and hotbar. The input stand-in has no device, so the cursor is put where a
 // controller would put it: block cursor mode (UserInput.worldCursorMode = BlockCursorSelect) with
 // CustomCursor.controllerCursorGridPos on the terrain cell of a column. Each frame CustomCursor

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 13: debug commands typed into the menu's debug console, and the admin resource tool.
+// Debug commands typed into the menu's debug console, and the admin resource tool.
 public class DebugCommandTests
 {
     static GameManager StartGame()

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 11: the economy, production charts, data overlays, worker overview and tasks, opened through
+// The economy, production charts, data overlays, worker overview and tasks, opened through
 // the action panel's handler as its buttons call it.
 public class EconomyTests
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 9: edit rules, victory conditions and object properties from the in-game editor menu.
+// Edit rules, victory conditions and object properties from the in-game editor menu.
 public class EditRulesTests
 {
     static readonly EntityId crate = EntityId.FromBuilding(BuildingType.Crate);

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 2: the create-game menu's settings make a map (terrain, biomes, resources) and enter it.
+// The create-game menu's settings make a map (terrain, biomes, resources) and enter it.
 public class NewGameTests
 {
     internal static ListButton Item(List<InteractiveMenuElement> items, object loaded)

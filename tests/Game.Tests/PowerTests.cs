@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 4, power, trains and water: a steam power plant's steam through connectors and a steam pipe
+// Power, trains and water: a steam power plant's steam through connectors and a steam pipe
 // into a building's steam booster, a steam train engine fed at a rail station, and water as a house
 // need.
 public class PowerTests

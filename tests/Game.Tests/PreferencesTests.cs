@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 10: audio, video, interface (language) and control preferences, chosen from the welcome
+// Audio, video, interface (language) and control preferences, chosen from the welcome
 // menu, applied at once and kept in PlayerPrefs for the next start.
 public class PreferencesTests
 {

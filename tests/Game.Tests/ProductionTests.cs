@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 4 and 5: the production buildings of the default hotbars' second and fourth rows and their
+// The production buildings of the default hotbars' second and fourth rows and their
 // structures, researched from the panel, built from their hotbar slots and set to work.
 public class ProductionTests
 {

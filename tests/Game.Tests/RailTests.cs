@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 4, carts: a rail laid with the cursor, a rail stop on it beside a crate, a cart placed on
+// Carts: a rail laid with the cursor, a rail stop on it beside a crate, a cart placed on
 // the rail with the cart tool (CursorActionPlaceWorker) and started with its Go button. The row
 // z = -6 is flat from x = 2 to 8 on the default map.
 public class RailTests

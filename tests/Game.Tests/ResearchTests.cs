@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 5: research an item from the research panel, its cost paid, and what it unlocks becomes available.
+// Research an item from the research panel, its cost paid, and what it unlocks becomes available.
 public class ResearchTests
 {
 

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 6: save, autosave, load and list games; export and import.
+// Save, autosave, load and list games; export and import.
 public class SaveLoadTests
 {
     static void StartDefaultGame()

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 1: the startup phases run to the main menu, and the platform falls back to standalone.
+// The startup phases run to the main menu, and the platform falls back to standalone.
 public class StartupTests
 {
     [Fact]

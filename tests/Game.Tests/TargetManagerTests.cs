@@ -1,6 +1,6 @@
 using Xunit;
 
-// Save files refer to entities by the ids TargetManager hands out (job 6: save and load).
+// Save files refer to entities by the ids TargetManager hands out.
 public class TargetManagerTests
 {
     class Target : ITargetable

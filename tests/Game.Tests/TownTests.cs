@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 4: run the town. Buildings are placed through the calls the build cursor makes on confirm,
+// Run the town. Buildings are placed through the calls the build cursor makes on confirm,
 // workers take orders as the cursor gives them, and frames run through TimeManager.
 public class TownTests
 {

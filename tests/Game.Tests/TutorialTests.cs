@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 7: a campaign and a tutorial map started from the menus; the tutorial moves on as its steps are done.
+// A campaign and a tutorial map started from the menus; the tutorial moves on as its steps are done.
 public class TutorialTests
 {
     static GameManager gm => GameManager.Instance;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 8: a game's victory conditions, met through its milestones, end in the victory panel.
+// A game's victory conditions, met through its milestones, end in the victory panel.
 public class VictoryTests
 {
     static GameManager gm => GameManager.Instance;

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static GameStart;
 
-// Job 12: world editing (terrain shaping, painting, placing resources), as the world editor mode
+// World editing (terrain shaping, painting, placing resources), as the world editor mode
 // (creative mode, here switched on by the admin command) allows it. Tools are taken through the
 // build menu's Resources category, the action bar's handler (BuildActionPanel.PerformAction), the
 // pipette key's call (TryPipetteOverride) and the press handlers. The cursor is put as in
