@@ -64,46 +64,46 @@ public class TerrainModificationTool
 				{
 					continue;
 				}
-				int num = TerrainManager.MinBlockYForGlobalCoord(coord.x, coord.z);
-				tempGridPosSet.Add(new GridPos(coord.x, num, coord.z));
-				int num2;
+				int currentY = TerrainManager.MinBlockYForGlobalCoord(coord.x, coord.z);
+				tempGridPosSet.Add(new GridPos(coord.x, currentY, coord.z));
+				int heightDiff;
 				if (tool == CursorTool.QuantizeTerrain)
 				{
 					if (ShouldQuantize(coord))
 					{
 						int quantizedY = TerrainManager.QuantizedBlockY(coord.x, coord.z);
-						num2 = TerrainManager.AbsDiffFromGridHeight(coord.x, coord.z, quantizedY);
+						heightDiff = TerrainManager.AbsDiffFromGridHeight(coord.x, coord.z, quantizedY);
 					}
 					else
 					{
-						num2 = 0;
+						heightDiff = 0;
 					}
 				}
 				else if (tool == CursorTool.SmoothUp)
 				{
 					// Target drops one step per cell of the smaller axis offset from the centre.
-					int a = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
-					num2 = TerrainManager.AmountToFillToGridHeight(coord, targetY - a);
+					int minAxisOffset = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
+					heightDiff = TerrainManager.AmountToFillToGridHeight(coord, targetY - minAxisOffset);
 				}
 				else if (tool == CursorTool.SmoothDown)
 				{
-					int b = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
-					num2 = TerrainManager.AmountToClampToGridHeight(coord, targetY + b);
+					int minAxisOffset = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
+					heightDiff = TerrainManager.AmountToClampToGridHeight(coord, targetY + minAxisOffset);
 				}
 				else if (clampDirection == 8)
 				{
-					num2 = TerrainManager.AmountToFillToGridHeight(coord, targetY);
+					heightDiff = TerrainManager.AmountToFillToGridHeight(coord, targetY);
 				}
 				else if (clampDirection == 9)
 				{
-					num2 = TerrainManager.AmountToClampToGridHeight(coord, targetY);
+					heightDiff = TerrainManager.AmountToClampToGridHeight(coord, targetY);
 				}
 				else
 				{
-					num2 = TerrainManager.AbsDiffFromGridHeight(coord.x, coord.z, targetY);
+					heightDiff = TerrainManager.AbsDiffFromGridHeight(coord.x, coord.z, targetY);
 				}
 				// Cost grows linearly with total steps; a zero total means nothing to do.
-				totalDiffChange += num2;
+				totalDiffChange += heightDiff;
 			}
 		}
 	}
@@ -129,11 +129,11 @@ public class TerrainModificationTool
 		{
 			itemList = Crafting.GetCachedCursorToolCost(CursorTool.FlattenUp);
 		}
-		foreach (var (type, num) in itemList.items)
+		foreach (var (type, amount) in itemList.items)
 		{
 			// Each unit cost is multiplied by the step count, so 2 of an item over 5 steps costs
 			// 10.
-			currentCost.AddItem(type, num * totalDiffChange);
+			currentCost.AddItem(type, amount * totalDiffChange);
 		}
 	}
 
@@ -171,59 +171,59 @@ public class TerrainModificationTool
 		{
 			return centerHeight;
 		}
-		int num = Mathf.Abs(position.x - origin.x);
-		int num2 = Mathf.Abs(position.z - origin.z);
+		int distanceX = Mathf.Abs(position.x - origin.x);
+		int distanceZ = Mathf.Abs(position.z - origin.z);
 		switch (cornerIndex)
 		{
 		case 0:
 			if (position.x < origin.x)
 			{
-				num--;
+				distanceX--;
 			}
 			if (position.z < origin.z)
 			{
-				num2--;
+				distanceZ--;
 			}
 			break;
 		case 1:
 			if (position.x < origin.x)
 			{
-				num--;
+				distanceX--;
 			}
 			if (position.z > origin.z)
 			{
-				num2--;
+				distanceZ--;
 			}
 			break;
 		case 2:
 			if (position.x > origin.x)
 			{
-				num--;
+				distanceX--;
 			}
 			if (position.z > origin.z)
 			{
-				num2--;
+				distanceZ--;
 			}
 			break;
 		case 3:
 			if (position.x > origin.x)
 			{
-				num--;
+				distanceX--;
 			}
 			if (position.z < origin.z)
 			{
-				num2--;
+				distanceZ--;
 			}
 			break;
 		}
-		int num3 = Mathf.Max(num, num2);
-		float num4 = 0.5f;
-		float num5 = (float)num3 * num4;
+		int ringDistance = Mathf.Max(distanceX, distanceZ);
+		float stepHeight = 0.5f;
+		float heightOffset = (float)ringDistance * stepHeight;
 		if (dir == 8)
 		{
-			return centerHeight - num5;
+			return centerHeight - heightOffset;
 		}
-		return centerHeight + num5;
+		return centerHeight + heightOffset;
 	}
 
 	public void ClampOrFillTerrainToWorldHeight(GridPos position, float worldHeight, int clampDirection, int radius, CursorTool tool)
@@ -245,8 +245,7 @@ public class TerrainModificationTool
 		{
 			GameManager.Instance.SubtractFromShared(currentCost);
 		}
-		bool flag = false;
-		float num = worldHeight;
+		bool setEdgeNeighbors = false;
 		int gridYPosition = Mathf.RoundToInt(worldHeight / 0.5f);
 		finalGridPosSet.Clear();
 		if (tool == CursorTool.QuantizeTerrain)
@@ -255,10 +254,10 @@ public class TerrainModificationTool
 		}
 		else if (tool == CursorTool.SmoothDown || tool == CursorTool.SmoothUp)
 		{
-			Coord v = position.AsCoord;
+			Coord center = position.AsCoord;
 			// The blend reaches six cells past the edited radius plus twice the radius, so radius
 			// 2 reaches 10.
-			SmoothUp(v, gridYPosition, radius, 6 + radius * 2, applyToMetadata: true);
+			SmoothUp(center, gridYPosition, radius, 6 + radius * 2, applyToMetadata: true);
 		}
 		else
 		{
@@ -266,18 +265,18 @@ public class TerrainModificationTool
 			{
 				Coord coord = tempGridPos.GetCoord();
 				int originalY = TerrainManager.MinBlockYForGlobalCoord(tempGridPos.x, tempGridPos.z);
-				bool flag2;
+				bool changed;
 				if (clampDirection == 8)
 				{
-					flag2 = TerrainManager.TryFillToGridHeight(coord, gridYPosition);
+					changed = TerrainManager.TryFillToGridHeight(coord, gridYPosition);
 				}
 				else if (clampDirection == 9)
 				{
-					flag2 = TerrainManager.TryClampToGlobalHeight(coord, gridYPosition);
+					changed = TerrainManager.TryClampToGlobalHeight(coord, gridYPosition);
 				}
 				else
 				{
-					flag2 = TerrainManager.TrySetCornersToGridHeight(tempGridPos.x, tempGridPos.z, gridYPosition);
+					changed = TerrainManager.TrySetCornersToGridHeight(tempGridPos.x, tempGridPos.z, gridYPosition);
 				}
 				TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, gridYPosition);
 				TerrainManager.CalcMetadataForGlobalCoord(coord);
@@ -286,20 +285,20 @@ public class TerrainModificationTool
 				AddAgentRemapping(tempGridPos.x, tempGridPos.z, originalY);
 				TerrainManager.ApplyHeightsToMeshPlusAdjacent(tempGridPos.x, tempGridPos.z);
 			}
-			flag = true;
+			setEdgeNeighbors = true;
 		}
-		if (flag)
+		if (setEdgeNeighbors)
 		{
-			int adjacentHeight = Mathf.RoundToInt(num / 0.5f);
-			foreach (GridPos tempGridPos2 in tempGridPosSet)
+			int adjacentHeight = Mathf.RoundToInt(worldHeight / 0.5f);
+			foreach (GridPos tempGridPos in tempGridPosSet)
 			{
-				finalGridPosSet.Add(tempGridPos2);
-				Coord coord2 = new Coord(position.x - tempGridPos2.x, position.z - tempGridPos2.z);
+				finalGridPosSet.Add(tempGridPos);
+				Coord offsetFromCenter = new Coord(position.x - tempGridPos.x, position.z - tempGridPos.z);
 				// Only the outer ring pulls its neighbours to the target height, so the edge of
 				// the edited square meets its surroundings.
-				if (Mathf.Abs(coord2.x) == radius || Mathf.Abs(coord2.z) == radius)
+				if (Mathf.Abs(offsetFromCenter.x) == radius || Mathf.Abs(offsetFromCenter.z) == radius)
 				{
-					SetNeighborHeight(tempGridPos2, adjacentHeight);
+					SetNeighborHeight(tempGridPos, adjacentHeight);
 				}
 			}
 		}
@@ -312,7 +311,7 @@ public class TerrainModificationTool
 			bm.TestRepositionTerrainStructure(finalGridPos);
 		}
 		bm.ProcessMetadataQueue();
-		foreach (var (itemConveyor2, gridPos) in conveyorsToRemap)
+		foreach (var (itemConveyor, gridPos) in conveyorsToRemap)
 		{
 			// A column changed in several steps was queued at an earlier surface; the agent goes
 			// to the surface it ends at.
@@ -321,14 +320,14 @@ public class TerrainModificationTool
 			{
 				// A conveyor still on its node only refreshes its transform; one on an empty node
 				// is re-seated there.
-				if (data.occupyingAgent == itemConveyor2)
+				if (data.occupyingAgent == itemConveyor)
 				{
-					itemConveyor2.MoveToCurrentPositionAndRotation();
+					itemConveyor.MoveToCurrentPositionAndRotation();
 				}
 				else if (data.occupyingAgent == null)
 				{
-					Debug.Log("REPOSITION " + itemConveyor2?.ToString() + " to " + data);
-					itemConveyor2.RepositionToNodeProgress(data, data, null, null, itemConveyor2.moveDir, 0f);
+					Debug.Log("REPOSITION " + itemConveyor?.ToString() + " to " + data);
+					itemConveyor.RepositionToNodeProgress(data, data, null, null, itemConveyor.moveDir, 0f);
 				}
 				else
 				{
@@ -353,9 +352,9 @@ public class TerrainModificationTool
 		{
 			GridPos gridPos = p.Offset(i);
 			Coord coord = gridPos.AsCoord;
-			int num = TerrainManager.MinBlockYForGlobalCoord(gridPos.x, gridPos.z);
-			GridPos item = new GridPos(gridPos.x, num, gridPos.z);
-			finalGridPosSet.Add(item);
+			int originalY = TerrainManager.MinBlockYForGlobalCoord(gridPos.x, gridPos.z);
+			GridPos surfacePos = new GridPos(gridPos.x, originalY, gridPos.z);
+			finalGridPosSet.Add(surfacePos);
 			bool _ = false;
 			if (i < 4)
 			{
@@ -374,23 +373,23 @@ public class TerrainModificationTool
 			}
 			else if (TerrainManager.TryGetContainerForGlobalCoord(coord, out var tc))
 			{
-				Coord coord2 = new Coord(coord.x - tc.minGridPosCoord.x, coord.z - tc.minGridPosCoord.z);
+				Coord localCoord = new Coord(coord.x - tc.minGridPosCoord.x, coord.z - tc.minGridPosCoord.z);
 				if (clampDirection == 8)
 				{
-					_ = tc.TryRaiseCorner(coord2, GridData.Inverse(i - 4), gridHeight);
+					_ = tc.TryRaiseCorner(localCoord, GridData.Inverse(i - 4), gridHeight);
 				}
 				else if (clampDirection == 9)
 				{
-					_ = tc.TryLowerCorner(coord2, GridData.Inverse(i - 4), gridHeight);
+					_ = tc.TryLowerCorner(localCoord, GridData.Inverse(i - 4), gridHeight);
 				}
 				else
 				{
-					_ = tc.TryChangeCorner(coord2, GridData.Inverse(i - 4), gridHeight);
+					_ = tc.TryChangeCorner(localCoord, GridData.Inverse(i - 4), gridHeight);
 				}
 			}
 			TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, gridHeight);
 			TerrainManager.CalcMetadataForGlobalCoord(coord);
-			AddAgentRemapping(coord.x, coord.z, num);
+			AddAgentRemapping(coord.x, coord.z, originalY);
 			TerrainManager.ApplyHeightsToMeshPlusAdjacent(coord.x, coord.z);
 		}
 	}
@@ -401,25 +400,25 @@ public class TerrainModificationTool
 	/// </summary>
 	private void AddAgentRemapping(int x, int z, int originalY)
 	{
-		int num = TerrainManager.MinBlockYForGlobalCoord(x, z);
-		GridPos finalPos = new GridPos(x, num, z);
-		if (num > originalY)
+		int newY = TerrainManager.MinBlockYForGlobalCoord(x, z);
+		GridPos finalPos = new GridPos(x, newY, z);
+		if (newY > originalY)
 		{
-			for (int i = originalY; i < num; i++)
+			for (int i = originalY; i < newY; i++)
 			{
 				QueueOccupyingAgentsForRemap(new GridPos(x, i, z), finalPos);
 			}
 		}
-		else if (num < originalY)
+		else if (newY < originalY)
 		{
-			for (int num2 = originalY; num2 > num; num2--)
+			for (int y = originalY; y > newY; y--)
 			{
-				QueueOccupyingAgentsForRemap(new GridPos(x, num2, z), finalPos);
+				QueueOccupyingAgentsForRemap(new GridPos(x, y, z), finalPos);
 			}
 		}
-		else if (num == originalY)
+		else if (newY == originalY)
 		{
-			QueueOccupyingAgentsForRemap(new GridPos(x, num, z), finalPos);
+			QueueOccupyingAgentsForRemap(new GridPos(x, newY, z), finalPos);
 		}
 	}
 
@@ -449,19 +448,19 @@ public class TerrainModificationTool
 		{
 			return true;
 		}
-		int num = TerrainManager.MinBlockYForGlobalCoord(global.x, global.z);
-		if (targetY >= num)
+		int currentY = TerrainManager.MinBlockYForGlobalCoord(global.x, global.z);
+		if (targetY >= currentY)
 		{
-			for (int i = num; i <= targetY; i++)
+			for (int i = currentY; i <= targetY; i++)
 			{
 				tempClampRangeGridPosSet.Add(new GridPos(global.x, i, global.z));
 			}
 		}
 		else
 		{
-			for (int num2 = num; num2 >= targetY; num2--)
+			for (int y = currentY; y >= targetY; y--)
 			{
-				tempClampRangeGridPosSet.Add(new GridPos(global.x, num2, global.z));
+				tempClampRangeGridPosSet.Add(new GridPos(global.x, y, global.z));
 			}
 		}
 		foreach (GridPos tempClampRangeGridPos in tempClampRangeGridPosSet)
@@ -492,8 +491,8 @@ public class TerrainModificationTool
 		Coord coord = new Coord(centerX, centerZ);
 		for (int i = 0; i < 8; i++)
 		{
-			Coord coord2 = coord.Offset(i);
-			if (IsClampRangeObstructed(coord2))
+			Coord neighbor = coord.Offset(i);
+			if (IsClampRangeObstructed(neighbor))
 			{
 				return true;
 			}
@@ -516,7 +515,6 @@ public class TerrainModificationTool
 
 	public void SmoothUp(Coord center, int centerGridY, int innerRadius, int outerRadius, bool applyToMetadata)
 	{
-		int num = centerGridY;
 		for (int i = -outerRadius; i <= outerRadius; i++)
 		{
 			for (int j = -outerRadius; j <= outerRadius; j++)
@@ -531,51 +529,51 @@ public class TerrainModificationTool
 				finalGridPosSet.Add(new GridPos(coord.x, TerrainManager.MinBlockYForGlobalCoord(coord.x, coord.z), coord.z));
 				for (int k = 0; k < 4; k++)
 				{
-					Coord coord2 = GridData.OffsetForCorner(k);
-					if ((coord2.x <= 0 || i < 0) && (coord2.x > 0 || i > 0))
+					Coord cornerOffset = GridData.OffsetForCorner(k);
+					if ((cornerOffset.x <= 0 || i < 0) && (cornerOffset.x > 0 || i > 0))
 					{
 						continue;
 					}
-					if ((coord2.z <= 0 || j >= 0) && (coord2.z > 0 || j <= 0))
+					if ((cornerOffset.z <= 0 || j >= 0) && (cornerOffset.z > 0 || j <= 0))
 					{
-						float num2 = (float)i + (float)coord2.x * 0.5f;
-						float num3 = (float)j + (float)coord2.z * 0.5f;
-						Vector2 a = new Vector2(num2, num3);
+						float cornerDx = (float)i + (float)cornerOffset.x * 0.5f;
+						float cornerDz = (float)j + (float)cornerOffset.z * 0.5f;
+						Vector2 cornerVector = new Vector2(cornerDx, cornerDz);
 						// Corner distance is rounded to a whole cell before the inner and outer
 						// radius tests.
-						float num4 = Mathf.RoundToInt(a.magnitude);
-						float num5 = (float)outerRadius + 0.5f;
-						float num6 = (float)innerRadius + 0.5f;
-						if (num4 > num5)
+						float cornerDistance = Mathf.RoundToInt(cornerVector.magnitude);
+						float outerLimit = (float)outerRadius + 0.5f;
+						float innerLimit = (float)innerRadius + 0.5f;
+						if (cornerDistance > outerLimit)
 						{
 							continue;
 						}
-						if (num4 <= num6)
+						if (cornerDistance <= innerLimit)
 						{
-							int num7 = TerrainManager.GridHeightForCorner(coord, k);
-							if ((cursorTool == CursorTool.SmoothUp && num7 < num) || (cursorTool == CursorTool.SmoothDown && num7 > num))
+							int cornerHeight = TerrainManager.GridHeightForCorner(coord, k);
+							if ((cursorTool == CursorTool.SmoothUp && cornerHeight < centerGridY) || (cursorTool == CursorTool.SmoothDown && cornerHeight > centerGridY))
 							{
-								TerrainManager.SetHeightmapForGlobalCorner(coord, k, num);
-								TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, num);
-								AddAgentRemapping(coord.x, coord.z, num7);
+								TerrainManager.SetHeightmapForGlobalCorner(coord, k, centerGridY);
+								TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, centerGridY);
+								AddAgentRemapping(coord.x, coord.z, cornerHeight);
 							}
 							continue;
 						}
-						float num8 = Mathf.Atan2(j, i);
-						float a2 = (float)outerRadius * Mathf.Cos(num8);
-						float b = (float)outerRadius * Mathf.Sin(num8);
-						Coord coord3 = new Coord(Mathf.RoundToInt(a2) + center.x, Mathf.RoundToInt(b) + center.z);
-						float num9 = TerrainManager.GridHeightForCorner(coord3, k);
-						float t = Mathf.InverseLerp(num6, num5, num4);
+						float angle = Mathf.Atan2(j, i);
+						float edgeX = (float)outerRadius * Mathf.Cos(angle);
+						float edgeZ = (float)outerRadius * Mathf.Sin(angle);
+						Coord edgeCoord = new Coord(Mathf.RoundToInt(edgeX) + center.x, Mathf.RoundToInt(edgeZ) + center.z);
+						float edgeHeight = TerrainManager.GridHeightForCorner(edgeCoord, k);
+						float t = Mathf.InverseLerp(innerLimit, outerLimit, cornerDistance);
 						// Between the radii the height eases from the centre toward the terrain on
 						// the outer ring in the same direction.
-						int num10 = Mathf.RoundToInt(Mathf.SmoothStep(num, num9, t));
-						int num11 = TerrainManager.GridHeightForCorner(coord, k);
-						if ((cursorTool == CursorTool.SmoothUp && num11 < num10) || (cursorTool == CursorTool.SmoothDown && num11 > num10))
+						int blendedHeight = Mathf.RoundToInt(Mathf.SmoothStep(centerGridY, edgeHeight, t));
+						int currentHeight = TerrainManager.GridHeightForCorner(coord, k);
+						if ((cursorTool == CursorTool.SmoothUp && currentHeight < blendedHeight) || (cursorTool == CursorTool.SmoothDown && currentHeight > blendedHeight))
 						{
-							TerrainManager.SetHeightmapForGlobalCorner(coord, k, num10);
-							TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, num10);
-							AddAgentRemapping(coord.x, coord.z, num11);
+							TerrainManager.SetHeightmapForGlobalCorner(coord, k, blendedHeight);
+							TerrainManager.QueueMetadataForHeightChange(coord.x, coord.z, blendedHeight);
+							AddAgentRemapping(coord.x, coord.z, currentHeight);
 						}
 					}
 				}
@@ -585,28 +583,28 @@ public class TerrainModificationTool
 		{
 			return;
 		}
-		List<Coord> list = new List<Coord>();
+		List<Coord> touchedContainers = new List<Coord>();
 		for (int l = -outerRadius; l <= outerRadius; l++)
 		{
 			for (int m = -outerRadius; m <= outerRadius; m++)
 			{
-				Coord coord4 = new Coord(center.x + l, center.z + m);
-				if (TerrainManager.TryGetContainerForGlobalCoord(coord4, out var tc))
+				Coord cellCoord = new Coord(center.x + l, center.z + m);
+				if (TerrainManager.TryGetContainerForGlobalCoord(cellCoord, out var tc))
 				{
-					Coord coord5 = new Coord(coord4.x - tc.minGridPosCoord.x, coord4.z - tc.minGridPosCoord.z);
-					tc.CalcMetadataForCoord(coord5);
-					tc.ApplyHeightmapToTexture(coord5.x, coord5.z);
+					Coord localCoord = new Coord(cellCoord.x - tc.minGridPosCoord.x, cellCoord.z - tc.minGridPosCoord.z);
+					tc.CalcMetadataForCoord(localCoord);
+					tc.ApplyHeightmapToTexture(localCoord.x, localCoord.z);
 					// Each container mesh is rebuilt once, after all its cells are updated.
-					if (!list.Contains(tc.coord))
+					if (!touchedContainers.Contains(tc.coord))
 					{
-						list.Add(tc.coord);
+						touchedContainers.Add(tc.coord);
 					}
 				}
 			}
 		}
-		foreach (Coord item in list)
+		foreach (Coord containerCoord in touchedContainers)
 		{
-			if (TerrainManager.Instance.terrainDictionary.TryGetValue(item, out var terrainContainer))
+			if (TerrainManager.Instance.terrainDictionary.TryGetValue(containerCoord, out var terrainContainer))
 			{
 				terrainContainer.ApplyHeightmapToMesh();
 			}
