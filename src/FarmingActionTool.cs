@@ -42,22 +42,22 @@ public class FarmingActionTool
 				{
 					continue;
 				}
-				int num2;
+				int gridY;
 				// y of 1000 or more is kept as given; lower values are replaced by the terrain
 				// floor of each column, clamped to at least 0.
 				if (actionPos.y >= 1000)
 				{
-					num2 = actionPos.y;
+					gridY = actionPos.y;
 				}
 				else
 				{
-					num2 = TerrainManager.MinBlockYForGlobalCoord(testCoord.x, testCoord.z);
-					if (num2 < 0)
+					gridY = TerrainManager.MinBlockYForGlobalCoord(testCoord.x, testCoord.z);
+					if (gridY < 0)
 					{
-						num2 = 0;
+						gridY = 0;
 					}
 				}
-				loadedPositions.Add(new GridPos(testCoord.x, num2, testCoord.z));
+				loadedPositions.Add(new GridPos(testCoord.x, gridY, testCoord.z));
 			}
 		}
 	}
@@ -165,8 +165,8 @@ public class FarmingActionTool
 			{
 			case StructureType.FarmTile:
 			{
-				int num = TerrainManager.MinBlockYForGlobalCoord(testPos.x, testPos.z);
-				if (testPos.y != num)
+				int terrainY = TerrainManager.MinBlockYForGlobalCoord(testPos.x, testPos.z);
+				if (testPos.y != terrainY)
 				{
 					return InvalidReason.RequiresTerrain;
 				}
@@ -182,8 +182,8 @@ public class FarmingActionTool
 			}
 			case StructureType.TreePlanter:
 			{
-				int num2 = TerrainManager.MinBlockYForGlobalCoord(testPos.x, testPos.z);
-				if (testPos.y != num2)
+				int terrainY = TerrainManager.MinBlockYForGlobalCoord(testPos.x, testPos.z);
+				if (testPos.y != terrainY)
 				{
 					return InvalidReason.RequiresTerrain;
 				}
@@ -226,8 +226,8 @@ public class FarmingActionTool
 			break;
 		}
 		}
-		NavData data2 = NavManager.Instance.GetData(testPos);
-		if (data2 != null && data2.IsOccupiedRecursive())
+		NavData navData = NavManager.Instance.GetData(testPos);
+		if (navData != null && navData.IsOccupiedRecursive())
 		{
 			return InvalidReason.Occupied;
 		}
