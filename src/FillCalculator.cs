@@ -25,27 +25,27 @@ public static class FillCalculator
 	/// </summary>
 	public static GroundFillData FillDataForCurrentCorners(float relativeToHeight)
 	{
-		float num = float.MaxValue;
-		float num2 = float.MinValue;
+		float minCorner = float.MaxValue;
+		float maxCorner = float.MinValue;
 		for (int i = 0; i < 4; i++)
 		{
-			if (FillCalculator.corners[i] < num)
+			if (FillCalculator.corners[i] < minCorner)
 			{
-				num = FillCalculator.corners[i];
+				minCorner = FillCalculator.corners[i];
 			}
-			if (FillCalculator.corners[i] > num2)
+			if (FillCalculator.corners[i] > maxCorner)
 			{
-				num2 = FillCalculator.corners[i];
+				maxCorner = FillCalculator.corners[i];
 			}
 		}
 		// Full needs every corner at least half a unit above h.
-		if (num >= relativeToHeight + 0.5f)
+		if (minCorner >= relativeToHeight + 0.5f)
 		{
 			return new GroundFillData(GroundFillState.Full, -1, FillCalculator.corners);
 		}
-		if (num < relativeToHeight)
+		if (minCorner < relativeToHeight)
 		{
-			if (num2 > relativeToHeight)
+			if (maxCorner > relativeToHeight)
 			{
 				return new GroundFillData(GroundFillState.CliffSide, -1, FillCalculator.corners);
 			}
@@ -53,44 +53,44 @@ public static class FillCalculator
 		}
 		else
 		{
-			if (num2 == relativeToHeight && num == relativeToHeight)
+			if (maxCorner == relativeToHeight && minCorner == relativeToHeight)
 			{
 				return new GroundFillData(GroundFillState.EmptyButSupported, -1, FillCalculator.corners);
 			}
-			if (num2 < relativeToHeight)
+			if (maxCorner < relativeToHeight)
 			{
 				return new GroundFillData(GroundFillState.None, -1, FillCalculator.corners);
 			}
 			// Spreads over one unit become CliffBase before any ramp test.
-			if (num2 - num > 1f)
+			if (maxCorner - minCorner > 1f)
 			{
 				return new GroundFillData(GroundFillState.CliffBase, -1, FillCalculator.corners);
 			}
-			float num3 = FillCalculator.corners[0];
-			float num4 = FillCalculator.corners[1];
-			float num5 = FillCalculator.corners[2];
-			float num6 = FillCalculator.corners[3];
+			float corner0 = FillCalculator.corners[0];
+			float corner1 = FillCalculator.corners[1];
+			float corner2 = FillCalculator.corners[2];
+			float corner3 = FillCalculator.corners[3];
 			// Rotation -1 means none; ramps use 0 to 3 depending on which pair of corners is
 			// higher.
-			if (num3 == num4 && num5 == num6)
+			if (corner0 == corner1 && corner2 == corner3)
 			{
-				int rot = (num3 > num6) ? 3 : 1;
-				if (num2 - num > 0.5f)
+				int rot = (corner0 > corner3) ? 3 : 1;
+				if (maxCorner - minCorner > 0.5f)
 				{
 					return new GroundFillData(GroundFillState.SteepRamp, rot, FillCalculator.corners);
 				}
 				return new GroundFillData(GroundFillState.PartialRamp, rot, FillCalculator.corners);
 			}
-			else if (num4 == num5 && num6 == num3)
+			else if (corner1 == corner2 && corner3 == corner0)
 			{
-				int rot2 = (num3 < num4) ? 0 : 2;
-				if (num2 - num > 0.5f)
+				int rot2 = (corner0 < corner1) ? 0 : 2;
+				if (maxCorner - minCorner > 0.5f)
 				{
 					return new GroundFillData(GroundFillState.SteepRamp, rot2, FillCalculator.corners);
 				}
 				return new GroundFillData(GroundFillState.PartialRamp, rot2, FillCalculator.corners);
 			}
-			else if (num2 - num > 0.5f)
+			else if (maxCorner - minCorner > 0.5f)
 			{
 				return new GroundFillData(GroundFillState.SteepUneven, -1, FillCalculator.corners);
 			}
