@@ -57,28 +57,28 @@ public partial class Building : BehaviorTarget, ITargetable
 		{
 			return;
 		}
-		int num = -1;
+		int lastSuccessIndex = -1;
 		debugAutoOutput = false;
 		for (int i = 0; i < totalCount; i++)
 		{
-			int num2;
+			int targetIndex;
 			if (sourceSlot != null)
 			{
 				// Each slot keeps its own cursor, so different slots rotate independently. With
 				// totalCount 6 and nextOutputIndex 4, the order is 4,5,0,1,2,3.
-				num2 = (i + sourceSlot.nextOutputIndex) % totalCount;
+				targetIndex = (i + sourceSlot.nextOutputIndex) % totalCount;
 			}
 			else
 			{
-				num2 = (i + nextAutoOutputIndex) % totalCount;
+				targetIndex = (i + nextAutoOutputIndex) % totalCount;
 			}
 			// Access-point indices are never produced to here; they occupy the range only so that
 			// the later offsets line up.
-			if (num2 < accessCount && accessCount > 0)
+			if (targetIndex < accessCount && accessCount > 0)
 			{
 				continue;
 			}
-			if (num2 < grabberIndexOffset + grabberCount)
+			if (targetIndex < grabberIndexOffset + grabberCount)
 			{
 				using (CustomProfiling.TryOutputGrabber.Auto())
 				{
@@ -88,7 +88,7 @@ public partial class Building : BehaviorTarget, ITargetable
 					{
 						continue;
 					}
-					int index = num2 - grabberIndexOffset;
+					int index = targetIndex - grabberIndexOffset;
 					Grabber grabber = grabberOutputs.childEntities[index];
 					if (grabber.CanProduce())
 					{
@@ -96,7 +96,7 @@ public partial class Building : BehaviorTarget, ITargetable
 						if (GetNextOutput(t, underlyingPathFilter, grabber, grabber.facingDir))
 						{
 							grabber.Produce(t);
-							num = num2;
+							lastSuccessIndex = targetIndex;
 							if (sourceSlot != null)
 							{
 								// One item goes out per success, so the slot is charged one only
@@ -108,12 +108,12 @@ public partial class Building : BehaviorTarget, ITargetable
 					}
 				}
 			}
-			else if (num2 < fluidIndexOffset + fluidCount)
+			else if (targetIndex < fluidIndexOffset + fluidCount)
 			{
-				int childIndex = num2 - fluidIndexOffset;
+				int childIndex = targetIndex - fluidIndexOffset;
 				if (TryOutputFromConnector(t, sourceSlot, childIndex, fluidPipeLinks))
 				{
-					num = num2;
+					lastSuccessIndex = targetIndex;
 					if (sourceSlot != null)
 					{
 						inventory.RemoveItemFromSlot(t, 1, sourceSlot);
@@ -121,12 +121,12 @@ public partial class Building : BehaviorTarget, ITargetable
 					}
 				}
 			}
-			else if (num2 < steamIndexOffset + steamCount)
+			else if (targetIndex < steamIndexOffset + steamCount)
 			{
-				int childIndex2 = num2 - steamIndexOffset;
+				int childIndex2 = targetIndex - steamIndexOffset;
 				if (TryOutputFromConnector(t, sourceSlot, childIndex2, steamPowerLinks))
 				{
-					num = num2;
+					lastSuccessIndex = targetIndex;
 					if (sourceSlot != null)
 					{
 						inventory.RemoveItemFromSlot(t, 1, sourceSlot);
@@ -134,12 +134,12 @@ public partial class Building : BehaviorTarget, ITargetable
 					}
 				}
 			}
-			else if (num2 < omniIndexOffset + omniCount)
+			else if (targetIndex < omniIndexOffset + omniCount)
 			{
-				int childIndex3 = num2 - omniIndexOffset;
+				int childIndex3 = targetIndex - omniIndexOffset;
 				if (TryOutputFromConnector(t, sourceSlot, childIndex3, omniConnectorLinks))
 				{
-					num = num2;
+					lastSuccessIndex = targetIndex;
 					if (sourceSlot != null)
 					{
 						inventory.RemoveItemFromSlot(t, 1, sourceSlot);
@@ -151,23 +151,23 @@ public partial class Building : BehaviorTarget, ITargetable
 			{
 				// The rotational slot exists only for a PowerGear, so the cast is non-null only
 				// inside that index range.
-				PowerGear powerGear = (num2 < rotationalIndexOffset + rotationCount) ? (this as PowerGear) : null;
+				PowerGear powerGear = (targetIndex < rotationalIndexOffset + rotationCount) ? (this as PowerGear) : null;
 				if (powerGear != null)
 				{
 					if (TryAutoTransfer(powerGear.targetBuilding, ItemType.UtilityRotationalPower))
 					{
-						num = num2;
+						lastSuccessIndex = targetIndex;
 					}
 				}
-				else if (num2 < powerRailOffset + powerRailCount)
+				else if (targetIndex < powerRailOffset + powerRailCount)
 				{
-					ItemType itemType2 = ItemType.UtilityRotationalPower;
+					ItemType powerItemType = ItemType.UtilityRotationalPower;
 					// The rail branch spends rotational power from inventory whatever t is. It
 					// does not use sourceSlot, and it removes one unit only if at least one linked
 					// PoweredRail was given progress.
-					if (inventory.Count(itemType2) > 0)
+					if (inventory.Count(powerItemType) > 0)
 					{
-						bool flag = false;
+						bool anyRailPowered = false;
 						foreach (Structure structure in linkedStructures.childEntities)
 						{
 							PoweredRail poweredRail = structure as PoweredRail;
@@ -175,23 +175,23 @@ public partial class Building : BehaviorTarget, ITargetable
 							if (poweredRail != null && poweredRail.progressValues.TryGetValue(ItemType.UtilityRotationalPower, out progressValue))
 							{
 								progressValue.ModifyValue(1f);
-								flag = true;
+								anyRailPowered = true;
 							}
 						}
-						if (flag)
+						if (anyRailPowered)
 						{
-							inventory.RemoveItemWithSlotFilter(itemType2, 1, SlotFilter.Withdraw);
+							inventory.RemoveItemWithSlotFilter(powerItemType, 1, SlotFilter.Withdraw);
 							OnInventoryChanged(InventoryChangeMode.Remove);
-							num = num2;
+							lastSuccessIndex = targetIndex;
 						}
 					}
 				}
-				else if (num2 < manaOffset + manaCount)
+				else if (targetIndex < manaOffset + manaCount)
 				{
-					int childIndex4 = num2 - manaOffset;
+					int childIndex4 = targetIndex - manaOffset;
 					if (TryOutputFromConnector(t, sourceSlot, childIndex4, linkedManaConnectors))
 					{
-						num = num2;
+						lastSuccessIndex = targetIndex;
 						if (sourceSlot != null)
 						{
 							inventory.RemoveItemFromSlot(t, 1, sourceSlot);
@@ -209,13 +209,13 @@ public partial class Building : BehaviorTarget, ITargetable
 		}
 		// The cursor moves to just past the last successful target, so the next call starts at the
 		// following target. It may equal totalCount, and the modulo above wraps it.
-		if (num >= 0)
+		if (lastSuccessIndex >= 0)
 		{
 			if (sourceSlot != null)
 			{
-				sourceSlot.nextOutputIndex = num + 1;
+				sourceSlot.nextOutputIndex = lastSuccessIndex + 1;
 			}
-			nextAutoOutputIndex = num + 1;
+			nextAutoOutputIndex = lastSuccessIndex + 1;
 		}
 	}
 
@@ -510,14 +510,14 @@ public partial class Building : BehaviorTarget, ITargetable
 		}
 		else if (forceAutoManageRecipes)
 		{
-			List<RecipeType> list = new List<RecipeType>();
+			List<RecipeType> seenRecipeTypes = new List<RecipeType>();
 			List<RecipeInstance> duplicateRecipeInstances = null;
 			foreach (RecipeInstance recipeInstance2 in currentlyAssignedRecipes)
 			{
 				// Only the first instance of each recipe type is kept. Later instances are
 				// collected first and removed after the loop, because the list cannot be changed
 				// while it is being enumerated.
-				if (list.Contains(recipeInstance2.recipeTemplate.type))
+				if (seenRecipeTypes.Contains(recipeInstance2.recipeTemplate.type))
 				{
 					if (duplicateRecipeInstances == null)
 					{
@@ -527,7 +527,7 @@ public partial class Building : BehaviorTarget, ITargetable
 				}
 				else
 				{
-					list.Add(recipeInstance2.recipeTemplate.type);
+					seenRecipeTypes.Add(recipeInstance2.recipeTemplate.type);
 				}
 			}
 			if (duplicateRecipeInstances != null)
@@ -548,23 +548,23 @@ public partial class Building : BehaviorTarget, ITargetable
 		CalcLocalMetadata();
 		CalcCombinedInputsAndOutputs();
 		CalcInventoryMetadata();
-		bool flag = false;
+		bool foundUnassessedRecipe = false;
 		// Any recipe still in the None state after the steps above triggers one full rescan. The
 		// loop stops at the first one found.
 		foreach (RecipeInstance recipeInstance4 in currentlyAssignedRecipes)
 		{
 			if (recipeInstance4.productionState == ProductionState.None)
 			{
-				string str = "Found recipe in 'None' production state, re-assessing: ";
-				string str2 = recipeInstance4.type.ToString();
-				string str3 = " ";
+				string messagePrefix = "Found recipe in 'None' production state, re-assessing: ";
+				string recipeTypeName = recipeInstance4.type.ToString();
+				string separator = " ";
 				Building building = this;
-				Debug.LogWarning(str + str2 + str3 + ((building != null) ? building.ToString() : null));
-				flag = true;
+				Debug.LogWarning(messagePrefix + recipeTypeName + separator + ((building != null) ? building.ToString() : null));
+				foundUnassessedRecipe = true;
 				break;
 			}
 		}
-		if (flag)
+		if (foundUnassessedRecipe)
 		{
 			ScanForRecipeState(ProductionState.None);
 		}
@@ -693,10 +693,10 @@ public partial class Building : BehaviorTarget, ITargetable
 	/// </summary>
 	private static void LoadVerticalPositionsInAreaOfEffect(BuildingType buildingType, HashSet<GridPos> targetList, GridPos origin)
 	{
-		int num = Building.AreaOfEffectRadius(buildingType);
-		for (int i = -num; i <= num; i++)
+		int radius = Building.AreaOfEffectRadius(buildingType);
+		for (int i = -radius; i <= radius; i++)
 		{
-			for (int j = -num; j <= num; j++)
+			for (int j = -radius; j <= radius; j++)
 			{
 				int x = origin.x + i;
 				int z = origin.z + j;
@@ -715,18 +715,18 @@ public partial class Building : BehaviorTarget, ITargetable
 
 	private static void LoadPositionsInAreaOfEffect(BuildingType buildingType, HashSet<GridPos> targetList, GridPos origin)
 	{
-		int num = Building.AreaOfEffectRadius(buildingType);
-		if (num == 0)
+		int radius = Building.AreaOfEffectRadius(buildingType);
+		if (radius == 0)
 		{
 			Debug.LogError("Tried to load potential resource linked positions on " + buildingType.ToString() + " with no AoE radius");
 		}
 		NavSearchConditionAny searchConditionAny = NavManager.Instance.searchConditionAny;
 		searchConditionAny.Clear();
 		searchConditionAny.origin = origin;
-		searchConditionAny.maxBlockRadius = num;
+		searchConditionAny.maxBlockRadius = radius;
 		// The path-cost cap is twice the radius. For example, a radius of 5 allows paths that cost
 		// up to 10.
-		searchConditionAny.maxPathCost = num * 2;
+		searchConditionAny.maxPathCost = radius * 2;
 		searchConditionAny.overrideIsWalkablePositions.Clear();
 		searchConditionAny.targetRequiresWalkability = true;
 		// The building's own foundation is forced walkable so that the search can begin beneath
@@ -792,20 +792,20 @@ public partial class Building : BehaviorTarget, ITargetable
 
 	public static bool ShouldLinkPosition(GridPos p, BuildingType testType, GridPos testOrigin)
 	{
-		HashSet<ItemType> hashSet;
-		if (Crafting.buildingPotentialResourceLinks.TryGetValue(testType, out hashSet))
+		HashSet<ItemType> resourceItemTypes;
+		if (Crafting.buildingPotentialResourceLinks.TryGetValue(testType, out resourceItemTypes))
 		{
 			Block block = BlockManager.Instance.GetBlock(p);
-			if (((block != null) ? block.itemSource : null) != null && hashSet.Contains(block.itemSource.item))
+			if (((block != null) ? block.itemSource : null) != null && resourceItemTypes.Contains(block.itemSource.item))
 			{
 				return true;
 			}
 		}
-		HashSet<BuildingType> hashSet2;
-		if (Crafting.linkableChildBuildings.TryGetValue(testType, out hashSet2))
+		HashSet<BuildingType> linkableChildTypes;
+		if (Crafting.linkableChildBuildings.TryGetValue(testType, out linkableChildTypes))
 		{
 			Block block2 = BlockManager.Instance.GetBlock(p);
-			if (block2 != null && block2.obstructingBuilding != null && hashSet2.Contains(block2.obstructingBuilding.type))
+			if (block2 != null && block2.obstructingBuilding != null && linkableChildTypes.Contains(block2.obstructingBuilding.type))
 			{
 				return true;
 			}
@@ -905,14 +905,14 @@ public partial class Building : BehaviorTarget, ITargetable
 	{
 		gm.tempReusablePositionSet.Clear();
 		LoadPotentialLinkedPositions(gm.tempReusablePositionSet, type, block.Position, facingDir, primaryUpgradeCount);
-		bool flag = true;
-		bool flag2 = true;
-		bool flag3 = true;
+		bool linkItemSources = true;
+		bool linkStructures = true;
+		bool linkPathStructures = true;
 		// A PowerGear links only path structures, not item sources or ordinary structures.
 		if (type == BuildingType.PowerGear)
 		{
-			flag = false;
-			flag2 = false;
+			linkItemSources = false;
+			linkStructures = false;
 		}
 		foreach (GridPos gridPos in gm.tempReusablePositionSet)
 		{
@@ -921,7 +921,7 @@ public partial class Building : BehaviorTarget, ITargetable
 				Block block = BlockManager.Instance.GetBlock(gridPos);
 				if (block != null)
 				{
-					if (flag && block.itemSource != null)
+					if (linkItemSources && block.itemSource != null)
 					{
 						EntityLinkSet<Building, ItemSource> entityLinkSet = this.linkedItemSources;
 						if (entityLinkSet != null)
@@ -929,7 +929,7 @@ public partial class Building : BehaviorTarget, ITargetable
 							entityLinkSet.AddChild(block.itemSource, true);
 						}
 					}
-					if (flag2 && block.structure != null)
+					if (linkStructures && block.structure != null)
 					{
 						EntityLinkSet<Building, Structure> entityLinkSet2 = this.linkedStructures;
 						if (entityLinkSet2 != null)
@@ -937,7 +937,7 @@ public partial class Building : BehaviorTarget, ITargetable
 							entityLinkSet2.AddChild(block.structure, true);
 						}
 					}
-					if (flag3 && block.pathStructure != null)
+					if (linkPathStructures && block.pathStructure != null)
 					{
 						EntityLinkSet<Building, Structure> entityLinkSet3 = this.linkedStructures;
 						if (entityLinkSet3 != null)
@@ -1030,17 +1030,17 @@ public partial class Building : BehaviorTarget, ITargetable
 		{
 			this.linkedResources?.AddItem(itemSource.item, 1);
 		}
-		int num = (this.linkedWaterPositions != null) ? this.linkedWaterPositions.Count : 0;
-		if (num > 0)
+		int waterPositionCount = (this.linkedWaterPositions != null) ? this.linkedWaterPositions.Count : 0;
+		if (waterPositionCount > 0)
 		{
-			this.linkedResources?.AddItem(ItemType.UtilityNearbyWater, num);
+			this.linkedResources?.AddItem(ItemType.UtilityNearbyWater, waterPositionCount);
 		}
 		if (Building.CanAbsorbWater(type))
 		{
 			// Water absorption scales with the number of linked water positions and saturates at
 			// 40. For example, 10 positions give a rate of 0.25, and 40 or more give 1.
-			float num2 = Mathf.Clamp01((float)num / 40f);
-			progressValueAbsorbWater.rate = 1f * num2;
+			float absorbMultiplier = Mathf.Clamp01((float)waterPositionCount / 40f);
+			progressValueAbsorbWater.rate = 1f * absorbMultiplier;
 		}
 		else
 		{
