@@ -133,7 +133,7 @@ public class FileMenu : MenuListPanel
 		TMP_InputField inputField = this.fileNameInputField;
 		// Hooks the character filter into the name field, so path separators and other characters
 		// that Windows forbids in file names cannot be typed into a save name.
-		inputField.onValidateInput = (TMP_InputField.OnValidateInput)Delegate.Combine(inputField.onValidateInput, (TMP_InputField.OnValidateInput)((string text, int charIndex, char addedChar) => MyValidated(addedChar)));
+		inputField.onValidateInput = (TMP_InputField.OnValidateInput)Delegate.Combine(inputField.onValidateInput, (TMP_InputField.OnValidateInput)((string currentText, int charIndex, char addedChar) => MyValidated(addedChar)));
 		this.ConfigureForMode(FilePanelMode.Save);
 		this.objectToSave = obj;
 		this.Show();
@@ -234,45 +234,45 @@ public class FileMenu : MenuListPanel
 			{
 				foreach (Scenario scenario in Data.Instance.scenarios)
 				{
-					ListButton listButton = this.GetListButton();
-					listButton.buttonText.text = TextDisplay.Text(scenario.localizationKey);
-					listButton.loadedObject = scenario;
+					ListButton scenarioButton = this.GetListButton();
+					scenarioButton.buttonText.text = TextDisplay.Text(scenario.localizationKey);
+					scenarioButton.loadedObject = scenario;
 				}
 			}
 			else if (this.currentFileType == FileType.RuleSet)
 			{
-				foreach (KeyValuePair<int, RuleSet> keyValuePair in Data.Instance.ruleSets)
+				foreach (KeyValuePair<int, RuleSet> ruleSetEntry in Data.Instance.ruleSets)
 				{
-					ListButton listButton2 = this.GetListButton();
-					listButton2.buttonText.text = TextDisplay.Text(keyValuePair.Value.localizationKey);
-					listButton2.loadedObject = keyValuePair.Value;
+					ListButton ruleSetButton = this.GetListButton();
+					ruleSetButton.buttonText.text = TextDisplay.Text(ruleSetEntry.Value.localizationKey);
+					ruleSetButton.loadedObject = ruleSetEntry.Value;
 				}
 			}
 			else if (this.currentFileType == FileType.StartState)
 			{
-				foreach (KeyValuePair<int, StartConditions> keyValuePair2 in Data.Instance.startConditions)
+				foreach (KeyValuePair<int, StartConditions> startConditionsEntry in Data.Instance.startConditions)
 				{
-					ListButton listButton3 = this.GetListButton();
-					listButton3.buttonText.text = TextDisplay.Text(keyValuePair2.Value.localizationKey);
-					listButton3.loadedObject = keyValuePair2.Value;
+					ListButton startConditionsButton = this.GetListButton();
+					startConditionsButton.buttonText.text = TextDisplay.Text(startConditionsEntry.Value.localizationKey);
+					startConditionsButton.loadedObject = startConditionsEntry.Value;
 				}
 			}
 			else if (this.currentFileType == FileType.MapGenSettings)
 			{
-				foreach (KeyValuePair<int, MapGenSettings> keyValuePair3 in Data.Instance.mapGenSettings)
+				foreach (KeyValuePair<int, MapGenSettings> mapGenSettingsEntry in Data.Instance.mapGenSettings)
 				{
-					ListButton listButton4 = this.GetListButton();
-					listButton4.buttonText.text = TextDisplay.Text(keyValuePair3.Value.localizationKey);
-					listButton4.loadedObject = keyValuePair3.Value;
+					ListButton mapGenSettingsButton = this.GetListButton();
+					mapGenSettingsButton.buttonText.text = TextDisplay.Text(mapGenSettingsEntry.Value.localizationKey);
+					mapGenSettingsButton.loadedObject = mapGenSettingsEntry.Value;
 				}
 			}
 			else if (this.currentFileType == FileType.VictoryConditions)
 			{
-				foreach (KeyValuePair<int, VictoryConditions> keyValuePair4 in Data.Instance.victoryConditions)
+				foreach (KeyValuePair<int, VictoryConditions> victoryConditionsEntry in Data.Instance.victoryConditions)
 				{
-					ListButton listButton5 = this.GetListButton();
-					listButton5.buttonText.text = TextDisplay.Text(keyValuePair4.Value.localizationKey);
-					listButton5.loadedObject = keyValuePair4.Value;
+					ListButton victoryConditionsButton = this.GetListButton();
+					victoryConditionsButton.buttonText.text = TextDisplay.Text(victoryConditionsEntry.Value.localizationKey);
+					victoryConditionsButton.loadedObject = victoryConditionsEntry.Value;
 				}
 			}
 			// The early return keeps the asynchronous file listing below from running for built-in
@@ -336,22 +336,22 @@ public class FileMenu : MenuListPanel
 		{
 			// Only files in application persistent data can be revealed on disk. Any file that
 			// does not come from a workshop subscription may be deleted.
-			bool flag = fileMetadata.fileSource == FileSource.ApplicationPersistentData;
-			bool flag2 = fileMetadata.fileSource != FileSource.WorkshopSubscribed;
+			bool canShowFile = fileMetadata.fileSource == FileSource.ApplicationPersistentData;
+			bool canDelete = fileMetadata.fileSource != FileSource.WorkshopSubscribed;
 			// With neither option available, no popup opens at all. This avoids showing an empty
 			// menu.
-			if (flag || flag2)
+			if (canShowFile || canDelete)
 			{
 				PopupMenu popupMenu = Menu.Instance.ShowPopupMenu();
-				if (flag)
+				if (canShowFile)
 				{
-					LabelButton labelButton = popupMenu.AddLabelButton(TextDisplay.Text("Show"));
-					labelButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnShowItemPressed));
+					LabelButton showOptionButton = popupMenu.AddLabelButton(TextDisplay.Text("Show"));
+					showOptionButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(showOptionButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnShowItemPressed));
 				}
-				if (flag2)
+				if (canDelete)
 				{
-					LabelButton labelButton2 = popupMenu.AddLabelButton(TextDisplay.Text("Delete") + "...");
-					labelButton2.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton2.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnDeleteButtonPressed));
+					LabelButton deleteOptionButton = popupMenu.AddLabelButton(TextDisplay.Text("Delete") + "...");
+					deleteOptionButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(deleteOptionButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnDeleteButtonPressed));
 				}
 			}
 		}
@@ -447,24 +447,24 @@ public class FileMenu : MenuListPanel
 		PlatformSteam platformSteam = Platform.Instance as PlatformSteam;
 		if (platformSteam != null)
 		{
-			string text2 = GameManager.Instance.primaryAssociatedFileId;
+			string associatedFileId = GameManager.Instance.primaryAssociatedFileId;
 			// With no associated workshop id, the export starts a new workshop item for the
 			// current file type.
-			if (text2 == null)
+			if (associatedFileId == null)
 			{
 				Menu.Instance.exportMenu.ShowExportMode(this.currentFileType, ExportMethod.Workshop, null);
 				return;
 			}
 			// The file type of an already-known external file is reused. Otherwise its info is
 			// downloaded first, and ShowPrimaryExport continues after a loading message.
-			if (platformSteam.HasLoadedExternalFile(text2))
+			if (platformSteam.HasLoadedExternalFile(associatedFileId))
 			{
-				FileType externalFileType = platformSteam.GetExternalFileType(text2);
-				Menu.Instance.exportMenu.ShowExportMode(externalFileType, ExportMethod.Workshop, text2);
+				FileType externalFileType = platformSteam.GetExternalFileType(associatedFileId);
+				Menu.Instance.exportMenu.ShowExportMode(externalFileType, ExportMethod.Workshop, associatedFileId);
 				return;
 			}
 			Menu.Instance.modalMessagePanel.ShowMessage(TextDisplay.Ellipsis("Loading"));
-			platformSteam.DownloadFileInfo(text2, new FileManager.OnCompleted(this.ShowPrimaryExport));
+			platformSteam.DownloadFileInfo(associatedFileId, new FileManager.OnCompleted(this.ShowPrimaryExport));
 		}
 	}
 
@@ -476,9 +476,9 @@ public class FileMenu : MenuListPanel
 		{
 			// This reads the id again from GameManager when the download completes, instead of
 			// keeping the value from when it started.
-			string text = GameManager.Instance.primaryAssociatedFileId;
-			FileType externalFileType = platformSteam.GetExternalFileType(text);
-			Menu.Instance.exportMenu.ShowExportMode(externalFileType, ExportMethod.Workshop, text);
+			string associatedFileId = GameManager.Instance.primaryAssociatedFileId;
+			FileType externalFileType = platformSteam.GetExternalFileType(associatedFileId);
+			Menu.Instance.exportMenu.ShowExportMode(externalFileType, ExportMethod.Workshop, associatedFileId);
 		}
 	}
 
@@ -533,10 +533,10 @@ public class FileMenu : MenuListPanel
 	public void OnSortButtonPressed()
 	{
 		PopupMenu popupMenu = Menu.Instance.ShowPopupMenu();
-		LabelButton labelButton = popupMenu.AddLabelButton(TextDisplay.LabelForSortMode(FileSortMethod.ModifiedDescending));
-		labelButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.SortRecent));
-		LabelButton labelButton2 = popupMenu.AddLabelButton(TextDisplay.LabelForSortMode(FileSortMethod.AlphabeticalAscending));
-		labelButton2.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton2.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.SortAlphabetical));
+		LabelButton recentButton = popupMenu.AddLabelButton(TextDisplay.LabelForSortMode(FileSortMethod.ModifiedDescending));
+		recentButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(recentButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.SortRecent));
+		LabelButton alphabeticalButton = popupMenu.AddLabelButton(TextDisplay.LabelForSortMode(FileSortMethod.AlphabeticalAscending));
+		alphabeticalButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(alphabeticalButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.SortAlphabetical));
 	}
 
 	public void SortRecent(InteractiveMenuElement sender)
@@ -556,24 +556,24 @@ public class FileMenu : MenuListPanel
 	public void OnFileTypeButtonPressed()
 	{
 		PopupMenu popupMenu = Menu.Instance.ShowPopupMenu();
-		LabelButton labelButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.SaveFile));
-		labelButton.loadedObject = FileType.SaveFile;
-		labelButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
-		LabelButton labelButton2 = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.StartingMap));
-		labelButton2.loadedObject = FileType.StartingMap;
-		labelButton2.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton2.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
-		LabelButton labelButton3 = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.Scenario));
-		labelButton3.loadedObject = FileType.Scenario;
-		labelButton3.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton3.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
-		LabelButton labelButton4 = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.RuleSet));
-		labelButton4.loadedObject = FileType.RuleSet;
-		labelButton4.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton4.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
-		LabelButton labelButton5 = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.StartState));
-		labelButton5.loadedObject = FileType.StartState;
-		labelButton5.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton5.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
-		LabelButton labelButton6 = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.MapGenSettings));
-		labelButton6.loadedObject = FileType.MapGenSettings;
-		labelButton6.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(labelButton6.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
+		LabelButton saveFileButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.SaveFile));
+		saveFileButton.loadedObject = FileType.SaveFile;
+		saveFileButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(saveFileButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
+		LabelButton startingMapButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.StartingMap));
+		startingMapButton.loadedObject = FileType.StartingMap;
+		startingMapButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(startingMapButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
+		LabelButton scenarioButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.Scenario));
+		scenarioButton.loadedObject = FileType.Scenario;
+		scenarioButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(scenarioButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
+		LabelButton ruleSetButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.RuleSet));
+		ruleSetButton.loadedObject = FileType.RuleSet;
+		ruleSetButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(ruleSetButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
+		LabelButton startStateButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.StartState));
+		startStateButton.loadedObject = FileType.StartState;
+		startStateButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(startStateButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
+		LabelButton mapGenSettingsButton = popupMenu.AddLabelButton(TextDisplay.LabelForFileType(FileType.MapGenSettings));
+		mapGenSettingsButton.loadedObject = FileType.MapGenSettings;
+		mapGenSettingsButton.onSelectedDelegate = (InteractiveMenuElement.InteractiveMenuDelegate)Delegate.Combine(mapGenSettingsButton.onSelectedDelegate, new InteractiveMenuElement.InteractiveMenuDelegate(this.OnFileTypeChanged));
 	}
 
 	private void OnFileTypeChanged(InteractiveMenuElement sender)
@@ -581,10 +581,10 @@ public class FileMenu : MenuListPanel
 		LabelButton labelButton = sender as LabelButton;
 		if (labelButton != null)
 		{
-			object obj = labelButton.loadedObject;
-			if (obj is FileType)
+			object loadedValue = labelButton.loadedObject;
+			if (loadedValue is FileType)
 			{
-				FileType fileType = (FileType)obj;
+				FileType fileType = (FileType)loadedValue;
 				this.currentFileType = fileType;
 				this.Show();
 				return;
@@ -642,10 +642,10 @@ public class FileMenu : MenuListPanel
 		LabelButton labelButton = sender as LabelButton;
 		if (labelButton != null)
 		{
-			object obj = labelButton.loadedObject;
-			if (obj is FileSource)
+			object loadedValue = labelButton.loadedObject;
+			if (loadedValue is FileSource)
 			{
-				FileSource fileSource = (FileSource)obj;
+				FileSource fileSource = (FileSource)loadedValue;
 				this.currentFileSource = fileSource;
 				this.Show();
 				return;
@@ -692,9 +692,9 @@ public class FileMenu : MenuListPanel
 					{
 						// LoadMethod.None with ruleSet set loads only the rule set into the game
 						// being set up.
-						LoadFlags loadFlags2 = new LoadFlags(LoadMethod.None);
-						loadFlags2.ruleSet = true;
-						FileManager.ClearAndLoadCurrent(fileMetadata, new FileManager.OnResult(Menu.Instance.createGameMenu.OnLoadResult), loadFlags2);
+						LoadFlags ruleSetLoadFlags = new LoadFlags(LoadMethod.None);
+						ruleSetLoadFlags.ruleSet = true;
+						FileManager.ClearAndLoadCurrent(fileMetadata, new FileManager.OnResult(Menu.Instance.createGameMenu.OnLoadResult), ruleSetLoadFlags);
 						return;
 					}
 				}
@@ -706,16 +706,16 @@ public class FileMenu : MenuListPanel
 			}
 			else
 			{
-				FileMetadata fileMetadata2 = this.selectedFile as FileMetadata;
-				if (fileMetadata2 != null)
+				FileMetadata fileMetadata = this.selectedFile as FileMetadata;
+				if (fileMetadata != null)
 				{
-					if (fileMetadata2.fileType == FileType.SaveFile || fileMetadata2.fileType == FileType.Scenario)
+					if (fileMetadata.fileType == FileType.SaveFile || fileMetadata.fileType == FileType.Scenario)
 					{
 						// The file is queued and loaded through the basic menu's
 						// LoadQueuedFileDelegate function, which can prompt before the current
 						// game is replaced. LoadQueuedSaveFile then uses the queued file and
 						// clears it.
-						this.queuedFileMetadata = fileMetadata2;
+						this.queuedFileMetadata = fileMetadata;
 						Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.LoadQueuedFileDelegate);
 						return;
 					}
