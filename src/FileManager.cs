@@ -55,19 +55,19 @@ public static class FileManager
 		{
 			// Cloud entries come first, then persistent local files. Duplicates between the two
 			// are not removed.
-			List<FileMetadata> list = Platform.Instance.CloudFiles(fileType);
-			if (list != null)
+			List<FileMetadata> cloudFiles = Platform.Instance.CloudFiles(fileType);
+			if (cloudFiles != null)
 			{
-				foreach (FileMetadata item in list)
+				foreach (FileMetadata cloudFile in cloudFiles)
 				{
-					targetList.Add(item);
+					targetList.Add(cloudFile);
 				}
 			}
 			if (Platform.Instance.IncludePersistentLocalStorage())
 			{
-				foreach (FileMetadata item2 in Platform.PersistentLocalFiles(fileType))
+				foreach (FileMetadata localFile in Platform.PersistentLocalFiles(fileType))
 				{
-					targetList.Add(item2);
+					targetList.Add(localFile);
 				}
 			}
 			if (del != null)
@@ -89,10 +89,10 @@ public static class FileManager
 			}
 			else if (source == FileSource.UserCreatedWorkshopFiles)
 			{
-				PlatformSteam platformSteam2 = Platform.Instance as PlatformSteam;
-				if (platformSteam2 != null)
+				PlatformSteam platformSteam = Platform.Instance as PlatformSteam;
+				if (platformSteam != null)
 				{
-					platformSteam2.GetMyFiles(targetList, fileType, del);
+					platformSteam.GetMyFiles(targetList, fileType, del);
 				}
 			}
 		}
@@ -103,13 +103,13 @@ public static class FileManager
 	/// </summary>
 	public static string BackupDirectory()
 	{
-		string text = Path.Combine(Application.persistentDataPath, "Backup Saved Games");
-		if (!new DirectoryInfo(text).Exists)
+		string backupPath = Path.Combine(Application.persistentDataPath, "Backup Saved Games");
+		if (!new DirectoryInfo(backupPath).Exists)
 		{
-			Debug.Log("Creating save game directory: " + text);
-			Directory.CreateDirectory(text);
+			Debug.Log("Creating save game directory: " + backupPath);
+			Directory.CreateDirectory(backupPath);
 		}
-		return text;
+		return backupPath;
 	}
 
 	/// <summary>
@@ -118,10 +118,10 @@ public static class FileManager
 	/// </summary>
 	public static string GetPersistentLocalDirectory(FileType fileType)
 	{
-		string text = FileManager.FolderForType(fileType);
-		string text2 = Path.Combine(Application.persistentDataPath, text);
-		FileManager.ConfirmDirectory(text2);
-		return text2;
+		string folderName = FileManager.FolderForType(fileType);
+		string directoryPath = Path.Combine(Application.persistentDataPath, folderName);
+		FileManager.ConfirmDirectory(directoryPath);
+		return directoryPath;
 	}
 
 	public static void ConfirmDirectory(string path)
@@ -136,8 +136,8 @@ public static class FileManager
 	public static void MigratePersistentLocalFiles(string oldPath, FileType fileType)
 	{
 		string persistentLocalDirectory = FileManager.GetPersistentLocalDirectory(fileType);
-		string text = FileManager.ExtensionForType(fileType);
-		FileManager.MigratePersistentLocalFiles(oldPath, persistentLocalDirectory, text);
+		string extension = FileManager.ExtensionForType(fileType);
+		FileManager.MigratePersistentLocalFiles(oldPath, persistentLocalDirectory, extension);
 	}
 
 	/// <summary>
@@ -173,12 +173,12 @@ public static class FileManager
 		}
 		// Legacy location: three levels up from the save folder, then "DefaultCompany/Tower". Only
 		// .xml files are moved, and the legacy folder is left in place.
-		DirectoryInfo directoryInfo2 = new DirectoryInfo(Path.Combine(Path.Combine(directoryInfo.Parent.Parent.Parent.FullName, "DefaultCompany"), "Tower"));
-		if (!directoryInfo2.Exists)
+		DirectoryInfo legacyDirectoryInfo = new DirectoryInfo(Path.Combine(Path.Combine(directoryInfo.Parent.Parent.Parent.FullName, "DefaultCompany"), "Tower"));
+		if (!legacyDirectoryInfo.Exists)
 		{
 			return;
 		}
-		FileInfo[] files = directoryInfo2.GetFiles("*.xml");
+		FileInfo[] files = legacyDirectoryInfo.GetFiles("*.xml");
 		Debug.Log("Legacy files to move: " + files.Length);
 		foreach (FileInfo fileInfo in files)
 		{
@@ -225,8 +225,8 @@ public static class FileManager
 			GameManager.Instance.currentFileName = fileName;
 		}
 		FileSource fileSource = Platform.Instance.GetFileSource();
-		string text = GameSaveFileJson.GameStateAsString(useAutosaveProcess);
-		if (text == null)
+		string fileContents = GameSaveFileJson.GameStateAsString(useAutosaveProcess);
+		if (fileContents == null)
 		{
 			FileManager.isSaving = false;
 			Menu.Instance.AssessMenuPauseState();
@@ -234,8 +234,8 @@ public static class FileManager
 		}
 		// Last-saved prefs, current source and type, and the autosave timer change only after a
 		// successful write.
-		bool flag = FileManager.SaveFileContentsAs(fileName, fileType, fileSource, text);
-		if (flag)
+		bool saved = FileManager.SaveFileContentsAs(fileName, fileType, fileSource, fileContents);
+		if (saved)
 		{
 			PlayerPrefs.SetString("LastSavedGame", fileName);
 			PlayerPrefs.SetString("LastSavedFileType", fileType.ToString());
@@ -249,7 +249,7 @@ public static class FileManager
 		}
 		FileManager.isSaving = false;
 		Menu.Instance.AssessMenuPauseState();
-		return flag;
+		return saved;
 	}
 
 	/// <summary>
@@ -297,9 +297,9 @@ public static class FileManager
 			return null;
 		}
 		fsData data = fsJsonParser.Parse(fileContents);
-		object obj = null;
-		FileManager.serializer.TryDeserialize(data, typeof(T), ref obj);
-		return (T)((object)obj);
+		object loadedObject = null;
+		FileManager.serializer.TryDeserialize(data, typeof(T), ref loadedObject);
+		return (T)loadedObject;
 	}
 
 	/// <summary>
@@ -313,21 +313,21 @@ public static class FileManager
 			return default(T);
 		}
 		FileManager.ConfigureProcessor();
-		fsData fsData;
-		fsResult fsResult = FileManager.serializer.TrySerialize(typeof(T), objectToCopy, out fsData);
-		if (fsResult.Failed)
+		fsData serializedData;
+		fsResult serializeResult = FileManager.serializer.TrySerialize(typeof(T), objectToCopy, out serializedData);
+		if (serializeResult.Failed)
 		{
 			Debug.LogError("Could not deep copy " + objectToCopy);
 			return default(T);
 		}
-		object obj = null;
-		fsResult fsResult2 = FileManager.serializer.TryDeserialize(fsData, typeof(T), ref obj);
-		if (fsResult2.Failed)
+		object copy = null;
+		fsResult deserializeResult = FileManager.serializer.TryDeserialize(serializedData, typeof(T), ref copy);
+		if (deserializeResult.Failed)
 		{
 			Debug.LogError("Could not deep copy deserialize " + objectToCopy);
 			return default(T);
 		}
-		return (T)((object)obj);
+		return (T)copy;
 	}
 
 	private static async Task<LoadResult> TryLoadSaveFileAsync(FileMetadata file, LoadFlags loadFlags)
@@ -398,8 +398,8 @@ public static class FileManager
 		FileType externalFileType = Platform.Instance.GetExternalFileType(f.linkedRemoteFile);
 		// The file name is rebuilt from the name plus the extension of the remote file's type. For
 		// example, a scenario named "Hill" becomes "Hill.sav" inside workshopDirectory.
-		string text = f.name + FileManager.ExtensionForType(externalFileType);
-		f.fullName = Path.Combine(f.workshopDirectory, text);
+		string fileName = f.name + FileManager.ExtensionForType(externalFileType);
+		f.fullName = Path.Combine(f.workshopDirectory, fileName);
 		Menu.Instance.modalMessagePanel.ShowMessage(TextDisplay.Text("Loading"));
 		FileManager.TryLoad(f, resultDelegate, loadFlags);
 	}
@@ -569,7 +569,7 @@ public static class FileManager
 	public static LoadResultStatus TryPushToGameState(FileMetadata file, string fileContents, LoadFlags loadFlags)
 	{
 		FileType fileType = file.fileType;
-		GameManager instance = GameManager.Instance;
+		GameManager gameManager = GameManager.Instance;
 		FileManager.ConfigureProcessor();
 		fsData fsData;
 		try
@@ -589,28 +589,28 @@ public static class FileManager
 			Debug.Log("Attempting regex");
 			// Rewrites digit, comma, three digits, ".0", then parses once more. For example,
 			// "2,500.0" becomes "2.500".
-			string text = Regex.Replace(fileContents, "([0-9]),([0-9]{3})\\.0", "$1.$2");
+			string repairedContents = Regex.Replace(fileContents, "([0-9]),([0-9]{3})\\.0", "$1.$2");
 			try
 			{
-				fsData = fsJsonParser.Parse(text);
+				fsData = fsJsonParser.Parse(repairedContents);
 			}
-			catch (Exception ex2)
+			catch (Exception retryEx)
 			{
-				Debug.LogError("Failed again! Exception: " + ex2);
+				Debug.LogError("Failed again! Exception: " + retryEx);
 				return LoadResultStatus.Error;
 			}
 		}
-		object obj = null;
+		object loadedObject = null;
 		// Save files, scenarios and starting maps all deserialize as GameSaveFileJson.
 		if (fileType == FileType.Scenario || fileType == FileType.StartingMap || fileType == FileType.SaveFile)
 		{
-			fsResult saveResult = FileManager.serializer.TryDeserialize(fsData, typeof(GameSaveFileJson), ref obj);
-			if (saveResult.Failed || obj == null)
+			fsResult saveResult = FileManager.serializer.TryDeserialize(fsData, typeof(GameSaveFileJson), ref loadedObject);
+			if (saveResult.Failed || loadedObject == null)
 			{
 				Debug.LogError("Load Exception: " + saveResult.FormattedMessages);
 				return LoadResultStatus.Error;
 			}
-			GameSaveFileJson gameSaveFileJson = (GameSaveFileJson)obj;
+			GameSaveFileJson gameSaveFileJson = (GameSaveFileJson)loadedObject;
 			// Campaign rules are adjusted before the push, so the pushed rule set already includes
 			// them.
 			if (file.initializedCampaignNum > 0)
@@ -622,26 +622,26 @@ public static class FileManager
 		}
 		if (fileType == FileType.RuleSet)
 		{
-			FileManager.serializer.TryDeserialize(fsData, typeof(RuleSet), ref obj);
-			RuleSet rules = (RuleSet)obj;
-			instance.ruleSet.LoadFromData(rules);
+			FileManager.serializer.TryDeserialize(fsData, typeof(RuleSet), ref loadedObject);
+			RuleSet rules = (RuleSet)loadedObject;
+			gameManager.ruleSet.LoadFromData(rules);
 			// Assigned after LoadFromData, so the localization key always ends up as the file's
 			// display name.
-			instance.ruleSet.localizationKey = file.displayName;
+			gameManager.ruleSet.localizationKey = file.displayName;
 			return LoadResultStatus.OK;
 		}
 		if (fileType == FileType.StartState)
 		{
-			FileManager.serializer.TryDeserialize(fsData, typeof(StartConditions), ref obj);
-			StartConditions startData = (StartConditions)obj;
-			instance.startConditions.LoadFromData(startData);
+			FileManager.serializer.TryDeserialize(fsData, typeof(StartConditions), ref loadedObject);
+			StartConditions startData = (StartConditions)loadedObject;
+			gameManager.startConditions.LoadFromData(startData);
 			return LoadResultStatus.OK;
 		}
 		if (fileType == FileType.MapGenSettings)
 		{
-			FileManager.serializer.TryDeserialize(fsData, typeof(MapGenSettings), ref obj);
-			MapGenSettings mapGenerationSettings = (MapGenSettings)obj;
-			instance.mapGenSettings.LoadFromData(mapGenerationSettings);
+			FileManager.serializer.TryDeserialize(fsData, typeof(MapGenSettings), ref loadedObject);
+			MapGenSettings mapGenerationSettings = (MapGenSettings)loadedObject;
+			gameManager.mapGenSettings.LoadFromData(mapGenerationSettings);
 			return LoadResultStatus.OK;
 		}
 		// Any other type, such as Biome or ResourceConfig, cannot be pushed and returns Error.
@@ -662,9 +662,9 @@ public static class FileManager
 			{
 				fileInfo.Delete();
 			}
-			foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+			foreach (DirectoryInfo subdirectoryInfo in directoryInfo.GetDirectories())
 			{
-				directoryInfo2.Delete();
+				subdirectoryInfo.Delete();
 			}
 			directoryInfo.Delete();
 		}
@@ -754,8 +754,8 @@ public static class FileManager
 	/// </summary>
 	public static void FillOutMetadata(FileMetadata f)
 	{
-		string text = FileManager.FolderForType(f.fileType);
-		f.linkedRemoteFile = Path.Combine(text, f.name);
+		string folderName = FileManager.FolderForType(f.fileType);
+		f.linkedRemoteFile = Path.Combine(folderName, f.name);
 		f.fullName = Path.Combine(FileManager.GetPersistentLocalDirectory(f.fileType), f.name);
 	}
 
