@@ -100,18 +100,18 @@ public class BackwardsCompatibility
 		// For campaign saves, recipe overrides in category 7 lose their custom name.
 		if (saveFile.campaignNum != 0)
 		{
-			foreach (KeyValuePair<EntityId, EntityOverride> item in saveFile.ruleSet.overrides)
+			foreach (KeyValuePair<EntityId, EntityOverride> overrideEntry in saveFile.ruleSet.overrides)
 			{
-				if (item.Key.type == EntityType.Recipe)
+				if (overrideEntry.Key.type == EntityType.Recipe)
 				{
-					EntityOverride value = item.Value;
-					object value2;
-					if (value.TryGetEntityRule(CreateGameProperty.ObjectPropertyCategory, out value2) && value2 is int)
+					EntityOverride entityOverride = overrideEntry.Value;
+					object categoryValue;
+					if (entityOverride.TryGetEntityRule(CreateGameProperty.ObjectPropertyCategory, out categoryValue) && categoryValue is int)
 					{
-						int num = (int)value2;
-						if (num == 7 && value.name != null)
+						int category = (int)categoryValue;
+						if (category == 7 && entityOverride.name != null)
 						{
-							value.name = null;
+							entityOverride.name = null;
 						}
 					}
 				}
@@ -122,8 +122,8 @@ public class BackwardsCompatibility
 		// 100. The old count is then zeroed.
 		if (saveFile.lastSavedVersion < 1.091f && saveFile.maxChunkRadius == 0 && saveFile.numTradingPosts > 0)
 		{
-			float num2 = Mathf.InverseLerp(0f, 20f, saveFile.numTradingPosts);
-			saveFile.tradingPostProbabilityPerChunk = Mathf.RoundToInt(num2 * 100f);
+			float tradingPostFraction = Mathf.InverseLerp(0f, 20f, saveFile.numTradingPosts);
+			saveFile.tradingPostProbabilityPerChunk = Mathf.RoundToInt(tradingPostFraction * 100f);
 			Debug.Log("Modifying infinite map num trading posts " + saveFile.numTradingPosts + " to " + saveFile.tradingPostProbabilityPerChunk);
 			saveFile.numTradingPosts = 0;
 		}
@@ -155,108 +155,108 @@ public class BackwardsCompatibility
 		}
 		if (gm.lastSavedVersion < 0.1763f)
 		{
-			EntityOverride orCreateOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.MachineShop));
-			orCreateOverride.SetAvailableRecipeState(BuildingType.MachineShop, RecipeType.MakeSteamPipe, true);
-			EntityOverride orCreateOverride2 = storedRuleSet.GetOrCreateOverride(EntityId.FromRecipe(RecipeType.MakeSteamPipe));
-			orCreateOverride2.inputs = new ItemList();
-			orCreateOverride2.inputs.AddItem(ItemType.IronPlate, 2);
+			EntityOverride machineShopOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.MachineShop));
+			machineShopOverride.SetAvailableRecipeState(BuildingType.MachineShop, RecipeType.MakeSteamPipe, true);
+			EntityOverride steamPipeRecipeOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromRecipe(RecipeType.MakeSteamPipe));
+			steamPipeRecipeOverride.inputs = new ItemList();
+			steamPipeRecipeOverride.inputs.AddItem(ItemType.IronPlate, 2);
 		}
 		if (gm.lastSavedVersion < 0.181f)
 		{
-			EntityOverride orCreateOverride3 = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Workshop));
-			orCreateOverride3.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeShoe, true);
-			orCreateOverride3.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeOutfit, true);
-			orCreateOverride3.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeWarmCoat, true);
-			orCreateOverride3.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeCloak, true);
-			EntityOverride orCreateOverride4 = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Bakery));
-			orCreateOverride4.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeRemedy, true);
-			orCreateOverride4.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeOintment, true);
-			orCreateOverride4.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeFishOil, true);
-			orCreateOverride4.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeAntidote, true);
-			EntityOverride orCreateOverride5 = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Enchanter));
-			orCreateOverride5.SetAvailableRecipeState(BuildingType.Enchanter, RecipeType.MakePotion, true);
-			orCreateOverride5.SetAvailableRecipeState(BuildingType.Enchanter, RecipeType.MakeElixer, true);
+			EntityOverride workshopOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Workshop));
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeShoe, true);
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeOutfit, true);
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeWarmCoat, true);
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeCloak, true);
+			EntityOverride bakeryOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Bakery));
+			bakeryOverride.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeRemedy, true);
+			bakeryOverride.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeOintment, true);
+			bakeryOverride.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeFishOil, true);
+			bakeryOverride.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeAntidote, true);
+			EntityOverride enchanterOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Enchanter));
+			enchanterOverride.SetAvailableRecipeState(BuildingType.Enchanter, RecipeType.MakePotion, true);
+			enchanterOverride.SetAvailableRecipeState(BuildingType.Enchanter, RecipeType.MakeElixer, true);
 		}
 		if (gm.lastSavedVersion < 0.182f)
 		{
-			EntityOverride orCreateOverride6 = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Workshop));
-			orCreateOverride6.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeBandage, true);
-			orCreateOverride6.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakePoultice, true);
-			orCreateOverride6.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeMedicalWrap, true);
+			EntityOverride workshopOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Workshop));
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeBandage, true);
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakePoultice, true);
+			workshopOverride.SetAvailableRecipeState(BuildingType.Workshop, RecipeType.MakeMedicalWrap, true);
 		}
 		if (gm.lastSavedVersion < 0.1821f)
 		{
-			EntityOverride orCreateOverride7 = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Bakery));
-			orCreateOverride7.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeJam, true);
-			orCreateOverride7.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeFruitJuice, true);
+			EntityOverride bakeryOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.Bakery));
+			bakeryOverride.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeJam, true);
+			bakeryOverride.SetAvailableRecipeState(BuildingType.Bakery, RecipeType.MakeFruitJuice, true);
 			storedRuleSet.GetOrCreateOverride(EntityId.FromRecipe(RecipeType.MakeJam)).Enable();
 			storedRuleSet.GetOrCreateOverride(EntityId.FromRecipe(RecipeType.MakeFruitJuice)).Enable();
 		}
 		if (gm.lastSavedVersion < 0.1923f)
 		{
-			EntityOverride orCreateOverride8 = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.EnchantedForge));
-			orCreateOverride8.SetAvailableRecipeState(BuildingType.EnchantedForge, RecipeType.MakeRailTileMagic, true);
-			orCreateOverride8.SetAvailableRecipeState(BuildingType.EnchantedForge, RecipeType.MakeConveyorBeltMagic, true);
+			EntityOverride enchantedForgeOverride = storedRuleSet.GetOrCreateOverride(EntityId.FromBuilding(BuildingType.EnchantedForge));
+			enchantedForgeOverride.SetAvailableRecipeState(BuildingType.EnchantedForge, RecipeType.MakeRailTileMagic, true);
+			enchantedForgeOverride.SetAvailableRecipeState(BuildingType.EnchantedForge, RecipeType.MakeConveyorBeltMagic, true);
 		}
 		if (gm.lastSavedVersion < 0.1976f)
 		{
-			EntityId key = EntityId.FromRecipe(RecipeType.MakeRailTileMagic);
+			EntityId railTileMagicId = EntityId.FromRecipe(RecipeType.MakeRailTileMagic);
 			// The input override is added only if the save has none, so a custom recipe is kept.
-			if (!storedRuleSet.overrides.ContainsKey(key))
+			if (!storedRuleSet.overrides.ContainsKey(railTileMagicId))
 			{
-				EntityOverride orCreateOverride9 = storedRuleSet.GetOrCreateOverride(key);
-				orCreateOverride9.inputs = new ItemList();
-				orCreateOverride9.inputs.AddItem(ItemType.RailTilePowered, 1);
-				orCreateOverride9.inputs.AddItem(ItemType.PurifiedFire, 1);
+				EntityOverride railTileMagicOverride = storedRuleSet.GetOrCreateOverride(railTileMagicId);
+				railTileMagicOverride.inputs = new ItemList();
+				railTileMagicOverride.inputs.AddItem(ItemType.RailTilePowered, 1);
+				railTileMagicOverride.inputs.AddItem(ItemType.PurifiedFire, 1);
 			}
 		}
 		// Runs for every save: recipe overrides that use school knowledge as input return to
 		// default inputs.
-		foreach (KeyValuePair<EntityId, EntityOverride> item in storedRuleSet.overrides)
+		foreach (KeyValuePair<EntityId, EntityOverride> overrideEntry in storedRuleSet.overrides)
 		{
-			if (item.Key.type == EntityType.Recipe && item.Value.inputs != null && item.Value.inputs.Count(ItemType.FilterSchoolKnowledge) > 0)
+			if (overrideEntry.Key.type == EntityType.Recipe && overrideEntry.Value.inputs != null && overrideEntry.Value.inputs.Count(ItemType.FilterSchoolKnowledge) > 0)
 			{
 				Debug.Log("Removing Knowlege input from school recipe");
-				item.Value.ResetPropertyToDefault(CreateGameProperty.ObjectPropertyInput);
+				overrideEntry.Value.ResetPropertyToDefault(CreateGameProperty.ObjectPropertyInput);
 			}
 		}
-		object value2;
+		object maxHouseLevelRule;
 		// House level caps remap: 1 or less becomes 1, 2 becomes 3, and anything above doubles, so
 		// 4 becomes 8.
-		if (gm.lastSavedVersion < 0.2003f && storedRuleSet.globalRules.TryGetValue(CreateGameProperty.MaxHouseLevel, out value2))
+		if (gm.lastSavedVersion < 0.2003f && storedRuleSet.globalRules.TryGetValue(CreateGameProperty.MaxHouseLevel, out maxHouseLevelRule))
 		{
 			PropertyItem<int> globalInt = storedRuleSet.GetGlobalInt(CreateGameProperty.MaxHouseLevel);
 			if (globalInt != null)
 			{
-				int value = globalInt.value;
-				int value3;
-				if (value <= 1)
+				int oldMaxHouseLevel = globalInt.value;
+				int newMaxHouseLevel;
+				if (oldMaxHouseLevel <= 1)
 				{
-					value3 = 1;
+					newMaxHouseLevel = 1;
 				}
-				else if (value == 2)
+				else if (oldMaxHouseLevel == 2)
 				{
-					value3 = 3;
+					newMaxHouseLevel = 3;
 				}
 				else
 				{
-					value3 = value * 2;
+					newMaxHouseLevel = oldMaxHouseLevel * 2;
 				}
-				storedRuleSet.SetGlobalInt(CreateGameProperty.MaxHouseLevel, value3);
+				storedRuleSet.SetGlobalInt(CreateGameProperty.MaxHouseLevel, newMaxHouseLevel);
 			}
 		}
 		if (gm.lastSavedVersion < 0.2007f)
 		{
 			EntityOverride currentOverride = storedRuleSet.GetCurrentOverride(EntityId.FromBuilding(BuildingType.Lodge));
-			object value4;
-			if (currentOverride != null && currentOverride.TryGetEntityRule(CreateGameProperty.ObjectPropertyMaxCountPerTechLevel, out value4))
+			object maxCountPerTechLevel;
+			if (currentOverride != null && currentOverride.TryGetEntityRule(CreateGameProperty.ObjectPropertyMaxCountPerTechLevel, out maxCountPerTechLevel))
 			{
 				// Only an int[] is moved to the per-happiness rule; any other value is left as it
 				// was.
-				int[] array = value4 as int[];
-				if (array != null)
+				int[] maxCounts = maxCountPerTechLevel as int[];
+				if (maxCounts != null)
 				{
-					currentOverride.SetEntityRule(CreateGameProperty.ObjectPropertyMaxCountPerHappinessLevel, array);
+					currentOverride.SetEntityRule(CreateGameProperty.ObjectPropertyMaxCountPerHappinessLevel, maxCounts);
 					currentOverride.ResetPropertyToDefault(CreateGameProperty.ObjectPropertyMaxCountPerTechLevel);
 				}
 			}
@@ -369,41 +369,41 @@ public class BackwardsCompatibility
 		{
 			// Tech levels gained equal the highest base level minus one, never negative. Example:
 			// base level 4 gives 3, which grants house max 1 to 3.
-			int num = Mathf.Max(0, GameManager.Instance.CurrentMaxBaseLevel() - 1);
-			GameManager.Instance.numTechLevelsGained = num;
-			if (num >= 1)
+			int techLevelsGained = Mathf.Max(0, GameManager.Instance.CurrentMaxBaseLevel() - 1);
+			GameManager.Instance.numTechLevelsGained = techLevelsGained;
+			if (techLevelsGained >= 1)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax1);
 			}
-			if (num >= 2)
+			if (techLevelsGained >= 2)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax2);
 			}
-			if (num >= 3)
+			if (techLevelsGained >= 3)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax3);
 			}
-			if (num >= 4)
+			if (techLevelsGained >= 4)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax4);
 			}
-			if (num >= 5)
+			if (techLevelsGained >= 5)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax5);
 			}
-			if (num >= 6)
+			if (techLevelsGained >= 6)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax6);
 			}
-			if (num >= 7)
+			if (techLevelsGained >= 7)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax7);
 			}
-			if (num >= 8)
+			if (techLevelsGained >= 8)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax8);
 			}
-			if (num >= 9)
+			if (techLevelsGained >= 9)
 			{
 				researchCompleted.AddItem(ItemType.KnowledgeHouseMax9);
 			}
@@ -411,8 +411,8 @@ public class BackwardsCompatibility
 		// The double comparison keeps 0.2006 exact rather than rounded to float.
 		if ((double)gm.lastSavedVersion < 0.2006)
 		{
-			int num2 = Mathf.Max(0, GameManager.Instance.CurrentMaxBaseLevel() - 1);
-			GameManager.Instance.numPopulationLevelsGained = num2;
+			int populationLevelsGained = Mathf.Max(0, GameManager.Instance.CurrentMaxBaseLevel() - 1);
+			GameManager.Instance.numPopulationLevelsGained = populationLevelsGained;
 		}
 	}
 
@@ -420,52 +420,52 @@ public class BackwardsCompatibility
 	{
 		// Mine shafts are collected first and moved afterwards, because moving a structure while
 		// iterating BlockManager.blocks would change the dictionary during enumeration.
-		List<Structure> list = new List<Structure>();
-		foreach (KeyValuePair<GridPos, Block> block in BlockManager.Instance.blocks)
+		List<Structure> mineShafts = new List<Structure>();
+		foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 		{
-			Block value = block.Value;
-			MineShaft mineShaft = value.structure as MineShaft;
+			Block block = blockEntry.Value;
+			MineShaft mineShaft = block.structure as MineShaft;
 			if (mineShaft != null)
 			{
 				// Every mine shaft becomes the block's path structure; only the ones not already
 				// on an overlay block are also moved to the Mining overlay layer.
-				value.pathStructure = mineShaft;
-				value.structure = null;
-				if (!value.isOverlay)
+				block.pathStructure = mineShaft;
+				block.structure = null;
+				if (!block.isOverlay)
 				{
-					list.Add(mineShaft);
+					mineShafts.Add(mineShaft);
 				}
 			}
 		}
-		foreach (Structure item in list)
+		foreach (Structure mineShaft in mineShafts)
 		{
-			BlockManager.Instance.MoveStructureToBlock(item, item.block.Position.OverlayLayerPos(StructureOverlayLayer.Mining));
+			BlockManager.Instance.MoveStructureToBlock(mineShaft, mineShaft.block.Position.OverlayLayerPos(StructureOverlayLayer.Mining));
 		}
 		if (gm.lastSavedVersion < 0.124f)
 		{
 			// Positions are gathered before resources are created, so the blocks dictionary is not
 			// changed while it is enumerated.
-			List<ItemSource> list2 = new List<ItemSource>();
-			foreach (KeyValuePair<GridPos, Block> block2 in BlockManager.Instance.blocks)
+			List<ItemSource> mineOutputSources = new List<ItemSource>();
+			foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 			{
-				Block value2 = block2.Value;
-				if (value2.itemSource != null && !value2.isOverlay && Item.MatchesFilterCache(value2.itemSource.item, ItemType.FilterMineOutput))
+				Block block = blockEntry.Value;
+				if (block.itemSource != null && !block.isOverlay && Item.MatchesFilterCache(block.itemSource.item, ItemType.FilterMineOutput))
 				{
 					// Height 1300 is the grid height used for the mining resource; a source gets
 					// one only if nothing already sits there.
-					Block block3 = BlockManager.Instance.GetBlock(value2.Position.WithGridHeight(1300));
-					if (block3 == null)
+					Block miningBlock = BlockManager.Instance.GetBlock(block.Position.WithGridHeight(1300));
+					if (miningBlock == null)
 					{
-						list2.Add(value2.itemSource);
+						mineOutputSources.Add(block.itemSource);
 					}
 				}
 			}
-			foreach (ItemSource item2 in list2)
+			foreach (ItemSource mineOutputSource in mineOutputSources)
 			{
-				GridPos gridPos = item2.block.Position.WithGridHeight(1300);
-				BlockManager.Instance.CreateMiningResource(item2.item, gridPos);
+				GridPos gridPos = mineOutputSource.block.Position.WithGridHeight(1300);
+				BlockManager.Instance.CreateMiningResource(mineOutputSource.item, gridPos);
 				BlockManager.Instance.TryQueueMetadata(gridPos);
-				BuildingManager.Instance.AddLinkableBuildingsToMetadataQueue(item2.item, gridPos);
+				BuildingManager.Instance.AddLinkableBuildingsToMetadataQueue(mineOutputSource.item, gridPos);
 			}
 			// The metadata queue is processed once, after every mining resource is queued.
 			BlockManager.Instance.ProcessMetadataQueue();
@@ -477,20 +477,20 @@ public class BackwardsCompatibility
 		}
 		if (gm.lastSavedVersion < 0.1812f && BlockManager.Instance.mapGenLogicVersion < 2)
 		{
-			foreach (KeyValuePair<GridPos, Block> block4 in BlockManager.Instance.blocks)
+			foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 			{
-				Block value3 = block4.Value;
-				if (value3.itemSource != null && !value3.isOverlay && Item.HasCropAffinity(value3.itemSource.item))
+				Block block = blockEntry.Value;
+				if (block.itemSource != null && !block.isOverlay && Item.HasCropAffinity(block.itemSource.item))
 				{
-					TerrainManager.SetAffinity(value3.Position.x, value3.Position.z, value3.itemSource.item);
+					TerrainManager.SetAffinity(block.Position.x, block.Position.z, block.itemSource.item);
 				}
 			}
 		}
 		if (gm.lastSavedVersion < 0.1966f)
 		{
-			foreach (KeyValuePair<GridPos, Block> block5 in BlockManager.Instance.blocks)
+			foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 			{
-				PipeTransmitterStructure pipeTransmitterStructure = block5.Value.overlayStructure as PipeTransmitterStructure;
+				PipeTransmitterStructure pipeTransmitterStructure = blockEntry.Value.overlayStructure as PipeTransmitterStructure;
 				if (pipeTransmitterStructure == null)
 				{
 					continue;
@@ -499,34 +499,34 @@ public class BackwardsCompatibility
 				// PowerIn, and its access type fits its pipes: both inlets and outlets need access
 				// 0, inlets only need In, outlets only need Out. Any mismatch marks it manually
 				// configured.
-				bool flag = true;
+				bool keepAutoConfig = true;
 				if (pipeTransmitterStructure.overflowBehavior.value != 0)
 				{
-					flag = false;
+					keepAutoConfig = false;
 				}
 				else if (pipeTransmitterStructure.accessType.value == AccessType.PowerIn)
 				{
-					flag = false;
+					keepAutoConfig = false;
 				}
 				else
 				{
-					AccessType value = pipeTransmitterStructure.accessType.value;
-					bool flag2 = pipeTransmitterStructure.HasAnyInlets();
-					bool flag3 = pipeTransmitterStructure.HasAnyOutlets();
-					if (flag2 && flag3 && value != 0)
+					AccessType accessType = pipeTransmitterStructure.accessType.value;
+					bool hasInlets = pipeTransmitterStructure.HasAnyInlets();
+					bool hasOutlets = pipeTransmitterStructure.HasAnyOutlets();
+					if (hasInlets && hasOutlets && accessType != 0)
 					{
-						flag = false;
+						keepAutoConfig = false;
 					}
-					else if (flag2 && !flag3 && value != AccessType.In)
+					else if (hasInlets && !hasOutlets && accessType != AccessType.In)
 					{
-						flag = false;
+						keepAutoConfig = false;
 					}
-					else if (!flag2 && flag3 && value != AccessType.Out)
+					else if (!hasInlets && hasOutlets && accessType != AccessType.Out)
 					{
-						flag = false;
+						keepAutoConfig = false;
 					}
 				}
-				pipeTransmitterStructure.autoConfig.InitializeValue(flag);
+				pipeTransmitterStructure.autoConfig.InitializeValue(keepAutoConfig);
 				// Connectors whose overflow behaviour was already set keep it; only unset ones get
 				// Hold or Bypass.
 				if (pipeTransmitterStructure.overflowBehavior.value != 0)
@@ -547,63 +547,63 @@ public class BackwardsCompatibility
 		}
 		if (gm.lastSavedVersion < 0.1967f)
 		{
-			foreach (KeyValuePair<GridPos, Block> block6 in BlockManager.Instance.blocks)
+			foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 			{
-				PipeTransmitterStructure pipeTransmitterStructure2 = block6.Value.overlayStructure as PipeTransmitterStructure;
-				if (pipeTransmitterStructure2 == null)
+				PipeTransmitterStructure pipeTransmitterStructure = blockEntry.Value.overlayStructure as PipeTransmitterStructure;
+				if (pipeTransmitterStructure == null)
 				{
 					continue;
 				}
-				Building linkedBuilding = pipeTransmitterStructure2.linkedBuilding;
+				Building linkedBuilding = pipeTransmitterStructure.linkedBuilding;
 				if (linkedBuilding == null)
 				{
 					// Connectors with no linked building get access None and skip the storage and
 					// consumer steps.
-					pipeTransmitterStructure2.ConfigureAccessFromFlags(AccessType.None, true);
+					pipeTransmitterStructure.ConfigureAccessFromFlags(AccessType.None, true);
 					continue;
 				}
 				if (linkedBuilding.inventory.isStorage)
 				{
 					// A null flag counts as false, so only connectors that moved items into input
 					// or out of output gain the matching storage flag.
-					if (pipeTransmitterStructure2.transfersIntoInput?.value ?? false)
+					if (pipeTransmitterStructure.transfersIntoInput?.value ?? false)
 					{
-						pipeTransmitterStructure2.transfersIntoStorage.InitializeValue(true);
+						pipeTransmitterStructure.transfersIntoStorage.InitializeValue(true);
 					}
-					if (pipeTransmitterStructure2.transfersOutFromOutput?.value ?? false)
+					if (pipeTransmitterStructure.transfersOutFromOutput?.value ?? false)
 					{
-						pipeTransmitterStructure2.transfersOutFromStorage.InitializeValue(true);
+						pipeTransmitterStructure.transfersOutFromStorage.InitializeValue(true);
 					}
 				}
-				if (pipeTransmitterStructure2.type == StructureType.ManaConsumer && linkedBuilding.ShouldDefaultConnectorsToHold() && pipeTransmitterStructure2.HasAnyInlets())
+				if (pipeTransmitterStructure.type == StructureType.ManaConsumer && linkedBuilding.ShouldDefaultConnectorsToHold() && pipeTransmitterStructure.HasAnyInlets())
 				{
-					pipeTransmitterStructure2.transfersIntoOutput.InitializeValue(true);
+					pipeTransmitterStructure.transfersIntoOutput.InitializeValue(true);
 				}
 			}
 		}
 		if (gm.lastSavedVersion < 0.1968f)
 		{
-			foreach (KeyValuePair<GridPos, Block> block7 in BlockManager.Instance.blocks)
+			foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 			{
-				PipeTransmitterStructure pipeTransmitterStructure3 = block7.Value.overlayStructure as PipeTransmitterStructure;
-				if (pipeTransmitterStructure3 != null)
+				PipeTransmitterStructure pipeTransmitterStructure = blockEntry.Value.overlayStructure as PipeTransmitterStructure;
+				if (pipeTransmitterStructure != null)
 				{
-					Building linkedBuilding2 = pipeTransmitterStructure3.linkedBuilding;
+					Building linkedBuilding = pipeTransmitterStructure.linkedBuilding;
 					// Only auto-configured connectors on storage buildings are re-derived from
 					// their pipes; manual ones keep the flags set in the step above.
-					if (linkedBuilding2 != null && linkedBuilding2.inventory.isStorage && pipeTransmitterStructure3.IsAutoConfig())
+					if (linkedBuilding != null && linkedBuilding.inventory.isStorage && pipeTransmitterStructure.IsAutoConfig())
 					{
-						pipeTransmitterStructure3.transfersIntoStorage.InitializeValue(pipeTransmitterStructure3.HasAnyInlets());
-						pipeTransmitterStructure3.transfersOutFromStorage.InitializeValue(pipeTransmitterStructure3.HasAnyOutlets());
+						pipeTransmitterStructure.transfersIntoStorage.InitializeValue(pipeTransmitterStructure.HasAnyInlets());
+						pipeTransmitterStructure.transfersOutFromStorage.InitializeValue(pipeTransmitterStructure.HasAnyOutlets());
 					}
 				}
 			}
 		}
 		if (gm.lastSavedVersion < 0.1972f)
 		{
-			foreach (KeyValuePair<GridPos, Block> block8 in BlockManager.Instance.blocks)
+			foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 			{
-				RailStop railStop = block8.Value.overlayStructure as RailStop;
+				RailStop railStop = blockEntry.Value.overlayStructure as RailStop;
 				if (railStop != null)
 				{
 					// Only rail stops with In access change preset, to an unloader of the matching
@@ -646,25 +646,25 @@ public class BackwardsCompatibility
 		if (gm.lastSavedVersion < 0.171f && s is PipeTransmitterStructure pipeTransmitterStructure)
 		{
 			StructureDef cachedStructureDef = Crafting.GetCachedStructureDef(s.type);
-			ItemType itemType = cachedStructureDef.fixedItemFilter;
-			if (itemType != 0)
+			ItemType fixedFilterType = cachedStructureDef.fixedItemFilter;
+			if (fixedFilterType != 0)
 			{
-				bool flag = false;
+				bool foundIncorrectFilter = false;
 				foreach (ItemFilter filter in pipeTransmitterStructure.itemFilter.filters)
 				{
-					ItemType itemType2 = filter.itemType;
+					ItemType filterItemType = filter.itemType;
 					// A filter one enum value below the fixed filter counts as wrong, and the
 					// whole filter is then reset to the fixed item.
-					if (itemType2 == itemType - 1)
+					if (filterItemType == fixedFilterType - 1)
 					{
 						Debug.LogWarning("Found incorrect filter!" + filter.itemType);
-						flag = true;
+						foundIncorrectFilter = true;
 					}
 				}
-				if (flag)
+				if (foundIncorrectFilter)
 				{
 					pipeTransmitterStructure.itemFilter.Clear();
-					pipeTransmitterStructure.itemFilter.Add(itemType);
+					pipeTransmitterStructure.itemFilter.Add(fixedFilterType);
 					pipeTransmitterStructure.itemFilter.ProcessChange();
 					Debug.LogWarning("Reset to fixed filter: " + pipeTransmitterStructure.itemFilter?.ToString() + " on " + s.type);
 				}
@@ -734,8 +734,8 @@ public class BackwardsCompatibility
 					currentlyAssignedRecipe.outputs.Clear();
 					foreach (ItemCount input in currentlyAssignedRecipe.inputs)
 					{
-						ItemType itemType = Item.ManaPowerVersionOfCrystal(input.itemType);
-						currentlyAssignedRecipe.outputs.Add(new ItemCount(itemType, input.count));
+						ItemType manaPowerType = Item.ManaPowerVersionOfCrystal(input.itemType);
+						currentlyAssignedRecipe.outputs.Add(new ItemCount(manaPowerType, input.count));
 					}
 				}
 			}
@@ -798,11 +798,11 @@ public class BackwardsCompatibility
 			b.AddInventorySlotsForBoosters(null);
 			if (b.type == BuildingType.Recharger)
 			{
-				foreach (ItemSlot itemSlot2 in b.slotInventory.itemSlotList.itemSlots)
+				foreach (ItemSlot itemSlot in b.slotInventory.itemSlotList.itemSlots)
 				{
-					if (itemSlot2.baseSlotType == SlotType.Storage)
+					if (itemSlot.baseSlotType == SlotType.Storage)
 					{
-						itemSlot2.baseSlotType = SlotType.Output;
+						itemSlot.baseSlotType = SlotType.Output;
 					}
 				}
 			}
@@ -823,23 +823,23 @@ public class BackwardsCompatibility
 		{
 			if (b.type == BuildingType.Crusher)
 			{
-				foreach (ItemSlot itemSlot3 in b.slotInventory.itemSlotList.itemSlots)
+				foreach (ItemSlot itemSlot in b.slotInventory.itemSlotList.itemSlots)
 				{
-					if (itemSlot3.baseSlotType == SlotType.Output && Item.MatchesFilterCache(itemSlot3.designatedItemType, ItemType.FilterCrushResult))
+					if (itemSlot.baseSlotType == SlotType.Output && Item.MatchesFilterCache(itemSlot.designatedItemType, ItemType.FilterCrushResult))
 					{
-						itemSlot3.itemCapacity = 40;
-						itemSlot3.rawCapacity = 40;
+						itemSlot.itemCapacity = 40;
+						itemSlot.rawCapacity = 40;
 					}
 				}
 			}
 			else if (b.type == BuildingType.Mine)
 			{
-				foreach (ItemSlot itemSlot4 in b.slotInventory.itemSlotList.itemSlots)
+				foreach (ItemSlot itemSlot in b.slotInventory.itemSlotList.itemSlots)
 				{
-					if (itemSlot4.baseSlotType == SlotType.Output)
+					if (itemSlot.baseSlotType == SlotType.Output)
 					{
-						itemSlot4.itemCapacity = 20;
-						itemSlot4.rawCapacity = 20;
+						itemSlot.itemCapacity = 20;
+						itemSlot.rawCapacity = 20;
 					}
 				}
 			}
@@ -854,16 +854,16 @@ public class BackwardsCompatibility
 
 	private static bool TrySpawnFish(GridPos p)
 	{
-		BlockManager instance = BlockManager.Instance;
-		if (instance.blocks.ContainsKey(p))
+		BlockManager blockManager = BlockManager.Instance;
+		if (blockManager.blocks.ContainsKey(p))
 		{
 			return false;
 		}
 		NavData node = NavManager.GetNode(in p);
 		if (node != null && node.IsCompatibleWithFish())
 		{
-			instance.CreateFullyGrownItemSource(ItemType.Fish, p);
-			instance.ForceQueueMetadata(p);
+			blockManager.CreateFullyGrownItemSource(ItemType.Fish, p);
+			blockManager.ForceQueueMetadata(p);
 			return true;
 		}
 		return false;
@@ -873,30 +873,30 @@ public class BackwardsCompatibility
 	{
 		if (gm.lastSavedVersion < 2.002f)
 		{
-			bool flag = false;
+			bool spawnedFish = false;
 			if (BuildingManager.TryGetBuildingsOfType(BuildingType.Fishery, out var buildings))
 			{
-				foreach (Building item in buildings)
+				foreach (Building fishery in buildings)
 				{
 					// Fisheries that already have a linked fish are skipped, so running this twice
 					// does not add fish.
-					if (item.linkedResources.Count(ItemType.Fish) != 0)
+					if (fishery.linkedResources.Count(ItemType.Fish) != 0)
 					{
 						continue;
 					}
-					int workersAssigned = item.workersAssigned;
-					if (item.linkedWaterPositions == null)
+					int workersAssigned = fishery.workersAssigned;
+					if (fishery.linkedWaterPositions == null)
 					{
 						continue;
 					}
-					if (item.linkedWaterPositions.Count == 1)
+					if (fishery.linkedWaterPositions.Count == 1)
 					{
-						foreach (GridPos waterPosition in item.linkedWaterPositions)
+						foreach (GridPos waterPosition in fishery.linkedWaterPositions)
 						{
 							if (TrySpawnFish(waterPosition))
 							{
-								flag = true;
-								BlockManager.Instance.ForceQueueMetadata(item.block.Position);
+								spawnedFish = true;
+								BlockManager.Instance.ForceQueueMetadata(fishery.block.Position);
 							}
 						}
 					}
@@ -904,7 +904,7 @@ public class BackwardsCompatibility
 					{
 						// Fires only on an empty set here, because the count==1 case is handled
 						// above.
-						if (item.linkedWaterPositions.Count <= 1)
+						if (fishery.linkedWaterPositions.Count <= 1)
 						{
 							continue;
 						}
@@ -913,14 +913,14 @@ public class BackwardsCompatibility
 							// Up to 25 random picks per assigned worker; each success ends that
 							// worker's tries. With 3 workers, at most 3 fish spawn and at most 75
 							// picks are made.
-							for (int num = 25; num > 0; num--)
+							for (int attemptsLeft = 25; attemptsLeft > 0; attemptsLeft--)
 							{
-								int index = UnityEngine.Random.Range(0, item.linkedWaterPositions.Count);
-								GridPos p = item.linkedWaterPositions.ElementAt(index);
-								if (TrySpawnFish(p))
+								int index = UnityEngine.Random.Range(0, fishery.linkedWaterPositions.Count);
+								GridPos randomWaterPosition = fishery.linkedWaterPositions.ElementAt(index);
+								if (TrySpawnFish(randomWaterPosition))
 								{
-									flag = true;
-									BlockManager.Instance.ForceQueueMetadata(item.block.Position);
+									spawnedFish = true;
+									BlockManager.Instance.ForceQueueMetadata(fishery.block.Position);
 									break;
 								}
 							}
@@ -928,7 +928,7 @@ public class BackwardsCompatibility
 					}
 				}
 			}
-			if (flag)
+			if (spawnedFish)
 			{
 				BlockManager.Instance.ProcessMetadataQueue();
 			}
@@ -942,19 +942,19 @@ public class BackwardsCompatibility
 		{
 			return;
 		}
-		bool flag = false;
-		foreach (KeyValuePair<BuildingType, HashSet<Building>> dictionary in BuildingManager.Instance.buildings.dictionary)
+		bool addedGrabber = false;
+		foreach (KeyValuePair<BuildingType, HashSet<Building>> buildingTypeEntry in BuildingManager.Instance.buildings.dictionary)
 		{
-			foreach (Building item in dictionary.Value)
+			foreach (Building building in buildingTypeEntry.Value)
 			{
-				if (PostProcessBuildingAccess(item))
+				if (PostProcessBuildingAccess(building))
 				{
-					flag = true;
+					addedGrabber = true;
 				}
 			}
 		}
 		// The shared metadata queue is processed once, and only if at least one grabber was added.
-		if (flag)
+		if (addedGrabber)
 		{
 			BlockManager.Instance.ProcessMetadataQueue();
 		}
@@ -962,7 +962,7 @@ public class BackwardsCompatibility
 
 	private static bool PostProcessBuildingAccess(Building b)
 	{
-		bool result = false;
+		bool addedGrabber = false;
 		foreach (AccessPoint accessPoint in b.accessPoints)
 		{
 			if (accessPoint.accessType != AccessType.Out && accessPoint.accessType != 0)
@@ -995,13 +995,13 @@ public class BackwardsCompatibility
 				pathPlannerItem.layerResult = StructureLayerResult.DefaultValid;
 				PathPlannerItem cursorItem = pathPlannerItem;
 				BlockManager.Instance.CreateStructureFromCursor(cursorItem);
-				result = true;
+				addedGrabber = true;
 				// The position is queued so metadata for it is refreshed when the caller processes
 				// the queue.
 				BlockManager.Instance.modifiedPositionQueue.Add(cursorItem.position);
 			}
 		}
-		return result;
+		return addedGrabber;
 	}
 
 	private static void RemoveStorageBooster(Building b, ProgressValueBooster booster)
@@ -1040,25 +1040,25 @@ public class BackwardsCompatibility
 	{
 		if (gm.lastSavedVersion < 0.1723f)
 		{
-			foreach (BlockData item in blocks)
+			foreach (BlockData block in blocks)
 			{
-				if (item.building == null || item.building.upgradeLevel <= 0)
+				if (block.building == null || block.building.upgradeLevel <= 0)
 				{
 					continue;
 				}
-				int upgradeLevel = item.building.upgradeLevel;
-				Debug.Log("Preprocessing upgrade level " + upgradeLevel + " on " + item.building.type);
-				item.building.upgradeList = new List<RecipeCount>();
-				switch (item.building.type)
+				int upgradeLevel = block.building.upgradeLevel;
+				Debug.Log("Preprocessing upgrade level " + upgradeLevel + " on " + block.building.type);
+				block.building.upgradeList = new List<RecipeCount>();
+				switch (block.building.type)
 				{
 				case BuildingType.Lodge:
-					item.building.upgradeList.Add(new RecipeCount(RecipeType.UpgradeHouse, upgradeLevel));
+					block.building.upgradeList.Add(new RecipeCount(RecipeType.UpgradeHouse, upgradeLevel));
 					break;
 				case BuildingType.Base:
-					item.building.upgradeList.Add(new RecipeCount(RecipeType.UpgradeBase, upgradeLevel));
+					block.building.upgradeList.Add(new RecipeCount(RecipeType.UpgradeBase, upgradeLevel));
 					break;
 				case BuildingType.Pasture:
-					item.building.upgradeList.Add(new RecipeCount(RecipeType.UpgradePasture, upgradeLevel));
+					block.building.upgradeList.Add(new RecipeCount(RecipeType.UpgradePasture, upgradeLevel));
 					break;
 				}
 			}
@@ -1074,9 +1074,9 @@ public class BackwardsCompatibility
 				}
 				// A missing or unknown accessType string leaves the flags unset, though the steam
 				// check below still runs.
-				if (overlay.TryGetString("accessType", out var value) && value != null && Enum.IsDefined(typeof(AccessType), value))
+				if (overlay.TryGetString("accessType", out var accessTypeName) && accessTypeName != null && Enum.IsDefined(typeof(AccessType), accessTypeName))
 				{
-					AccessType accessType = (AccessType)Enum.Parse(typeof(AccessType), value);
+					AccessType accessType = (AccessType)Enum.Parse(typeof(AccessType), accessTypeName);
 					if (accessType == AccessType.In || accessType == 0)
 					{
 						overlay.SetBool("transfersInput", true);
@@ -1109,15 +1109,15 @@ public class BackwardsCompatibility
 		}
 		if (gm.lastSavedVersion < 0.2002f)
 		{
-			foreach (BlockData block2 in blocks)
+			foreach (BlockData block in blocks)
 			{
-				BuildingData building = block2.building;
+				BuildingData building = block.building;
 				if (building == null || building.type != BuildingType.Lodge)
 				{
 					continue;
 				}
-				int num = -1;
-				int num2 = 0;
+				int houseUpgradeIndex = -1;
+				int houseUpgradeCount = 0;
 				if (building.upgradeList == null)
 				{
 					continue;
@@ -1127,37 +1127,37 @@ public class BackwardsCompatibility
 					RecipeCount recipeCount = building.upgradeList[i];
 					if (recipeCount.recipeType == RecipeType.UpgradeHouse)
 					{
-						num2 = recipeCount.count;
-						num = i;
+						houseUpgradeCount = recipeCount.count;
+						houseUpgradeIndex = i;
 						break;
 					}
 				}
-				if (num >= 0)
+				if (houseUpgradeIndex >= 0)
 				{
 					// House upgrade counts double, capped at 9. Example: 3 becomes 6 and 5 becomes
 					// 9. The entry is moved to the end of the list.
-					int num3 = num2 * 2;
-					if (num3 > 9)
+					int newHouseUpgradeCount = houseUpgradeCount * 2;
+					if (newHouseUpgradeCount > 9)
 					{
-						num3 = 9;
+						newHouseUpgradeCount = 9;
 					}
-					building.upgradeList.RemoveAt(num);
-					building.upgradeList.Add(new RecipeCount(RecipeType.UpgradeHouse, num3));
+					building.upgradeList.RemoveAt(houseUpgradeIndex);
+					building.upgradeList.Add(new RecipeCount(RecipeType.UpgradeHouse, newHouseUpgradeCount));
 				}
 			}
 		}
 		if (gm.lastSavedVersion < 0.2031f)
 		{
-			foreach (BlockData block3 in blocks)
+			foreach (BlockData block in blocks)
 			{
-				if (block3.overlay != null && block3.overlay.structureType == StructureType.LogicGate)
+				if (block.overlay != null && block.overlay.structureType == StructureType.LogicGate)
 				{
 					LogicGateType gateType = LogicGateType.None;
-					block3.overlay.TryGetEnumProperty<LogicGateType>("gateType", ref gateType);
+					block.overlay.TryGetEnumProperty<LogicGateType>("gateType", ref gateType);
 					if (gateType == LogicGateType.Not)
 					{
 						Debug.Log("converting NOT boolean to Inverter");
-						block3.overlay.structureType = StructureType.LogicFunctionInverter;
+						block.overlay.structureType = StructureType.LogicFunctionInverter;
 					}
 				}
 			}
@@ -1191,29 +1191,29 @@ public class BackwardsCompatibility
 		}
 		if (data.legacyActiveRecipe != null)
 		{
-			if (Data.TryParse<RecipeType>(data.legacyActiveRecipe, out var result))
+			if (Data.TryParse<RecipeType>(data.legacyActiveRecipe, out var legacyRecipeType))
 			{
-				if (Crafting.PotentialRecipeTypesForBuilding(data.type).Contains(result))
+				if (Crafting.PotentialRecipeTypesForBuilding(data.type).Contains(legacyRecipeType))
 				{
-					Recipe recipe = Crafting.GetRecipe(result);
+					Recipe recipe = Crafting.GetRecipe(legacyRecipeType);
 					if (recipe == null)
 					{
-						Debug.LogError("Legacy recipe type not in Crafting recipe array:" + result);
+						Debug.LogError("Legacy recipe type not in Crafting recipe array:" + legacyRecipeType);
 						return false;
 					}
 					// A missing or unparsable legacy state becomes None.
-					if (data.legacyProductionState == null || !Data.TryParse(data.legacyProductionState, out ProductionState result2))
+					if (data.legacyProductionState == null || !Data.TryParse(data.legacyProductionState, out ProductionState legacyState))
 					{
-						result2 = ProductionState.None;
+						legacyState = ProductionState.None;
 					}
-					RecipeInstance recipeInstance2 = RecipeInstance.Create(recipe, 0f);
-					if (null == recipeInstance2)
+					RecipeInstance recipeInstance = RecipeInstance.Create(recipe, 0f);
+					if (null == recipeInstance)
 					{
-						Debug.LogError("Legacy recipe type not in Crafting recipe array:" + result);
+						Debug.LogError("Legacy recipe type not in Crafting recipe array:" + legacyRecipeType);
 						return false;
 					}
-					recipeInstance2.productionState = result2;
-					b.currentlyAssignedRecipes.Add(recipeInstance2);
+					recipeInstance.productionState = legacyState;
+					b.currentlyAssignedRecipes.Add(recipeInstance);
 					return true;
 				}
 				Debug.LogWarning("Tried to load non-valid recipeInstance on building " + data.type);
@@ -1347,43 +1347,43 @@ public class BackwardsCompatibility
 
 	public static void InitPurchasedResearchFromInventory()
 	{
-		foreach (KeyValuePair<ItemType, int> item in gm.researchInventory.items)
+		foreach (KeyValuePair<ItemType, int> researchItem in gm.researchInventory.items)
 		{
 			// Every research item held with a positive count is recorded as purchased, once.
-			if (item.Value > 0 && !gm.researchPurchased.Contains(item.Key))
+			if (researchItem.Value > 0 && !gm.researchPurchased.Contains(researchItem.Key))
 			{
-				gm.researchPurchased.Add(item.Key);
+				gm.researchPurchased.Add(researchItem.Key);
 			}
 		}
 	}
 
 	public static void UpdateFixedItemSlots(float lastSavedVersion)
 	{
-		foreach (KeyValuePair<BuildingType, HashSet<Building>> dictionary in BuildingManager.Instance.buildings.dictionary)
+		foreach (KeyValuePair<BuildingType, HashSet<Building>> buildingTypeEntry in BuildingManager.Instance.buildings.dictionary)
 		{
-			foreach (Building item in dictionary.Value)
+			foreach (Building building in buildingTypeEntry.Value)
 			{
-				if (lastSavedVersion < 0.052f && (item.type == BuildingType.Farm || item.type == BuildingType.Forester || item.type == BuildingType.Mine) && !Building.HasDynamicInventory(item.type))
+				if (lastSavedVersion < 0.052f && (building.type == BuildingType.Farm || building.type == BuildingType.Forester || building.type == BuildingType.Mine) && !Building.HasDynamicInventory(building.type))
 				{
-					item.ReconfigureFixedItemSlots();
+					building.ReconfigureFixedItemSlots();
 				}
-				if (lastSavedVersion < 0.055f && item.isMarket)
+				if (lastSavedVersion < 0.055f && building.isMarket)
 				{
-					ReconfigureMarketSlots(item);
+					ReconfigureMarketSlots(building);
 				}
-				if (lastSavedVersion < 0.111f && (item.type == BuildingType.WaterShrine || item.type == BuildingType.FireShrine))
+				if (lastSavedVersion < 0.111f && (building.type == BuildingType.WaterShrine || building.type == BuildingType.FireShrine))
 				{
-					item.ReconfigureSlotsFromCurrentRecipes();
+					building.ReconfigureSlotsFromCurrentRecipes();
 				}
-				if (lastSavedVersion < 0.149f && item.type == BuildingType.SteamPowerPlant)
+				if (lastSavedVersion < 0.149f && building.type == BuildingType.SteamPowerPlant)
 				{
-					item.ReconfigureSlotsFromCurrentRecipes();
+					building.ReconfigureSlotsFromCurrentRecipes();
 				}
-				if (item.type != BuildingType.School)
+				if (building.type != BuildingType.School)
 				{
 					continue;
 				}
-				foreach (ItemSlot itemSlot in item.slotInventory.itemSlotList.itemSlots)
+				foreach (ItemSlot itemSlot in building.slotInventory.itemSlotList.itemSlots)
 				{
 					if (itemSlot.designatedItemType == ItemType.FilterSchoolKnowledge)
 					{
@@ -1409,32 +1409,32 @@ public class BackwardsCompatibility
 	public static void InitCompletedResearchFromInventory()
 	{
 		List<ItemCount> freshItemCountList = GameUtility.GetFreshItemCountList();
-		foreach (ItemCount item in gm.researchInventory.LoadedItemCountList(freshItemCountList))
+		foreach (ItemCount itemCount in gm.researchInventory.LoadedItemCountList(freshItemCountList))
 		{
-			int num = Research.MaxCountForResearchType(item.itemType);
+			int maxCount = Research.MaxCountForResearchType(itemCount.itemType);
 			// Reading stops at Star, so any entries after it are left untouched.
-			if (item.itemType == ItemType.Star)
+			if (itemCount.itemType == ItemType.Star)
 			{
 				break;
 			}
 			// These types used an old maximum of 50 and are marked completed at that threshold.
-			if (item.itemType == ItemType.KnowledgeLogicIntermediate || item.itemType == ItemType.KnowledgeMedicine || item.itemType == ItemType.KnowledgeMetalwork)
+			if (itemCount.itemType == ItemType.KnowledgeLogicIntermediate || itemCount.itemType == ItemType.KnowledgeMedicine || itemCount.itemType == ItemType.KnowledgeMetalwork)
 			{
-				SetRetroCompletedIfAboveThreshold(item, 50);
+				SetRetroCompletedIfAboveThreshold(itemCount, 50);
 				continue;
 			}
-			if (item.count == num)
+			if (itemCount.count == maxCount)
 			{
-				Research.SetCompleted(item.itemType);
+				Research.SetCompleted(itemCount.itemType);
 				continue;
 			}
 			// A count above the current maximum is cut to maximum minus one, so the research stays
 			// unfinished. Example: max 40, count 45 leaves 39.
-			if (item.count >= num)
+			if (itemCount.count >= maxCount)
 			{
-				int count = num - 1;
-				gm.researchInventory.RemoveAll(item.itemType);
-				gm.researchInventory.AddItem(item.itemType, count);
+				int count = maxCount - 1;
+				gm.researchInventory.RemoveAll(itemCount.itemType);
+				gm.researchInventory.AddItem(itemCount.itemType, count);
 			}
 		}
 	}
@@ -1460,48 +1460,48 @@ public class BackwardsCompatibility
 	{
 		// Each power unit becomes one crystal input and one depleted output. Example: 3 mana power
 		// becomes 3 crystals in and 3 depleted out.
-		int num = rec.inputs.Count(powerType);
-		if (num > 0)
+		int powerCount = rec.inputs.Count(powerType);
+		if (powerCount > 0)
 		{
-			ItemType itemType = Item.CrystalVersionOfManaPower(powerType);
-			ItemType itemType2 = Item.DepletedVersion(itemType);
+			ItemType crystalType = Item.CrystalVersionOfManaPower(powerType);
+			ItemType depletedType = Item.DepletedVersion(crystalType);
 			rec.inputs.RemoveAll(powerType);
-			rec.inputs.AddItem(itemType, num);
-			rec.outputs.AddItem(itemType2, num);
+			rec.inputs.AddItem(crystalType, powerCount);
+			rec.outputs.AddItem(depletedType, powerCount);
 		}
 	}
 
 	public static void ConvertManaRecipes(Building b)
 	{
-		bool flag = false;
+		bool convertedAny = false;
 		foreach (RecipeInstance currentlyAssignedRecipe in b.currentlyAssignedRecipes)
 		{
 			if (TryConvertManaPowerToPhysical(currentlyAssignedRecipe))
 			{
-				flag = true;
+				convertedAny = true;
 			}
 		}
-		if (flag)
+		if (convertedAny)
 		{
 			b.CalcCombinedInputsAndOutputs();
 			b.ReconfigureSlotsFromCurrentRecipes();
 		}
 		if (b.DefaultOutputsToExcludeCrystals())
 		{
-			foreach (Grabber childEntity in b.grabberOutputs.childEntities)
+			foreach (Grabber grabber in b.grabberOutputs.childEntities)
 			{
 				// Only empty filters get the depleted-element exclusion, so filters set by the
 				// player are kept.
-				if (childEntity.itemFilter.IsEmpty)
+				if (grabber.itemFilter.IsEmpty)
 				{
-					childEntity.itemFilter.AssignFilterSetting(ItemType.FilterDepletedElement, FilterLogicSetting.Exclude);
+					grabber.itemFilter.AssignFilterSetting(ItemType.FilterDepletedElement, FilterLogicSetting.Exclude);
 				}
 			}
-			foreach (PipeTransmitterStructure childEntity2 in b.omniConnectorLinks.childEntities)
+			foreach (PipeTransmitterStructure connector in b.omniConnectorLinks.childEntities)
 			{
-				if (childEntity2.IsOutputOnly() && childEntity2.itemFilter != null && childEntity2.itemFilter.IsEmpty)
+				if (connector.IsOutputOnly() && connector.itemFilter != null && connector.itemFilter.IsEmpty)
 				{
-					childEntity2.itemFilter.AssignFilterSetting(ItemType.FilterDepletedElement, FilterLogicSetting.Exclude);
+					connector.itemFilter.AssignFilterSetting(ItemType.FilterDepletedElement, FilterLogicSetting.Exclude);
 				}
 			}
 		}
@@ -1509,10 +1509,10 @@ public class BackwardsCompatibility
 
 	public static bool TryConvertManaPowerToPhysical(RecipeInstance rec)
 	{
-		bool flag = false;
+		bool converted = false;
 		// The non-short-circuit | makes every power type get tried even after one converts; with
 		// || only the first match per recipe would convert.
-		return flag | TryConvertManaPowerToPhysical(rec, ItemType.UtilityManaPower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalFirePower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalWaterPower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalAirPower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalEarthPower);
+		return converted | TryConvertManaPowerToPhysical(rec, ItemType.UtilityManaPower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalFirePower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalWaterPower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalAirPower) | TryConvertManaPowerToPhysical(rec, ItemType.UtilityElementalEarthPower);
 	}
 
 	public static bool TryConvertManaPowerToPhysical(RecipeInstance rec, ItemType powerType)
@@ -1524,11 +1524,11 @@ public class BackwardsCompatibility
 		{
 			if (input.itemType == powerType)
 			{
-				ItemType itemType = Item.CrystalVersionOfManaPower(powerType);
-				ItemType itemType2 = Item.DepletedVersion(itemType);
+				ItemType crystalType = Item.CrystalVersionOfManaPower(powerType);
+				ItemType depletedType = Item.DepletedVersion(crystalType);
 				rec.inputs.Remove(input);
-				rec.inputs.Add(new ItemCount(itemType, input.count));
-				rec.outputs.Add(new ItemCount(itemType2, input.count));
+				rec.inputs.Add(new ItemCount(crystalType, input.count));
+				rec.outputs.Add(new ItemCount(depletedType, input.count));
 				return true;
 			}
 		}
@@ -1546,16 +1546,16 @@ public class BackwardsCompatibility
 		{
 			return;
 		}
-		foreach (KeyValuePair<Coord, TerrainContainer> item in TerrainManager.Instance.terrainDictionary)
+		foreach (KeyValuePair<Coord, TerrainContainer> terrainEntry in TerrainManager.Instance.terrainDictionary)
 		{
-			TerrainContainer value = item.Value;
+			TerrainContainer terrain = terrainEntry.Value;
 			// Grass is regenerated only on unpurchased terrain; the biome texture baseline is
 			// reapplied everywhere.
-			if (!value.isPurchased)
+			if (!terrain.isPurchased)
 			{
-				value.CalculateProceduralGrass();
+				terrain.CalculateProceduralGrass();
 			}
-			value.ApplyBiomeDefaultToBaselineTextureArray();
+			terrain.ApplyBiomeDefaultToBaselineTextureArray();
 		}
 	}
 
@@ -1587,33 +1587,33 @@ public class BackwardsCompatibility
 
 	public static void PostProcessRestoredBlocks()
 	{
-		List<ItemSource> list = new List<ItemSource>();
-		foreach (KeyValuePair<GridPos, Block> block in BlockManager.Instance.blocks)
+		List<ItemSource> sourcesToRemove = new List<ItemSource>();
+		foreach (KeyValuePair<GridPos, Block> blockEntry in BlockManager.Instance.blocks)
 		{
-			Block value = block.Value;
+			Block block = blockEntry.Value;
 			// Fish are exempt. Grown sources that are empty, and ungrown sources on terrain that
 			// no longer suits them, are removed after the scan so the blocks dictionary is not
 			// changed mid-loop.
-			if (value.itemSource != null && value.itemSource.item != ItemType.Fish)
+			if (block.itemSource != null && block.itemSource.item != ItemType.Fish)
 			{
-				if (value.itemSource.IsGrown())
+				if (block.itemSource.IsGrown())
 				{
-					if (value.itemSource.isEmpty)
+					if (block.itemSource.isEmpty)
 					{
-						list.Add(value.itemSource);
+						sourcesToRemove.Add(block.itemSource);
 					}
 				}
-				else if (!Item.IsTerrainCompatibile(TerrainManager.DerivedResourceTerrainForLocalCoord(block.Key.x, block.Key.z), value.itemSource.item))
+				else if (!Item.IsTerrainCompatibile(TerrainManager.DerivedResourceTerrainForLocalCoord(blockEntry.Key.x, blockEntry.Key.z), block.itemSource.item))
 				{
-					list.Add(value.itemSource);
+					sourcesToRemove.Add(block.itemSource);
 				}
 			}
 		}
-		foreach (ItemSource item3 in list)
+		foreach (ItemSource itemSource in sourcesToRemove)
 		{
-			item3.RemoveFromGame(true);
+			itemSource.RemoveFromGame(true);
 		}
-		list.Clear();
+		sourcesToRemove.Clear();
 	}
 
 	public static void PostProcessLogicBlocks()
