@@ -28,9 +28,9 @@ public class TextDisplay
 		TextDisplay.CachedBuildingLabels = new Dictionary<BuildingType, string>(50, new BuildingEqualityComparer());
 		// Runs the compressed-number path for counts 0 to 99 at startup. Counts under 1000 are
 		// formatted on each call and never stored in CachedFormattedStrings.
-		for (int num = 0; num < 100; num++)
+		for (int count = 0; count < 100; count++)
 		{
-			TextDisplay.GetCompressedStringFromCache(num);
+			TextDisplay.GetCompressedStringFromCache(count);
 		}
 	}
 
@@ -161,10 +161,10 @@ public class TextDisplay
 		{
 			return TextDisplay.Text(resourceConfig.localizationKey);
 		}
-		string revisedTitle;
-		if ((revisedTitle = (obj as string)) != null)
+		string key;
+		if ((key = (obj as string)) != null)
 		{
-			return TextDisplay.Text(revisedTitle);
+			return TextDisplay.Text(key);
 		}
 		RuleSet ruleSet;
 		if ((ruleSet = (obj as RuleSet)) != null)
@@ -378,13 +378,13 @@ public class TextDisplay
 	{
 		if (value < 10000f && value > -10000f)
 		{
-			int num = Convert.ToInt32(value);
-			if (GameUtility.NearlyEquals((double)num, (double)value))
+			int rounded = Convert.ToInt32(value);
+			if (GameUtility.NearlyEquals((double)rounded, (double)value))
 			{
-				return TextDisplay.LocalizedNumber(num, true);
+				return TextDisplay.LocalizedNumber(rounded, true);
 			}
 		}
-		double num2 = (double)value;
+		double cacheKey = (double)value;
 		// Beyond ±10000 three significant digits are kept, and below that four. For example
 		// 3.14159 becomes 3.141 and is then shown as "3.1". Values that truncate to the same
 		// double share one cache entry.
@@ -395,18 +395,18 @@ public class TextDisplay
 			{
 				significantDigits = 4;
 			}
-			num2 = GameUtility.TruncateToSignificantDigits(value, significantDigits);
+			cacheKey = GameUtility.TruncateToSignificantDigits(value, significantDigits);
 		}
-		string text;
+		string formatted;
 		// This cache is keyed by the truncated double and is separate from the int cache, so a
 		// float and an int of equal value can still show different text.
-		if (TextDisplay.CachedFormattedFloats.TryGetValue(num2, out text))
+		if (TextDisplay.CachedFormattedFloats.TryGetValue(cacheKey, out formatted))
 		{
-			return text;
+			return formatted;
 		}
-		text = TextDisplay.GenerateLocalizedNumber(num2);
-		TextDisplay.CachedFormattedFloats[num2] = text;
-		return text;
+		formatted = TextDisplay.GenerateLocalizedNumber(cacheKey);
+		TextDisplay.CachedFormattedFloats[cacheKey] = formatted;
+		return formatted;
 	}
 
 	/// <summary>
@@ -417,25 +417,25 @@ public class TextDisplay
 	/// </summary>
 	public static string LocalizedNumber(int value, bool compressed = true)
 	{
-		double num;
+		double cacheKey;
 		if ((value > -10000 && value < 10000) || !compressed)
 		{
-			num = (double)value;
+			cacheKey = (double)value;
 		}
 		else
 		{
-			num = GameUtility.TruncateToSignificantDigits((double)value, 3);
+			cacheKey = GameUtility.TruncateToSignificantDigits((double)value, 3);
 		}
-		string text;
-		if (compressed && TextDisplay.CachedFormattedInts.TryGetValue(num, out text))
+		string formatted;
+		if (compressed && TextDisplay.CachedFormattedInts.TryGetValue(cacheKey, out formatted))
 		{
-			return text;
+			return formatted;
 		}
 		// The uncompressed path returns straight away and never writes to the cache. Only
 		// compressed results are stored.
 		if (compressed)
 		{
-			text = TextDisplay.GenerateLocalizedNumber(value);
+			formatted = TextDisplay.GenerateLocalizedNumber(value);
 		}
 		else
 		{
@@ -447,8 +447,8 @@ public class TextDisplay
 			}
 			return string.Format("{0:0}", value);
 		}
-		TextDisplay.CachedFormattedInts[num] = text;
-		return text;
+		TextDisplay.CachedFormattedInts[cacheKey] = formatted;
+		return formatted;
 	}
 
 	/// <summary>
@@ -467,8 +467,8 @@ public class TextDisplay
 		}
 		else
 		{
-			double value2 = (double)value;
-			return TextDisplay.GenerateLocalizedNumber(value2);
+			double doubleValue = (double)value;
+			return TextDisplay.GenerateLocalizedNumber(doubleValue);
 		}
 	}
 
@@ -478,59 +478,59 @@ public class TextDisplay
 	/// </summary>
 	private static string GenerateLocalizedNumber(double value)
 	{
-		double num = Math.Abs(value);
-		if (num < 1.0)
+		double absValue = Math.Abs(value);
+		if (absValue < 1.0)
 		{
 			return string.Format("{0:0.00}", value);
 		}
-		if (num < 10.0)
+		if (absValue < 10.0)
 		{
 			return string.Format("{0:0.0}", value);
 		}
-		if (num < 100.0)
+		if (absValue < 100.0)
 		{
 			return string.Format("{0:0}", value);
 		}
-		if (num < 1000.0)
+		if (absValue < 1000.0)
 		{
 			return string.Format("{0:0}", value);
 		}
-		if (num < 10000.0)
+		if (absValue < 10000.0)
 		{
 			return string.Format("{0:0}", value);
 		}
 		// The exponent picks both the truncation step and the suffix. For example 1234567 has
 		// exponent 6. The step is 10^4, so the value truncates to 1230000. Dividing by 10^6 gives
 		// 1.23, and suffix group 2 adds the millions text, so the result is "1.23" plus that text.
-		int num2 = Mathf.FloorToInt(GameUtility.AsFloat(Math.Log10(num)));
-		if (num2 < 3)
+		int exponent = Mathf.FloorToInt(GameUtility.AsFloat(Math.Log10(absValue)));
+		if (exponent < 3)
 		{
 			return string.Format("{0:0}", value);
 		}
 		// The step is two places below the leading digit, so three significant digits survive.
 		// Later steps truncate and never round up: 45678 becomes 45600 and is shown as "45.6" plus
 		// the thousands text.
-		double num3 = Math.Pow(10.0, (double)(num2 - 2));
-		double num4 = Math.Floor(num / num3) * num3;
+		double step = Math.Pow(10.0, (double)(exponent - 2));
+		double truncated = Math.Floor(absValue / step) * step;
 		// Integer division rounds the exponent down to a multiple of 3, so 4 and 5 use thousands
 		// and 6 to 8 use millions.
-		double num5 = Math.Pow(10.0, (double)(num2 / 3 * 3));
-		double arg = num4 / num5;
-		string text = TextDisplay.SuffixForNumTripleZeros(Mathf.FloorToInt((float)(num2 / 3)));
+		double suffixDivisor = Math.Pow(10.0, (double)(exponent / 3 * 3));
+		double scaled = truncated / suffixDivisor;
+		string suffix = TextDisplay.SuffixForNumTripleZeros(Mathf.FloorToInt((float)(exponent / 3)));
 		TextDisplay._stringBuilder.Clear();
 		// Group 4 and above (10^12 and larger) has no suffix and falls through to a two-digit
 		// general format, which may use exponent notation.
-		if (text != null)
+		if (suffix != null)
 		{
-			// The sign is written by hand because arg is built from the absolute value.
+			// The sign is written by hand because scaled is built from the absolute value.
 			if (value < 0.0)
 			{
 				// These lines read LocalizationManager.Instance without the null check used on the
 				// small-number path, so formatting 10000 or more needs the manager to exist.
-				TextDisplay._stringBuilder.AppendFormat(LocalizationManager.Instance.cultureInfo, "-{0:g3}{1}", arg, text);
+				TextDisplay._stringBuilder.AppendFormat(LocalizationManager.Instance.cultureInfo, "-{0:g3}{1}", scaled, suffix);
 				return TextDisplay._stringBuilder.ToString();
 			}
-			TextDisplay._stringBuilder.AppendFormat(LocalizationManager.Instance.cultureInfo, "{0:g3}{1}", arg, text);
+			TextDisplay._stringBuilder.AppendFormat(LocalizationManager.Instance.cultureInfo, "{0:g3}{1}", scaled, suffix);
 			return TextDisplay._stringBuilder.ToString();
 		}
 		return string.Format("{0:g2}", value);
@@ -764,10 +764,10 @@ public class TextDisplay
 		{
 			return TextDisplay.DescriptionForItem((ItemType)obj);
 		}
-		string text = obj.GetType().ToString() + "Description" + obj.ToString();
-		if (LocalizationManager.HasLocalizedValueForKey(text))
+		string key = obj.GetType().ToString() + "Description" + obj.ToString();
+		if (LocalizationManager.HasLocalizedValueForKey(key))
 		{
-			return TextDisplay.Text(text);
+			return TextDisplay.Text(key);
 		}
 		return string.Empty;
 	}
@@ -846,55 +846,55 @@ public class TextDisplay
 	/// </summary>
 	private static string GetCompressedStringFromCache(int count)
 	{
-		int num;
-		string value;
+		int unit;
+		string suffixKey;
 		if (count < 1000)
 		{
-			num = 0;
-			value = null;
+			unit = 0;
+			suffixKey = null;
 		}
 		else if (count < 1000000)
 		{
-			num = 1000;
-			value = "FormattedNumberThousands";
+			unit = 1000;
+			suffixKey = "FormattedNumberThousands";
 		}
 		else
 		{
 			count = Mathf.Clamp(count, 0, 999000000);
-			num = 1000000;
-			value = "FormattedNumberMillions";
+			unit = 1000000;
+			suffixKey = "FormattedNumberMillions";
 		}
-		int num2 = 0;
+		int unitCount = 0;
 		int key;
 		// Below 100 of a unit, one decimal digit is kept. For example 12345 truncates to 12300 and
 		// shows 12.3 with the thousands suffix. From 100 of a unit up, only whole units are kept:
 		// 250999 becomes 250000 and shows 250 with the suffix.
-		if (num > 0)
+		if (unit > 0)
 		{
-			num2 = count / num;
-			if (num2 < 100)
+			unitCount = count / unit;
+			if (unitCount < 100)
 			{
-				int num3 = num / 10;
-				key = count / num3 * num3;
+				int step = unit / 10;
+				key = count / step * step;
 			}
 			else
 			{
-				key = count / num * num;
+				key = count / unit * unit;
 			}
 		}
 		else
 		{
 			key = count;
 		}
-		string text;
-		if (TextDisplay.CachedFormattedStrings.TryGetValue(key, out text))
+		string formatted;
+		if (TextDisplay.CachedFormattedStrings.TryGetValue(key, out formatted))
 		{
-			return text;
+			return formatted;
 		}
 		// Counts under 1000, including negatives, are formatted in full on every call and never
 		// cached. The cache lookup above only hits for keys that an earlier call at or above 1000
 		// stored.
-		if (count < 1000 || num == 0)
+		if (count < 1000 || unit == 0)
 		{
 			if (LocalizationManager.Instance != null)
 			{
@@ -904,14 +904,14 @@ public class TextDisplay
 		}
 		else
 		{
-			float arg = (float)key / (float)num;
+			float scaled = (float)key / (float)unit;
 			string format;
-			// In this branch num2 is count/num, which is the floor of key/num, so the first format
-			// is the one taken here. The arg float keeps its fraction, so 12.3 still prints with
+			// In this branch unitCount is count/unit, which is the floor of key/unit, so the first format
+			// is the one taken here. The scaled float keeps its fraction, so 12.3 still prints with
 			// its decimal.
-			if (num2 < 100)
+			if (unitCount < 100)
 			{
-				if (num2 == Mathf.FloorToInt(arg))
+				if (unitCount == Mathf.FloorToInt(scaled))
 				{
 					format = "{0}{1}";
 				}
@@ -927,10 +927,10 @@ public class TextDisplay
 			TextDisplay._stringBuilder.Clear();
 			// Uses the shared builder, so this text is copied out before anything else can clear
 			// it.
-			TextDisplay._stringBuilder.AppendFormat(LocalizationManager.Instance.cultureInfo, format, arg, TextDisplay.Text(value));
-			text = TextDisplay._stringBuilder.ToString();
-			TextDisplay.CachedFormattedStrings[key] = text;
-			return text;
+			TextDisplay._stringBuilder.AppendFormat(LocalizationManager.Instance.cultureInfo, format, scaled, TextDisplay.Text(suffixKey));
+			formatted = TextDisplay._stringBuilder.ToString();
+			TextDisplay.CachedFormattedStrings[key] = formatted;
+			return formatted;
 		}
 	}
 
@@ -1541,8 +1541,8 @@ public class TextDisplay
 
 	public static string WorkUnitsPerSecondString(float f)
 	{
-		string arg = TextDisplay.FormatDecimal(f);
-		return string.Format(TextDisplay.Text("PerSecond"), arg);
+		string formattedRate = TextDisplay.FormatDecimal(f);
+		return string.Format(TextDisplay.Text("PerSecond"), formattedRate);
 	}
 
 	/// <summary>
@@ -1619,22 +1619,22 @@ public class TextDisplay
 	/// </summary>
 	public static string HotkeyFormatted(BuildCategoryType t)
 	{
-		string text = TextDisplay.LabelForBuildCategoryType(t);
+		string label = TextDisplay.LabelForBuildCategoryType(t);
 		if (Menu.Instance.buildMenu.buildCategoryHotkeys != null)
 		{
 			KeyCode keyCode = Menu.Instance.buildMenu.HotkeyForCategory(t);
 			if (keyCode != KeyCode.None)
 			{
-				int num = text.ToUpper().IndexOf(keyCode.ToString());
-				if (num >= 0)
+				int hotkeyIndex = label.ToUpper().IndexOf(keyCode.ToString());
+				if (hotkeyIndex >= 0)
 				{
-					// The closing tag is inserted first, at num+1, so num is still a valid
+					// The closing tag is inserted first, at hotkeyIndex+1, so hotkeyIndex is still a valid
 					// position for the opening tag.
-					return text.Insert(num + 1, "</color></b>").Insert(num, "<b><color=#aaeeaa>");
+					return label.Insert(hotkeyIndex + 1, "</color></b>").Insert(hotkeyIndex, "<b><color=#aaeeaa>");
 				}
 			}
 		}
-		return text;
+		return label;
 	}
 
 	public static string LabelForBuildCategoryType(BuildCategoryType t)
@@ -1657,10 +1657,10 @@ public class TextDisplay
 
 	public static string DescriptionForStructure(StructureType s)
 	{
-		string text = "StructureDescription" + s.ToString();
-		if (LocalizationManager.HasLocalizedValueForKey(text))
+		string key = "StructureDescription" + s.ToString();
+		if (LocalizationManager.HasLocalizedValueForKey(key))
 		{
-			return TextDisplay.Text(text);
+			return TextDisplay.Text(key);
 		}
 		return string.Empty;
 	}
@@ -1748,18 +1748,18 @@ public class TextDisplay
 		{
 			return result;
 		}
-		string text;
+		string label;
 		// FancyFoods uses the tavern key instead of a key built from its enum name.
 		if (b == BuildingType.FancyFoods)
 		{
-			text = TextDisplay.Text("BuildingLabelTavern");
+			label = TextDisplay.Text("BuildingLabelTavern");
 		}
 		else
 		{
-			text = TextDisplay.Text("BuildingLabel" + b.ToString());
+			label = TextDisplay.Text("BuildingLabel" + b.ToString());
 		}
-		TextDisplay.CachedBuildingLabels[b] = text;
-		return text;
+		TextDisplay.CachedBuildingLabels[b] = label;
+		return label;
 	}
 
 	public static string LabelForCraftProgressState(CraftProgressState progressState)
@@ -1778,10 +1778,10 @@ public class TextDisplay
 
 	public static string DescriptionForBuilding(BuildingType b)
 	{
-		string text = "BuildingDescription" + b.ToString();
-		if (LocalizationManager.HasLocalizedValueForKey(text))
+		string key = "BuildingDescription" + b.ToString();
+		if (LocalizationManager.HasLocalizedValueForKey(key))
 		{
-			return TextDisplay.Text(text);
+			return TextDisplay.Text(key);
 		}
 		return string.Empty;
 	}
@@ -1793,10 +1793,10 @@ public class TextDisplay
 
 	public static string DescriptionForMathOperator(MathOperator m)
 	{
-		string text = "MathOperatorDesc" + m.ToString();
-		if (LocalizationManager.HasLocalizedValueForKey(text))
+		string key = "MathOperatorDesc" + m.ToString();
+		if (LocalizationManager.HasLocalizedValueForKey(key))
 		{
-			return TextDisplay.Text(text);
+			return TextDisplay.Text(key);
 		}
 		return string.Empty;
 	}
@@ -1907,10 +1907,10 @@ public class TextDisplay
 		if (Item.IsPackage(t))
 		{
 			t = Item.UnpackedItem(t);
-			string arg = TextDisplay.DefaultLabelForItem(t);
-			return string.Format(TextDisplay.Text("FormatStringPackedItem"), arg);
+			string unpackedLabel = TextDisplay.DefaultLabelForItem(t);
+			return string.Format(TextDisplay.Text("FormatStringPackedItem"), unpackedLabel);
 		}
-		string text;
+		string key;
 		switch (t)
 		{
 		case ItemType.WaterPipe:
@@ -2141,8 +2141,8 @@ public class TextDisplay
 			return TextDisplay.DefaultLabelForItem(ItemType.Water);
 		// Every other item uses the "ItemLabel" prefix plus its enum name.
 		default:
-			text = "ItemLabel" + t.ToString();
-			return TextDisplay.Text(text);
+			key = "ItemLabel" + t.ToString();
+			return TextDisplay.Text(key);
 		}
 	}
 
@@ -2196,38 +2196,38 @@ public class TextDisplay
 	/// </summary>
 	public static string TextForProTip(ProTip t)
 	{
-		string text;
+		string key;
 		switch (t)
 		{
 		case ProTip.Welcome:
-			text = "WelcomeMessage";
+			key = "WelcomeMessage";
 			break;
 		case ProTip.SteamPower:
-			text = "TutorialPopupSteamGenerator";
+			key = "TutorialPopupSteamGenerator";
 			break;
 		case ProTip.Farming:
-			text = "TutorialPopupFarming";
+			key = "TutorialPopupFarming";
 			break;
 		case ProTip.ManaTransmission:
-			text = "TutorialPopupManaTransmission";
+			key = "TutorialPopupManaTransmission";
 			break;
 		case ProTip.ManaPower:
-			text = "TutorialPopupManaPower";
+			key = "TutorialPopupManaPower";
 			break;
 		case ProTip.Chutes:
-			text = "TutorialPopupChutes";
+			key = "TutorialPopupChutes";
 			break;
 		case ProTip.Belts:
-			text = "TutorialPopupConveyorBelts";
+			key = "TutorialPopupConveyorBelts";
 			break;
 		case ProTip.Logistics:
-			text = "TutorialPopupLogisticBlocks";
+			key = "TutorialPopupLogisticBlocks";
 			break;
 		case ProTip.Rails:
-			text = "TutorialPopupRails";
+			key = "TutorialPopupRails";
 			break;
 		case ProTip.WorkerDrag:
-			text = "TutorialPopupWorkerDragCommand";
+			key = "TutorialPopupWorkerDragCommand";
 			break;
 		case ProTip.Campaign1_IntroMessage1:
 			return TextDisplay.Text("Campaign1_IntroMessage1");
@@ -2236,7 +2236,7 @@ public class TextDisplay
 		case ProTip.SpecialMessageReactor:
 			return TextDisplay.Text("MessageReactor");
 		default:
-			text = "ProTip" + t.ToString();
+			key = "ProTip" + t.ToString();
 			break;
 		}
 		// Binding labels are read from the active action set on each call, so the text follows
@@ -2244,17 +2244,17 @@ public class TextDisplay
 		GameActionSet activeActionSet = CustomCursor.Instance.userInput.activeActionSet;
 		if (t == ProTip.RotateTool)
 		{
-			return TextDisplay.FormattedString(text, GameActionSet.LabelForActionBinding(activeActionSet.ObjectRotate));
+			return TextDisplay.FormattedString(key, GameActionSet.LabelForActionBinding(activeActionSet.ObjectRotate));
 		}
 		if (t == ProTip.ClearChutes)
 		{
-			return TextDisplay.FormattedString(text, GameActionSet.LabelForActionBinding(activeActionSet.TogglePickUpItemCursor));
+			return TextDisplay.FormattedString(key, GameActionSet.LabelForActionBinding(activeActionSet.TogglePickUpItemCursor));
 		}
 		if (t == ProTip.SelectHotbarPresets)
 		{
 			// The four hotbar group bindings fill placeholders 0 to 3 in order. A translation with
 			// fewer placeholders still formats, and one with more gives the error marker.
-			return TextDisplay.FormattedString(text, new string[]
+			return TextDisplay.FormattedString(key, new string[]
 			{
 				GameActionSet.LabelForActionBinding(activeActionSet.ActivateHotbarGroup1),
 				GameActionSet.LabelForActionBinding(activeActionSet.ActivateHotbarGroup2),
@@ -2264,9 +2264,9 @@ public class TextDisplay
 		}
 		if (t == ProTip.CopyCursor)
 		{
-			return TextDisplay.FormattedString(text, GameActionSet.LabelForActionBinding(activeActionSet.PipetteTool));
+			return TextDisplay.FormattedString(key, GameActionSet.LabelForActionBinding(activeActionSet.PipetteTool));
 		}
-		return TextDisplay.Text(text);
+		return TextDisplay.Text(key);
 	}
 
 	public static string LabelForNaturalResource(NaturalResource t)
@@ -2315,9 +2315,9 @@ public class TextDisplay
 
 	public static string WorkUnitsBoostTooltip(float amount)
 	{
-		string text = TextDisplay.LabelForItem(ItemType.UtilityWorkUnits);
-		string label = TextDisplay.FormattedString("PerSecond", TextDisplay.BoostString(amount, true));
-		return text + " " + label;
+		string workUnitsLabel = TextDisplay.LabelForItem(ItemType.UtilityWorkUnits);
+		string boostText = TextDisplay.FormattedString("PerSecond", TextDisplay.BoostString(amount, true));
+		return workUnitsLabel + " " + boostText;
 	}
 
 	/// <summary>
@@ -2434,10 +2434,10 @@ public class TextDisplay
 			return null;
 		default:
 		{
-			string text = "ItemDescription" + t.ToString();
-			if (LocalizationManager.HasLocalizedValueForKey(text))
+			string key = "ItemDescription" + t.ToString();
+			if (LocalizationManager.HasLocalizedValueForKey(key))
 			{
-				return TextDisplay.Text(text);
+				return TextDisplay.Text(key);
 			}
 			return string.Empty;
 		}
@@ -2594,8 +2594,8 @@ public class TextDisplay
 
 	public static string LabelForLeveledKnowledge(ItemType knowledgeType, int level)
 	{
-		string arg = TextDisplay.FormattedString("FormattedLevelAbbreviation", level.ToString());
-		return string.Format("{0} {1}", arg, TextDisplay.LabelForItem(knowledgeType));
+		string levelText = TextDisplay.FormattedString("FormattedLevelAbbreviation", level.ToString());
+		return string.Format("{0} {1}", levelText, TextDisplay.LabelForItem(knowledgeType));
 	}
 
 	/// <summary>
@@ -2686,13 +2686,13 @@ public class TextDisplay
 	/// </summary>
 	public static string CoinBoosterDetails(ItemType boosterType, float costPerSecond, float boostPerSecond)
 	{
-		string text = TextDisplay.Text("PerSecond");
-		string str = TextDisplay.LabelForItem(boosterType);
-		string label = string.Format(text, costPerSecond);
-		string str2 = TextDisplay.FormattedKeyValue("Cost", label);
-		string label2 = string.Format(text, TextDisplay.SignedModifier(boostPerSecond));
-		string str3 = TextDisplay.FormattedKeyValue("ItemLabelUtilityWorkUnits", label2);
-		return string.Format("{0}\n{1}\n{2}", str, str2, str3);
+		string perSecondFormat = TextDisplay.Text("PerSecond");
+		string boosterLabel = TextDisplay.LabelForItem(boosterType);
+		string costText = string.Format(perSecondFormat, costPerSecond);
+		string costLine = TextDisplay.FormattedKeyValue("Cost", costText);
+		string boostText = string.Format(perSecondFormat, TextDisplay.SignedModifier(boostPerSecond));
+		string boostLine = TextDisplay.FormattedKeyValue("ItemLabelUtilityWorkUnits", boostText);
+		return string.Format("{0}\n{1}\n{2}", boosterLabel, costLine, boostLine);
 	}
 
 	public static string ResearchCompletionMessage(RecipeType researchRecipe)
@@ -2717,31 +2717,31 @@ public class TextDisplay
 		{
 			return string.Empty;
 		}
-		string text = LocalizationManager.LocalizedValueForKey(key);
-		if (text == null)
+		string localized = LocalizationManager.LocalizedValueForKey(key);
+		if (localized == null)
 		{
 			if (TextDisplay.debugLocalization)
 			{
 				return "*N/A*" + key;
 			}
-			text = LocalizationManager.EnglishValueForKey(key);
-			if (text == null)
+			localized = LocalizationManager.EnglishValueForKey(key);
+			if (localized == null)
 			{
 				return TextDisplay.NonLocalizedText(key);
 			}
-			text = "*" + text + "*";
+			localized = "*" + localized + "*";
 		}
 		// Only text longer than 20 characters gets its escaped "\n" sequences turned into real
 		// newlines. A shorter string keeps the two characters as written.
-		if (text.Length > 20)
+		if (localized.Length > 20)
 		{
-			text = text.Replace("\\n", "\n");
+			localized = localized.Replace("\\n", "\n");
 		}
 		if (TextDisplay.debugLocalization)
 		{
-			return "[" + Preferences.ValueForKey("PrefInterfaceKeyLanguage") + "]" + text;
+			return "[" + Preferences.ValueForKey("PrefInterfaceKeyLanguage") + "]" + localized;
 		}
-		return text;
+		return localized;
 	}
 
 	/// <summary>
