@@ -49,35 +49,35 @@ public class TerrainGenFunctionNoise : TerrainGenFunction
 	/// </summary>
 	public override void CacheCalculations()
 	{
-		// Knee size 0.5 gives t = 0.25, so the middle segment spans 0.25..0.75 before position
+		// Knee size 0.5 gives kneeInset = 0.25, so the middle segment spans 0.25..0.75 before position
 		// shifts it.
-		float t = Mathf.Lerp(0f, 0.5f, this.kneeSize);
-		float value = Mathf.InverseLerp(-1f, 1f, this.kneePos);
-		float num = this.kneeAngle;
-		Vector2 vector;
-		if (num > 0f)
+		float kneeInset = Mathf.Lerp(0f, 0.5f, this.kneeSize);
+		float normalizedPos = Mathf.InverseLerp(-1f, 1f, this.kneePos);
+		float angle = this.kneeAngle;
+		Vector2 bottomKnee;
+		if (angle > 0f)
 		{
-			vector = new Vector2(1f - t, Mathf.Lerp(1f - t, 1f, num));
+			bottomKnee = new Vector2(1f - kneeInset, Mathf.Lerp(1f - kneeInset, 1f, angle));
 		}
 		else
 		{
-			vector = new Vector2(Mathf.Lerp(1f - t, 1f, -num), 1f - t);
+			bottomKnee = new Vector2(Mathf.Lerp(1f - kneeInset, 1f, -angle), 1f - kneeInset);
 		}
-		Vector2 vector2;
-		if (num > 0f)
+		Vector2 topKnee;
+		if (angle > 0f)
 		{
-			vector2 = new Vector2(t, Mathf.Lerp(t, 0f, num));
+			topKnee = new Vector2(kneeInset, Mathf.Lerp(kneeInset, 0f, angle));
 		}
 		else
 		{
-			vector2 = new Vector2(Mathf.Lerp(t, 0f, -num), t);
+			topKnee = new Vector2(Mathf.Lerp(kneeInset, 0f, -angle), kneeInset);
 		}
-		// With kneePos 0 (value 0.5) and kneeAngle 0, thresholds are 0.375 and 0.625 with equal
+		// With kneePos 0 (normalizedPos 0.5) and kneeAngle 0, thresholds are 0.375 and 0.625 with equal
 		// values, a straight line.
-		this.bottomKneeThreshold = Mathf.Lerp(0f, vector.x, value);
-		this.topKneeThreshold = Mathf.Lerp(vector2.x, 1f, value);
-		this.bottomKneeValue = Mathf.Lerp(0f, vector.y, value);
-		this.topKneeValue = Mathf.Lerp(vector2.y, 1f, value);
+		this.bottomKneeThreshold = Mathf.Lerp(0f, bottomKnee.x, normalizedPos);
+		this.topKneeThreshold = Mathf.Lerp(topKnee.x, 1f, normalizedPos);
+		this.bottomKneeValue = Mathf.Lerp(0f, bottomKnee.y, normalizedPos);
+		this.topKneeValue = Mathf.Lerp(topKnee.y, 1f, normalizedPos);
 	}
 
 	public override void InitializeFromMasterSeed()
@@ -97,56 +97,56 @@ public class TerrainGenFunctionNoise : TerrainGenFunction
 	{
 		// The random offsets are scaled by scaleH so they shift the sample by whole noise cells
 		// after the division below.
-		float num = (float)this.randomX * this.scaleH;
-		float num2 = (float)this.randomZ * this.scaleH;
-		float num3 = Mathf.PerlinNoise((this.processResult.x + num) / this.scaleH + this.gridOffsetX, (this.processResult.z + num2) / this.scaleH + this.gridOffsetZ);
+		float offsetX = (float)this.randomX * this.scaleH;
+		float offsetZ = (float)this.randomZ * this.scaleH;
+		float height = Mathf.PerlinNoise((this.processResult.x + offsetX) / this.scaleH + this.gridOffsetX, (this.processResult.z + offsetZ) / this.scaleH + this.gridOffsetZ);
 		// Ridge below 1 folds the noise into a peak at ridge; ridge 0 just inverts it.
 		if (this.ridge < 1f)
 		{
 			if (GameUtility.IsNotZero(this.ridge))
 			{
-				if (num3 <= this.ridge)
+				if (height <= this.ridge)
 				{
-					num3 = Mathf.InverseLerp(0f, this.ridge, num3);
+					height = Mathf.InverseLerp(0f, this.ridge, height);
 				}
 				else
 				{
-					num3 = 1f - Mathf.InverseLerp(this.ridge, 1f, num3);
+					height = 1f - Mathf.InverseLerp(this.ridge, 1f, height);
 				}
 			}
 			else
 			{
-				num3 = 1f - num3;
+				height = 1f - height;
 			}
 		}
 		// Maps 0..1 through three straight segments meeting at the cached knee points.
 		if (GameUtility.IsNotZero(this.kneeAngle))
 		{
-			if (num3 < this.bottomKneeThreshold)
+			if (height < this.bottomKneeThreshold)
 			{
-				num3 = Mathf.Lerp(0f, this.bottomKneeValue, Mathf.InverseLerp(0f, this.bottomKneeThreshold, num3));
+				height = Mathf.Lerp(0f, this.bottomKneeValue, Mathf.InverseLerp(0f, this.bottomKneeThreshold, height));
 			}
-			else if (num3 < this.topKneeThreshold)
+			else if (height < this.topKneeThreshold)
 			{
-				float t = Mathf.InverseLerp(this.bottomKneeThreshold, this.topKneeThreshold, num3);
-				num3 = Mathf.Lerp(this.bottomKneeValue, this.topKneeValue, t);
+				float t = Mathf.InverseLerp(this.bottomKneeThreshold, this.topKneeThreshold, height);
+				height = Mathf.Lerp(this.bottomKneeValue, this.topKneeValue, t);
 			}
 			else
 			{
-				num3 = Mathf.Lerp(this.topKneeValue, 1f, Mathf.InverseLerp(this.topKneeThreshold, 1f, num3));
+				height = Mathf.Lerp(this.topKneeValue, 1f, Mathf.InverseLerp(this.topKneeThreshold, 1f, height));
 			}
 		}
 		// Stretches the lowCompression..highCompression band to 0..1; values outside clamp to the
 		// ends.
-		num3 = Mathf.InverseLerp(this.lowCompression, this.highCompression, num3);
-		num3 = Mathf.Clamp(num3, this.cutoffLow, this.cutoffHigh);
+		height = Mathf.InverseLerp(this.lowCompression, this.highCompression, height);
+		height = Mathf.Clamp(height, this.cutoffLow, this.cutoffHigh);
 		// localOffset shifts the output band: 0 centres it on zero, 1 gives 0..scaleV.
-		float a = (-0.5f + this.localOffset * 0.5f) * this.scaleV;
-		float b = (0.5f + this.localOffset * 0.5f) * this.scaleV;
-		num3 = Mathf.Lerp(a, b, num3);
-		num3 += this.globalOffset;
-		num3 = Mathf.Clamp(num3, this.globalCutoffLow, this.globalCutoffHigh);
-		this.processResult.height = num3;
+		float bandLow = (-0.5f + this.localOffset * 0.5f) * this.scaleV;
+		float bandHigh = (0.5f + this.localOffset * 0.5f) * this.scaleV;
+		height = Mathf.Lerp(bandLow, bandHigh, height);
+		height += this.globalOffset;
+		height = Mathf.Clamp(height, this.globalCutoffLow, this.globalCutoffHigh);
+		this.processResult.height = height;
 	}
 
 	public override void Print()
