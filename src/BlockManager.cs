@@ -1395,26 +1395,27 @@ public class BlockManager
     }
 
     /// <summary>
-    /// Water and fertilizer go onto farm tiles, a pickaxe into the deposit in the structure's block.
+    /// Water and fertilizer go onto farm tiles, a pickaxe into the block's deposit, with or
+    /// without a structure on it.
     /// </summary>
-    public static bool TryApplyFarmingAction(Structure s, FarmingAction action)
+    public static bool TryApplyFarmingAction(Block block, FarmingAction action)
     {
         bool applied = false;
         if (action == FarmingAction.ApplyPickaxe)
         {
-            if (s.block.itemSource is ItemSourceUnderground underground && underground.pickaxeSlot != null && !underground.pickaxeState)
+            if (block.itemSource is ItemSourceUnderground underground && underground.pickaxeSlot != null && !underground.pickaxeState)
             {
                 underground.ApplyPickaxe();
                 applied = true;
             }
         }
-        else if (s is FarmTile farmTile)
+        else if (block.structure is FarmTile farmTile)
         {
             applied = farmTile.ApplyFarmingAction(action);
         }
         if (applied)
         {
-            instance.TryQueueMetadata(s.block.Position);
+            instance.TryQueueMetadata(block.Position);
         }
         return applied;
     }

@@ -319,14 +319,9 @@ public class FarmingActionTool
 			if (GetFarmingCategory(currentAction) == FarmingCategory.Maintenance)
 			{
 				Block block = bm.GetBlock(loadedPosition);
-				if (block != null && block.structure != null)
+				if (block != null)
 				{
-					BlockManager.TryApplyFarmingAction(block.structure, currentAction);
-				}
-				else if (currentAction == FarmingAction.ApplyPickaxe && block?.itemSource is ItemSourceUnderground itemSourceUnderground)
-				{
-					itemSourceUnderground.ApplyPickaxe();
-					bm.TryQueueMetadata(loadedPosition);
+					BlockManager.TryApplyFarmingAction(block, currentAction);
 				}
 				continue;
 			}
