@@ -22,11 +22,12 @@ public class MoveToPosition : Behavior
     public override BehaviorData GetData()
     {
         BehaviorData d = base.GetData();
-        if (targetNode != null)
+        NavData moveNode = moveTarget.TargetNavNode();
+        if (moveNode != null)
         {
-            // Only the node position is saved; loading resolves it back into a node and assigns it
-            // again.
-            d.SetProperty("targetNode", GridPos.Write(targetNode.position));
+            // Only the node position is saved, also while the move waits in the queue; loading
+            // resolves it back into a node and assigns it again.
+            d.SetProperty("targetNode", GridPos.Write(moveNode.position));
         }
         d.SetBool("requireItem", requireItem);
         return d;

@@ -51,6 +51,14 @@ public class SaveLoadTests
         // The base's starting workers, each where it stands.
         string[] workers = WorkerPlaces();
         Assert.Equal(4, workers.Length);
+        // An empty worker told to drop goods on open ground keeps the move queued until it carries
+        // something; the save keeps its destination.
+        ItemAgent worker = AgentManager.Instance.agents.First(a => a.type == ItemType.Worker);
+        GridPos besideWorker = worker.occupiedNode.position;
+        besideWorker.z += 3;
+        NavData dropAt = NavManager.Instance.GetDataNearby(besideWorker);
+        worker.AddDropoffBehavior(new TargetData(dropAt), null, CustomCursor.Instance.transferItemTypes);
+        Assert.Null(((MoveToPosition)worker.commandBehaviors.Single()).targetNode);
 
         // Game menu > Save As, type a name, Save.
         BasicMenu basicMenu = Menu.Instance.basicMenu;
@@ -81,6 +89,8 @@ public class SaveLoadTests
         Assert.Equal(basePos, loadedBase.block.Position);
         Assert.Equal(stone, loadedBase.inventory.Count(ItemType.Stone));
         Assert.Equal(workers, WorkerPlaces());
+        ItemAgent loadedWorker = AgentManager.Instance.agents.Single(a => a.occupiedNode.position.Equals(worker.occupiedNode.position));
+        Assert.Equal(dropAt.position, ((MoveToPosition)loadedWorker.commandBehaviors.Single()).CurrentTarget().TargetNavNode().position);
         Assert.Equal("My Town", GameManager.Instance.currentFileName);
         Assert.Empty(GameStart.errors);
     }
