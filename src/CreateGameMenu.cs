@@ -233,7 +233,7 @@ public class CreateGameMenu: NestedGameConfigMenu {
 		// to ShowInitial.
 		if (randomSeedString == null) {
 			randomSeedString = new PropertyItem<string>(OnRandomPropertyChanged);
-			randomSeedString.InitializeValue(TextDisplay.LocalizedNumber(MenuPanel.gm.specifiedRandomSeed));
+			randomSeedString.InitializeValue(TextDisplay.LocalizedNumber(MenuPanel.gm.specifiedRandomSeed, false));
 		}
 		if (numTradingPostsString == null) {
 			numTradingPostsString = new PropertyItem<string>(OnNumTradingPostsChanged);
@@ -1018,7 +1018,7 @@ public class CreateGameMenu: NestedGameConfigMenu {
 
 	void OnRandomizeSeedPressed(InteractiveMenuElement pressedElement) {
 		MenuPanel.gm.specifiedRandomSeed = GameManager.Instance.rng.Next(0, int.MaxValue);
-		randomSeedString.ChangeValue(TextDisplay.LocalizedNumber(MenuPanel.gm.specifiedRandomSeed));
+		randomSeedString.ChangeValue(TextDisplay.LocalizedNumber(MenuPanel.gm.specifiedRandomSeed, false));
 		OnRandomSeedChanged();
 		// show updated value
 		foreach (var item in listItems) {

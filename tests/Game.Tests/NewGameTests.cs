@@ -114,6 +114,13 @@ public class NewGameTests
 
         TypeNumber(menu, CreateGameProperty.RandomSeed, 777);
         Assert.NotEqual(first, Layout());
+        // Randomize draws a new seed, shows it in full and makes the map from it.
+        menu.listItems.OfType<LabelButton>().Single().OnClick();
+        PlayerLoopRunner.RunFrames(120);
+        int drawn = GameManager.Instance.specifiedRandomSeed;
+        Assert.NotEqual(0, drawn);
+        Assert.Equal(drawn, BlockManager.Instance.randomSeed);
+        Assert.Equal(drawn.ToString(), menu.listItems.OfType<TextElement>().Single().inputField.text);
         TypeNumber(menu, CreateGameProperty.RandomSeed, 12345);
         Assert.Equal(first, Layout());
 
