@@ -401,12 +401,7 @@ public class CreateGameMenu: NestedGameConfigMenu {
 		return r * 2 * (r * 2);
 	}
 
-	/// <summary>
-	/// specifiedStartingMap is set before the status check, so a failed load still leaves its
-	/// display name behind.
-	/// </summary>
 	public void OnLoadResult(LoadResult result) {
-		specifiedStartingMap = result.displayName;
 		if (result.status != LoadResultStatus.OK) {
 			Menu.Instance.modalMessagePanel.ShowOKMessage(TextDisplay.LabelForLoadResult(result.status), DismissBackToLoadMenu);
 			return;
@@ -433,6 +428,7 @@ public class CreateGameMenu: NestedGameConfigMenu {
 			BlockManager.Instance.ApplyTerrainGeneratorParameters(); // apply stored GameManager mapGenSettings for zone based generation
 		} else if (result.fileType == FileType.StartingMap) {
 			startingMapType = StartingMapType.FromSpecifiedFile;
+			specifiedStartingMap = result.displayName;
 		} else if (result.fileType == FileType.MapGenSettings) {
 			startingMapType = StartingMapType.Random;
 			specifiedStartingMap = null;

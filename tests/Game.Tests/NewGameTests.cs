@@ -244,4 +244,31 @@ public class NewGameTests
         Assert.Equal(Data.Instance.biomeTemplateCache[6].genFunction.displayName, BlockManager.Instance.cachedMapGenSettings.primaryBiome.genFunction.displayName);
         Assert.Empty(GameStart.errors);
     }
+
+    [Fact]
+    public void AStartingMapThatFailsToLoadLeavesTheRandomMapChosen()
+    {
+        GameStart.Run(10);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(FileManager.GetPersistentLocalDirectory(FileType.StartingMap), "Broken.sav"), "not a map");
+        Menu.Instance.basicMenu.ExecuteFunction(MenuFunction.CreateAdvanced);
+        PlayerLoopRunner.RunFrames(5);
+        CreateGameMenu menu = Menu.Instance.createGameMenu;
+        Item(menu.categoryItems, CreateGameProperty.StartingMap).OnClick();
+
+        // Starting map > Load, file type Starting Map, source Local Files, the damaged file, Load;
+        // the error is dismissed.
+        menu.OnLoadButtonPressed();
+        FileMenu fileMenu = Menu.Instance.fileMenu;
+        fileMenu.OnFileTypeButtonPressed();
+        Menu.Instance.popupMenu.listItems.OfType<LabelButton>().First(b => FileType.StartingMap.Equals(b.loadedObject)).OnClick();
+        fileMenu.OnSourceButtonPressed();
+        Menu.Instance.popupMenu.listItems.OfType<LabelButton>().First(b => FileSource.LocalFiles.Equals(b.loadedObject)).OnClick();
+        fileMenu.listItems.OfType<ListButton>().First(b => b.buttonText.text == "Broken").OnClick();
+        fileMenu.OnActionButtonPressed();
+        SaveLoadTests.RunFramesUntil(() => Menu.Instance.modalMessagePanel.buttonGrid.gameObject.activeSelf);
+        Menu.Instance.modalMessagePanel.buttonGrid.GetComponentInChildren<BasicMenuListItem>().OnClick();
+
+        // The map stays random, so it can still be edited.
+        Assert.True(menu.editButton.interactable);
+    }
 }

@@ -23,7 +23,7 @@ public class SaveLoadTests
     }
 
     // Loading waits on the clock (the game awaits short delays), so frames run until it is done.
-    static void RunFramesUntil(Func<bool> done)
+    internal static void RunFramesUntil(Func<bool> done)
     {
         Stopwatch clock = Stopwatch.StartNew();
         while (!done() && clock.Elapsed.TotalSeconds < 20)
