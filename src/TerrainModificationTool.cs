@@ -81,14 +81,12 @@ public class TerrainModificationTool
 				}
 				else if (tool == CursorTool.SmoothUp)
 				{
-					// Target drops one step per cell of the smaller axis offset from the centre.
-					int minAxisOffset = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
-					heightDiff = TerrainManager.AmountToFillToGridHeight(coord, targetY - minAxisOffset);
+					// SmoothUp brings the whole edited area to the target height.
+					heightDiff = TerrainManager.AmountToFillToGridHeight(coord, targetY);
 				}
 				else if (tool == CursorTool.SmoothDown)
 				{
-					int minAxisOffset = Mathf.Min(Mathf.Abs(position.x - coord.x), Mathf.Abs(position.z - coord.z));
-					heightDiff = TerrainManager.AmountToClampToGridHeight(coord, targetY + minAxisOffset);
+					heightDiff = TerrainManager.AmountToClampToGridHeight(coord, targetY);
 				}
 				else if (clampDirection == 8)
 				{

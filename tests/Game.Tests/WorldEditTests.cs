@@ -115,6 +115,29 @@ public class WorldEditTests
         Click(0, 0);
         Assert.Equal(2, TerrainManager.MinBlockYForGlobalCoord(0, 0));
         Assert.Equal(6, GameManager.Instance.sharedInventory.Count(ItemType.Stone));
+
+        // Smoothing up with a brush of radius one pays for every corner step the brush's square
+        // is raised, its diagonal cells as well.
+        GameManager.Instance.AddToShared(ItemType.Stone, 94);
+        PlayerLoopRunner.RunFrames(1);
+        ActionBar.PerformAction(EntityId.FromCursorTool(CursorTool.SmoothUp));
+        for (int i = 0; i < 4; i++)
+        {
+            ActionBar.PerformAction(PlayerActionMode.DecreaseCursorToolSize);
+        }
+        Assert.Equal(1, Cursor.cursorToolRadius);
+        int[] before = SquareCorners(-6, 6);
+        Click(-6, 6);
+        int raised = SquareCorners(-6, 6).Zip(before, (after, was) => after - was).Sum();
+        Assert.Equal(4 * 9, raised);
+        Assert.Equal(100 - raised, GameManager.Instance.sharedInventory.Count(ItemType.Stone));
+    }
+
+    // The corner heights of the nine cells around a cell.
+    static int[] SquareCorners(int x, int z)
+    {
+        return Enumerable.Range(-1, 3).SelectMany(i => Enumerable.Range(-1, 3).SelectMany(j => Enumerable.Range(0, 4)
+            .Select(k => TerrainManager.GridHeightForCorner(new Coord(x + i, z + j), k)))).ToArray();
     }
 
     [Fact]
