@@ -88,7 +88,7 @@ public class EconomyPanel : MenuListPanel
         }
         else if (currentSortMethod == EconomySortMethod.Fulfillment)
         {
-            sorted = itemSaleData.OrderBy(x => x.marketFilter).ToList();
+            sorted = itemSaleData.OrderBy(x => x.satisfactionCategory).ToList();
         }
         else if (currentSortMethod == EconomySortMethod.SellValue)
         {

@@ -53,6 +53,10 @@ public class EconomyTests
         Assert.Equal(new[] { TextDisplay.GetLabel(ItemType.Water), TextDisplay.GetLabel(ItemType.Grain) }.OrderBy(l => l), goods.Take(2).OrderBy(l => l));
         Assert.Equal(TextDisplay.GetLabel(ItemType.Flour), goods[2]);
         Assert.Contains(TextDisplay.GetLabel(ItemType.Bread), goods);
+        // The category header orders the rows by the satisfaction category each row shows.
+        menu.economyPanel.OnSortCategoryPressed();
+        var categories = menu.economyPanel.listItems.Select(item => menu.economyPanel.itemSaleData.First(d => TextDisplay.GetLabel(d.itemType) == ((EconomyListItem)item).mainItemLabel.text).satisfactionCategory).ToList();
+        Assert.Equal(categories.OrderBy(c => c), categories);
 
         menu.buildActionPanel.PerformAction(PlayerActionMode.WorldData);
         Assert.True(menu.dataOverlayPanel.IsVisible());
