@@ -35,19 +35,6 @@ public class ActionStatusBar : ListItem
 			buttonText.text = TextDisplay.LabelForEntity(action.Value());
 			iconImage.sprite = action.IconSprite();
 		}
-		// entityFilter is assigned only further down, so this check reads the value left from the
-		// previous call.
-		if (entityFilter == ItemType.None)
-		{
-			filterButton.gameObject.SetActive(value: false);
-		}
-		else
-		{
-			filterButton.defaultHoverText = TextDisplay.FormattedKeyValue("CanTransport", TextDisplay.LabelForItem(entityFilter));
-			filterButton.gameObject.SetActive(value: true);
-			filterImage.sprite = IconManager.SpriteForItem(entityFilter);
-			LayoutRebuilder.MarkLayoutForRebuild(base.transform as RectTransform);
-		}
 		costGrid.Clear();
 		costGrid.LoadPlayerCost(action.totalBuildCost);
 		costGrid.UpdatePlayerAffordability();
@@ -78,6 +65,17 @@ public class ActionStatusBar : ListItem
 		{
 			loadedEntity = EntityId.None;
 			entityFilter = ItemType.None;
+		}
+		if (entityFilter == ItemType.None)
+		{
+			filterButton.gameObject.SetActive(value: false);
+		}
+		else
+		{
+			filterButton.defaultHoverText = TextDisplay.FormattedKeyValue("CanTransport", TextDisplay.LabelForItem(entityFilter));
+			filterButton.gameObject.SetActive(value: true);
+			filterImage.sprite = IconManager.SpriteForItem(entityFilter);
+			LayoutRebuilder.MarkLayoutForRebuild(base.transform as RectTransform);
 		}
 	}
 
