@@ -501,13 +501,7 @@ public static class Item
 
     private static int AddForTransfer(ItemType t, int minCount, int count, Inventory toInventory, SlotFilter slotFilter)
     {
-        int added = toInventory.TryAddItem(t, minCount, count, slotFilter);
-        if (added > 0)
-        {
-            // TryAddItem leaves a slot inventory's summary behind.
-            toInventory.CalcItemListMetadata();
-        }
-        return added;
+        return toInventory.TryAddItem(t, minCount, count, slotFilter);
     }
 
     //

@@ -252,8 +252,12 @@ public class SlotInventory : Inventory
             return 0;
         }
 
-        // Does not update itemList or totalItemCount, unlike AddItem.
-        return itemSlotList.AddItem(type, maxCount, slotFilter);
+        var numSuccessfullyAdded = itemSlotList.AddItem(type, maxCount, slotFilter);
+
+        // Rebuilt from every slot, as AddItem does.
+        CalcItemListMetadata();
+
+        return numSuccessfullyAdded;
     }
 
     public override int AddItem(ItemType type, int count, SlotFilter slotFilter)
