@@ -45,8 +45,9 @@ public class ResourceRegeneration : MonoBehaviour
 
         linkedItemSource = sourceToLink;
         itemToRegen = sourceToLink.item;
-        // regenRate is the reciprocal of the argument, e.g. 4 gives 0.25 progress per second.
-        regenRate = 1f / resourcesRegeneratedPerSecond;
+        // regenRate is the progress per second, one unit per resource, e.g. 4 gives four
+        // resources a second.
+        regenRate = resourcesRegeneratedPerSecond;
         linkedItemSource.inventory.onChangedDelegate += OnLinkedInventoryChanged;
     }
 
