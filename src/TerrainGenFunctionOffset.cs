@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Raises the input by the offset weighted by the mask; as blend is never set here, the weight is
-/// effectively applied twice when the mask is partial.
+/// Raises the input by the offset; the base class weights the change by the mask.
 /// </summary>
 public class TerrainGenFunctionOffset : TerrainGenFunction
 {
@@ -16,7 +15,7 @@ public class TerrainGenFunctionOffset : TerrainGenFunction
 
 	protected override void PerformProcess(BiomeProcessResult input)
 	{
-		this.processResult.height = input.height + this.offsetAmount * this.processResult.maskValue;
+		this.processResult.height = input.height + this.offsetAmount;
 	}
 
 	private float offsetAmount;
