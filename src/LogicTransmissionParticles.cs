@@ -2,17 +2,26 @@ using UnityEngine;
 
 public class LogicTransmissionParticles : MonoBehaviour {
     public ParticleSystem particles;
+    // The particles take as long to travel as the line effect lasts.
+    const float travelTime = 0.25f;
+    private Vector3 start;
     private Vector3 end;
+    private float progress;
 
     public void AnimateFrom (Vector3 start, Vector3 end) {
-        // Only the end point is kept; the start argument is not stored anywhere.
+        this.start = start;
         this.end = end;
+        progress = 0f;
+        transform.position = start;
+        particles.Play();
     }
 
     private void Update () {
-        transform.position = end;
-        // Update moves the object straight to the stored end point and stops the particles on
-        // every frame.
-        particles.Stop();
+        progress += TimeManager.deltaMenuTime / travelTime;
+        transform.position = Vector3.Lerp(start, end, progress);
+        // The particles stop emitting once the object reaches the end point.
+        if (progress >= 1f) {
+            particles.Stop();
+        }
     }
 }
