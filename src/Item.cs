@@ -441,7 +441,7 @@ public static class Item
         {
             return failure;
         }
-        int added = AddForTransfer(t, minCount, available, toInventory, slotFilter);
+        int added = toInventory.TryAddItem(t, minCount, available, slotFilter);
         if (added <= 0)
         {
             return new InventoryTransferResult(1, 0, ItemTransferResult.NotEnoughSpace);
@@ -469,7 +469,7 @@ public static class Item
         {
             return failure;
         }
-        int added = AddForTransfer(t, minCount, available, toInventory, slotFilter);
+        int added = toInventory.TryAddItem(t, minCount, available, slotFilter);
         if (added <= 0)
         {
             return new InventoryTransferResult(1, 0, ItemTransferResult.NotEnoughSpace);
@@ -497,11 +497,6 @@ public static class Item
             return false;
         }
         return true;
-    }
-
-    private static int AddForTransfer(ItemType t, int minCount, int count, Inventory toInventory, SlotFilter slotFilter)
-    {
-        return toInventory.TryAddItem(t, minCount, count, slotFilter);
     }
 
     //
